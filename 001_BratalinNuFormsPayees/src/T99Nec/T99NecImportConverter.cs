@@ -1,0 +1,20 @@
+using Bratalin.NuForms.Interfaces.Payees;
+using Bratalin.NuForms.Payees;
+
+namespace Bratalin.NuForms.Payees.T99Nec
+{
+    /// <summary>
+    /// Importer base fixed to this form's payee type. T2 must have a parameterless constructor,
+    /// because the constraint requires new().
+    /// </summary>
+    public abstract class T99NecImportConverter<T2,T3,T4, T5, T6> : PayeeImportConverter<T99NecEmployee, T2,T3,T4, T5, T6> 
+        where T2 : IValueResolver<T3, T6>,new()  
+        where T3 : IDataObject 
+        where T4 : IPropertyImportBindingDefinitions<T5, T6> 
+        where T5 : IPropertyImportBindingDefinition<T6>
+    {
+        protected T99NecImportConverter()
+        {
+        }
+    }
+}
