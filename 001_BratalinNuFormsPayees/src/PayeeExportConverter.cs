@@ -17,5 +17,17 @@ namespace Bratalin.NuForms.Payees
         /// </summary>
         protected abstract void SetValue(T3 dataObject, T6 bindTo, string value);
         protected abstract void ConvertOtherValues(T3 dataObject, T1 payee, T4 propertySources);
+
+        public T3 Convert(T1 payee, T4 propertySources)
+        {
+            T3 dataObject = new T3();
+            T2 resolver = new T2();
+            foreach (T5 source in propertySources)
+            {
+                SetValue(dataObject, source.BindTo, resolver.GetValue(payee, source.PropertyExpr));
+            }
+            ConvertOtherValues(dataObject, payee, propertySources);
+            return dataObject;
+        }
     }
 }

@@ -14,6 +14,19 @@ namespace Bratalin.NuForms.Payees
     {
         public abstract void ConvertOtherValues(T1 payee, T3 importData, T4 propertySources);
 
+        public T1 Convert(T3 importData, T4 propertySources)
+        {
+            T1 payee = new T1();
+            T2 resolver = new T2();
+            foreach (T5 source in propertySources)
+            {
+                _getTarget(payee, source.PropertyExpr, out object targetObject, out PropertyInfo targetProperty);
+                targetProperty?.SetValueFromStringImportSource(targetObject, resolver.GetValue(importData, source.BindTo));
+            }
+            ConvertOtherValues(payee, importData, propertySources);
+            return payee;
+        }
+
         /// <summary>
         /// Walks a slash-separated path such as "Items[Code=A]/Amount" and returns the object
         /// holding the last segment plus that property. Every segment except the last is followed,
