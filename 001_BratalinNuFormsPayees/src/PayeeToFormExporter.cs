@@ -136,7 +136,7 @@ namespace Bratalin.NuForms.Payees
                 {
                     int numItems = _getNumItems(payee, rib.BindingName);
 
-                    foreach (var repeat in rib.Repeats)
+                    foreach (var repeat in rib.Repeats.OrderBy(r => r.Index))
                     {
                         int currentProgression = repeaterRowProgressions[rib];
                         if (currentProgression < numItems)
