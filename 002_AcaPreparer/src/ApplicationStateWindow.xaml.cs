@@ -4,10 +4,8 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using AcaSupport;
-using BratalinSupport;
     using AcaSupport.Prototypes;
     using System.Runtime.ExceptionServices;
-    using BratalinSupport.BratalinErrors;
     using AcaSupport.BaseErrors;
 
 /// <summary>

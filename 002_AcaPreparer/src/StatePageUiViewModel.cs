@@ -2,7 +2,6 @@ using AcaSupport;
 using AcaSupport.Prototypes;
 using PreparerWindow.ViewModel;
 using System.Collections.ObjectModel;
-using ValidationEngine;
 
 namespace AcaPreparer;
 

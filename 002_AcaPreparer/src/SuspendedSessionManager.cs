@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Windows;
 using System.Windows.Controls;
-using Hardcodet.ToolTips;
 using Newtonsoft.Json;
 
 namespace AcaPreparer

@@ -10,7 +10,6 @@ using System.Windows.Input;
 using System.Media;
 using AcaSupport.Prototypes;
 using AcaSupport;
-using Bratalin.Validator;
 
 namespace AcaPreparer.F1095C
 {

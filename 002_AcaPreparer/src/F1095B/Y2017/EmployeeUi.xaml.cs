@@ -14,6 +14,7 @@ using AcaSupport.F1095B.Y2017;
 using AcaPreparer.Y2017;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
+using GridViewColumn = Telerik.Windows.Controls.GridViewColumn;
 using Microsoft.Win32;
 using System.Text;
 using System.IO;

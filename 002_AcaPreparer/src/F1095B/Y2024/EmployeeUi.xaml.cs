@@ -21,7 +21,6 @@ using System.Windows.Media;
 using System.Diagnostics.Eventing.Reader;
 using AcaSupport.F1095B;
 using System.Windows.Threading;
-using Bratalin.Validator.Helpers.Extensions;
 using AcaPreparer.Y2024.Shared;
 using PreparerWindow;
 using AcaSupport;

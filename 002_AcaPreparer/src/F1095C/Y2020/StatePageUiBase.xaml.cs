@@ -6,7 +6,6 @@ using System.Windows.Controls.Primitives;
 using AcaPreparer.Elements;
 using AcaSupport;
 using AcaSupport.Prototypes;
-using ValidatorInterface;
 
 namespace AcaPreparer.F1095C.Y2020
 {

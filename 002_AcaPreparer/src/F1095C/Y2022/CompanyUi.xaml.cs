@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Data;
 using System.Windows.Markup;
-using Bratalin.Validator;
 using AcaSupport;
 using AcaSupport.F1095C.Y2022;
 using System.Collections.ObjectModel;

@@ -8,7 +8,6 @@ using Telerik.Windows.Controls.GridView;
 using AcaPreparer.Y2022;
 using AcaPreparer.Y2022.Ui;
 using AcaSupport;
-using Bratalin.Validator;
 using AcaPreparer.F1095C.Y2022;
 
 

@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Controls;
 using AcaPreparer.Controls;
 using Telerik.Windows.Controls.Data.PropertyGrid;
-using TeltarenControls.Extensions;
 using System.Windows.Controls.Primitives;
 using AcaPreparer.F1095C.Y2022.Validation;
 using AcaSupport.Converters;

@@ -4,7 +4,6 @@ using System.Windows;
 using AcaPreparer.Controls;
 using System.Windows.Controls;
 using Telerik.Windows.Controls.Data.PropertyGrid;
-using TeltarenControls.Extensions;
 using System.Windows.Controls.Primitives;
 using AcaPreparer.F1095C.Y2022.Validation;
 using AcaSupport.Converters;

@@ -1,4 +1,3 @@
-using Bratalin.Validator;
 using AcaPreparer.Y2024;
 using AcaSupport;
 using AcaSupport.F1095C.Y2024;

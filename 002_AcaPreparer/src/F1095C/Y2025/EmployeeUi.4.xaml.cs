@@ -1,5 +1,4 @@
 using Bratalin.Efile.Cloud.SkyClientApi.Enums;
-using Bratalin.Validator.ClientIssues;
 using System.Windows.Controls.Primitives;
 using AcaPreparer.Y2025;
 

@@ -6,9 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using AcaSupport;
 using AcaSupport.F1095C.Y2025;
-using PreparerCommon;
-using PreparerCommon.UserControls;
-using PreparerCommon.UserControls.DataGrid;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
 

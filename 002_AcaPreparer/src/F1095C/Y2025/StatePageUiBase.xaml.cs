@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using AcaSupport;
 using AcaSupport.F1095C.Y2025;
 using AcaSupport.Prototypes;
-using PreparerCommon;
 
 namespace AcaPreparer.F1095C.Y2025
 {

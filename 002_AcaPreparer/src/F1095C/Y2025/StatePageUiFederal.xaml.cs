@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using AcaSupport.F1095C.Y2025;
-using PreparerCommon;
 
 namespace AcaPreparer.F1095C.Y2025
 {
