@@ -1,4 +1,3 @@
-using Hardcodet.ToolTips;
 using System;
 using System.Collections.Generic;
 using System.Linq;
