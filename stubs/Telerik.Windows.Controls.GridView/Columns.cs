@@ -24,26 +24,14 @@ namespace Telerik.Windows.Controls
         public static readonly DependencyProperty MinWidthProperty = DependencyProperty.Register("MinWidth", typeof(double), typeof(GridViewColumn),
             new PropertyMetadata(0.0, OnLayoutChanged));
 
-        public bool IsVisible
-        {
-            get { return (bool)GetValue(IsVisibleProperty); }
-            set { SetValue(IsVisibleProperty, value); }
-        }
+        public bool IsVisible { get => (bool)GetValue(IsVisibleProperty); set => SetValue(IsVisibleProperty, value); }
 
         /// <summary>
         /// The width in pixels; NaN (the default) sizes the column to its widest cell.
         /// </summary>
-        public double Width
-        {
-            get { return (double)GetValue(WidthProperty); }
-            set { SetValue(WidthProperty, value); }
-        }
+        public double Width { get => (double)GetValue(WidthProperty); set => SetValue(WidthProperty, value); }
 
-        public double MinWidth
-        {
-            get { return (double)GetValue(MinWidthProperty); }
-            set { SetValue(MinWidthProperty, value); }
-        }
+        public double MinWidth { get => (double)GetValue(MinWidthProperty); set => SetValue(MinWidthProperty, value); }
 
         public object Header { get; set; }
 
@@ -55,20 +43,11 @@ namespace Telerik.Windows.Controls
 
         public GridViewDataControl DataControl { get; internal set; }
 
-        private static void OnLayoutChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
-        {
-            ((GridViewColumn)d).DataControl?.ScheduleRebuild();
-        }
+        private static void OnLayoutChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) => ((GridViewColumn)d).DataControl?.ScheduleRebuild();
 
-        public virtual FrameworkElement CreateCellElement(GridViewCell cell, object dataItem)
-        {
-            return CellTemplate == null ? null : new ContentPresenter { Content = dataItem, ContentTemplate = CellTemplate };
-        }
+        public virtual FrameworkElement CreateCellElement(GridViewCell cell, object dataItem) => CellTemplate == null ? null : new ContentPresenter { Content = dataItem, ContentTemplate = CellTemplate };
 
-        public virtual FrameworkElement CreateCellEditElement(GridViewCell cell, object dataItem)
-        {
-            return null;
-        }
+        public virtual FrameworkElement CreateCellEditElement(GridViewCell cell, object dataItem) => null;
     }
 
     /// <summary>
@@ -120,15 +99,9 @@ namespace Telerik.Windows.Controls
 
     public class GridViewCheckBoxColumn : GridViewBoundColumnBase
     {
-        public override FrameworkElement CreateCellElement(GridViewCell cell, object dataItem)
-        {
-            return CreateCheckBox(false);
-        }
+        public override FrameworkElement CreateCellElement(GridViewCell cell, object dataItem) => CreateCheckBox(false);
 
-        public override FrameworkElement CreateCellEditElement(GridViewCell cell, object dataItem)
-        {
-            return CreateCheckBox(true);
-        }
+        public override FrameworkElement CreateCellEditElement(GridViewCell cell, object dataItem) => CreateCheckBox(true);
 
         private FrameworkElement CreateCheckBox(bool editing)
         {
@@ -145,11 +118,7 @@ namespace Telerik.Windows.Controls
     {
         public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register("ItemsSource", typeof(IEnumerable), typeof(GridViewComboBoxColumn));
 
-        public IEnumerable ItemsSource
-        {
-            get { return (IEnumerable)GetValue(ItemsSourceProperty); }
-            set { SetValue(ItemsSourceProperty, value); }
-        }
+        public IEnumerable ItemsSource { get => (IEnumerable)GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
 
         public override FrameworkElement CreateCellEditElement(GridViewCell cell, object dataItem)
         {
@@ -179,10 +148,7 @@ namespace Telerik.Windows.Controls
     {
         private readonly GridViewDataControl _owner;
 
-        internal GridViewColumnCollection(GridViewDataControl owner)
-        {
-            _owner = owner;
-        }
+        internal GridViewColumnCollection(GridViewDataControl owner) => _owner = owner;
 
         protected override void InsertItem(int index, GridViewColumn item)
         {
@@ -231,14 +197,8 @@ namespace Telerik.Windows.Controls
 
         public GridViewColumn Column { get; }
 
-        public override bool Equals(object obj)
-        {
-            return obj is GridViewCellInfo other && Equals(other.Item, Item) && other.Column == Column;
-        }
+        public override bool Equals(object obj) => obj is GridViewCellInfo other && Equals(other.Item, Item) && other.Column == Column;
 
-        public override int GetHashCode()
-        {
-            return (Item?.GetHashCode() ?? 0) ^ (Column?.GetHashCode() ?? 0);
-        }
+        public override int GetHashCode() => (Item?.GetHashCode() ?? 0) ^ (Column?.GetHashCode() ?? 0);
     }
 }

@@ -69,17 +69,9 @@ namespace Telerik.Windows.Controls
             SelectedItems.CollectionChanged += (s, e) => { if (!_selecting) SyncSelectedItem(); };
         }
 
-        public object ItemsSource
-        {
-            get { return GetValue(ItemsSourceProperty); }
-            set { SetValue(ItemsSourceProperty, value); }
-        }
+        public object ItemsSource { get => GetValue(ItemsSourceProperty); set => SetValue(ItemsSourceProperty, value); }
 
-        public object SelectedItem
-        {
-            get { return GetValue(SelectedItemProperty); }
-            set { SetValue(SelectedItemProperty, value); }
-        }
+        public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
 
         public ObservableCollection<object> SelectedItems { get; }
 
@@ -94,10 +86,7 @@ namespace Telerik.Windows.Controls
             LoadItems();
         }
 
-        private void Source_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
-        {
-            LoadItems();
-        }
+        private void Source_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e) => LoadItems();
 
         private void LoadItems()
         {
@@ -151,9 +140,7 @@ namespace Telerik.Windows.Controls
         }
     }
 
-    public class RadGridView : GridViewDataControl
-    {
-    }
+    public class RadGridView : GridViewDataControl { }
 }
 
 namespace Telerik.Windows.Controls.GridView
@@ -162,10 +149,7 @@ namespace Telerik.Windows.Controls.GridView
     {
         internal readonly List<GridViewRow> Rows = new List<GridViewRow>();
 
-        public BaseItemsControl()
-        {
-            ItemContainerGenerator = new GridViewItemContainerGenerator(this);
-        }
+        public BaseItemsControl() => ItemContainerGenerator = new GridViewItemContainerGenerator(this);
 
         public GridViewItemContainerGenerator ItemContainerGenerator { get; }
 
@@ -181,10 +165,7 @@ namespace Telerik.Windows.Controls.GridView
     {
         private readonly BaseItemsControl _owner;
 
-        internal GridViewItemContainerGenerator(BaseItemsControl owner)
-        {
-            _owner = owner;
-        }
+        internal GridViewItemContainerGenerator(BaseItemsControl owner) => _owner = owner;
 
         public DependencyObject ContainerFromItem(object item)
         {
@@ -252,10 +233,7 @@ namespace Telerik.Windows.Controls.GridView
         public Visibility RowIndicatorVisibility { get; set; } = Visibility.Collapsed;
         public bool IsGrouping => false;
 
-        public IGroup FindGroupByItem(object item)
-        {
-            return null;
-        }
+        public IGroup FindGroupByItem(object item) => null;
 
         public double RowHeight
         {
@@ -281,10 +259,7 @@ namespace Telerik.Windows.Controls.GridView
             }
         }
 
-        public void ScrollIntoView(object item)
-        {
-            (ItemContainerGenerator.ContainerFromItem(item) as FrameworkElement)?.BringIntoView();
-        }
+        public void ScrollIntoView(object item) => (ItemContainerGenerator.ContainerFromItem(item) as FrameworkElement)?.BringIntoView();
 
         public void ScrollIntoView(object item, GridViewColumn column)
         {
@@ -308,10 +283,7 @@ namespace Telerik.Windows.Controls.GridView
         /// <summary>
         /// Leaves edit mode without writing the editor's value back (values its bindings already wrote stay).
         /// </summary>
-        public bool CancelEdit()
-        {
-            return EndEdit(false);
-        }
+        public bool CancelEdit() => EndEdit(false);
 
         internal bool BeginEdit(GridViewCell cell)
         {
@@ -489,10 +461,7 @@ namespace Telerik.Windows.Controls.GridView
 
         protected override int VisualChildrenCount => 1;
 
-        protected override Visual GetVisualChild(int index)
-        {
-            return _scrollViewer;
-        }
+        protected override Visual GetVisualChild(int index) => _scrollViewer;
 
         protected override Size MeasureOverride(Size constraint)
         {

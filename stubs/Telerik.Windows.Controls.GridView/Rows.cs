@@ -76,10 +76,7 @@ namespace Telerik.Windows.Controls.GridView
 
         protected override int VisualChildrenCount => 1;
 
-        protected override Visual GetVisualChild(int index)
-        {
-            return Presenter;
-        }
+        protected override Visual GetVisualChild(int index) => Presenter;
 
         protected override Size MeasureOverride(Size constraint)
         {
@@ -94,19 +91,14 @@ namespace Telerik.Windows.Controls.GridView
         }
     }
 
-    public class GridViewRow : GridViewRowItem
-    {
-    }
+    public class GridViewRow : GridViewRowItem { }
 
     /// <summary>
     /// The header row: a header cell per column, showing the column's Header.
     /// </summary>
     public class GridViewHeaderRow : GridViewRowItem
     {
-        internal override GridViewCellBase CreateCell(GridViewColumn column, GridViewDataControl owner)
-        {
-            return new GridViewHeaderCell { Content = column.Header, FontWeight = FontWeights.Bold };
-        }
+        internal override GridViewCellBase CreateCell(GridViewColumn column, GridViewDataControl owner) => new GridViewHeaderCell { Content = column.Header, FontWeight = FontWeights.Bold };
 
         /// <summary>
         /// Lets go of the headers, so the next header row can show them.
@@ -126,10 +118,7 @@ namespace Telerik.Windows.Controls.GridView
         private static readonly Brush SelectionBrush = new SolidColorBrush(SystemColors.HighlightColor) { Opacity = 0.35 };
         private readonly GridViewRowItem _row;
 
-        internal DataCellsPresenter(GridViewRowItem row)
-        {
-            _row = row;
-        }
+        internal DataCellsPresenter(GridViewRowItem row) => _row = row;
 
         protected override void OnRender(DrawingContext dc)
         {
@@ -154,9 +143,7 @@ namespace Telerik.Windows.Controls.GridView
         public GridViewRowItem ParentRow { get; internal set; }
     }
 
-    public class GridViewHeaderCell : GridViewCellBase
-    {
-    }
+    public class GridViewHeaderCell : GridViewCellBase { }
 
     /// <summary>
     /// A data cell: it shows the column's cell element, or its edit element while in edit mode.
@@ -183,15 +170,9 @@ namespace Telerik.Windows.Controls.GridView
             }
         }
 
-        public FrameworkElement GetEditingElement()
-        {
-            return _isInEditMode ? Content as FrameworkElement : null;
-        }
+        public FrameworkElement GetEditingElement() => _isInEditMode ? Content as FrameworkElement : null;
 
-        internal void SetEditMode(bool editing)
-        {
-            _isInEditMode = editing;
-        }
+        internal void SetEditMode(bool editing) => _isInEditMode = editing;
 
         internal void ShowValue()
         {
@@ -212,16 +193,12 @@ namespace Telerik.Windows.Controls.GridView
         }
     }
 
-    public class GridViewScrollViewer : ScrollViewer
-    {
-    }
+    public class GridViewScrollViewer : ScrollViewer { }
 
     /// <summary>
     /// The splitter after the frozen columns. This stand-in freezes no columns, so no row holds one.
     /// </summary>
-    public class FrozenColumnsSplitter : Control
-    {
-    }
+    public class FrozenColumnsSplitter : Control { }
 
     public class GridViewSelectedCellsChangedEventArgs : EventArgs
     {

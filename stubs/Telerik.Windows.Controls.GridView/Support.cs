@@ -11,28 +11,21 @@ using Telerik.Windows.Controls.GridView;
 
 namespace Telerik.Windows
 {
-    public class RadRoutedEventArgs : RoutedEventArgs
-    {
-    }
+    public class RadRoutedEventArgs : RoutedEventArgs { }
 }
 
 namespace Telerik.Windows.Controls
 {
     public class GridViewBeginningEditRoutedEventArgs : RadRoutedEventArgs
     {
-        public GridViewBeginningEditRoutedEventArgs(GridViewCell cell)
-        {
-            Cell = cell;
-        }
+        public GridViewBeginningEditRoutedEventArgs(GridViewCell cell) => Cell = cell;
 
         public GridViewCell Cell { get; }
 
         public bool Cancel { get; set; }
     }
 
-    public class GridViewCellEditEndedEventArgs : RadRoutedEventArgs
-    {
-    }
+    public class GridViewCellEditEndedEventArgs : RadRoutedEventArgs { }
 
     public class GridViewPreparingCellForEditEventArgs : EventArgs
     {
@@ -52,13 +45,9 @@ namespace Telerik.Windows.Controls
         public bool Cancel { get; set; }
     }
 
-    public class RadComboBox : ComboBox
-    {
-    }
+    public class RadComboBox : ComboBox { }
 
-    public class RadComboBoxItem : ComboBoxItem
-    {
-    }
+    public class RadComboBoxItem : ComboBoxItem { }
 
     /// <summary>
     /// The callers only test elements for these types and read the Text property; nothing creates one.
@@ -69,9 +58,7 @@ namespace Telerik.Windows.Controls
             new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
     }
 
-    public class RadMaskedTextInput : RadMaskedInputBase
-    {
-    }
+    public class RadMaskedTextInput : RadMaskedInputBase { }
 
     public static class ChildrenOfTypeExtensions
     {
@@ -128,21 +115,15 @@ namespace Telerik.Windows.Controls
 // Namespaces the callers import; nothing of them is used.
 namespace Telerik.Windows.Controls.Input
 {
-    public static class InputNamespace
-    {
-    }
+    public static class InputNamespace { }
 }
 
 namespace Telerik.Windows.Controls.Data.PropertyGrid
 {
-    public static class PropertyGridNamespace
-    {
-    }
+    public static class PropertyGridNamespace { }
 }
 
 namespace Telerik.Windows.Controls.GridView.Cells
 {
-    public static class CellsNamespace
-    {
-    }
+    public static class CellsNamespace { }
 }

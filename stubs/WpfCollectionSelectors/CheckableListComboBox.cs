@@ -54,17 +54,9 @@ namespace WpfCollectionSelectors.Support.CustomControls
         {
         }
 
-        public bool? IsChecked
-        {
-            get { return (bool?)GetValue(IsCheckedProperty); }
-            set { SetValue(IsCheckedProperty, value); }
-        }
+        public bool? IsChecked { get => (bool?)GetValue(IsCheckedProperty); set => SetValue(IsCheckedProperty, value); }
 
-        public object Content
-        {
-            get { return GetValue(ContentProperty); }
-            set { SetValue(ContentProperty, value); }
-        }
+        public object Content { get => GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
 
         /// <summary>
         /// Put after this entry in the display text when more checked entries follow.
@@ -95,10 +87,7 @@ namespace WpfCollectionSelectors.Support.CustomControls
             return result;
         }
 
-        public override string ToString()
-        {
-            return $"{nameof(IsChecked)}: {IsChecked}; {nameof(Content)}: {Content}";
-        }
+        public override string ToString() => $"{nameof(IsChecked)}: {IsChecked}; {nameof(Content)}: {Content}";
     }
 
     /// <summary>
@@ -148,10 +137,7 @@ namespace WpfCollectionSelectors.Support.CustomControls
             });
         }
 
-        public void UpdateDisplayText()
-        {
-            Text = (string)DisplayTextConverter.Convert(_entries, typeof(string), null, CultureInfo.CurrentCulture);
-        }
+        public void UpdateDisplayText() => Text = (string)DisplayTextConverter.Convert(_entries, typeof(string), null, CultureInfo.CurrentCulture);
 
         public string GetSaveString(ListComboBoxItemData.SaveDataStyles style = ListComboBoxItemData.SaveDataStyles.ValueOnly)
         {
@@ -195,15 +181,9 @@ namespace WpfCollectionSelectors.Support.CustomControls
             TryLoadFromSaveString(saveString, style, allStateDict);
         }
 
-        private static bool IsSaved(ListComboBoxItemData entry, ListComboBoxItemData.SaveDataStyles style)
-        {
-            return style == ListComboBoxItemData.SaveDataStyles.AllValues || !entry.IsCheckScope;
-        }
+        private static bool IsSaved(ListComboBoxItemData entry, ListComboBoxItemData.SaveDataStyles style) => style == ListComboBoxItemData.SaveDataStyles.AllValues || !entry.IsCheckScope;
 
-        private static string GetSaveValue(ListComboBoxItemData entry, ListComboBoxItemData.SaveDataStyles style)
-        {
-            return entry.GetStringRepresentation_GetTextValue(style == ListComboBoxItemData.SaveDataStyles.StringOnly);
-        }
+        private static string GetSaveValue(ListComboBoxItemData entry, ListComboBoxItemData.SaveDataStyles style) => entry.GetStringRepresentation_GetTextValue(style == ListComboBoxItemData.SaveDataStyles.StringOnly);
 
         private List<string> SplitSaveString(string saveString, ListComboBoxItemData.SaveDataStyles style)
         {
@@ -304,10 +284,7 @@ namespace WpfCollectionSelectors.Support.CustomControls
 
         public class ChecksChangedEventArgs : EventArgs
         {
-            public ChecksChangedEventArgs(IEnumerable<ChangedCheckData> checkItems)
-            {
-                CheckItems = checkItems;
-            }
+            public ChecksChangedEventArgs(IEnumerable<ChangedCheckData> checkItems) => CheckItems = checkItems;
 
             public IEnumerable<ChangedCheckData> CheckItems { get; }
         }
@@ -345,28 +322,20 @@ namespace WpfCollectionSelectors.Support.Converters
 // Namespaces the callers import; nothing of them is used.
 namespace WpfCollectionSelectors
 {
-    public static class RootNamespace
-    {
-    }
+    public static class RootNamespace { }
 }
 
 namespace WpfCollectionSelectors.Support
 {
-    public static class SupportNamespace
-    {
-    }
+    public static class SupportNamespace { }
 }
 
 namespace WpfCollectionSelectors.ViewModel
 {
-    public static class ViewModelNamespace
-    {
-    }
+    public static class ViewModelNamespace { }
 }
 
 namespace WpfCollectionSelectors.Support.CustomControls.DataMode
 {
-    public static class DataModeNamespace
-    {
-    }
+    public static class DataModeNamespace { }
 }
