@@ -47,17 +47,23 @@ namespace AcaSupport {
 		public void RunSyncretizeHandlers( Entity entity ) {
 			if ( entity == null )
 				return;
-			foreach ( var group in getMonthlyGroups( entity ) )
+			foreach ( var group in GetMonthlyGroups( entity ) )
 				reconcileMonths( entity, group.Key, group.Value );
 			var ci = entity as Prototypes.CoveredIndividual;
-			if ( ci != null && ci.Employee != null && ci.Get<bool>( "IsEmployee" ) ) {
-				foreach ( var name in s_fieldsFromEmployee.Where( n => ci.Has( n ) && ci.Employee.Has( n ) ) )
-					ci.Set( name, ci.Employee.Get( name ) );
-			}
+			if ( ci != null && ci.Get<bool>( "IsEmployee" ) )
+				CopyFieldsFromEmployee( ci );
 			if ( entity is Prototypes.Employee && entity.Has( "OcpId" ) && string.IsNullOrEmpty( entity.Get<string>( "OcpId" ) )
 				&& !string.IsNullOrEmpty( entity.Get<string>( "OcpEin" ) ) ) {
 				entity.Set( "OcpId", F1095B.CoverageProvider.MakeOcpId( entity.Get<string>( "OcpEin" ), entity.Get<string>( "OcpCompanyName" ) ) );
 			}
+		}
+
+		/// <summary>The employee's own covered-individual row shows the employee's name, SSN and birth date.</summary>
+		internal static void CopyFieldsFromEmployee( Prototypes.CoveredIndividual ci ) {
+			if ( ci.Employee == null )
+				return;
+			foreach ( var name in s_fieldsFromEmployee.Where( n => ci.Has( n ) && ci.Employee.Has( n ) ) )
+				ci.Set( name, ci.Employee.Get( name ) );
 		}
 
 		/// <summary>
@@ -65,7 +71,7 @@ namespace AcaSupport {
 		/// forms use: AllYear{X}/{Mon}{X}, CoveredAll12Months or CoveredAllYear/Covered{Mon},
 		/// AllTwelveMonths/{Month}.
 		/// </summary>
-		static IEnumerable<KeyValuePair<string, string[]>> getMonthlyGroups( Entity entity ) {
+		internal static IEnumerable<KeyValuePair<string, string[]>> GetMonthlyGroups( Entity entity ) {
 			foreach ( var name in Entity.GetTypeProperties( entity.GetType() ).Keys ) {
 				string[] months = null;
 				if ( name.StartsWith( "AllYear", StringComparison.Ordinal ) )
