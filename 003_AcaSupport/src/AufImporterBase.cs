@@ -13,7 +13,6 @@ namespace AcaSupport {
 	/// (AcaSupport.F1095{B|C}.Y{year}.Company, Employee, CoveredIndividual, StateAleMemberInfo).
 	/// </summary>
 	public abstract class AufImporterBase {
-		static readonly Regex s_stateTaggedName = new Regex( "^(.+)State([A-Z]{2})$" );
 		static readonly string[] s_dateFormats = { "MM/dd/yyyy", "M/d/yyyy", "yyyyMMdd", "yyyy-MM-dd", "MM-dd-yyyy", "M-d-yyyy", "MMddyyyy" };
 
 		/// <summary>"B" or "C": the form whose entity classes are made.</summary>
@@ -147,7 +146,7 @@ namespace AcaSupport {
 		}
 
 		static bool setValue( Entity entity, KeyValuePair<string, string> value ) {
-			if ( !entity.Has( value.Key ) || s_stateTaggedName.IsMatch( value.Key ) && entity is Prototypes.Company )
+			if ( !entity.Has( value.Key ) || Entity.StateTaggedName.IsMatch( value.Key ) && entity is Prototypes.Company )
 				return false;
 			try {
 				entity.Set( value.Key, value.Value );
@@ -159,7 +158,7 @@ namespace AcaSupport {
 
 		/// <summary>A company value tagged with a state ("JanTotalEmpCountStateNJ") goes to that state's info.</summary>
 		void setStateValue( Prototypes.Company company, KeyValuePair<string, string> value ) {
-			var m = s_stateTaggedName.Match( value.Key );
+			var m = Entity.StateTaggedName.Match( value.Key );
 			if ( !m.Success ) {
 				Logger.Log( "AUF field {0} is not a field of the company; skipped.", value.Key );
 				return;

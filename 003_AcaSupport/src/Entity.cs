@@ -21,7 +21,7 @@ namespace AcaSupport {
 		/// <summary>All properties of a type, its base types' included, by name (any case).</summary>
 		static readonly ConcurrentDictionary<Type, Dictionary<string, DependencyProperty>> s_typeProperties = new ConcurrentDictionary<Type, Dictionary<string, DependencyProperty>>();
 		/// <summary>A state page names a field "&lt;name&gt;State&lt;code&gt;", e.g. "JanTotalEmpCountStateNY".</summary>
-		static readonly Regex s_stateTaggedName = new Regex( "^(.+)State([A-Z]{2})$" );
+		internal static readonly Regex StateTaggedName = new Regex( "^(.+)State([A-Z]{2})$" );
 		/// <summary>Fields that are not printed on a form, so changing them needs no correction.</summary>
 		static readonly HashSet<string> s_notCorrectable = new HashSet<string>( StringComparer.OrdinalIgnoreCase ) {
 			"SortBy", "EmployeeId", "EmailAddress", "IsElectronicOnly", "IsElectronicDelivery", "ElectronicDelivery", "Password", "PhoneNumber"
@@ -158,7 +158,7 @@ namespace AcaSupport {
 				// A grid column path may lead through its view model ("Employee.Ssn").
 				var name = path.Substring( path.LastIndexOf( '.' ) + 1 );
 				if ( !map.TryGetValue( name, out dp ) ) {
-					var m = s_stateTaggedName.Match( name );
+					var m = StateTaggedName.Match( name );
 					if ( m.Success )
 						map.TryGetValue( m.Groups[ 1 ].Value, out dp );
 				}

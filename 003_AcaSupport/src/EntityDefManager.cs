@@ -11,7 +11,6 @@ namespace AcaSupport {
 	public class EntityDefManager {
 		static readonly string[] s_months = { "Jan", "Feb", "Mar", "Apr", "May", "Jun", "Jul", "Aug", "Sep", "Oct", "Nov", "Dec" };
 		static readonly string[] s_monthNames = { "January", "February", "March", "April", "May", "June", "July", "August", "September", "October", "November", "December" };
-		static readonly string[] s_fieldsFromEmployee = { "FirstName", "MiddleName", "LastName", "Suffix", "Ssn", "Dob" };
 
 		public static EntityDefManager Instance { get; } = new EntityDefManager();
 
@@ -62,7 +61,7 @@ namespace AcaSupport {
 		internal static void CopyFieldsFromEmployee( Prototypes.CoveredIndividual ci ) {
 			if ( ci.Employee == null )
 				return;
-			foreach ( var name in s_fieldsFromEmployee.Where( n => ci.Has( n ) && ci.Employee.Has( n ) ) )
+			foreach ( var name in Prototypes.CoveredIndividual.FieldsFromEmployee.Where( n => ci.Has( n ) && ci.Employee.Has( n ) ) )
 				ci.Set( name, ci.Employee.Get( name ) );
 		}
 

@@ -7,7 +7,7 @@ namespace AcaSupport.Prototypes {
 	/// </summary>
 	public abstract class CoveredIndividual:Entity {
 		/// <summary>On the employee's own row these come from the employee (see AufImporterBase.SetupEmployeeSelfCoveredIndividual).</summary>
-		static readonly HashSet<string> s_fieldsFromEmployee = new HashSet<string> { "FirstName", "MiddleName", "LastName", "Suffix", "Ssn", "Dob" };
+		internal static readonly HashSet<string> FieldsFromEmployee = new HashSet<string> { "FirstName", "MiddleName", "LastName", "Suffix", "Ssn", "Dob" };
 
 		public override string VisualId { get { return Get<string>( "Ssn" ); } }
 
@@ -16,7 +16,7 @@ namespace AcaSupport.Prototypes {
 
 		public override bool GetIsDisabledField( string path ) {
 			var name = path == null ? "" : path.Substring( path.LastIndexOf( '.' ) + 1 );
-			return s_fieldsFromEmployee.Contains( name ) && Get<bool>( "IsEmployee" );
+			return FieldsFromEmployee.Contains( name ) && Get<bool>( "IsEmployee" );
 		}
 	}
 }
