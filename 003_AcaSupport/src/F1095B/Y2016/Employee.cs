@@ -148,7 +148,7 @@ namespace AcaSupport.F1095B.Y2016 {
 			City = "";
 			State = "";
 			ZipCode = "";
-			CountryCode = "";
+			CountryCode = null;
 			EmailAddress = "";
 			EmployeeId = "";
 			SortBy = "";

@@ -148,7 +148,7 @@ namespace AcaSupport.F1095B.Y2017 {
 			City = "";
 			State = "";
 			ZipCode = "";
-			CountryCode = "";
+			CountryCode = null;
 			EmailAddress = "";
 			EmployeeId = "";
 			SortBy = "";

@@ -102,7 +102,7 @@ namespace AcaSupport.F1095B.Y2018 {
 			City = "";
 			State = "";
 			ZipCode = "";
-			CountryCode = "";
+			CountryCode = null;
 			EmailAddress = "";
 			EmployeeId = "";
 			SortBy = "";

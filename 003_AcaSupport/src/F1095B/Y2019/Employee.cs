@@ -102,7 +102,7 @@ namespace AcaSupport.F1095B.Y2019 {
 			City = "";
 			State = "";
 			ZipCode = "";
-			CountryCode = "";
+			CountryCode = null;
 			EmailAddress = "";
 			EmployeeId = "";
 			SortBy = "";

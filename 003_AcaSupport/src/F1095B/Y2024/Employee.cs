@@ -103,7 +103,7 @@ namespace AcaSupport.F1095B.Y2024 {
 			City = "";
 			State = "";
 			ZipCode = "";
-			CountryCode = "";
+			CountryCode = null;
 			EmailAddress = "";
 			EmployeeId = "";
 			SortBy = "";

@@ -221,7 +221,7 @@ namespace AcaSupport.F1095C.Y2017 {
 			City = "";
 			State = "";
 			ZipCode = "";
-			CountryCode = "";
+			CountryCode = null;
 			EmailAddress = "";
 			EmployeeId = "";
 			SortBy = "";

@@ -222,7 +222,7 @@ namespace AcaSupport.F1095C.Y2019 {
 			City = "";
 			State = "";
 			ZipCode = "";
-			CountryCode = "";
+			CountryCode = null;
 			EmailAddress = "";
 			EmployeeId = "";
 			SortBy = "";

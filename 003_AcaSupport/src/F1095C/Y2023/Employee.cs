@@ -225,7 +225,7 @@ namespace AcaSupport.F1095C.Y2023 {
 			City = "";
 			State = "";
 			ZipCode = "";
-			CountryCode = "";
+			CountryCode = null;
 			EmailAddress = "";
 			EmployeeId = "";
 			SortBy = "";
