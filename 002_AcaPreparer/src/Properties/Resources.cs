@@ -1,0 +1,13 @@
+namespace AcaPreparer.Properties
+{
+    /// <summary>
+    /// The program's text resources. The promotions service's default address is a setting
+    /// (app.config "Resources.DefaultEfileStatsServiceUrl"), so it can point at this machine.
+    /// </summary>
+    public static class Resources
+    {
+        public static string DefaultEfileStatsServiceUrl => BratalinSettings.GetSetting<string>("Resources.DefaultEfileStatsServiceUrl");
+
+        public static string GetEfileStatsPage => "GetEfileStats.aspx";
+    }
+}
