@@ -156,7 +156,7 @@ namespace AcaPreparer
             // This writes the company INI path into the config INI file on disk. The directory
             // comes from the given INI, and the file name comes from the current
             // FileNames.CompanyIniFileName.
-            ConfigIni.SaveValue("[BRATALIN]", "CompanyIniFile", Path.Combine(Path.GetDirectoryName(companyIni.FilePath), FileNames.CompanyIniFileName));
+            ConfigIni.SaveValue("BRATALIN", "CompanyIniFile", Path.Combine(Path.GetDirectoryName(companyIni.FilePath), FileNames.CompanyIniFileName));
         }
 
         public static void UpdateFromAuditFile(AuditFileDLL.AuditFile auditFile)
@@ -456,11 +456,11 @@ namespace AcaPreparer
             {
                 get
                 {
-                    return GetSetting<String>("AATRIXTEMP", null);
+                    return GetSetting<String>("BRATALINTEMP", null);
                 }
             }
 
-            [CalculatedPath("$AATRIXTEMP$/ACAPreparer")]
+            [CalculatedPath("$BRATALINTEMP$/ACAPreparer")]
             public static String AcaPreparerTempFolder
             {
                 get
@@ -833,7 +833,7 @@ namespace AcaPreparer
                     return GetSetting<String>("TEMPORARYAUDITFILE", null);
                 }
             }
-            [CalculatedPath("$AATRIXTEMP$/$RESPONSEINI")]
+            [CalculatedPath("$BRATALINTEMP$/$RESPONSEINI")]
             public static String ResponseFilePath
             {
                 get
@@ -857,12 +857,12 @@ namespace AcaPreparer
                     return GetSetting<String>("APPLICATIONBOOTLOGFILE", null);
                 }
             }
-            [CalculatedPath("$COMMONAPPDATA$/$AATRIXFORMSLOG")]
+            [CalculatedPath("$COMMONAPPDATA$/$BRATALINFORMSLOG")]
             public static String BratalinFormsLogFilePath
             {
                 get
                 {
-                    return GetSetting<String>("AATRIXFORMSLOGFILE", null);
+                    return GetSetting<String>("BRATALINFORMSLOGFILE", null);
                 }
             }
             

@@ -126,16 +126,15 @@ namespace AcaPreparer
                 saveSetting("W2StatusServerAddress", GetValue(path, "DEBUG", "W2StatusServerAddress", "https://w2status.example/supportservices.asmx"), "");
                 saveSetting("IsTestMode", GetValue(path, "DEBUG", "IsTest", null) == "Y", "");
                 saveSetting("DisablePromos", GetValue(path, "DEBUG", "DisablePromos", null) == "Y", "");
-                // PromosDismissed is read from the same DisablePromos key, so it always matches
-                // DisablePromos.
-                saveSetting("PromosDismissed", GetValue(path, "DEBUG", "DisablePromos", null) == "Y", "");
+                // PromoManager writes the dismissal and its date under [ViewerSettings].
+                saveSetting("PromosDismissed", GetValue(path, "ViewerSettings", "PromosDismissed", null) == "Y", "");
                 // Saving null has no effect, so this does not clear any date already stored.
                 saveSetting("PromosDismissedDate", null, "");
 
                 saveSetting("ThrowErrorOnCheckStatus", GetValue(path, "DEBUG", "ThrowErrorOnCheckStatus", null) == "Y", "");
                 saveSetting("BypassCheckStatus", GetValue(path, "DEBUG", "BypassCheckStatus", null) == "Y", "");
                 
-                String dateString = GetValue(path, "DEBUG", "PromosDismissedDate", null);
+                String dateString = GetValue(path, "ViewerSettings", "PromosDismissedDate", null);
                 if (!String.IsNullOrEmpty(dateString))
                 {
                     // DateTime.Parse uses the current culture and throws on text it cannot read.

@@ -81,7 +81,7 @@ namespace AcaPreparer
 			AcaDecisionTree.Instance.ClearCurrentStatus();
 
 			// The StartOver flag is persisted in the audit file before the process exits.
-			AuditFile xmlAuditFile = AuditFile.Instance;
+			var xmlAuditFile = AuditFile.Instance;
 			xmlAuditFile.StartOver = true;
 			xmlAuditFile.Save(BratalinSettings.Paths.AuditFilePath);
 

@@ -78,7 +78,6 @@ namespace AcaPreparer
                     acaDoc.Company.StateAleMemberInfos.ToDictionary(k => k.Get("StateCode").ToString(), k => acaDoc.Company.Employees.Count(e => e.Get("DestinationState").ToString().Contains(k.Get("StateCode").ToString())))
             );
 
-            var dataFolder = BratalinSettings.Locations.TaxFolder;
             var localIni = new AcaSupport.Ini(BratalinSettings.Paths.ConfigIniFilePath);
             AcaSupport.Logger.Log("Creating viewer task list \"{0}\"...", taskListPath);
 

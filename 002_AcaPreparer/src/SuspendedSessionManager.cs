@@ -1,6 +1,4 @@
-using AcaDecisionTree;
 using AcaSupport;
-using AuditFile;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -90,12 +88,12 @@ namespace AcaPreparer
 
             // The saved selections go onto the shared decision-tree instance before the submission
             // run starts.
-            AcaDecisionTree.AcaDecisionTree.Instance.IsCompleteSelected = data.IsCompleteSelected;
-            AcaDecisionTree.AcaDecisionTree.Instance.IsEfileFederalSelected = data.IsEfileFederalSelected;
-            AcaDecisionTree.AcaDecisionTree.Instance.IsPrintFederalSelected = data.IsPrintFederalSelected;
-            AcaDecisionTree.AcaDecisionTree.Instance.IsEfileEmployeeSelected = data.IsEfileEmployeeSelected;
-            AcaDecisionTree.AcaDecisionTree.Instance.IsPrintEmployeeSelected = data.IsPrintEmployeeSelected;
-            AcaDecisionTree.AcaDecisionTree.Instance.IsPrintEmployerSelected = data.IsPrintEmployerSelected;
+            AcaDecisionTree.Instance.IsCompleteSelected = data.IsCompleteSelected;
+            AcaDecisionTree.Instance.IsEfileFederalSelected = data.IsEfileFederalSelected;
+            AcaDecisionTree.Instance.IsPrintFederalSelected = data.IsPrintFederalSelected;
+            AcaDecisionTree.Instance.IsEfileEmployeeSelected = data.IsEfileEmployeeSelected;
+            AcaDecisionTree.Instance.IsPrintEmployeeSelected = data.IsPrintEmployeeSelected;
+            AcaDecisionTree.Instance.IsPrintEmployerSelected = data.IsPrintEmployerSelected;
 
             if (SubmissionProcessor.RunForSuspendedSession(
                     preparerWindow.AcaFile,
@@ -111,8 +109,8 @@ namespace AcaPreparer
                 {
                     // A new decision tree replaces the restored one outside test drive, so the
                     // dashboard does not start with the resumed session's selections.
-                    AcaDecisionTree.AcaDecisionTree.Instance = new AcaDecisionTree.AcaDecisionTree(
-                        AuditFile.AuditFile.Instance,
+                    AcaDecisionTree.Instance = new AcaDecisionTree(
+                        AuditFile.Instance,
                         App.ShowServiceUnavailableWindow,
                         ListManager.Instance.Lists["DestinationStates"]);
                     App.ShowDashboardWindow(preparerWindow.AcaFile, preparerWindow.AcaDoc);
@@ -155,13 +153,13 @@ namespace AcaPreparer
         {
             // Both the file and the flag are required. A file left on disk without the flag is
             // ignored.
-            if (File.Exists(SuspendedSessionFilePath) && AuditFile.AuditFile.Instance.SuspendedSession)
+            if (File.Exists(SuspendedSessionFilePath) && AuditFile.Instance.SuspendedSession)
             {
                 return true;
             }
             else
             {
-                Logger.Log($"Suspended Session file found: {File.Exists(SuspendedSessionFilePath)} | SuspendedSession setting value: {AuditFile.AuditFile.Instance.SuspendedSession}");
+                Logger.Log($"Suspended Session file found: {File.Exists(SuspendedSessionFilePath)} | SuspendedSession setting value: {AuditFile.Instance.SuspendedSession}");
                 return false;
             }
         }
@@ -232,7 +230,7 @@ namespace AcaPreparer
             {
                 // The flag is cleared before the delete, so the session stops being detected even
                 // if the delete throws. File.Delete does not throw for a file that does not exist.
-                AuditFile.AuditFile.Instance.SuspendedSession = false;
+                AuditFile.Instance.SuspendedSession = false;
                 File.Delete(SuspendedSessionFilePath);
                 Logger.Log($"Successfully removed suspended session and file at \"{SuspendedSessionFilePath}\"");
             }
