@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
-using AcaSupport.Errors;
 using System.Windows.Threading;
 
 namespace AcaPreparer

@@ -1,4 +1,3 @@
-using Bratalin;
 using System.Windows;
 
 namespace AcaPreparer
