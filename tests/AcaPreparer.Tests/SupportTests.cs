@@ -67,7 +67,7 @@ namespace AcaPreparer.Tests {
 		[Fact]
 		public void WritesReadsAndRemovesIniValues() {
 			var path = Path.Combine( m_folder, "sub", "config.ini" );
-			var ini = new Ini( path );
+			var ini = new AcaSupport.Ini( path );
 			ini.WriteValue( "CONFIG", "TaskFile", "a.txt" );
 			ini.WriteValue( "[BRATALIN]", "CompanyIniFile", "c.ini" );
 			ini.WriteValue( "config", "taskfile", "b.txt" );

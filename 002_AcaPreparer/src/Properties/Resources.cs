@@ -9,5 +9,8 @@ namespace AcaPreparer.Properties
         public static string DefaultEfileStatsServiceUrl => BratalinSettings.GetSetting<string>("Resources.DefaultEfileStatsServiceUrl");
 
         public static string GetEfileStatsPage => "GetEfileStats.aspx";
+
+        /// <summary>The export password (app.config "Resources.ExportKey"); none ships, so no password is accepted until one is set.</summary>
+        public static string ExportKey => BratalinSettings.GetSetting<string>("Resources.ExportKey");
     }
 }
