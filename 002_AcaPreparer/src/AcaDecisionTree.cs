@@ -415,7 +415,7 @@ namespace AcaPreparer
                 filing = new Filing
                 {
                     Type = copy.Type,
-                    Printed = IsPrintEmployeeSelected,
+                    Printed = IsPrintEmployeeNoticeSelected,
                     Date = copy.Date
                 };
                 var history = copy.Histories

@@ -148,6 +148,20 @@ namespace AcaPreparer.Tests.CoreTests {
 		}
 
 		[Fact]
+		public void AnEmployeeNoticeReprintIsPrinted() {
+			var auditFile = filedAuditFile();
+			auditFile.CurrentStatus.Copies.Single( c => c.Type == FilingType.Employee ).Histories.Add(
+				new History { FormName = "1095-C_NOTICE", Type = AuditFileDLL.FormType.AdHocBratalin } );
+			var decisions = tree( auditFile, "NJ" );
+			decisions.Mode = DecisionMode.Reprint;
+			decisions.IsPrintEmployeeNoticeSelected = true;
+			decisions.PopulatePackage( "1.2.3", 2.5m, forms() );
+			var filing = auditFile.CurrentPackage.Filings.Single();
+			Assert.True( filing.Printed );
+			Assert.Equal( "1095-C_NOTICE", filing.Forms.Single().FormName );
+		}
+
+		[Fact]
 		public void StartingOverIsSeenInAnAuditFileOpenedAsAaf() {
 			var path = Path.Combine( m_fixture.Folder, "AuditFile_ACAC_2023.aaf" );
 			filedAuditFile().Save( path );
