@@ -3,7 +3,7 @@ using Telerik.Windows.Controls.GridView;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using PreparerWindow.ViewModel;
+using static AcaPreparer.PreparerWindow.ViewModel;
 
 namespace AcaPreparer
 {

@@ -1,5 +1,5 @@
 using AcaSupport;
-using PreparerWindow.ViewModel;
+using static AcaPreparer.PreparerWindow.ViewModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;

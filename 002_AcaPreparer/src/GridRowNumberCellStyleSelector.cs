@@ -2,7 +2,7 @@ using AcaSupport;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using PreparerWindow.ViewModel;
+using static AcaPreparer.PreparerWindow.ViewModel;
 
 namespace AcaPreparer
 {

@@ -4,9 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Threading;
 using System.Windows.Media.Animation;
-using Efile.Cloud.Models;
-using Bratalin.Software.Model;
-using Efile.Cloud.ApiModels.Request;
 
 namespace AcaPreparer
 {

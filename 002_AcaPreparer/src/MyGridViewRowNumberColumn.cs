@@ -6,7 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using AcaSupport;
 using AcaSupport.Prototypes;
-using PreparerWindow.ViewModel;
+using static AcaPreparer.PreparerWindow.ViewModel;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
 

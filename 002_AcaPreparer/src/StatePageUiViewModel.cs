@@ -1,6 +1,6 @@
 using AcaSupport;
 using AcaSupport.Prototypes;
-using PreparerWindow.ViewModel;
+using static AcaPreparer.PreparerWindow.ViewModel;
 using System.Collections.ObjectModel;
 
 namespace AcaPreparer;
