@@ -18,7 +18,7 @@ using AcaSupport.F1095B.Y2016;
 using AcaSupport.Prototypes;
 using Microsoft.Win32;
 using Telerik.Windows.Controls;
-using static PreparerWindow.ViewModel;
+using static AcaPreparer.PreparerWindow.ViewModel;
 using Company = AcaSupport.F1095B.Y2016.Company;
 using Employee = AcaSupport.F1095B.Y2016.Employee;
 using CoveredIndividual = AcaSupport.F1095B.Y2016.CoveredIndividual;

@@ -16,7 +16,7 @@ using AcaSupport;
 using AcaSupport.F1095B;
 using AcaSupport.Prototypes;
 using Microsoft.Win32;
-using static PreparerWindow.ViewModel;
+using static AcaPreparer.PreparerWindow.ViewModel;
 using Telerik.Windows;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;

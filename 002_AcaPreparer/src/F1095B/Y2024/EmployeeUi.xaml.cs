@@ -22,9 +22,9 @@ using System.Diagnostics.Eventing.Reader;
 using AcaSupport.F1095B;
 using System.Windows.Threading;
 using AcaPreparer.Y2024.Shared;
-using PreparerWindow;
+using static AcaPreparer.PreparerWindow;
 using AcaSupport;
-using PreparerWindow.ViewModel;
+using static AcaPreparer.PreparerWindow.ViewModel;
 using AcaSupport.EntityDefinition;
 using Prototypes = AcaSupport.Prototypes;
 using Employee = AcaSupport.F1095B.Y2024.Employee;
@@ -294,7 +294,7 @@ namespace AcaPreparer.F1095B.Y2024   //HAND
 				EmployeeUiShared.ResetCoveredIndividuals(false);
 			}
 
-            PreparerWindow.PreparerWindow.Instance.Vm.IsSideBarCollapsed = false;
+            PreparerWindow.Instance.Vm.IsSideBarCollapsed = false;
         }
 
 		public void InitUpdate(AcaDoc acaDoc, PreparerWindow.ViewModel windowVm) { }
@@ -513,7 +513,7 @@ namespace AcaPreparer.F1095B.Y2024   //HAND
 			int count = 0;
 			// The dialog returns the number of covered individuals to add through count.
 			// Cancelling adds none.
-			if(!new AddMultipleCoveredIndividualsWindow { Owner = PreparerWindow.PreparerWindow.Instance }.ShowDialog(ref count)) {
+			if(!new AddMultipleCoveredIndividualsWindow { Owner = PreparerWindow.Instance }.ShowDialog(ref count)) {
 				return;
 			}
 
@@ -974,7 +974,7 @@ namespace AcaPreparer.F1095B.Y2024   //HAND
 			if(m_findDialog != null) return;
 
 			var dlg = new FindDialog {
-				Owner = PreparerWindow.PreparerWindow.Instance
+				Owner = PreparerWindow.Instance
 			};
 			dlg.Closed += delegate(object s, EventArgs e2) {
 				dlg = null;
@@ -1105,7 +1105,7 @@ namespace AcaPreparer.F1095B.Y2024   //HAND
 				Title = "Select Import File"
 			};
 
-			bool? result = fileDialog.ShowDialog(PreparerWindow.PreparerWindow.Instance);
+			bool? result = fileDialog.ShowDialog(PreparerWindow.Instance);
 
 			if(result != true) return;
 			try {
@@ -1143,7 +1143,7 @@ namespace AcaPreparer.F1095B.Y2024   //HAND
 				}
 
 				if(invalidSsnValues.Count > 0) {
-					var helpWin = new ImportCsvFileErrorsWindow { Owner = PreparerWindow.PreparerWindow.Instance };
+					var helpWin = new ImportCsvFileErrorsWindow { Owner = PreparerWindow.Instance };
 					// Cancelling the error window aborts the whole import, and no values are
 					// applied.
 					if(!helpWin.ShowDialog(invalidSsnValues)) return;
@@ -1178,7 +1178,7 @@ namespace AcaPreparer.F1095B.Y2024   //HAND
 			if(m_findDialog != null) return;
 
 			var dlg = new FindDialog {
-				Owner = PreparerWindow.PreparerWindow.Instance
+				Owner = PreparerWindow.Instance
 			};
 			dlg.Closed += delegate(object s, EventArgs e2) {
 				dlg = null;
@@ -1844,8 +1844,8 @@ namespace AcaPreparer.F1095B.Y2024   //HAND
 			bool value = (bool)WindowVm.CoveredIndividuals[0].Entity.Get(property);
 			foreach(CoveredIndividualViewModel civm in WindowVm.CoveredIndividuals) {
 				civm.Entity.Set(property, !value);
-				ValidationManager.Instance.ValidateCoveredIndividualData(PreparerWindow.PreparerWindow.Instance.Vm.CompanyVm.Company,
-					PreparerWindow.PreparerWindow.Instance.Vm.SelectedEmployee.Employee, civm.CoveredIndividual);
+				ValidationManager.Instance.ValidateCoveredIndividualData(PreparerWindow.Instance.Vm.CompanyVm.Company,
+					PreparerWindow.Instance.Vm.SelectedEmployee.Employee, civm.CoveredIndividual);
 			}
 
 			validateSelectedEmployee();
@@ -1937,7 +1937,7 @@ namespace AcaPreparer.F1095B.Y2024   //HAND
 			// Only errors from the current step or earlier steps are shown. Errors tied to a later
 			// step stay hidden.
 			var valErr = vm.ValidationErrors.FirstOrDefault(err => err.PropertyName == property &&
-				err.StepIndex <= PreparerWindow.PreparerWindow.Instance.Vm.CurrentStep.StepIndex);
+				err.StepIndex <= PreparerWindow.Instance.Vm.CurrentStep.StepIndex);
 
 			if (valErr == null) {
 				tb.ToolTip = " ";
@@ -1981,7 +1981,7 @@ namespace AcaPreparer.F1095B.Y2024   //HAND
 		public void RemoveMultipleEmployees() {
 			// The dialog works on the company directly, so the grid is refreshed afterward
 			// whatever the outcome.
-			new RemoveMultipleEmployeesWindow { Owner = PreparerWindow.PreparerWindow.Instance }.ShowDialog(m_acaDoc.Company);
+			new RemoveMultipleEmployeesWindow { Owner = PreparerWindow.Instance }.ShowDialog(m_acaDoc.Company);
 			var context = employeesGrid.DataContext;
 			// Resetting the DataContext rebinds the grid after the dialog may have changed the
 			// employee list.
@@ -1990,12 +1990,12 @@ namespace AcaPreparer.F1095B.Y2024   //HAND
 		}
 
 		public void RemoveMultipleCoveredIndividuals() {
-			new RemoveMultipleCoveredIndividualsWindow { Owner = PreparerWindow.PreparerWindow.Instance }.ShowDialog(m_acaDoc.Company, WindowVm.SelectedEmployee.Employee);
+			new RemoveMultipleCoveredIndividualsWindow { Owner = PreparerWindow.Instance }.ShowDialog(m_acaDoc.Company, WindowVm.SelectedEmployee.Employee);
 			EmployeeUiShared.ResetCoveredIndividuals(false);
 		}
 
 		private void CoveredIndividualRowDeleteMultiple_Click(object sender, RoutedEventArgs e) {
-			new RemoveMultipleCoveredIndividualsWindow { Owner = PreparerWindow.PreparerWindow.Instance }.ShowDialog(m_acaDoc.Company, WindowVm.SelectedEmployee.Employee);
+			new RemoveMultipleCoveredIndividualsWindow { Owner = PreparerWindow.Instance }.ShowDialog(m_acaDoc.Company, WindowVm.SelectedEmployee.Employee);
 			EmployeeUiShared.ResetCoveredIndividuals(false);
 		}
 
@@ -2010,7 +2010,7 @@ namespace AcaPreparer.F1095B.Y2024   //HAND
 			int count = 0;
 			// The dialog supplies the count. Each new employee becomes the selected one in turn,
 			// so the last one added ends up selected.
-			if(!new AddMultipleEmployeesWindow { Owner = PreparerWindow.PreparerWindow.Instance }.ShowDialog(ref count)) {
+			if(!new AddMultipleEmployeesWindow { Owner = PreparerWindow.Instance }.ShowDialog(ref count)) {
 				return;
 			}
 

@@ -18,8 +18,8 @@ using AcaSupport;
 using AcaSupport.F1095B;
 using AcaSupport.F1095B.Y2025;
 using AcaSupport.Prototypes;
-using PreparerWindow;
-using PreparerWindow.ViewModel;
+using static AcaPreparer.PreparerWindow;
+using static AcaPreparer.PreparerWindow.ViewModel;
 using Employee = AcaSupport.F1095B.Y2025.Employee;
 using CoveredIndividual = AcaSupport.F1095B.Y2025.CoveredIndividual;
 using Company = AcaSupport.F1095B.Y2025.Company;
@@ -29,7 +29,7 @@ using System.Windows.Data;
 
 namespace AcaPreparer.F1095B.Y2025
 {
-    public partial class EmployeeUi : UserControl, IProcessStepUiNew, PreparerWindow.IEmployeeEditor
+    public partial class EmployeeUi : UserControl, IProcessStepUiNew, IEmployeeEditor
     {
         public enum StepModes
         {
@@ -370,7 +370,7 @@ namespace AcaPreparer.F1095B.Y2025
                 EmployeeUiShared.ResetCoveredIndividuals();
             }
 
-            PreparerWindow.PreparerWindow.Instance.Vm.IsSideBarCollapsed = false;
+            PreparerWindow.Instance.Vm.IsSideBarCollapsed = false;
         }
 
         public void InitUpdate(AcaDoc acaDoc, PreparerWindow.ViewModel windowVm)
@@ -649,7 +649,7 @@ namespace AcaPreparer.F1095B.Y2025
         {
             int numToAdd = 0;
             AddMultipleCoveredIndividualsWindow dlg = new AddMultipleCoveredIndividualsWindow();
-            dlg.Owner = PreparerWindow.PreparerWindow.Instance;
+            dlg.Owner = PreparerWindow.Instance;
             bool? result = dlg.ShowDialog(ref numToAdd);
             if (result == false)
             {
@@ -1218,7 +1218,7 @@ namespace AcaPreparer.F1095B.Y2025
 
             var dlg = new FindDialog()
             {
-                Owner = PreparerWindow.PreparerWindow.Instance
+                Owner = PreparerWindow.Instance
             };
             dlg.Closed += delegate
                 {
@@ -1416,7 +1416,7 @@ namespace AcaPreparer.F1095B.Y2025
             dlg.Filter = "All Files|*.*";
             dlg.Title = "Select Import File";
 
-            bool? result = dlg.ShowDialog(PreparerWindow.PreparerWindow.Instance);
+            bool? result = dlg.ShowDialog(PreparerWindow.Instance);
             if (result == true)
             {
                 try
@@ -1463,7 +1463,7 @@ namespace AcaPreparer.F1095B.Y2025
                     if (ssnMatchingErrors.Count > 0)
                     {
                         ImportCsvFileErrorsWindow icefDlg = new ImportCsvFileErrorsWindow();
-                        icefDlg.Owner = PreparerWindow.PreparerWindow.Instance;
+                        icefDlg.Owner = PreparerWindow.Instance;
                         bool? cancelResult = icefDlg.ShowDialog(ssnMatchingErrors);
                         // Only an explicit false from the error dialog cancels. A null result
                         // still goes ahead and applies the matched changes.
@@ -1517,7 +1517,7 @@ namespace AcaPreparer.F1095B.Y2025
 
             var dlg = new FindDialog()
             {
-                Owner = PreparerWindow.PreparerWindow.Instance
+                Owner = PreparerWindow.Instance
             };
             dlg.Closed += delegate
                 {
@@ -2373,7 +2373,7 @@ namespace AcaPreparer.F1095B.Y2025
                 // Every row is set to the opposite of the first row's value, so mixed values all
                 // end up the same.
                 ciVm.Entity.Set(propertyName, !((bool)data));
-                ValidationManager.Instance.ValidateCoveredIndividualData(PreparerWindow.PreparerWindow.Instance.Vm.CompanyVm.Company, PreparerWindow.PreparerWindow.Instance.Vm.SelectedEmployee.Employee, ciVm.CoveredIndividual);
+                ValidationManager.Instance.ValidateCoveredIndividualData(PreparerWindow.Instance.Vm.CompanyVm.Company, PreparerWindow.Instance.Vm.SelectedEmployee.Employee, ciVm.CoveredIndividual);
             }
             validateSelectedEmployee();
             EmployeeUiShared.ResetSelectedEmployeeHasCoveredIndividualErrors();
@@ -2473,7 +2473,7 @@ namespace AcaPreparer.F1095B.Y2025
 
             // Only errors from the current step or earlier steps show a tooltip. When the handler
             // closes the tooltip, a single space is left as the tooltip content instead of null.
-            EntityValidationError e1 = vm.ValidationErrors.FirstOrDefault(err => err.PropertyName == property && err.StepIndex <= PreparerWindow.PreparerWindow.Instance.Vm.CurrentStep.StepIndex);
+            EntityValidationError e1 = vm.ValidationErrors.FirstOrDefault(err => err.PropertyName == property && err.StepIndex <= PreparerWindow.Instance.Vm.CurrentStep.StepIndex);
 			if (e1 == null)
 			{
 				ctl.ToolTip = " ";
@@ -2525,7 +2525,7 @@ namespace AcaPreparer.F1095B.Y2025
         public void RemoveMultipleEmployees()
         {
             RemoveMultipleEmployeesWindow dlg = new RemoveMultipleEmployeesWindow();
-            dlg.Owner = PreparerWindow.PreparerWindow.Instance;
+            dlg.Owner = PreparerWindow.Instance;
             // Clearing and restoring DataContext rebinds the grid after the dialog's removals.
             dlg.ShowDialog(m_acaDoc.Company);
 
@@ -2538,7 +2538,7 @@ namespace AcaPreparer.F1095B.Y2025
         public void RemoveMultipleCoveredIndividuals()
         {
             RemoveMultipleCoveredIndividualsWindow dlg = new RemoveMultipleCoveredIndividualsWindow();
-            dlg.Owner = PreparerWindow.PreparerWindow.Instance;
+            dlg.Owner = PreparerWindow.Instance;
             dlg.ShowDialog(m_acaDoc.Company, WindowVm.SelectedEmployee.Employee);
             EmployeeUiShared.ResetCoveredIndividuals();
         }
@@ -2546,7 +2546,7 @@ namespace AcaPreparer.F1095B.Y2025
         private void CoveredIndividualRowDeleteMultiple_Click(object sender, RoutedEventArgs e)
         {
             RemoveMultipleCoveredIndividualsWindow dlg = new RemoveMultipleCoveredIndividualsWindow();
-            dlg.Owner = PreparerWindow.PreparerWindow.Instance;
+            dlg.Owner = PreparerWindow.Instance;
             dlg.ShowDialog(m_acaDoc.Company, WindowVm.SelectedEmployee.Employee);
             EmployeeUiShared.ResetCoveredIndividuals();
         }
@@ -2564,7 +2564,7 @@ namespace AcaPreparer.F1095B.Y2025
         {
             int numToAdd = 0;
             AddMultipleEmployeesWindow dlg = new AddMultipleEmployeesWindow();
-            dlg.Owner = PreparerWindow.PreparerWindow.Instance;
+            dlg.Owner = PreparerWindow.Instance;
             bool? result = dlg.ShowDialog(ref numToAdd);
             if (result == false)
             {

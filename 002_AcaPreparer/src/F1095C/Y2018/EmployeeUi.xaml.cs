@@ -24,7 +24,7 @@ using AcaSupport.ValueConverters;
 using Microsoft.Win32;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
-using static PreparerWindow.ViewModel;
+using static AcaPreparer.PreparerWindow.ViewModel;
 using CheckBox = System.Windows.Controls.CheckBox;
 using ComboBox = System.Windows.Controls.ComboBox;
 using ContextMenu = System.Windows.Controls.ContextMenu;

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Windows;
 using AcaSupport.F1095C.Y2019;
 using AcaSupport.Prototypes;
-using PreparerWindow;
+using static AcaPreparer.PreparerWindow;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Data;
 

@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using AcaSupport.F1095C.Y2019;
 using AcaSupport.Prototypes;
-using PreparerWindow;
+using static AcaPreparer.PreparerWindow;
 using Telerik.Windows.Controls;
 
 namespace AcaPreparer.F1095C.Y2019

@@ -8,7 +8,7 @@ using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
 using AcaSupport.F1095C.Y2020;
 using AcaPreparer.Y2020;
-using static PreparerWindow.ViewModel;
+using static AcaPreparer.PreparerWindow.ViewModel;
 using AcaSupport;
 using GridViewColumn = Telerik.Windows.Controls.GridViewColumn;
 

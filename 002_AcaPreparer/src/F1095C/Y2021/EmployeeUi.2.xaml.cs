@@ -9,8 +9,8 @@ using AcaSupport;
 using AcaSupport.Prototypes;
 using AcaSupport.F1095C.Y2021;
 using AcaPreparer.Y2021;
-using PreparerWindow;
-using PreparerWindow.ViewModel;
+using static AcaPreparer.PreparerWindow;
+using static AcaPreparer.PreparerWindow.ViewModel;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
 
@@ -86,7 +86,7 @@ namespace AcaPreparer.F1095C.Y2021
                         // ShowDialog returns a nullable bool and only its Value is read. The
                         // shares are cleared only when the user confirms; declining leaves the
                         // data as entered.
-                        if (new EmployeeShareRejectionAlertWindow { Owner = PreparerWindow.PreparerWindow.Instance }.ShowDialog().Value)
+                        if (new EmployeeShareRejectionAlertWindow { Owner = PreparerWindow.Instance }.ShowDialog().Value)
                         {
                             foreach (Tuple<AcaSupport.F1095C.Y2021.Employee, string> empToReset in queryForEmployeesWithEmployeeShares)
                             {
@@ -157,7 +157,7 @@ namespace AcaPreparer.F1095C.Y2021
                     {
                         // As with shares, JanOneAge is cleared only on confirmation, and each
                         // changed employee is revalidated right after its own edit.
-                        if (new Versioned.F1095C.Y2021.Ui.Dialogs.EmployeeJanOneAgeRejectionAlertWindow { Owner = PreparerWindow.PreparerWindow.Instance }.ShowDialog().Value)
+                        if (new Versioned.F1095C.Y2021.Ui.Dialogs.EmployeeJanOneAgeRejectionAlertWindow { Owner = PreparerWindow.Instance }.ShowDialog().Value)
                         {
                             foreach (var emp in queryForEmployeesWithOneAgeInJanForAllMonths)
                             {
@@ -281,7 +281,7 @@ namespace AcaPreparer.F1095C.Y2021
             // Pending errors are cleared before the step changes, so this screen's errors do not
             // carry over to the company step.
             this.WindowVm.ValidationErrors.Clear();
-            PreparerWindow.PreparerWindow.Instance.Vm.CurrentStep = ProcessStepFlow.CompanyInfoStep;
+            PreparerWindow.Instance.Vm.CurrentStep = ProcessStepFlow.CompanyInfoStep;
         }
 
         private void AddCoveredIndividualMenuItem_Click(object sender, RoutedEventArgs e)
@@ -397,7 +397,7 @@ namespace AcaPreparer.F1095C.Y2021
             // "1H". The method returns in both cases.
             if (WindowVm.IsCorrectionMode && vm.Entity.AcdStatus != AcdStatus.New)
             {
-                if (new RemoveEmployeeDeniedCorrections().ShowDialog(PreparerWindow.PreparerWindow.Instance).Value)
+                if (new RemoveEmployeeDeniedCorrections().ShowDialog(PreparerWindow.Instance).Value)
                 {
                     ((AcaSupport.F1095C.Y2021.Employee)vm.Entity).AllYearEmpShare = "";
                     ((AcaSupport.F1095C.Y2021.Employee)vm.Entity).JanEmpShare = "";

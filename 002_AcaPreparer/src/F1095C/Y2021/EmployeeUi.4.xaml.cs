@@ -15,7 +15,7 @@ using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
 
 using AcaPreparer.Y2021;
-using PreparerWindow.ViewModel;
+using static AcaPreparer.PreparerWindow.ViewModel;
 using CoveredIndividual = AcaSupport.F1095C.Y2021.CoveredIndividual;
 using GridViewColumn = Telerik.Windows.Controls.GridViewColumn;
 

@@ -9,7 +9,7 @@ using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
 using AcaSupport.F1095C.Y2021;
 using AcaSupport.Validation.Shared;
-using PreparerWindow = AcaPreparer.F1095C.Y2021.PreparerWindow;
+using PreparerWindow = AcaPreparer.PreparerWindow;
 using CoveredIndividual = AcaSupport.Prototypes.CoveredIndividual;
 using AcaPreparer.Y2021;
 using IRS = AcaSupport.IRS;

@@ -10,7 +10,7 @@ using System.Windows.Media;
 using AcaPreparer.Y2022;
 using AcaSupport;
 using AcaSupport.F1095C.Y2022;
-using PreparerWindow.ViewModel;
+using static AcaPreparer.PreparerWindow.ViewModel;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
 using GridViewColumn = Telerik.Windows.Controls.GridViewColumn;

@@ -595,7 +595,7 @@ namespace AcaPreparer.F1095C.Y2022 {
 
 				if (errors.Count > 0) {
 					ImportCsvFileErrorsWindow errorsWindow = new ImportCsvFileErrorsWindow();
-					errorsWindow.Owner = Y2022.PreparerWindow.Instance;
+					errorsWindow.Owner = PreparerWindow.Instance;
 					// When the error window returns false, none of the matched values are applied.
 					if (!errorsWindow.ShowDialog(errors)) {
 						return;

@@ -18,7 +18,7 @@ namespace AcaPreparer.F1095C.Y2023
 
     using Microsoft.Win32;
 
-    using PreparerWindow.ViewModel;
+    using static AcaPreparer.PreparerWindow.ViewModel;
 
     using Telerik.Windows.Controls;
     using Telerik.Windows.Controls.GridView;

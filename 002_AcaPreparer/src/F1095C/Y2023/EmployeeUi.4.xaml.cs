@@ -11,7 +11,7 @@ using Telerik.Windows.Controls;
 using AcaSupport;
 using Telerik.Windows.Controls.GridView;
 using AcaSupport.F1095C.Y2023;
-using PreparerWindow.ViewModel;
+using static AcaPreparer.PreparerWindow.ViewModel;
 using AcaPreparer.Y2023;
 
 namespace AcaPreparer.F1095C.Y2023

@@ -453,12 +453,12 @@ namespace AcaPreparer.F1095C.Y2023
             return new ObservableCollection<string>(emptySelectionList);
         }
 
-        private void subscribeToEvents(AcaPreparer.F1095C.Y2023.PreparerWindow.ViewModel.EmployeeViewModel employeeVm)
+        private void subscribeToEvents(AcaPreparer.PreparerWindow.ViewModel.EmployeeViewModel employeeVm)
         {
             employeeVm.Employee.PropertyChanged += new PropertyChangedEventHandler(AcaPreparer.Y2023.EmployeeUiShared.OnPropertyChanged);
         }
 
-        private void unsubscribeFromEvents(AcaPreparer.F1095C.Y2023.PreparerWindow.ViewModel.EmployeeViewModel employeeVm)
+        private void unsubscribeFromEvents(AcaPreparer.PreparerWindow.ViewModel.EmployeeViewModel employeeVm)
         {
             // A new delegate to the same static method compares equal to the one that was added,
             // so this removes the subscription made in subscribeToEvents.

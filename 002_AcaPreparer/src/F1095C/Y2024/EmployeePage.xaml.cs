@@ -8,7 +8,7 @@ using System.Linq;
 using System.Text;
 using AcaSupport;
 using AcaPreparer.Y2024;
-using PreparerWindow.ViewModel;
+using static AcaPreparer.PreparerWindow.ViewModel;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
 using GridViewColumn = Telerik.Windows.Controls.GridViewColumn;

@@ -4,7 +4,7 @@ using AcaSupport;
 using AcaSupport.F1095C.Y2024;
 using Telerik.Windows.Controls.GridView;
 using GridViewColumn = Telerik.Windows.Controls.GridViewColumn;
-using PreparerWindow;
+using static AcaPreparer.PreparerWindow;
 using System.Collections.Generic;
 using System;
 using System.Linq;
@@ -548,7 +548,7 @@ namespace AcaPreparer.F1095C.Y2024
 			}
 
 			var dlg = new FindDialog();
-			dlg.Owner = PreparerWindow.PreparerWindow.Instance;
+			dlg.Owner = PreparerWindow.Instance;
 			m_findDialog = dlg;
 			dlg.Closed += (s, e2) => { m_findDialog = null; };
 			dlg.Show(false, findText, replaceText);
@@ -725,7 +725,7 @@ namespace AcaPreparer.F1095C.Y2024
 			var dlg = new Microsoft.Win32.OpenFileDialog();
 			dlg.Filter = "All Files|*.*";
 			dlg.Title = "Select Import File";
-			var result = dlg.ShowDialog(PreparerWindow.PreparerWindow.Instance);
+			var result = dlg.ShowDialog(PreparerWindow.Instance);
 			if (result == null || !result.Value)
 			{
 				return;
@@ -785,7 +785,7 @@ namespace AcaPreparer.F1095C.Y2024
 				if (errors.Count > 0)
 				{
 					var dlg2 = new ImportCsvFileErrorsWindow();
-					dlg2.Owner = PreparerWindow.PreparerWindow.Instance;
+					dlg2.Owner = PreparerWindow.Instance;
 					var result2 = dlg2.ShowDialog(errors);
 					if (!result2)
 					{
@@ -833,7 +833,7 @@ namespace AcaPreparer.F1095C.Y2024
 			}
 
 			var dlg = new FindDialog();
-			dlg.Owner = PreparerWindow.PreparerWindow.Instance;
+			dlg.Owner = PreparerWindow.Instance;
 			m_findDialog = dlg;
 			dlg.Closed += (s, e2) => { m_findDialog = null; };
 			dlg.Show(true, findText, replaceText);

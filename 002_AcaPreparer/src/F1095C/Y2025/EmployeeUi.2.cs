@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Ink;
 using AcaPreparer.F1095C.Y2025;
-using AcaPreparer.PreparerWindow;
+using static AcaPreparer.PreparerWindow;
 using AcaSupport;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;

@@ -2,7 +2,7 @@ using AcaPreparer.Y2025;
 using AcaSupport;
 using AcaSupport.F1095C.Y2025;
 using Microsoft.Win32;
-using PreparerWindow.ViewModel;
+using static AcaPreparer.PreparerWindow.ViewModel;
 using System;
 using System.Collections.Generic;
 using System.Linq;

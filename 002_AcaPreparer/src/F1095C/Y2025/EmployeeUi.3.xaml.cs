@@ -4,12 +4,11 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
-using AcaPreparer.PreparerWindow.ViewModel;
+using static AcaPreparer.PreparerWindow.ViewModel;
 using AcaSupport;
 using AcaSupport.F1095C;
 using AcaSupport.F1095C.Y2025;
 using AcaPreparer.Y2025;
-using PreparerWindow.ViewModel;
 using Telerik.Windows.Controls;
 using EmployeeViewModel = AcaPreparer.PreparerWindow.ViewModel.EmployeeViewModel;
 

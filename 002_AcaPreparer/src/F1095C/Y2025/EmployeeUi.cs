@@ -10,7 +10,7 @@ using AcaPreparer.Y2025;
 using AcaSupport;
 using AcaSupport.F1095C.Y2025;
 using Telerik.Windows.Controls;
-using PreparerWindow = AcaPreparer.F1095C.Y2025.PreparerWindow;
+using PreparerWindow = AcaPreparer.PreparerWindow;
 using Prototypes = AcaSupport.Prototypes;
 
 namespace AcaPreparer.F1095C.Y2025
