@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using AcaSupport;
     using AcaSupport.Prototypes;
     using System.Runtime.ExceptionServices;
-    using AcaSupport.BaseErrors;
 
 /// <summary>
 /// Interaction logic for ApplicationStateWindow.xaml

@@ -460,7 +460,7 @@ namespace AcaPreparer
                 string instructionsPath = Path.Combine(BratalinSettings.Locations.ApplicationFolder, string.Format("RETURNLATER_{0}.PDF", BratalinSettings.CommandLine.VendorCode));
 
                 Logger.Log("Loading instructions document {0}...", instructionsPath);
-                Process.Start(instructionsPath);
+                Process.Start(new ProcessStartInfo(instructionsPath) { UseShellExecute = true });
             }
             catch (Exception ex)
             {

@@ -75,7 +75,7 @@ namespace AcaPreparer
                 // An empty link does nothing and shows no message. The catch therefore only runs
                 // for a non-empty link, so the clipboard never receives null.
                 if (!string.IsNullOrEmpty(PrereqLink))
-                    System.Diagnostics.Process.Start(PrereqLink);
+                    System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(PrereqLink) { UseShellExecute = true });
             }
             catch
             {
