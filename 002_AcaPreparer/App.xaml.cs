@@ -59,7 +59,12 @@ namespace AcaPreparer
             }
 
             if (isNewFiling)
+            {
+                // The company files are copied into the working folder as into a folder, so it
+                // must exist (on a first run it does not).
+                Directory.CreateDirectory(BratalinSettings.Locations.WorkingCopyFolder);
                 FileSystemManager.SetUpNewWorkingFolder(true);
+            }
             else
                 FileSystemManager.Reload();
 
