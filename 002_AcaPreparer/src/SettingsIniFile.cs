@@ -86,6 +86,16 @@ namespace AcaPreparer
                     return getSetting<String>("W2StatusServerAddress");
                 }
             }
+            /// <summary>
+            /// The registration service, which sends the test drive's e-mail.
+            /// </summary>
+            public String RegcodeServerAddress
+            {
+                get
+                {
+                    return getSetting<String>("RegcodeServerAddress");
+                }
+            }
             public Boolean IsTestMode { 
                 get
                 {
@@ -124,6 +134,7 @@ namespace AcaPreparer
                 saveSetting("RemoveTestDriveBanner", GetValue(path, "DEBUG", "RemoveTestDriveBanner", null) == "Y", "");
                 saveSetting("EfileStatService", GetValue(path, "DEBUG", "EfileStatServiceUrl", null), "");
                 saveSetting("W2StatusServerAddress", GetValue(path, "DEBUG", "W2StatusServerAddress", "https://w2status.example/supportservices.asmx"), "");
+                saveSetting("RegcodeServerAddress", GetValue(path, "DEBUG", "RegcodeServerAddress", "https://soapregcode.example/secureregcodeserver.asmx"), "");
                 saveSetting("IsTestMode", GetValue(path, "DEBUG", "IsTest", null) == "Y", "");
                 saveSetting("DisablePromos", GetValue(path, "DEBUG", "DisablePromos", null) == "Y", "");
                 // PromoManager writes the dismissal and its date under [ViewerSettings].

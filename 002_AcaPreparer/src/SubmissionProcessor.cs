@@ -75,7 +75,7 @@ namespace AcaPreparer
                     acaDoc.Company.Employees.Count(e => e.AcdStatus == AcaSupport.AcdStatus.PendingEpo),
                     acaDoc.Company.Employees.Count(e => e.AcdStatus == AcaSupport.AcdStatus.PrintPending),
                     acaDoc.Company.Employees.Count(e => e.AcdStatus == AcaSupport.AcdStatus.EpoRejected),
-                    acaDoc.Company.StateAleMemberInfos.ToDictionary(k => k.Get("StateCode").ToString(), k => acaDoc.Company.Employees.Count(e => e.Get("DestinationState").ToString().Contains(k.Get("StateCode").ToString())))
+                    acaDoc.Company.StateAleMemberInfos.ToDictionary(k => (string)k.Get("StateCode").ToString(), k => acaDoc.Company.Employees.Count(e => e.Get("DestinationState").ToString().Contains(k.Get("StateCode").ToString())))
             );
 
             var localIni = new AcaSupport.Ini(BratalinSettings.Paths.ConfigIniFilePath);
