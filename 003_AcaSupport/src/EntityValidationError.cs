@@ -13,7 +13,7 @@ namespace AcaSupport {
 		public string HoverText { get; set; }
 		/// <summary>Full text shown in lists of errors.</summary>
 		public string Description { get; set; }
-		/// <summary>Wizard step (ProcessStep.StepIndex) from which on the error is shown; 0 shows it on every step.</summary>
+		/// <summary>Wizard step (ProcessStep.StepIndex) from which on the error is shown: where its field is edited (ValidationManager.StepIndexOf).</summary>
 		public int StepIndex { get; set; }
 
 		public override string ToString() {

@@ -142,6 +142,27 @@ namespace AcaSupport {
 			return errors;
 		}
 
+		/// <summary>
+		/// The wizard step (ProcessStep.StepIndex) where the field is edited, from which on its error
+		/// shows and blocks Next. 1095-C: company 0, contact 1, covered individuals 2, electronic
+		/// delivery 3, offer and coverage 4; 1095-B (no company step): contact 0, policy origin 1,
+		/// covered individuals 2, electronic delivery 3. An employee's errors without a field are
+		/// those of its covered individuals.
+		/// </summary>
+		internal static int StepIndexOf( bool isFormB, string entityName, string property ) {
+			if ( entityName != "Employee" && entityName != "CoveredIndividual" )
+				return 0;
+			if ( entityName == "CoveredIndividual" || property == "" || property == "IsEmployerSponsoredSelfInsured" )
+				return 2;
+			if ( property == "EmailAddress" || property.Contains( "ElectronicDelivery" ) )
+				return 3;
+			if ( property == "PolicyOriginCode" || property.StartsWith( "CoverageProvider" ) )
+				return 1;
+			if ( new[] { "EmpShare", "Offer", "SafeHarbor" }.Any( property.EndsWith ) )
+				return 4;
+			return isFormB ? 0 : 1;
+		}
+
 		/// <summary>The all-year and monthly fields "{AllYear|Jan..Dec}{suffix}" the entity has.</summary>
 		static IEnumerable<string> monthly( Entity entity, string suffix ) {
 			return PropTags.MonthPrefixes.Select( m => m + suffix ).Where( entity.Has );
@@ -205,6 +226,7 @@ namespace AcaSupport {
 					PropertyName = property == "" ? "" : m_propertyName( property ),
 					Description = description,
 					HoverText = hoverText,
+					StepIndex = StepIndexOf( m_entity.GetType().Namespace.StartsWith( "AcaSupport.F1095B" ), m_entityName, property ),
 				} );
 			}
 

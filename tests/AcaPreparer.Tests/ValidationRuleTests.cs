@@ -52,6 +52,20 @@ namespace AcaPreparer.Tests {
 			Assert.Equal( valid, ValidationManager.IsZip( text ) );
 		}
 
+		/// <summary>An error shows from the wizard step where its field is edited, so an earlier step's Next is not blocked by it.</summary>
+		[Theory]
+		[InlineData( false, "Company", "TotalNumberOfFormsFiled", 0 )]
+		[InlineData( false, "Employee", "Ssn", 1 )]
+		[InlineData( true, "Employee", "Ssn", 0 )]
+		[InlineData( true, "Employee", "PolicyOriginCode", 1 )]
+		[InlineData( false, "CoveredIndividual", "Dob", 2 )]
+		[InlineData( false, "Employee", "", 2 )]
+		[InlineData( false, "Employee", "EmailAddress", 3 )]
+		[InlineData( false, "Employee", "JanOffer", 4 )]
+		public void ErrorsShowFromTheStepOfTheirField( bool isFormB, string entityName, string property, int stepIndex ) {
+			Assert.Equal( stepIndex, ValidationManager.StepIndexOf( isFormB, entityName, property ) );
+		}
+
 		[Fact]
 		public void PasswordsFollowTheFilingAndTheRecord() {
 			var password = PasswordGenerator.Generate( "1001", "employee-1" );
