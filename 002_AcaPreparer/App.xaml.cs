@@ -92,12 +92,15 @@ namespace AcaPreparer
             if (!PromoManager.GetArePromosDisabled())
                 PromoManager.Start();
 
-            if (AuditFile.Instance.CurrentStatus.Copies.Any())
+            DashboardLoadingWindow.HideLoading();
+
+            // An e-file the user chose to try again later (SubmissionProcessor) is resumed first.
+            if (SuspendedSessionManager.DetectSuspendedSession())
+                ShowPreparerWindow(acaFile, PreparerMode.Filing, true);
+            else if (AuditFile.Instance.CurrentStatus.Copies.Any())
                 ShowDashboardWindow(acaFile, acaDoc);
             else
                 ShowPreparerWindow(acaFile, PreparerMode.Filing, false);
-
-            DashboardLoadingWindow.HideLoading();
         }
 
         /// <summary>
@@ -158,14 +161,23 @@ namespace AcaPreparer
 
         /// <summary>
         /// Opens the wizard on the company's document in the given mode (the decision tree files
-        /// in the same mode).
+        /// in the same mode). For a suspended session the wizard stays hidden while the session's
+        /// e-file is resumed; it is shown again only if that does not finish.
         /// </summary>
         public static void ShowPreparerWindow(AcaFile acaFile, PreparerMode mode, bool isSuspendedSession)
         {
             AcaDecisionTree.Instance.Mode = (DecisionMode)Enum.Parse(typeof(DecisionMode), mode.ToString());
             var window = new PreparerWindow(acaFile, mode);
             setMainWindow(window);
-            window.Show();
+            if (isSuspendedSession)
+            {
+                SuspendedSessionManager.CurrentlyUsingSuspendedSession = true;
+                SuspendedSessionManager.LoadSuspendedSession(window);
+            }
+            else
+            {
+                window.Show();
+            }
         }
 
         public static void ShowDashboardWindow(AcaFile acaFile, AcaDoc acaDoc)

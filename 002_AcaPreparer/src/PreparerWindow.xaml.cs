@@ -250,7 +250,7 @@ namespace AcaPreparer
 
         /// <summary>
         /// Ctrl+C/V/X go to the employee editor; Ctrl+Shift+L and Ctrl+Shift+E show the log and
-        /// the employee properties (Tooling).
+        /// the employee properties (Tooling), Ctrl+Shift+P the application state.
         /// </summary>
         private void Window_PreviewKeyDown(object sender, KeyEventArgs e)
         {
@@ -261,6 +261,11 @@ namespace AcaPreparer
             else if (Keyboard.Modifiers == (ModifierKeys.Control | ModifierKeys.Shift) && e.Key == Key.L)
             {
                 Tooling.LogWindow.Show();
+                e.Handled = true;
+            }
+            else if (Keyboard.Modifiers == (ModifierKeys.Control | ModifierKeys.Shift) && e.Key == Key.P)
+            {
+                App.ShowApplicationStateWindow();
                 e.Handled = true;
             }
             else if (Keyboard.Modifiers == (ModifierKeys.Control | ModifierKeys.Shift) && e.Key == Key.E)
