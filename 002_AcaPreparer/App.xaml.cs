@@ -31,18 +31,18 @@ namespace AcaPreparer
                 }
             }
 
-            DashboardLoadingWindow.ShowLoading();
-
             // The audit file's name holds the year and form, which config.ini gives until the
             // audit file is read.
             bool isNewFiling = !loadAuditFile();
             BratalinSettings.UpdateFromAuditFile(AuditFile.Instance);
             if (!checkYearAndDates())
             {
-                DashboardLoadingWindow.HideLoading();
                 Shutdown();
                 return;
             }
+
+            // The splash stays on top, so it comes after the year guards' dialogs.
+            DashboardLoadingWindow.ShowLoading();
 
             // The entity classes and lists (ListManager.Instance) are those of the run-as year.
             EntityDefManager.RunAsYear = BratalinSettings.RunAsYear;
@@ -201,6 +201,8 @@ namespace AcaPreparer
         /// </summary>
         public static void ShowServiceUnavailableWindow()
         {
+            // The splash (on top) would cover the message.
+            DashboardLoadingWindow.HideLoading();
             new ServiceUnavailableWindow().ShowDialog();
         }
 

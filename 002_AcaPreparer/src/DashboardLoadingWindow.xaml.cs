@@ -63,7 +63,11 @@ namespace AcaPreparer
             // A background thread, so it cannot keep the process alive after the main window
             // exits.
             m_uiThread.IsBackground = true;
+            m_window = null;
             m_uiThread.Start();
+            // HideLoading sets the window's flag, so the window must exist before this returns.
+            while (m_window == null)
+                Thread.Sleep(10);
         }
         [System.Diagnostics.DebuggerHidden]
         static void runThread()
