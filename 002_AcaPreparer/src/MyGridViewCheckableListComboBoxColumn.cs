@@ -16,7 +16,6 @@ using Telerik.Windows.Controls.GridView.Cells;
 using WpfCollectionSelectors;
 using WpfCollectionSelectors.Support.Converters;
 using WpfCollectionSelectors.Support.CustomControls;
-using AcaSupport.Errors;
 
 namespace AcaPreparer
 {
