@@ -2,6 +2,7 @@ namespace AcaPreparer
 {
 	using System;
 	using System.Collections.Generic;
+	using System.Collections.ObjectModel;
 	using System.Windows;
 
 	using System.ComponentModel;
@@ -97,13 +98,13 @@ namespace AcaPreparer
 			/// EmployeeProperties is a dependency property, so assigning it updates its bindings
 			/// without a DataContext reset.
 			/// </summary>
-			public static DependencyProperty EmployeePropertiesProperty = DependencyProperty.Register("EmployeeProperties", typeof(Dictionary<string, object>), typeof(ViewModel));
+			public static DependencyProperty EmployeePropertiesProperty = DependencyProperty.Register("EmployeeProperties", typeof(ObservableCollection<Entity.EntityProperty>), typeof(ViewModel));
 
-			public Dictionary<string, object> EmployeeProperties
+			public ObservableCollection<Entity.EntityProperty> EmployeeProperties
 			{
 				get
 				{
-					return (Dictionary<string, object>)GetValue(EmployeePropertiesProperty);
+					return (ObservableCollection<Entity.EntityProperty>)GetValue(EmployeePropertiesProperty);
 				}
 				set
 				{

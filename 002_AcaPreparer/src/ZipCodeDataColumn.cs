@@ -33,7 +33,7 @@ namespace AcaPreparer
         /// </summary>
         public static readonly DependencyProperty PropertyNameProperty =
             DependencyProperty.Register("PropertyName", typeof(string), typeof(ZipCodeDataColumn),
-            new PropertyMetadata("Zip"));
+            new PropertyMetadata("ZipCode"));
         /// <summary>
         /// Names the entity member that the edit box reads and rewrites when it loses focus.
         /// </summary>
@@ -59,7 +59,7 @@ namespace AcaPreparer
             );
             box.LostFocus += (s, e) => {
                 dynamic entity = ((dynamic)dataItem).Entity;
-                // The entity member is named by PropertyName ("Zip" by default), not by the
+                // The entity member is named by PropertyName ("ZipCode" by default), not by the
                 // column's binding path.
                 dynamic value = entity.Get(PropertyName);
                 // A null entity value falls back to the box text, so FormatZipCode never receives
