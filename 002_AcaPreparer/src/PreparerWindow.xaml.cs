@@ -155,7 +155,10 @@ namespace AcaPreparer
         {
             m_currentUi.Validate();
             if (showStepErrors())
+            {
+                new CorrectErrorsWindow { Owner = this }.ShowDialog();
                 return;
+            }
 
             int index = m_flow.Sequence.IndexOf(Vm.CurrentStep);
             if (index < m_flow.Sequence.Count - 1)
@@ -202,10 +205,17 @@ namespace AcaPreparer
 
         /// <summary>
         /// Next at the last step, once its page has no errors: the edited document goes back into
-        /// AcaFile, and the print and e-file run starts.
+        /// AcaFile, and the print and e-file run starts. A correction that changes nothing has
+        /// nothing to file: Return stays in the wizard, End Process closes it (and the program).
         /// </summary>
         private void finish()
         {
+            if (Vm.IsCorrectionMode && AcaDoc.Company.AcdStatus == AcdStatus.Unchanged && AcaDoc.Company.Employees.All(e => e.AcdStatus == AcdStatus.Unchanged))
+            {
+                if (new NoCorrectionsDetectedWindow().ShowDialog(this))
+                    Close();
+                return;
+            }
             AcaFile.Document = AcaDoc.Serialize(AcaDoc);
             // Step 14 (issue 15) joins the print and e-file run (SubmissionProcessor.Run) here.
         }
