@@ -202,12 +202,61 @@ namespace AcaPreparer
 
         /// <summary>
         /// Next at the last step, once its page has no errors: the edited document goes back into
-        /// AcaFile, and the print and e-file run starts.
+        /// AcaFile, and the print and e-file run starts with the options chosen (a correction files
+        /// again what was filed, marked corrected). A finished run hands over to the dashboard (in a
+        /// test drive it ends); a failed e-file kept for later closes the program.
         /// </summary>
         private void finish()
         {
             AcaFile.Document = AcaDoc.Serialize(AcaDoc);
-            // Step 14 (issue 15) joins the print and e-file run (SubmissionProcessor.Run) here.
+
+            var tree = AcaDecisionTree.Instance;
+            bool didFileFederal = tree.DidEfileFederal || tree.DidPrintFederal, didFileEmployee = tree.DidEfileEmployee || tree.DidPrintEmployee;
+            List<FilingForm> filingForms;
+            bool isCdArchiveIncluded = false;
+            if (Vm.IsCorrectionMode)
+            {
+                filingForms = PrintAndEfileOptionsDialog.GetFormsToGenerate(BratalinSettings.FormSeries, didFileFederal, didFileEmployee, tree.DidPrintEmployer);
+            }
+            else
+            {
+                var employees = AcaDoc.Company.Employees;
+                var result = new PrintAndEfileOptionsDialog() { Owner = this }.ShowDialog(
+                    employees.Count(emp => !emp.Get<bool>("IsElectronicOnly", true)),
+                    employees.Count(emp => emp.Get<bool>("IsElectronicOnly", true)),
+                    employees.Count(emp => emp.Has("DestinationState") && !string.IsNullOrEmpty(emp.Get<string>("DestinationState", true))),
+                    tree.GetAreStateAdditionsPossible(employees));
+                if (result == null)
+                    return;
+
+                tree.IsCompleteSelected = result.IsCompleteSelected;
+                tree.IsEfileFederalSelected = result.IsEfileFedSelected || result.IsCompleteSelected;
+                tree.IsPrintFederalSelected = result.IsPrintFedSelected;
+                tree.IsEfileEmployeeSelected = result.IsCompleteSelected;
+                tree.IsPrintEmployeeSelected = result.IsPrintEmployeeCopiesSelected;
+                tree.IsPrintEmployerSelected = result.IsPrintEmployerCopySelected;
+                // A complete filing e-files the states of the company's state pages not e-filed yet.
+                foreach (var state in tree.EfileStateCodes)
+                    tree.IsEfileStateSelected[state] = result.IsCompleteSelected && !(tree.DidEfileState.ContainsKey(state) && tree.DidEfileState[state])
+                        && AcaDoc.Company.StateAleMemberInfos.Any(s => s.Get<string>("StateCode") == state);
+                filingForms = result.FormsToGenerate;
+                isCdArchiveIncluded = result.IsCdArchiveSelected;
+            }
+
+            if (!SubmissionProcessor.Run(AcaFile, filingForms, AcaDoc, isCdArchiveIncluded, Vm.IsCorrectionMode && didFileFederal, Vm.IsCorrectionMode && didFileEmployee, tree.DidEfileState))
+            {
+                if (SuspendedSessionManager.SaveSuspendedSession)
+                    Close();
+                return;
+            }
+
+            IsComplete = true;
+            if (!BratalinSettings.IsTestDrive)
+            {
+                AcaDecisionTree.Instance = new AcaDecisionTree(AuditFile.Instance, App.ShowServiceUnavailableWindow, ListManager.Instance.Lists["DestinationStates"]);
+                App.ShowDashboardWindow(AcaFile, AcaDoc);
+            }
+            Close();
         }
 
         private void ValidationErrorsList_SelectionChanged(object sender, SelectionChangedEventArgs e)
