@@ -67,7 +67,7 @@ namespace AcaPreparer.Tests.CoreTests {
 			// PromoManager reads the company ini once, when it is first used.
 			System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor( typeof( PromoManager ).TypeHandle );
 
-			W2Status = W2StatusService.Program.Build( new[] { "--urls", new Uri( W2StatusUrl ).GetLeftPart( UriPartial.Authority ) } );
+			W2Status = W2StatusService.Program.Build( new[] { "--urls", new Uri( W2StatusUrl ).GetLeftPart( UriPartial.Authority ), "--store", Path.Combine( Folder, "store" ) } );
 			W2Status.StartAsync().Wait();
 			m_promos = PromoStatsService.Program.Build( new[] { "--urls", PromoUrl.TrimEnd( '/' ), "--data", PromoDataPath } );
 			m_promos.StartAsync().Wait();
