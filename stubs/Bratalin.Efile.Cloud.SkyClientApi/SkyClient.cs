@@ -151,7 +151,7 @@ namespace Bratalin.Efile.Cloud.SkyClientApi
 			}
 		}
 
-		/// <summary>An ini file as "SECTION.Key" → value.</summary>
+		/// <summary>An ini file as "SECTION.Key" → value (%VAR% expanded).</summary>
 		private static Dictionary<string, string> readIni(string path)
 		{
 			var values = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
@@ -165,7 +165,7 @@ namespace Bratalin.Efile.Cloud.SkyClientApi
 				}
 				else if (text.Contains('='))
 				{
-					values[section + "." + text.Substring(0, text.IndexOf('=')).Trim()] = text.Substring(text.IndexOf('=') + 1).Trim().Trim('"');
+					values[section + "." + text.Substring(0, text.IndexOf('=')).Trim()] = Environment.ExpandEnvironmentVariables(text.Substring(text.IndexOf('=') + 1).Trim().Trim('"'));
 				}
 			}
 			return values;
