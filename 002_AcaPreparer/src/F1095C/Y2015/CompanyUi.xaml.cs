@@ -9,9 +9,9 @@ using System.Runtime.CompilerServices;
 using System.Windows.Controls;
 using AcaSupport;
 using AcaSupport.F1095C.Y2015;
-using AcaSupport.Telerik;
 
 using Prototypes = AcaSupport.Prototypes;
+using AcaPreparer.F1095C.Y2023;
 namespace AcaPreparer.F1095C.Y2015
 {
     /// <summary>

@@ -20,6 +20,7 @@ using Telerik.Windows.Controls.GridView;
 using Microsoft.Win32;
 using WpfCollectionSelectors;
 using AcaSupport.F1095C.Y2015;
+using AcaPreparer.F1095C.Y2023;
 
 namespace AcaPreparer.F1095C.Y2015
 {
@@ -2339,6 +2340,58 @@ namespace AcaPreparer.F1095C.Y2015
 			this._prepareCheckBoxCell(e, e.EditingElement as CheckBox, parent, isMouseOver);
 			this._prepareTextBoxCell(e, e.EditingElement as TextBox, parent, isMouseOver);
 			this._prepareComboBoxCell(e, e.EditingElement as ComboBox, parent, isMouseOver);
+		}
+
+		private void _prepareCheckBoxCell(GridViewPreparingCellForEditEventArgs e, CheckBox checkBox, GridViewCell parent, bool isErrCell)
+		{
+			if (checkBox == null)
+				return;
+
+			checkBox.DataContext = parent.DataContext;
+			checkBox.Margin = new Thickness(1.2, 0, 0, 0);
+			checkBox.Width = 14.4;
+			checkBox.HorizontalAlignment = HorizontalAlignment.Center;
+			checkBox.VerticalAlignment = VerticalAlignment.Stretch;
+
+			// An edit that does not start with the mouse over the box is cancelled, so clicking
+			// elsewhere in the cell does not toggle it. In an error cell the value is flipped by
+			// hand after render if the click did not reach the box, and the error is raised again.
+			bool isMouseOver = checkBox.GetIsMouseOverElement(new Thickness(0, 0, -0.4, 0));
+			if (isErrCell)
+			{
+				bool oldValue = checkBox.IsChecked.Value;
+				this.Dispatcher.BeginInvoke(DispatcherPriority.Render, new Action(() =>
+				{
+					if ((isMouseOver) && (checkBox.IsChecked == oldValue))
+					{
+						checkBox.IsChecked = !checkBox.IsChecked;
+						checkBox.GetBindingExpression(CheckBox.IsCheckedProperty)?.UpdateSource();
+					}
+					((EntityViewModel)e.Row.DataContext).Entity.FireForcePropertyChanged(RadGridViewUtility.GetColumnPath((GridViewBoundColumnBase)parent.Column), checkBox.IsChecked);
+				}));
+			}
+
+			if (!isMouseOver)
+				e.Cancel = true;
+
+			// The 1 key and the X key also toggle the box while it is in edit mode.
+			checkBox.KeyUp += (s2, e2) =>
+			{
+				if ((e2.Key == Key.D1) || (e2.Key == Key.X))
+					checkBox.IsChecked = !checkBox.IsChecked;
+			};
+
+			checkBox.SetBinding(CheckBox.IsCheckedProperty, new Binding(((GridViewBoundColumnBase)e.Column).DataMemberBinding.Path.Path) { UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged });
+
+			// Validation - see EntityDefManager
+			checkBox.Checked += (s2, e2) =>
+			{
+				RadGridView rgv = (RadGridView)e.Column.DataControl;
+				if ((rgv == this.leftGrid) || (rgv == this.rightGrid))
+					this.validateSelectedEmployee();
+				else
+					this.validateSelectedCoveredIndividual();
+			};
 		}
 
 		private void _prepareTextBoxCell(GridViewPreparingCellForEditEventArgs e, TextBox textBox, GridViewCell parent, bool isErrCell)

@@ -9,6 +9,8 @@ using System.Windows.Data;
 using AcaSupport;
 using AcaSupport.Prototypes;
 using AcaSupport.F1095C.Y2016;
+using AcaPreparer.F1095C.Y2023;
+using AcaPreparer.F1095C.Y2015;
 
 namespace AcaPreparer.F1095C.Y2016
 {

@@ -25,6 +25,7 @@ using GridViewColumn = Telerik.Windows.Controls.GridViewColumn;
 using AcaSupport.Prototypes;
 using System.Windows.Media;
 using System.Windows.Input;
+using AcaPreparer.F1095C.Y2023;
 
 namespace AcaPreparer.F1095C.Y2016
 {
@@ -462,7 +463,7 @@ namespace AcaPreparer.F1095C.Y2016
 					foreach (EmployeeViewModel emp in WindowVm.Employees)
 					{
 						foreach (string month in monthNames)
-							if (validOffers.Contains<object>(emp.Employee.Get(month + "Offer")))
+							if (validOffers.Contains<object>((object)emp.Employee.Get(month + "Offer")))
 							{
 								// An all-year offer is flagged if any month, including AllYear
 								// itself, has a share. Removal then blanks all thirteen share
@@ -2021,6 +2022,57 @@ namespace AcaPreparer.F1095C.Y2016
 			_prepareTextBoxCell(e, e.EditingElement as TextBox, parent, isErrCell);
 			_prepareComboBoxCell(e, e.EditingElement as ComboBox, parent, isErrCell);
 		}
+		private void _prepareCheckBoxCell(GridViewPreparingCellForEditEventArgs e, CheckBox checkBox, GridViewCell parent, bool isErrCell)
+		{
+			if (checkBox == null)
+				return;
+
+			checkBox.DataContext = parent.DataContext;
+			checkBox.Margin = new Thickness(1.2, 0, 0, 0);
+			checkBox.Width = 14.4;
+			checkBox.HorizontalAlignment = HorizontalAlignment.Center;
+			checkBox.VerticalAlignment = VerticalAlignment.Stretch;
+
+			// An edit that does not start with the mouse over the box is cancelled, so clicking
+			// elsewhere in the cell does not toggle it. In an error cell the value is flipped by
+			// hand after render if the click did not reach the box, and the error is raised again.
+			var isMouseOver = checkBox.GetIsMouseOverElement(new Thickness(0, 0, -0.4, 0));
+			if (isErrCell)
+			{
+				bool oldValue = checkBox.IsChecked.Value;
+				Dispatcher.BeginInvoke(DispatcherPriority.Render, new Action(() =>
+				{
+					if (isMouseOver && checkBox.IsChecked == oldValue)
+					{
+						checkBox.IsChecked = !checkBox.IsChecked;
+						checkBox.GetBindingExpression(CheckBox.IsCheckedProperty)?.UpdateSource();
+					}
+					((PreparerWindow.ViewModel.EntityViewModel)e.Row.DataContext).Entity.FireForcePropertyChanged(((GridViewBoundColumnBase)parent.Column).GetColumnPath(), checkBox.IsChecked);
+				}));
+			}
+
+			if (!isMouseOver)
+				e.Cancel = true;
+
+			// The 1 key and the X key also toggle the box while it is in edit mode.
+			checkBox.KeyUp += (s2, e2) =>
+			{
+				if (e2.Key == Key.D1 || e2.Key == Key.X)
+					checkBox.IsChecked = !checkBox.IsChecked;
+			};
+
+			checkBox.SetBinding(CheckBox.IsCheckedProperty, new Binding(((GridViewBoundColumnBase)e.Column).DataMemberBinding.Path.Path) { UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged });
+
+			checkBox.Checked += (s2, e2) =>
+			{
+				var grid = (RadGridView)e.Column.DataControl;
+				if (grid == leftGrid || grid == rightGrid)
+					validateSelectedEmployee();
+				else
+					validateSelectedCoveredIndividual();
+			};
+		}
+
 		private void _prepareTextBoxCell(GridViewPreparingCellForEditEventArgs e, TextBox textBox, GridViewCell parent, bool isErrCell)
 		{
 			if (textBox == null) return;

@@ -12,10 +12,10 @@ using System.Windows.Controls.Primitives;
 
 using AcaSupport;
 using AcaSupport.F1095C.Y2017;
-using AcaSupport.Helpers;
-using AcaSupport.SystemSettings;
 using AcaSupport.Prototypes;
 using static AcaSupport.GlobalListManager;
+using AcaPreparer.F1095C.Y2023;
+using AcaPreparer.F1095C.Y2015;
 
 namespace AcaPreparer.F1095C.Y2017
 {

@@ -22,6 +22,7 @@ using System.ComponentModel;
 using System.Windows.Documents;
 using System.Windows.Threading;
 using System.IO;
+using AcaPreparer.F1095C.Y2023;
 
 namespace AcaPreparer.F1095C.Y2017
 {
@@ -2516,6 +2517,57 @@ namespace AcaPreparer.F1095C.Y2017
 			_prepareCheckBoxCell(e, checkBox, parent, isErrCell);
 			prepareTextBoxCell(e, e.EditingElement as TextBox, parent, isErrCell);
 			prepareComboBoxCell(e, e.EditingElement as ComboBox, parent, isErrCell);
+		}
+
+		private void _prepareCheckBoxCell(GridViewPreparingCellForEditEventArgs e, CheckBox checkBox, GridViewCell parent, bool isErrCell)
+		{
+			if (checkBox == null)
+				return;
+
+			checkBox.DataContext = parent.DataContext;
+			checkBox.Margin = new Thickness(1.2, 0, 0, 0);
+			checkBox.Width = 14.4;
+			checkBox.HorizontalAlignment = HorizontalAlignment.Center;
+			checkBox.VerticalAlignment = VerticalAlignment.Stretch;
+
+			// An edit that does not start with the mouse over the box is cancelled, so clicking
+			// elsewhere in the cell does not toggle it. In an error cell the value is flipped by
+			// hand after render if the click did not reach the box, and the error is raised again.
+			var isMouseOver = checkBox.GetIsMouseOverElement(new Thickness(0, 0, -0.4, 0));
+			if (isErrCell)
+			{
+				bool oldValue = checkBox.IsChecked.Value;
+				Dispatcher.BeginInvoke(DispatcherPriority.Render, new Action(() =>
+				{
+					if (isMouseOver && checkBox.IsChecked == oldValue)
+					{
+						checkBox.IsChecked = !checkBox.IsChecked;
+						checkBox.GetBindingExpression(CheckBox.IsCheckedProperty)?.UpdateSource();
+					}
+					((PreparerWindow.ViewModel.EntityViewModel)e.Row.DataContext).Entity.FireForcePropertyChanged(((GridViewBoundColumnBase)parent.Column).GetColumnPath(), checkBox.IsChecked);
+				}));
+			}
+
+			if (!isMouseOver)
+				e.Cancel = true;
+
+			// The 1 key and the X key also toggle the box while it is in edit mode.
+			checkBox.KeyUp += (s2, e2) =>
+			{
+				if (e2.Key == Key.D1 || e2.Key == Key.X)
+					checkBox.IsChecked = !checkBox.IsChecked;
+			};
+
+			checkBox.SetBinding(CheckBox.IsCheckedProperty, new Binding(((GridViewBoundColumnBase)e.Column).DataMemberBinding.Path.Path) { UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged });
+
+			checkBox.Checked += (s2, e2) =>
+			{
+				var grid = (RadGridView)e.Column.DataControl;
+				if (grid == leftGrid || grid == rightGrid)
+					validateSelectedEmployee();
+				else
+					validateSelectedCoveredIndividual();
+			};
 		}
 
 		private void prepareTextBoxCell(
