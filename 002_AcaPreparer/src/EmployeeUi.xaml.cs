@@ -553,6 +553,25 @@ namespace AcaPreparer
                 addCoveredIndividual();
             }
 
+            private CoveredIndividualViewModel addCoveredIndividual()
+            {
+                var coveredIndividual = new CoveredIndividual();
+                if (Entity.IsChangeTrackingEnabled)
+                    coveredIndividual.AcdStatus = AcdStatus.Added;
+
+                WindowVm.SelectedEmployee.Employee.CoveredIndividuals.Add(coveredIndividual);
+
+                var coveredIndividualVm = EmployeeUiShared.CreateCoveredIndividualVm(coveredIndividual);
+                WindowVm.CoveredIndividuals.Add(coveredIndividualVm);
+                WindowVm.SelectedCoveredIndividual = coveredIndividualVm;
+
+                WindowVm.SelectedEmployee.CoveredIndividualCount++;
+                WindowVm.HasCoveredIndividuals = true;
+                ValidationManager.Instance.ValidateCoveredIndividualData(WindowVm.CompanyVm.Company, WindowVm.SelectedEmployee.Employee, coveredIndividual);
+                ValidationManager.Instance.ValidateEmployeeData(m_acaDoc.Company, WindowVm.SelectedEmployee.Employee);
+                return coveredIndividualVm;
+            }
+
             public void AddMultipleCoveredIndividuals()
             {
                 int count = 0;
@@ -1837,6 +1856,11 @@ namespace AcaPreparer
 
                 ValidationManager.Instance.ValidateEmployeeData(m_acaDoc.Company, WindowVm.SelectedEmployee.Employee);
                 EmployeeUiShared.ResetSelectedEmployeeHasCoveredIndividualErrors();
+            }
+
+            private void EmployeeHeader_Click(object sender, MouseButtonEventArgs e)
+            {
+                EmployeeGridColumnManager.OnColumnHeaderClick((Telerik.Windows.Controls.GridView.GridViewHeaderCell)((System.Windows.Controls.Label)sender).Parent);
             }
 
             private void CoveredIndividualHeader_Click(object sender, MouseButtonEventArgs e)

@@ -525,6 +525,25 @@ namespace AcaPreparer.F1095B.Y2015 {
             addCoveredIndividual();
         }
 
+        private CoveredIndividualViewModel addCoveredIndividual() {
+            var coveredIndividual = new CoveredIndividual();
+            if( Entity.IsChangeTrackingEnabled ) {
+                coveredIndividual.AcdStatus = AcdStatus.Added;
+            }
+
+            WindowVm.SelectedEmployee.Employee.CoveredIndividuals.Add( coveredIndividual );
+
+            var coveredIndividualVm = EmployeeUiShared.CreateCoveredIndividualVm( coveredIndividual );
+            WindowVm.CoveredIndividuals.Add( coveredIndividualVm );
+            WindowVm.SelectedCoveredIndividual = coveredIndividualVm;
+
+            WindowVm.SelectedEmployee.CoveredIndividualCount++;
+            WindowVm.HasCoveredIndividuals = true;
+            ValidationManager.Instance.ValidateCoveredIndividualData( WindowVm.CompanyVm.Company, WindowVm.SelectedEmployee.Employee, coveredIndividual );
+            ValidationManager.Instance.ValidateEmployeeData( m_acaDoc.Company, WindowVm.SelectedEmployee.Employee );
+            return coveredIndividualVm;
+        }
+
         public void AddMultipleCoveredIndividuals() {
 
             int numCopies = 0;
@@ -1782,6 +1801,10 @@ namespace AcaPreparer.F1095B.Y2015 {
             EmployeeUiShared.ResetSelectedEmployeeHasCoveredIndividualErrors();
         }
 
+        void EmployeeHeader_Click( Object sender, MouseButtonEventArgs e ) {
+            EmployeeGridColumnManager.OnColumnHeaderClick( (GridViewHeaderCell)((System.Windows.Controls.Label)sender).Parent );
+        }
+
         void CoveredIndividualHeader_Click( Object sender, MouseButtonEventArgs e ) {
             CoveredIndividualGridColumnManager.OnColumnHeaderClick( (GridViewHeaderCell)((System.Windows.Controls.Label)sender).Parent );
         }
@@ -2297,6 +2320,17 @@ namespace AcaPreparer.F1095B.Y2015 {
 
         void DefaultEmployeeTextbox_LostFocus( Object sender, RoutedEventArgs e ) {
             validateSelectedEmployee();
+        }
+
+        /// <summary>
+        /// Opens the list of other coverage providers; what it changes reaches the employees' Ocp
+        /// fields and the coverage provider choices.
+        /// </summary>
+        void OtherCoverageProvidersLink_Click( Object sender, RoutedEventArgs e ) {
+            if( new OtherCoverageProvidersWindow { Owner = PreparerWindow.Instance }.ShowDialog( m_coverageProviders, m_acaDoc.Company ) ) {
+                Vm.CoverageProviders = createDropdownListWithEmptySelection( m_coverageProviders.Select( cp => cp.GetOcpId() ) );
+                validateSelectedEmployee();
+            }
         }
 
         void EmployeeControl_Revalidate( Object sender, RoutedEventArgs e ) {
