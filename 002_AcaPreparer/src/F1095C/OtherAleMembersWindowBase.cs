@@ -155,7 +155,7 @@ namespace AcaPreparer.F1095C
             #endregion
 
             #region Setup HelpIntegration
-            this.HookUiHelp<Window>(true);
+            HelpIntegration.HookUiHelp(this, true);
             #endregion
             return base.ShowDialog();
         }

@@ -1,5 +1,3 @@
-using AcaPreparer.F1095C.Y2017;
-
 namespace AcaPreparer.F1095C.Y2015
 {
     /// <summary>

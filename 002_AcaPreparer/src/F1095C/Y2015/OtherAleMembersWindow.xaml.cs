@@ -1,4 +1,3 @@
-using AcaPreparer.F1095C.Y2017;
 using System.Windows.Controls;
 
 namespace AcaPreparer.F1095C.Y2015
