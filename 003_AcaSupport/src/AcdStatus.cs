@@ -82,6 +82,7 @@ namespace AcaSupport {
 		Superseded,
 		TestPermanentDelete,
 		ToBeDeleted,
+		UNT,
 		Validated,
 		Void,
 	}

@@ -76,6 +76,9 @@ namespace AcaSupport.F1095C.Y2024 {
 			ClearData();
 		}
 
+		/// <summary>A field by name (as Get and Set), e.g. this["JanEmpShare"].</summary>
+		public object this[ string path ] { get { return Get( path ); } set { Set( path, value ); } }
+
 		// Dependency properties
 		public static readonly DependencyProperty FirstNameProperty = Entity.RegisterProperty( "FirstName", typeof( string ), typeof( Employee ) );
 		public static readonly DependencyProperty MiddleNameProperty = Entity.RegisterProperty( "MiddleName", typeof( string ), typeof( Employee ) );
