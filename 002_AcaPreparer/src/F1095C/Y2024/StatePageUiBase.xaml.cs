@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using AcaSupport.F1095C.Base;
 using AcaSupport;
 using AcaSupport.Prototypes;
 using AcaSupport.F1095C.Y2024;

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using AcaSupport;
-using AcaSupport.F1095C.Base;
 using AcaSupport.F1095C.Y2024;
 
 namespace AcaPreparer.F1095C.Y2024 {

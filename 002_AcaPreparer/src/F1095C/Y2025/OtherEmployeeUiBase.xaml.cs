@@ -4,12 +4,8 @@ using System.Linq;
 using System.Windows;
 using AcaPreparer;
 using AcaSupport;
-using AcaSupport.Attributes;
-using AcaSupport.F1094C.Y2024;
-using AcaSupport.F1094C.Y2024.Xml;
 using AcaSupport.F1095C.Y2025;
 using AcaSupport.Prototypes;
-using Attributes = AcaSupport.Attributes;
 
 namespace AcaPreparer.F1095C.Y2025
 {

@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using AcaSupport;
 using AcaSupport.F1095C.Y2025;
 using AcaSupport.Prototypes;
+using Company = AcaSupport.F1095C.Y2025.Company;
 
 namespace AcaPreparer.F1095C.Y2025
 {
