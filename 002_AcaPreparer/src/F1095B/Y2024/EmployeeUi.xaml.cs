@@ -21,11 +21,9 @@ using System.Windows.Media;
 using System.Diagnostics.Eventing.Reader;
 using AcaSupport.F1095B;
 using System.Windows.Threading;
-using AcaPreparer.Y2024.Shared;
 using static AcaPreparer.PreparerWindow;
 using AcaSupport;
 using static AcaPreparer.PreparerWindow.ViewModel;
-using AcaSupport.EntityDefinition;
 using Prototypes = AcaSupport.Prototypes;
 using Employee = AcaSupport.F1095B.Y2024.Employee;
 using Company = AcaSupport.F1095B.Y2024.Company;
@@ -156,7 +154,7 @@ namespace AcaPreparer.F1095B.Y2024   //HAND
 			// away from its left edge.
 			if(!GridViewSplitterManager.AreSplitterShadowsVisibleForGrid.ContainsKey(coveredIndividualsGrid) ||
 				!GridViewSplitterManager.AreSplitterShadowsVisibleForGrid[coveredIndividualsGrid]) {
-				GridViewSplitterManager.CollapseRowColumnSplitterShadows(coveredIndividualsGrid, updateLayout: true);
+				GridViewSplitterManager.CollapseRowColumnSplitterShadows(coveredIndividualsGrid, null, true);
 			}
 
 			hasLoaded = true;
@@ -507,6 +505,23 @@ namespace AcaPreparer.F1095B.Y2024   //HAND
 
 		public void AddCoveredIndividual() {
 			addCoveredIndividual();
+		}
+
+		private CoveredIndividualViewModel addCoveredIndividual() {
+			var coveredIndividual = new CoveredIndividual();
+			if(Entity.IsChangeTrackingEnabled) coveredIndividual.AcdStatus = AcdStatus.Positive;
+			WindowVm.SelectedEmployee.Employee.CoveredIndividuals.Add(coveredIndividual);
+
+			var coveredIndividualVm = EmployeeUiShared.CreateCoveredIndividualVm(coveredIndividual);
+			WindowVm.CoveredIndividuals.Add(coveredIndividualVm);
+			WindowVm.SelectedCoveredIndividual = coveredIndividualVm;
+			// The count on the employee row is kept in step with the employee's list by hand.
+			WindowVm.SelectedEmployee.CoveredIndividualCount++;
+			WindowVm.HasCoveredIndividuals = true;
+
+			ValidationManager.Instance.ValidateCoveredIndividualData(WindowVm.CompanyVm.Company, WindowVm.SelectedEmployee.Employee, coveredIndividual);
+			ValidationManager.Instance.ValidateEmployeeData(m_acaDoc.Company, WindowVm.SelectedEmployee.Employee);
+			return coveredIndividualVm;
 		}
 
 		public void AddMultipleCoveredIndividuals() {
@@ -1546,6 +1561,10 @@ namespace AcaPreparer.F1095B.Y2024   //HAND
 			
 			ValidationManager.Instance.ValidateEmployeeData(m_acaDoc.Company, WindowVm.SelectedEmployee.Employee);
 			EmployeeUiShared.ResetSelectedEmployeeHasCoveredIndividualErrors();
+		}
+
+		private void EmployeeHeader_Click(object sender, MouseButtonEventArgs e) {
+			EmployeeGridColumnManager.OnColumnHeaderClick((GridViewHeaderCell)((Label)sender).Parent);
 		}
 
 		private void CoveredIndividualHeader_Click(object sender, MouseButtonEventArgs e) {

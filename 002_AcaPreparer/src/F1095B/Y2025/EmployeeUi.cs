@@ -645,6 +645,25 @@ namespace AcaPreparer.F1095B.Y2025
             addCoveredIndividual();
         }
 
+        private CoveredIndividualViewModel addCoveredIndividual()
+        {
+            var coveredIndividual = new CoveredIndividual();
+            if (Entity.IsChangeTrackingEnabled)
+                coveredIndividual.AcdStatus = AcdStatus.Added;
+            WindowVm.SelectedEmployee.Employee.CoveredIndividuals.Add(coveredIndividual);
+
+            var coveredIndividualVm = EmployeeUiShared.CreateCoveredIndividualVm(coveredIndividual);
+            WindowVm.CoveredIndividuals.Add(coveredIndividualVm);
+            WindowVm.SelectedCoveredIndividual = coveredIndividualVm;
+            // The count on the employee row is kept in step with the employee's list by hand.
+            WindowVm.SelectedEmployee.CoveredIndividualCount++;
+            WindowVm.HasCoveredIndividuals = true;
+
+            ValidationManager.Instance.ValidateCoveredIndividualData(WindowVm.CompanyVm.Company, WindowVm.SelectedEmployee.Employee, coveredIndividual);
+            ValidationManager.Instance.ValidateEmployeeData(m_acaDoc.Company, WindowVm.SelectedEmployee.Employee);
+            return coveredIndividualVm;
+        }
+
         public void AddMultipleCoveredIndividuals()
         {
             int numToAdd = 0;
@@ -1989,6 +2008,11 @@ namespace AcaPreparer.F1095B.Y2025
 
             ValidationManager.Instance.ValidateEmployeeData(m_acaDoc.Company, WindowVm.SelectedEmployee.Employee);
             EmployeeUiShared.ResetSelectedEmployeeHasCoveredIndividualErrors();
+        }
+
+        private void EmployeeHeader_Click(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            EmployeeGridColumnManager.OnColumnHeaderClick((GridViewHeaderCell)((Label)sender).Parent);
         }
 
         private void CoveredIndividualHeader_Click(object sender, System.Windows.Input.MouseButtonEventArgs e)

@@ -12,6 +12,8 @@ using System.Windows.Markup;
 using WpfCollectionSelectors.ViewModel;
 using AcaSupport.F1095C.Y2024;
 using AcaSupport.Prototypes;
+using AcaPreparer.F1095C.Y2015;
+using AcaPreparer.F1095C.Y2023;
 
 namespace AcaPreparer.F1095C.Y2024
 {
@@ -1000,11 +1002,11 @@ namespace AcaPreparer.F1095C.Y2024
         private void ClcbStateFilings_ItemsSourceChanged(DependencyPropertyChangedEventArgs __)
         {
             // Re-applies the item enable bindings whenever the items change or the list opens.
-            Support.CheckableListComboBoxHelpers.UpdateClcbItemsIsEnabledBindings(clcbStateFilings);
+            CheckableListComboBoxHelpers.UpdateClcbItemsIsEnabledBindings(clcbStateFilings);
         }
         private void ClcbStateFilings_DropDownOpened(object sender, EventArgs e)
         {
-            Support.CheckableListComboBoxHelpers.UpdateClcbItemsIsEnabledBindings(clcbStateFilings);
+            CheckableListComboBoxHelpers.UpdateClcbItemsIsEnabledBindings(clcbStateFilings);
         }
     }
 }

@@ -632,6 +632,62 @@ namespace AcaPreparer.F1095C.Y2024
 			_prepareComboBoxCell(e, e.EditingElement as ComboBox, parent, isErrCell);
 		}
 
+		private void _prepareCheckBoxCell(GridViewPreparingCellForEditEventArgs e, CheckBox checkBox, GridViewCell parent, bool isErrCell)
+		{
+			if (checkBox == null)
+				return;
+
+			checkBox.DataContext = ((FrameworkElement)parent).DataContext;
+
+			checkBox.Margin = new Thickness(1.2, 0, 0, 0);
+			checkBox.Width = 14.4;
+			checkBox.HorizontalAlignment = HorizontalAlignment.Center;
+			checkBox.VerticalAlignment = VerticalAlignment.Stretch;
+
+			// The edit is kept only when the click landed on the box itself, so a click elsewhere
+			// in the cell does not toggle the value.
+			bool isMouseOver = checkBox.GetIsMouseOverElement(new Thickness(0, 0, -0.4, 0));
+
+			// In an error cell the first click only enters edit mode, so the toggle is applied on
+			// the next render pass and the forced property change refreshes the error state.
+			if (isErrCell)
+			{
+				bool oldValue = checkBox.IsChecked.Value;
+				this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Render, new Action(() =>
+				{
+					if (isMouseOver && checkBox.IsChecked == oldValue)
+					{
+						checkBox.IsChecked = !checkBox.IsChecked.Value;
+						checkBox.GetBindingExpression(CheckBox.IsCheckedProperty)?.UpdateSource();
+					}
+
+					((EntityViewModel)((FrameworkElement)e.Row).DataContext).Entity.FireForcePropertyChanged(RadGridViewUtility.GetColumnPath((GridViewBoundColumnBase)parent.Column), checkBox.IsChecked);
+				}));
+			}
+
+			if (!isMouseOver)
+				e.Cancel = true;
+
+			// The 1 and X keys toggle the box from the keyboard.
+			checkBox.KeyUp += (s2, e2) =>
+			{
+				if (e2.Key == Key.D1 || e2.Key == Key.X)
+					checkBox.IsChecked = !checkBox.IsChecked.Value;
+			};
+
+			// Each toggle is written to the entity at once instead of when the edit ends.
+			checkBox.SetBinding(CheckBox.IsCheckedProperty, new Binding(((GridViewBoundColumnBase)e.Column).DataMemberBinding.Path.Path) { UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged });
+			checkBox.Checked += delegate (object s2, RoutedEventArgs e2)
+			{
+				RadGridView rgv = (RadGridView)e.Column.DataControl;
+
+				if (rgv == leftGrid || rgv == rightGrid)
+					validateSelectedEmployee();
+				else
+					validateSelectedCoveredIndividual();
+			};
+		}
+
 		private void _prepareTextBoxCell(GridViewPreparingCellForEditEventArgs e, TextBox textBox, GridViewCell parent, bool isErrCell)
 		{
 			if (textBox == null)

@@ -12,11 +12,10 @@ namespace AcaPreparer.F1095C.Y2024 {
     using Telerik.Windows.Controls.GridView;
     using AcaSupport;
     using AcaSupport.F1095C.Y2024;
-    using AcaSupport.Validation;
     using CoveredIndividual = AcaSupport.F1095C.Y2024.CoveredIndividual;
     using Employee = AcaSupport.F1095C.Y2024.Employee;
-    using AcaSupport.Core;
     using AcaPreparer.Y2024;
+    using AcaPreparer.F1095C.Y2023;
 
 
     public partial class EmployeeUi : UserControl,IProcessStepUiNew,IEmployeeEditor {
@@ -79,11 +78,11 @@ namespace AcaPreparer.F1095C.Y2024 {
                                 // is left out. This keeps the prompt from appearing when there is
                                 // nothing to clear.
                                 if (atLeastOneMonthHasAnEntry)
-                                    employeeMonthOrAllYearTuples.Add(Tuple.Create(em(employee.Employee), shareMonthOrAllYear));
+                                    employeeMonthOrAllYearTuples.Add(Tuple.Create(_(employee.Employee), shareMonthOrAllYear));
                             }
                             else {
                                 if (!string.IsNullOrEmpty(employee.Employee.Get<string>(shareMonthOrAllYear + "EmpShare", true)))
-                                    employeeMonthOrAllYearTuples.Add(Tuple.Create(em(employee.Employee), shareMonthOrAllYear));
+                                    employeeMonthOrAllYearTuples.Add(Tuple.Create(_(employee.Employee), shareMonthOrAllYear));
                             }
                         }
                     }
@@ -140,7 +139,7 @@ namespace AcaPreparer.F1095C.Y2024 {
 
                     if (employeesWithAge.Any()) {
 
-                        var window = new Versioned.F1095C.Y2024.Ui.Dialogs.EmployeeJanOneAgeRejectionAlertWindow();
+                        var window = new EmployeeJanOneAgeRejectionAlertWindow();
                         window.Owner = PreparerWindow.Instance;
                         bool? result = window.ShowDialog();
                         if (result.Value == true) {
@@ -344,22 +343,22 @@ namespace AcaPreparer.F1095C.Y2024 {
                 var messageWindow = new RemoveEmployeeDeniedCorrections();
                 bool? ok = messageWindow.ShowDialog(PreparerWindow.Instance);
                 if (ok != null && ok.Value == true) {
-                    selectedEmployee.Employee.AllYearEmpShare = "";
-                    selectedEmployee.Employee.JanEmpShare = "";
-                    selectedEmployee.Employee.FebEmpShare = "";
-                    selectedEmployee.Employee.MarEmpShare = "";
-                    selectedEmployee.Employee.AprEmpShare = "";
-                    selectedEmployee.Employee.MayEmpShare = "";
-                    selectedEmployee.Employee.JunEmpShare = "";
-                    selectedEmployee.Employee.JulEmpShare = "";
-                    selectedEmployee.Employee.AugEmpShare = "";
-                    selectedEmployee.Employee.SepEmpShare = "";
-                    selectedEmployee.Employee.OctEmpShare = "";
-                    selectedEmployee.Employee.NovEmpShare = "";
-                    selectedEmployee.Employee.DecEmpShare = "";
+                    _(selectedEmployee.Employee).AllYearEmpShare = "";
+                    _(selectedEmployee.Employee).JanEmpShare = "";
+                    _(selectedEmployee.Employee).FebEmpShare = "";
+                    _(selectedEmployee.Employee).MarEmpShare = "";
+                    _(selectedEmployee.Employee).AprEmpShare = "";
+                    _(selectedEmployee.Employee).MayEmpShare = "";
+                    _(selectedEmployee.Employee).JunEmpShare = "";
+                    _(selectedEmployee.Employee).JulEmpShare = "";
+                    _(selectedEmployee.Employee).AugEmpShare = "";
+                    _(selectedEmployee.Employee).SepEmpShare = "";
+                    _(selectedEmployee.Employee).OctEmpShare = "";
+                    _(selectedEmployee.Employee).NovEmpShare = "";
+                    _(selectedEmployee.Employee).DecEmpShare = "";
                     // The shares are cleared before "1H" is set, so none is left beside an offer
                     // that the coverage step would reject.
-                    selectedEmployee.Employee.AllYearOffer = "1H";
+                    _(selectedEmployee.Employee).AllYearOffer = "1H";
                 }
                 return;
             }

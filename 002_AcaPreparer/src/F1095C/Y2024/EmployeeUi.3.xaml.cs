@@ -5,6 +5,7 @@ using AcaSupport.F1095C.Y2024;
 using Telerik.Windows.Controls.GridView;
 using GridViewColumn = Telerik.Windows.Controls.GridViewColumn;
 using static AcaPreparer.PreparerWindow;
+using static AcaPreparer.PreparerWindow.ViewModel;
 using System.Collections.Generic;
 using System;
 using System.Linq;

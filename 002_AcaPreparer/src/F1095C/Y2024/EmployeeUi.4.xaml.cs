@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interop;
-using AcaPreparer.ErrorWindow;
 using AcaSupport;
 using AcaSupport.F1095C.Y2024;
 using Telerik.Windows.Controls;

@@ -1,4 +1,5 @@
 using AcaPreparer.Y2024;
+using AcaPreparer.F1095C.Y2023;
 using AcaSupport;
 using AcaSupport.F1095C.Y2024;
 using AcaSupport.Prototypes;

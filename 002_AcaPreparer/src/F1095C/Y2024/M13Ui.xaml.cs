@@ -4,11 +4,11 @@ using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using AcaPreparer.Y2024;
+using AcaPreparer.F1095C.Y2023;
 using AcaSupport;
 using AcaSupport.F1095C.Y2024;
 using EntityA = AcaSupport.F1095C.Y2024.Employee;
 using Prototype = AcaSupport.Prototypes.Employee;
-using Bratalin.PreparerIntegration;
 using Telerik.Windows.Controls.GridView;
 using WpfCollectionSelectors.Support.CustomControls;
 using Telerik.Windows.Controls;
@@ -201,7 +201,7 @@ namespace AcaPreparer.F1095C.Y2024
 
             // When the covered individual is the employee, the identity columns come from the
             // employee record and cannot be edited in this grid.
-            if (vm.CoveredIndividual._().IsEmployee)
+            if (_(vm.CoveredIndividual).IsEmployee)
             {
                 string prop = RadGridViewUtility.GetColumnPath(e.Cell.DataColumn);
                 if (prop == "Ssn" || prop == "Dob" || prop == "FirstName" || prop == "MiddleName" || prop == "LastName" || prop == "Suffix")
@@ -390,7 +390,7 @@ namespace AcaPreparer.F1095C.Y2024
             // (matched by SSN with dashes ignored) exists; removed and to-be-rejected rows do not
             // count.
             if (WindowVm.SelectedEmployee.Employee.CoveredIndividuals
-                .Any(ci => ci._().Ssn.Replace("-", "") != WindowVm.SelectedEmployee.Employee._().Ssn.Replace("-", "") &&
+                .Any(ci => _(ci).Ssn.Replace("-", "") != _(WindowVm.SelectedEmployee.Employee).Ssn.Replace("-", "") &&
                            ci.AcdStatus != AcdStatus.Removed && ci.AcdStatus != AcdStatus.ExistingToBeRejected))
             {
                 var window = new CoveredIndividualRejectionAlertWindow3
@@ -422,7 +422,7 @@ namespace AcaPreparer.F1095C.Y2024
                 {
                     // On cancel the flag is put back on the entity, undoing the uncheck the user
                     // just made.
-                    WindowVm.SelectedEmployee.Employee._().IsEmployerSponsoredSelfInsured = true;
+                    _(WindowVm.SelectedEmployee.Employee).IsEmployerSponsoredSelfInsured = true;
                 }
             }
             else if (!Entity.IsChangeTrackingEnabled)

@@ -7,6 +7,8 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using AcaSupport;
 using AcaSupport.Prototypes;
+using AcaPreparer.F1095C.Y2015;
+using AcaPreparer.F1095C.Y2023;
 using Prototypes = AcaSupport.Prototypes;
 using Company = AcaSupport.F1095C.Y2025.Company;
 using Employee = AcaSupport.F1095C.Y2025.Employee;

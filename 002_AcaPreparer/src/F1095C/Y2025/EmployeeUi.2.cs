@@ -11,8 +11,8 @@ using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
 using AcaSupport.F1095C.Y2025;
 using AcaSupport.Prototypes;
-using AcaSupport.Entities;
 using AcaPreparer.Y2025;
+using AcaPreparer.F1095C.Y2023;
 
 namespace AcaPreparer.F1095C.Y2025
 {
@@ -232,7 +232,7 @@ namespace AcaPreparer.F1095C.Y2025
 
             // The employee's own row among the covered individuals carries the employee's
             // identity, so those identity columns cannot be edited there.
-            if (vm.CoveredIndividual.IsEmployee)
+            if (ToY2025(vm.CoveredIndividual).IsEmployee)
             {
                 string property = RadGridViewUtility.GetColumnPath(((GridViewCellBase)e.Cell).DataColumn);
 
@@ -416,7 +416,7 @@ namespace AcaPreparer.F1095C.Y2025
 
             // Dashes are stripped so the employee's own row is recognized whatever its SSN format.
             // Rows already deleted or pending deletion do not count as dependents.
-            if (WindowVm.SelectedEmployee.Employee.CoveredIndividuals.Any(ci => ci.Ssn.Replace("-", "") != WindowVm.SelectedEmployee.Employee.Ssn.Replace("-", "") && ci.AcdStatus != AcdStatus.DELETED && ci.AcdStatus != AcdStatus.PENDING_DELETE))
+            if (WindowVm.SelectedEmployee.Employee.CoveredIndividuals.Any(ci => ToY2025(ci).Ssn.Replace("-", "") != ToY2025(WindowVm.SelectedEmployee.Employee).Ssn.Replace("-", "") && ci.AcdStatus != AcdStatus.DELETED && ci.AcdStatus != AcdStatus.PENDING_DELETE))
             {
                 bool? result = new CoveredIndividualRejectionAlertWindow3()
                 {
@@ -449,7 +449,7 @@ namespace AcaPreparer.F1095C.Y2025
                 }
                 else
                 {
-                    WindowVm.SelectedEmployee.Employee.IsEmployerSponsoredSelfInsured = true;
+                    ToY2025(WindowVm.SelectedEmployee.Employee).IsEmployerSponsoredSelfInsured = true;
                 }
             }
             else if (!Entity.IsChangeTrackingEnabled)
@@ -469,7 +469,7 @@ namespace AcaPreparer.F1095C.Y2025
 
             // The whole checked set is stored as one value-only string. The session edits below
             // then record each individual change.
-            WindowVm.SelectedEmployee.Entity.Set(nameof(F1095C.Y2025.Employee.DestinationState), clcbEmployeeEntry_DestinationStates.GetSaveString(WpfCollectionSelectors.Support.CustomControls.ListComboBoxItemData.SaveDataStyles.ValueOnly));
+            WindowVm.SelectedEmployee.Entity.Set(nameof(AcaSupport.F1095C.Y2025.Employee.DestinationState), clcbEmployeeEntry_DestinationStates.GetSaveString(WpfCollectionSelectors.Support.CustomControls.ListComboBoxItemData.SaveDataStyles.ValueOnly));
 
             foreach (WpfCollectionSelectors.Support.CustomControls.CheckableListComboBox.ChangedCheckData changed in e.CheckItems)
             {
@@ -512,7 +512,7 @@ namespace AcaPreparer.F1095C.Y2025
             if (WindowVm?.SelectedEmployee?.Entity == null)
                 return;
 
-            string ds = (string)WindowVm.SelectedEmployee.Entity.Get(nameof(F1095C.Y2025.Employee.DestinationState));
+            string ds = (string)WindowVm.SelectedEmployee.Entity.Get(nameof(AcaSupport.F1095C.Y2025.Employee.DestinationState));
 
             clcbEmployeeEntry_DestinationStates.ResetEntries();
             // Each state's enabled status is computed fresh from the helper on every reload.
@@ -525,7 +525,7 @@ namespace AcaPreparer.F1095C.Y2025
             if (selectedEmployee == null)
                 return;
 
-            clcbEmployeeEntry_DestinationStates.LoadFromSaveString((string)selectedEmployee.Get(nameof(F1095C.Y2025.Employee.DestinationState)), WpfCollectionSelectors.Support.CustomControls.ListComboBoxItemData.SaveDataStyles.ValueOnly, ListManager.Instance.Lists["DestinationStates"].ToDictionary(d => d, d => DecisionTreeToStateControlEnabledStatusHelpers.GetCanEnableStateControl(d)));
+            clcbEmployeeEntry_DestinationStates.LoadFromSaveString((string)selectedEmployee.Get(nameof(AcaSupport.F1095C.Y2025.Employee.DestinationState)), WpfCollectionSelectors.Support.CustomControls.ListComboBoxItemData.SaveDataStyles.ValueOnly, ListManager.Instance.Lists["DestinationStates"].ToDictionary(d => d, d => DecisionTreeToStateControlEnabledStatusHelpers.GetCanEnableStateControl(d)));
         }
     }
 }

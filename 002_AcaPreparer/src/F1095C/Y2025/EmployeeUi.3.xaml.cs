@@ -591,6 +591,61 @@ namespace AcaPreparer.F1095C.Y2025
             _prepareComboBoxCell(e, e.EditingElement as ComboBox, cell, isErrCell);
         }
 
+        private void _prepareCheckBoxCell(Telerik.Windows.Controls.GridViewPreparingCellForEditEventArgs e, CheckBox checkBox, Telerik.Windows.Controls.GridView.GridViewCell parent, bool isErrCell)
+        {
+            if (checkBox == null)
+                return;
+
+            checkBox.DataContext = parent.DataContext;
+
+            checkBox.Margin = new Thickness(1.2, 0, 0, 0);
+            checkBox.Width = 14.4;
+            checkBox.HorizontalAlignment = HorizontalAlignment.Center;
+            checkBox.VerticalAlignment = VerticalAlignment.Stretch;
+
+            // The edit is kept only when the click landed on the box itself, so a click elsewhere
+            // in the cell does not toggle the value.
+            bool isMouseOver = checkBox.GetIsMouseOverElement(new Thickness(0, 0, -0.4, 0));
+
+            // In an error cell the first click only enters edit mode, so the toggle is applied on
+            // the next render pass and the forced property change refreshes the error state.
+            if (isErrCell)
+            {
+                bool oldValue = checkBox.IsChecked.Value;
+                Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Render, new System.Action(() =>
+                {
+                    if (isMouseOver && checkBox.IsChecked == oldValue)
+                    {
+                        checkBox.IsChecked = !checkBox.IsChecked.Value;
+                        checkBox.GetBindingExpression(CheckBox.IsCheckedProperty)?.UpdateSource();
+                    }
+
+                    ((EntityViewModel)e.Row.DataContext).Entity.FireForcePropertyChanged(RadGridViewUtility.GetColumnPath(parent.DataColumn), checkBox.IsChecked);
+                }));
+            }
+
+            if (!isMouseOver)
+                e.Cancel = true;
+
+            // The 1 and X keys toggle the box from the keyboard.
+            checkBox.KeyUp += (s2, e2) =>
+            {
+                if (e2.Key == Key.D1 || e2.Key == Key.X)
+                    checkBox.IsChecked = !checkBox.IsChecked.Value;
+            };
+
+            // Each toggle is written to the entity at once instead of when the edit ends.
+            checkBox.SetBinding(CheckBox.IsCheckedProperty, new Binding(((Telerik.Windows.Controls.GridViewBoundColumnBase)e.Column).DataMemberBinding.Path.Path) { UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged });
+            checkBox.Checked += (s2, e2) =>
+            {
+                var grid = (RadGridView)e.Column.DataControl;
+                if (grid == leftGrid || grid == rightGrid)
+                    validateSelectedEmployee();
+                else
+                    validateSelectedCoveredIndividual();
+            };
+        }
+
         private void _prepareTextBoxCell(Telerik.Windows.Controls.GridViewPreparingCellForEditEventArgs e, TextBox textBox, Telerik.Windows.Controls.GridView.GridViewCell parent, bool isErrCell)
         {
             if (textBox == null)

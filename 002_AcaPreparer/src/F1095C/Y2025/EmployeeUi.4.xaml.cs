@@ -1,4 +1,3 @@
-using Bratalin.Efile.Cloud.SkyClientApi.Enums;
 using System.Windows.Controls.Primitives;
 using AcaPreparer.Y2025;
 

@@ -7,6 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using AcaPreparer.F1095C.Y2025;
 using AcaPreparer.Y2025;
+using AcaPreparer.F1095C.Y2023;
 using AcaSupport;
 using AcaSupport.F1095C.Y2025;
 using Telerik.Windows.Controls;
@@ -68,7 +69,7 @@ namespace AcaPreparer.F1095C.Y2025
 						{
 							// Each of the 13 month keys is checked on its own. A month only
 							// qualifies when its offer code is one of g1reqdOffers.
-							var offerProperty = employeeVM.Employee.Get(month + "Offer");
+							var offerProperty = employeeVM.Employee.Get<string>(month + "Offer");
 							if (!g1reqdOffers.Contains<object>(offerProperty))
 								continue;
 
@@ -156,25 +157,25 @@ namespace AcaPreparer.F1095C.Y2025
 					// offer is in the list, or all twelve monthly offers are filled and in the
 					// list. If even one month is blank or outside the list, the age is kept.
 					IEnumerable<PreparerWindow.ViewModel.EmployeeViewModel> employeesThatViolateOfferCode3Point3Point1 = WindowVm.Employees.Where(emp =>
-						emp.Employee.Get<string>("JanOneAge") != "" && (offerCodesThatRequireAgeToBeBlank.Contains<object>(emp.Employee.Get("AllYearOffer")) ||
-						                                                (offerCodesThatRequireAgeToBeBlank.Contains<object>(emp.Employee.Get("JanOffer")) && emp.Employee.Get<string>("JanOffer") != "" &&
-						                                                 offerCodesThatRequireAgeToBeBlank.Contains<object>(emp.Employee.Get("FebOffer")) && emp.Employee.Get<string>("FebOffer") != "" &&
-						                                                 offerCodesThatRequireAgeToBeBlank.Contains<object>(emp.Employee.Get("MarOffer")) && emp.Employee.Get<string>("MarOffer") != "" &&
-						                                                 offerCodesThatRequireAgeToBeBlank.Contains<object>(emp.Employee.Get("AprOffer")) && emp.Employee.Get<string>("AprOffer") != "" &&
-						                                                 offerCodesThatRequireAgeToBeBlank.Contains<object>(emp.Employee.Get("MayOffer")) && emp.Employee.Get<string>("MayOffer") != "" &&
-						                                                 offerCodesThatRequireAgeToBeBlank.Contains<object>(emp.Employee.Get("JunOffer")) && emp.Employee.Get<string>("JunOffer") != "" &&
-						                                                 offerCodesThatRequireAgeToBeBlank.Contains<object>(emp.Employee.Get("JulOffer")) && emp.Employee.Get<string>("JulOffer") != "" &&
-						                                                 offerCodesThatRequireAgeToBeBlank.Contains<object>(emp.Employee.Get("AugOffer")) && emp.Employee.Get<string>("AugOffer") != "" &&
-						                                                 offerCodesThatRequireAgeToBeBlank.Contains<object>(emp.Employee.Get("SepOffer")) && emp.Employee.Get<string>("SepOffer") != "" &&
-						                                                 offerCodesThatRequireAgeToBeBlank.Contains<object>(emp.Employee.Get("OctOffer")) && emp.Employee.Get<string>("OctOffer") != "" &&
-						                                                 offerCodesThatRequireAgeToBeBlank.Contains<object>(emp.Employee.Get("NovOffer")) && emp.Employee.Get<string>("NovOffer") != "" &&
-						                                                 offerCodesThatRequireAgeToBeBlank.Contains<object>(emp.Employee.Get("DecOffer")) && emp.Employee.Get<string>("DecOffer") != "")));
+						emp.Employee.Get<string>("JanOneAge") != "" && (offerCodesThatRequireAgeToBeBlank.Contains<object>(emp.Employee.Get<string>("AllYearOffer")) ||
+						                                                (offerCodesThatRequireAgeToBeBlank.Contains<object>(emp.Employee.Get<string>("JanOffer")) && emp.Employee.Get<string>("JanOffer") != "" &&
+						                                                 offerCodesThatRequireAgeToBeBlank.Contains<object>(emp.Employee.Get<string>("FebOffer")) && emp.Employee.Get<string>("FebOffer") != "" &&
+						                                                 offerCodesThatRequireAgeToBeBlank.Contains<object>(emp.Employee.Get<string>("MarOffer")) && emp.Employee.Get<string>("MarOffer") != "" &&
+						                                                 offerCodesThatRequireAgeToBeBlank.Contains<object>(emp.Employee.Get<string>("AprOffer")) && emp.Employee.Get<string>("AprOffer") != "" &&
+						                                                 offerCodesThatRequireAgeToBeBlank.Contains<object>(emp.Employee.Get<string>("MayOffer")) && emp.Employee.Get<string>("MayOffer") != "" &&
+						                                                 offerCodesThatRequireAgeToBeBlank.Contains<object>(emp.Employee.Get<string>("JunOffer")) && emp.Employee.Get<string>("JunOffer") != "" &&
+						                                                 offerCodesThatRequireAgeToBeBlank.Contains<object>(emp.Employee.Get<string>("JulOffer")) && emp.Employee.Get<string>("JulOffer") != "" &&
+						                                                 offerCodesThatRequireAgeToBeBlank.Contains<object>(emp.Employee.Get<string>("AugOffer")) && emp.Employee.Get<string>("AugOffer") != "" &&
+						                                                 offerCodesThatRequireAgeToBeBlank.Contains<object>(emp.Employee.Get<string>("SepOffer")) && emp.Employee.Get<string>("SepOffer") != "" &&
+						                                                 offerCodesThatRequireAgeToBeBlank.Contains<object>(emp.Employee.Get<string>("OctOffer")) && emp.Employee.Get<string>("OctOffer") != "" &&
+						                                                 offerCodesThatRequireAgeToBeBlank.Contains<object>(emp.Employee.Get<string>("NovOffer")) && emp.Employee.Get<string>("NovOffer") != "" &&
+						                                                 offerCodesThatRequireAgeToBeBlank.Contains<object>(emp.Employee.Get<string>("DecOffer")) && emp.Employee.Get<string>("DecOffer") != "")));
 
 					if (employeesThatViolateOfferCode3Point3Point1.Any())
 					{
 						// Ages are cleared only after the user confirms. Each affected employee is
 						// then revalidated.
-						var attentionWindow = new AcaPreparer.Versioned.F1095C.Y2025.Ui.Dialogs.EmployeeJanOneAgeRejectionAlertWindow() { Owner = PreparerWindow.Instance };
+						var attentionWindow = new EmployeeJanOneAgeRejectionAlertWindow() { Owner = PreparerWindow.Instance };
 						var okay = attentionWindow.ShowDialog().Value;
 						if (okay)
 						{
