@@ -15,7 +15,6 @@ namespace AcaPreparer.F1095C.Y2024 {
     using CoveredIndividual = AcaSupport.F1095C.Y2024.CoveredIndividual;
     using Employee = AcaSupport.F1095C.Y2024.Employee;
     using AcaPreparer.Y2024;
-    using AcaPreparer.F1095C.Y2023;
 
 
     public partial class EmployeeUi : UserControl,IProcessStepUiNew,IEmployeeEditor {
@@ -139,7 +138,7 @@ namespace AcaPreparer.F1095C.Y2024 {
 
                     if (employeesWithAge.Any()) {
 
-                        var window = new EmployeeJanOneAgeRejectionAlertWindow();
+                        var window = new Versioned.F1095C.Y2023.Ui.Dialogs.EmployeeJanOneAgeRejectionAlertWindow();
                         window.Owner = PreparerWindow.Instance;
                         bool? result = window.ShowDialog();
                         if (result.Value == true) {

@@ -1,5 +1,4 @@
 using AcaPreparer.Y2024;
-using AcaPreparer.F1095C.Y2023;
 using AcaSupport;
 using AcaSupport.F1095C.Y2024;
 using AcaSupport.Prototypes;

@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using AcaPreparer.F1095C.Y2025;
 using AcaPreparer.Y2025;
-using AcaPreparer.F1095C.Y2023;
 using AcaSupport;
 using AcaSupport.F1095C.Y2025;
 using Telerik.Windows.Controls;
@@ -175,7 +174,7 @@ namespace AcaPreparer.F1095C.Y2025
 					{
 						// Ages are cleared only after the user confirms. Each affected employee is
 						// then revalidated.
-						var attentionWindow = new EmployeeJanOneAgeRejectionAlertWindow() { Owner = PreparerWindow.Instance };
+						var attentionWindow = new AcaPreparer.Versioned.F1095C.Y2023.Ui.Dialogs.EmployeeJanOneAgeRejectionAlertWindow() { Owner = PreparerWindow.Instance };
 						var okay = attentionWindow.ShowDialog().Value;
 						if (okay)
 						{

@@ -7,7 +7,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Media.TextFormatting;
 using System.Windows.Threading;
 using AcaPreparer.Y2025;
-using AcaPreparer.F1095C.Y2023;
 using AcaSupport;
 using AcaSupport.F1095C.Y2025;
 using Newtonsoft.Json;
