@@ -16,9 +16,16 @@ namespace AcaPreparer
             return IsMatch(value, parameter);
         }
 
+        /// <summary>
+        /// A box that is checked sets the value it stands for (a Yes/No pair of check boxes bound
+        /// to one answer); unchecking it leaves the answer unset.
+        /// </summary>
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            throw new NotImplementedException();
+            if (!(value is bool) || !(bool)value)
+                return null;
+            Type type = Nullable.GetUnderlyingType(targetType) ?? targetType;
+            return type == typeof(object) || type.IsInstanceOfType(parameter) ? parameter : System.Convert.ChangeType(parameter, type, CultureInfo.InvariantCulture);
         }
 
         public static bool IsMatch(object value, object parameter)

@@ -7,7 +7,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
-using AcaPreparer.GlobalValidation;
 using AcaSupport;
 using AcaSupport.F1095C.Y2023;
 using AcaSupport.Prototypes;
@@ -18,9 +17,7 @@ namespace AcaPreparer.F1095C.Y2023
 {
     #region
 
-    using AcaSupport.Validation;
-
-    using CheckableListComboBoxHelpers = WpfCollectionSelectors.Support.CustomControls.CheckableListComboBoxHelpers;
+    using CheckableListComboBoxHelpers = AcaPreparer.CheckableListComboBoxHelpers;
     using Company = AcaSupport.F1095C.Y2023.Company;
     using Employee = AcaSupport.F1095C.Y2023.Employee;
     using CoveredIndividual = AcaSupport.F1095C.Y2023.CoveredIndividual;
@@ -686,7 +683,7 @@ namespace AcaPreparer.F1095C.Y2023
             {
                 Path = new PropertyPath(nameof(ViewModel.CompanySafeHarborCodes)),
                 Source = statePage.Vm,
-                Mode = BindingMode.TwoWay
+                Mode = BindingMode.OneWayToSource
             };
 
             // Each call rebinds the screen's safe harbor list to the newest page's list; only the
@@ -760,7 +757,7 @@ namespace AcaPreparer.F1095C.Y2023
 
         private void showAleMembers()
         {
-            var win = new OtherAleMembersWindow();
+            var win = new Y2015.OtherAleMembersWindow();
             win.Owner = PreparerWindow.Instance;
             win.ShowDialog(m_acaDoc.Company);
 

@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Controls;
 using static AcaSupport.AcaSupportConstants.Codes;
 using static AcaSupport.AcaSupportConstants.PropTags;
-using FP = AcaPreparer.FilterPanel;
 using Company = AcaSupport.F1095C.Y2023.Company;
 
 namespace AcaPreparer.F1095C.Y2023
