@@ -121,7 +121,7 @@ namespace AcaPreparer.F1095C.Y2023
                     {
                         foreach (var month in applicableMonths)
                         {
-                            var offerCode = e.Employee.Get(month + "Offer");
+                            object offerCode = e.Employee.Get(month + "Offer");
                             if (applicableOfferCodes.Contains<object>(offerCode))
                             {
                                 // An applicable all-year code counts if any month has a share,
@@ -224,20 +224,20 @@ namespace AcaPreparer.F1095C.Y2023
                         return
                             emp.Employee.Get<string>("JanOneAge", excludePropertiesFromEdits: true) != "" &&
                             (
-                                offerCodesThatRequireAgeToBeBlank.Contains<object>(emp.Employee.Get("AllYearOffer")) // AllYear overrides monthly codes!
+                                offerCodesThatRequireAgeToBeBlank.Contains<object>((object)emp.Employee.Get("AllYearOffer")) // AllYear overrides monthly codes!
                                 ||
-                            (offerCodesThatRequireAgeToBeBlank.Contains<object>(emp.Employee.Get("JanOffer")) && emp.Employee.Get<string>("JanOffer", excludePropertiesFromEdits: true) != "") &&
-                                (offerCodesThatRequireAgeToBeBlank.Contains<object>(emp.Employee.Get("FebOffer")) && emp.Employee.Get<string>("FebOffer", excludePropertiesFromEdits: true) != "") &&
-                                (offerCodesThatRequireAgeToBeBlank.Contains<object>(emp.Employee.Get("MarOffer")) && emp.Employee.Get<string>("MarOffer", excludePropertiesFromEdits: true) != "") &&
-                                (offerCodesThatRequireAgeToBeBlank.Contains<object>(emp.Employee.Get("AprOffer")) && emp.Employee.Get<string>("AprOffer", excludePropertiesFromEdits: true) != "") &&
-                                (offerCodesThatRequireAgeToBeBlank.Contains<object>(emp.Employee.Get("MayOffer")) && emp.Employee.Get<string>("MayOffer", excludePropertiesFromEdits: true) != "") &&
-                                (offerCodesThatRequireAgeToBeBlank.Contains<object>(emp.Employee.Get("JunOffer")) && emp.Employee.Get<string>("JunOffer", excludePropertiesFromEdits: true) != "") &&
-                                (offerCodesThatRequireAgeToBeBlank.Contains<object>(emp.Employee.Get("JulOffer")) && emp.Employee.Get<string>("JulOffer", excludePropertiesFromEdits: true) != "") &&
-                                (offerCodesThatRequireAgeToBeBlank.Contains<object>(emp.Employee.Get("AugOffer")) && emp.Employee.Get<string>("AugOffer", excludePropertiesFromEdits: true) != "") &&
-                                (offerCodesThatRequireAgeToBeBlank.Contains<object>(emp.Employee.Get("SepOffer")) && emp.Employee.Get<string>("SepOffer", excludePropertiesFromEdits: true) != "") &&
-                                (offerCodesThatRequireAgeToBeBlank.Contains<object>(emp.Employee.Get("OctOffer")) && emp.Employee.Get<string>("OctOffer", excludePropertiesFromEdits: true) != "") &&
-                                (offerCodesThatRequireAgeToBeBlank.Contains<object>(emp.Employee.Get("NovOffer")) && emp.Employee.Get<string>("NovOffer", excludePropertiesFromEdits: true) != "") &&
-                                (offerCodesThatRequireAgeToBeBlank.Contains<object>(emp.Employee.Get("DecOffer")) && emp.Employee.Get<string>("DecOffer", excludePropertiesFromEdits: true) != "")
+                            (offerCodesThatRequireAgeToBeBlank.Contains<object>((object)emp.Employee.Get("JanOffer")) && emp.Employee.Get<string>("JanOffer", excludePropertiesFromEdits: true) != "") &&
+                                (offerCodesThatRequireAgeToBeBlank.Contains<object>((object)emp.Employee.Get("FebOffer")) && emp.Employee.Get<string>("FebOffer", excludePropertiesFromEdits: true) != "") &&
+                                (offerCodesThatRequireAgeToBeBlank.Contains<object>((object)emp.Employee.Get("MarOffer")) && emp.Employee.Get<string>("MarOffer", excludePropertiesFromEdits: true) != "") &&
+                                (offerCodesThatRequireAgeToBeBlank.Contains<object>((object)emp.Employee.Get("AprOffer")) && emp.Employee.Get<string>("AprOffer", excludePropertiesFromEdits: true) != "") &&
+                                (offerCodesThatRequireAgeToBeBlank.Contains<object>((object)emp.Employee.Get("MayOffer")) && emp.Employee.Get<string>("MayOffer", excludePropertiesFromEdits: true) != "") &&
+                                (offerCodesThatRequireAgeToBeBlank.Contains<object>((object)emp.Employee.Get("JunOffer")) && emp.Employee.Get<string>("JunOffer", excludePropertiesFromEdits: true) != "") &&
+                                (offerCodesThatRequireAgeToBeBlank.Contains<object>((object)emp.Employee.Get("JulOffer")) && emp.Employee.Get<string>("JulOffer", excludePropertiesFromEdits: true) != "") &&
+                                (offerCodesThatRequireAgeToBeBlank.Contains<object>((object)emp.Employee.Get("AugOffer")) && emp.Employee.Get<string>("AugOffer", excludePropertiesFromEdits: true) != "") &&
+                                (offerCodesThatRequireAgeToBeBlank.Contains<object>((object)emp.Employee.Get("SepOffer")) && emp.Employee.Get<string>("SepOffer", excludePropertiesFromEdits: true) != "") &&
+                                (offerCodesThatRequireAgeToBeBlank.Contains<object>((object)emp.Employee.Get("OctOffer")) && emp.Employee.Get<string>("OctOffer", excludePropertiesFromEdits: true) != "") &&
+                                (offerCodesThatRequireAgeToBeBlank.Contains<object>((object)emp.Employee.Get("NovOffer")) && emp.Employee.Get<string>("NovOffer", excludePropertiesFromEdits: true) != "") &&
+                                (offerCodesThatRequireAgeToBeBlank.Contains<object>((object)emp.Employee.Get("DecOffer")) && emp.Employee.Get<string>("DecOffer", excludePropertiesFromEdits: true) != "")
                             )
                             ;
                     });

@@ -669,6 +669,62 @@ namespace AcaPreparer.F1095C.Y2023
             _prepareComboBoxCell(e, e.EditingElement as ComboBox, cell, isErrCell);
         }
 
+        private void _prepareCheckBoxCell(GridViewPreparingCellForEditEventArgs e, CheckBox checkBox, GridViewCell parent, bool isErrCell)
+        {
+            if (checkBox == null)
+                return;
+
+            checkBox.DataContext = parent.DataContext;
+            checkBox.Margin = new Thickness(1.2, 0, 0, 0);
+            checkBox.Width = 14.4;
+            checkBox.HorizontalAlignment = HorizontalAlignment.Center;
+            checkBox.VerticalAlignment = VerticalAlignment.Stretch;
+
+            bool isMouseOver = checkBox.GetIsMouseOverElement(new Thickness(0, 0, -0.4, 0), null);
+            if (isErrCell)
+            {
+                bool oldValue = checkBox.IsChecked.Value;
+                // Runs after rendering so the click has had its chance to toggle the box. If it
+                // did not, the value is toggled here and the binding is pushed.
+                Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Render, new Action(() =>
+                {
+                    if (isMouseOver && checkBox.IsChecked == oldValue)
+                    {
+                        checkBox.IsChecked = !checkBox.IsChecked.Value;
+                        BindingExpression bindingExpression = checkBox.GetBindingExpression(System.Windows.Controls.Primitives.ToggleButton.IsCheckedProperty);
+                        if (bindingExpression != null)
+                            bindingExpression.UpdateSource();
+                    }
+
+                    ((EntityViewModel)e.Row.DataContext).Entity.FireForcePropertyChanged(
+                        RadGridViewUtility.GetColumnPath((GridViewBoundColumnBase)parent.Column), checkBox.IsChecked);
+                }));
+            }
+
+            // Edit mode opens only when the pointer is over the check box.
+            if (!isMouseOver)
+                e.Cancel = true;
+
+            checkBox.KeyUp += (s, e2) =>
+            {
+                // The 1 and X keys also toggle the box.
+                if (e2.Key == Key.D1 || e2.Key == Key.X)
+                    checkBox.IsChecked = !checkBox.IsChecked.Value;
+            };
+            checkBox.SetBinding(System.Windows.Controls.Primitives.ToggleButton.IsCheckedProperty, new Binding(((GridViewBoundColumnBase)e.Column).DataMemberBinding.Path.Path)
+            {
+                UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged
+            });
+            checkBox.Checked += (s2, e2) =>
+            {
+                RadGridView grid = (RadGridView)e.Column.DataControl;
+                if (grid == leftGrid || grid == rightGrid)
+                    validateSelectedEmployee();
+                else
+                    validateSelectedCoveredIndividual();
+            };
+        }
+
         private void _prepareTextBoxCell(GridViewPreparingCellForEditEventArgs e, TextBox textBox, GridViewCell parent, bool isErrCell)
         {
             if (textBox == null)

@@ -1,8 +1,6 @@
 using AcaPreparer.Y2023;
-using AcaPreparer.Y2023.ViewModelMapping;
 using AcaSupport;
 using AcaSupport.Prototypes;
-using AuditFile;
 using System;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -192,7 +190,7 @@ namespace AcaPreparer.F1095C.Y2023
             EmployeeGridColumnManager.Selector.SelectedColumns.Clear();
             PreparerWindow.ViewModel.CoveredIndividualViewModel dataContext = (PreparerWindow.ViewModel.CoveredIndividualViewModel) e.Cell.DataContext;
 
-            bool isEmployee = dataContext.CoveredIndividual.IsEmployee;
+            bool isEmployee = this.CoveredIndividual(dataContext.CoveredIndividual).IsEmployee;
             // The row representing the employee mirrors the employee's own identity fields, so
             // those cells cannot be edited here.
             if( isEmployee )
@@ -370,7 +368,7 @@ namespace AcaPreparer.F1095C.Y2023
             // The user is warned only when the employee has a live covered individual other than
             // themselves. The comparison ignores dashes, so 123-45-6789 and 123456789 count as the
             // same person. Rows already marked Delete or AncestorDelete are ignored.
-            if( WindowVm.SelectedEmployee.Employee.CoveredIndividuals.Any( ci => ci.Ssn.Replace( "-", "" ) != WindowVm.SelectedEmployee.Employee.Ssn.Replace( "-", "" ) &&
+            if( WindowVm.SelectedEmployee.Employee.CoveredIndividuals.Any( ci => this.CoveredIndividual( ci ).Ssn.Replace( "-", "" ) != this.Employee( WindowVm.SelectedEmployee.Employee ).Ssn.Replace( "-", "" ) &&
                                                                                  ci.AcdStatus != AcdStatus.Delete &&
                                                                                  ci.AcdStatus != AcdStatus.AncestorDelete ) )
             {
@@ -398,7 +396,7 @@ namespace AcaPreparer.F1095C.Y2023
                 {
                     // Cancelling puts the flag back to true, so the checkbox cannot stay unchecked
                     // while dependants remain.
-                    WindowVm.SelectedEmployee.Employee.IsEmployerSponsoredSelfInsured = true;
+                    this.Employee( WindowVm.SelectedEmployee.Employee ).IsEmployerSponsoredSelfInsured = true;
                 }
             }
             else if( !Entity.IsChangeTrackingEnabled )

@@ -11,15 +11,12 @@ using AcaSupport.F1095C.Y2023;
 using Telerik.Windows;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
-using static AcaPreparer.PreparerConstants;
 using static AcaPreparer.PreparerWindow;
 using static AcaPreparer.PreparerWindow.ViewModel;
 using static AcaSupport.AcaSupportConstants;
 using static AcaSupport.AcaSupportConstants.Codes;
 using static AcaSupport.AcaSupportConstants.ListIds;
 using static AcaSupport.AcaSupportConstants.Text;
-using static AcaSupport.Support;
-using static AcaPreparer.F1095C.Y2023.ShowHideIrsFormHandler;
 using static AcaSupport.ListManager;
 
 namespace AcaPreparer.F1095C.Y2023

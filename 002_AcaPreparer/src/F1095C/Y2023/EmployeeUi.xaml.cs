@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Markup;
 using System.Windows.Threading;
-using AcaPreparer.Y2023.Validation;
 using AcaSupport;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
@@ -26,7 +25,6 @@ namespace AcaPreparer.F1095C.Y2023
         private bool hookedUpCoveredIndividualsGridScrollBars = false;
 
         private StepModes m_stepMode;
-        public StepModes StepMode { get { return m_stepMode; } set { setStepMode(value); } }
 
         private AcaSupport.F1095C.Y2023.Company Company { get { return ((AcaSupport.F1095C.Y2023.Company)WindowVm.CompanyVm.Company); } }
 
