@@ -529,6 +529,26 @@ namespace AcaPreparer.F1095B.Y2023
             addCoveredIndividual();
         }
 
+        private CoveredIndividualViewModel addCoveredIndividual()
+        {
+            AcaSupport.F1095B.Y2023.CoveredIndividual coveredIndividual = new AcaSupport.F1095B.Y2023.CoveredIndividual();
+            if (Entity.IsChangeTrackingEnabled)
+                coveredIndividual.AcdStatus = AcdStatus.Added;
+
+            // Requires a selected employee. The new individual joins that employee and the grid's
+            // rows, and becomes the selected one.
+            WindowVm.SelectedEmployee.Employee.CoveredIndividuals.Add(coveredIndividual);
+            CoveredIndividualViewModel coveredIndividualVm = EmployeeUiShared.CreateCoveredIndividualVm(coveredIndividual);
+            WindowVm.CoveredIndividuals.Add(coveredIndividualVm);
+            WindowVm.SelectedCoveredIndividual = coveredIndividualVm;
+            WindowVm.SelectedEmployee.CoveredIndividualCount++;
+            WindowVm.HasCoveredIndividuals = true;
+
+            ValidationManager.Instance.ValidateCoveredIndividualData(WindowVm.CompanyVm.Company, WindowVm.SelectedEmployee.Employee, coveredIndividual);
+            ValidationManager.Instance.ValidateEmployeeData(m_acaDoc.Company, WindowVm.SelectedEmployee.Employee);
+            return coveredIndividualVm;
+        }
+
         public void AddMultipleCoveredIndividuals()
         {
             int count = 0;
@@ -977,6 +997,11 @@ namespace AcaPreparer.F1095B.Y2023
             c.Employees.Clear();
             foreach (EmployeeViewModel vm in employeesList)
                 c.Employees.Add(vm.Employee);
+        }
+
+        private void EmployeeHeader_Click(object sender, MouseButtonEventArgs e)
+        {
+            EmployeeGridColumnManager.OnColumnHeaderClick((GridViewHeaderCell)((Label)sender).Parent);
         }
 
         private void EmployeeColumnCut_Click(object sender, RoutedEventArgs e)
