@@ -9,5 +9,14 @@ namespace AcaPreparer
         {
             return !string.IsNullOrEmpty(text);
         }
+
+        /// <summary>
+        /// The format with its placeholders filled ("{0}State{1}".WithParams("JanTotalEmpCount", "NJ")
+        /// gives "JanTotalEmpCountStateNJ"); string.Format.
+        /// </summary>
+        public static string WithParams(this string format, params object[] args)
+        {
+            return string.Format(format, args);
+        }
     }
 }

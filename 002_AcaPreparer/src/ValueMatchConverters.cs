@@ -17,15 +17,15 @@ namespace AcaPreparer
         }
 
         /// <summary>
-        /// A check box that is checked writes the parameter (as the bound type: "False" gives
-        /// false), so a Yes/No pair of check boxes answers one field; unchecking writes nothing.
+        /// A box that is checked sets the value it stands for (a Yes/No pair of check boxes bound
+        /// to one answer); unchecking it leaves the answer unset.
         /// </summary>
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            if (!Equals(value, true))
-                return Binding.DoNothing;
+            if (!(value is bool) || !(bool)value)
+                return null;
             Type type = Nullable.GetUnderlyingType(targetType) ?? targetType;
-            return type.IsInstanceOfType(parameter) ? parameter : System.Convert.ChangeType(parameter, type, CultureInfo.InvariantCulture);
+            return type == typeof(object) || type.IsInstanceOfType(parameter) ? parameter : System.Convert.ChangeType(parameter, type, CultureInfo.InvariantCulture);
         }
 
         public static bool IsMatch(object value, object parameter)
