@@ -86,7 +86,11 @@ namespace AcaPreparer
             // Background thread, so the running dispatcher loop does not keep the process alive at
             // exit.
             m_uiThread.IsBackground = true;
+            m_window = null;
             m_uiThread.Start();
+            // HideLoading sets the window's flag, so the window must exist before this returns.
+            while (m_window == null)
+                Thread.Sleep(10);
         }
 
         static void runThread()
@@ -104,8 +108,6 @@ namespace AcaPreparer
         {
             if (m_uiThread != null)
             {
-                // m_window is assigned on the new thread; if called right after ShowLoading it may
-                // still be null.
                 m_window.IsOkToHideWindow = true;
                 m_uiThread = null;
             }
