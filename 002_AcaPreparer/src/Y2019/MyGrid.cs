@@ -1,0 +1,11 @@
+using Telerik.Windows.Controls;
+
+namespace AcaPreparer.Y2019
+{
+    /// <summary>
+    /// The employee and covered-individual grid of the 2019 employee steps (1095-B and 1095-C).
+    /// </summary>
+    public class MyGrid : RadGridView
+    {
+    }
+}
