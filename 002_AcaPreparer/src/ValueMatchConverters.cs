@@ -7,7 +7,9 @@ namespace AcaPreparer
 {
     /// <summary>
     /// True when the bound value matches the converter parameter: equal, or with the same text, so
-    /// that true matches "True" and an enum value its name.
+    /// that true matches "True" and an enum value its name. Back (a check box that stands for one
+    /// answer, e.g. "No" with the parameter False): checking it sets the parameter's value;
+    /// unchecking it changes nothing.
     /// </summary>
     public class ValueMatchToBooleanConverter : IValueConverter
     {
@@ -18,7 +20,7 @@ namespace AcaPreparer
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            throw new NotImplementedException();
+            return true.Equals(value) ? AcaSupport.ValueCoercion.Coerce(parameter, targetType) : Binding.DoNothing;
         }
 
         public static bool IsMatch(object value, object parameter)
