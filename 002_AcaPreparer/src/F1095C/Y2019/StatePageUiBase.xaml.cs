@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Windows;
+using AcaSupport;
 using AcaSupport.F1095C.Y2019;
 using AcaSupport.Prototypes;
 using static AcaPreparer.PreparerWindow;
