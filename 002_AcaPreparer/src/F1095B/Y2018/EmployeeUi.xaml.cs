@@ -529,6 +529,23 @@ namespace AcaPreparer.F1095B.Y2018
          addCoveredIndividual();
       }
 
+      private CoveredIndividualViewModel addCoveredIndividual()
+      {
+         var coveredIndividual = new AcaSupport.F1095B.Y2018.CoveredIndividual();
+         if (Entity.IsChangeTrackingEnabled)
+            coveredIndividual.AcdStatus = AcdStatus.Insert;
+         WindowVm.SelectedEmployee.Employee.CoveredIndividuals.Add(coveredIndividual);
+
+         var coveredIndividualVm = EmployeeUiShared.CreateCoveredIndividualVm(coveredIndividual);
+         WindowVm.CoveredIndividuals.Add(coveredIndividualVm);
+         WindowVm.SelectedCoveredIndividual = coveredIndividualVm;
+         WindowVm.SelectedEmployee.CoveredIndividualCount++;
+         WindowVm.HasCoveredIndividuals = true;
+         ValidationManager.Instance.ValidateCoveredIndividualData(WindowVm.CompanyVm.Company, WindowVm.SelectedEmployee.Employee, coveredIndividual);
+         ValidationManager.Instance.ValidateEmployeeData(m_acaDoc.Company, WindowVm.SelectedEmployee.Employee);
+         return coveredIndividualVm;
+      }
+
       /// <summary>
       /// Adds a multiple new covered individuals
       /// </summary>
@@ -1808,6 +1825,11 @@ namespace AcaPreparer.F1095B.Y2018
 
          ValidationManager.Instance.ValidateEmployeeData(m_acaDoc.Company, WindowVm.SelectedEmployee.Employee);
          EmployeeUiShared.ResetSelectedEmployeeHasCoveredIndividualErrors();
+      }
+
+      private void EmployeeHeader_Click(object sender, MouseButtonEventArgs e)
+      {
+         EmployeeGridColumnManager.OnColumnHeaderClick((GridViewHeaderCell)((Label)sender).Parent);
       }
 
       private void CoveredIndividualHeader_Click(object sender, MouseButtonEventArgs e)

@@ -2,7 +2,6 @@ using AcaPreparer.Y2019;
 using AcaSupport;
 using AcaSupport.F1095B;
 using AcaSupport.F1095B.Y2019;
-using AcaSupport.Metadata;
 using AcaSupport.Prototypes;
 using System;
 using System.Collections.Generic;
@@ -545,6 +544,23 @@ namespace AcaPreparer.F1095B.Y2019
       public void AddCoveredIndividual()
       {
          addCoveredIndividual();
+      }
+
+      private CoveredIndividualViewModel addCoveredIndividual()
+      {
+         var coveredIndividual = new AcaSupport.F1095B.Y2019.CoveredIndividual();
+         if (Entity.IsChangeTrackingEnabled)
+            coveredIndividual.AcdStatus = AcdStatus.Insert;
+         WindowVm.SelectedEmployee.Employee.CoveredIndividuals.Add(coveredIndividual);
+
+         var coveredIndividualVm = EmployeeUiShared.CreateCoveredIndividualVm(coveredIndividual);
+         WindowVm.CoveredIndividuals.Add(coveredIndividualVm);
+         WindowVm.SelectedCoveredIndividual = coveredIndividualVm;
+         WindowVm.SelectedEmployee.CoveredIndividualCount++;
+         WindowVm.HasCoveredIndividuals = true;
+         ValidationManager.Instance.ValidateCoveredIndividualData(WindowVm.CompanyVm.Company, WindowVm.SelectedEmployee.Employee, coveredIndividual);
+         ValidationManager.Instance.ValidateEmployeeData(m_acaDoc.Company, WindowVm.SelectedEmployee.Employee);
+         return coveredIndividualVm;
       }
 
       public void AddMultipleCoveredIndividuals()
@@ -1919,6 +1935,11 @@ namespace AcaPreparer.F1095B.Y2019
          }
          ValidationManager.Instance.ValidateEmployeeData(m_acaDoc.Company, WindowVm.SelectedEmployee.Employee);
          EmployeeUiShared.ResetSelectedEmployeeHasCoveredIndividualErrors();
+      }
+
+      private void EmployeeHeader_Click(object sender, MouseButtonEventArgs e)
+      {
+         EmployeeGridColumnManager.OnColumnHeaderClick((GridViewHeaderCell)((System.Windows.Controls.Label)sender).Parent);
       }
 
       private void CoveredIndividualHeader_Click(object sender, MouseButtonEventArgs e)
