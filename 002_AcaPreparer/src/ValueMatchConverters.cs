@@ -7,9 +7,7 @@ namespace AcaPreparer
 {
     /// <summary>
     /// True when the bound value matches the converter parameter: equal, or with the same text, so
-    /// that true matches "True" and an enum value its name. Back (a check box that stands for one
-    /// answer, e.g. "No" with the parameter False): checking it sets the parameter's value;
-    /// unchecking it changes nothing.
+    /// that true matches "True" and an enum value its name.
     /// </summary>
     public class ValueMatchToBooleanConverter : IValueConverter
     {
@@ -18,9 +16,16 @@ namespace AcaPreparer
             return IsMatch(value, parameter);
         }
 
+        /// <summary>
+        /// A box that is checked sets the value it stands for (a Yes/No pair of check boxes bound
+        /// to one answer); unchecking it leaves the answer unset.
+        /// </summary>
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return true.Equals(value) ? AcaSupport.ValueCoercion.Coerce(parameter, targetType) : Binding.DoNothing;
+            if (!(value is bool) || !(bool)value)
+                return null;
+            Type type = Nullable.GetUnderlyingType(targetType) ?? targetType;
+            return type == typeof(object) || type.IsInstanceOfType(parameter) ? parameter : System.Convert.ChangeType(parameter, type, CultureInfo.InvariantCulture);
         }
 
         public static bool IsMatch(object value, object parameter)
