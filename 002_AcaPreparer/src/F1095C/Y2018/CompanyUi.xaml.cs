@@ -9,10 +9,11 @@ using System.Windows.Data;
 using AcaSupport;
 using AcaSupport.Prototypes;
 using AcaSupport.F1095C.Y2018;
+using AcaPreparer.F1095C.Y2015;
+using AcaPreparer.F1095C.Y2023;
 using Company = AcaSupport.F1095C.Y2018.Company;
 using Employee = AcaSupport.F1095C.Y2018.Employee;
 using CoveredIndividual = AcaSupport.F1095C.Y2018.CoveredIndividual;
-using AcaSupport.R1095C;
 
 namespace AcaPreparer.F1095C.Y2018
 {

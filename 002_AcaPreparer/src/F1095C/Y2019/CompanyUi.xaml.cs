@@ -10,6 +10,8 @@ using AcaSupport.F1095C.Y2019;
 using Data = AcaSupport.F1095C.Y2019;
 using Prototypes = AcaSupport.Prototypes;
 using WpfCollectionSelectors.Support.CustomControls;
+using AcaPreparer.F1095C.Y2015;
+using AcaPreparer.F1095C.Y2023;
 
 namespace AcaPreparer.F1095C.Y2019
 {
@@ -487,7 +489,6 @@ namespace AcaPreparer.F1095C.Y2019
 
             Vm.DoCoveredIndividualsExist = company.Employees.Any(e =>
                 _(e).IsEmployerSponsoredSelfInsured || e.CoveredIndividuals.Count > 0);
-            Vm.CompanySafeHarborCodes = createDropdownListWithEmptySelection(GlobalListManager.Instance.Lists["CompanySafeHarborCodes"]);
 
             updateTotalNumberOfFormsField(company.AreAllEmployeesIncluded ?? false);
 
@@ -495,6 +496,7 @@ namespace AcaPreparer.F1095C.Y2019
             // The Federal page is always added and always placed at index 0.
             // addStateAleMemberInfoPage ignores the call if it already exists.
             addStateAleMemberInfoPage("Federal");
+            Vm.CompanySafeHarborCodes = createDropdownListWithEmptySelection(GlobalListManager.Instance.Lists["CompanySafeHarborCodes"]);
 
             IsEnabled = true;
         }

@@ -8,6 +8,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Markup;
+using AcaPreparer.F1095C.Y2015;
+using AcaPreparer.F1095C.Y2023;
 
 namespace AcaPreparer.F1095C.Y2020
 {
@@ -414,7 +416,6 @@ namespace AcaPreparer.F1095C.Y2020
 			company.HasForeignAddresses = Company.Employees.Any(e => { var countryCode = _(e).CountryCode; return !string.IsNullOrEmpty(countryCode) && countryCode != "US" && countryCode != "USA"; });
 			Vm.DoForeignAddressesExist = company.Employees.Any(e => { var countryCode = _(e).CountryCode; return countryCode != "USA" && countryCode != "US" && !string.IsNullOrEmpty(countryCode); });
 			Vm.DoCoveredIndividualsExist = company.Employees.Any(e => _(e).IsEmployerSponsoredSelfInsured || e.CoveredIndividuals.Count > 0);
-			Vm.CompanySafeHarborCodes = createDropdownListWithEmptySelection(GlobalListManager.Instance.Lists["CompanySafeHarborCodes"]);
 
 			// Only a "Yes" answer recalculates the form total. Null or false leaves the stored
 			// total untouched on load.
@@ -425,6 +426,7 @@ namespace AcaPreparer.F1095C.Y2020
 			// The federal page is always added. A second call returns early because one already
 			// exists.
 			addStateAleMemberInfoPage("Federal");
+			Vm.CompanySafeHarborCodes = createDropdownListWithEmptySelection(GlobalListManager.Instance.Lists["CompanySafeHarborCodes"]);
 
 			IsEnabled = true;
 		}
