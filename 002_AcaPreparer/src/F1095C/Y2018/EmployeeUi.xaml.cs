@@ -13,18 +13,14 @@ using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Shapes;
 using System.Windows.Threading;
-using AcaPreparer.Controls;
-using AcaPreparer.F1095C.Y2018.HouseholdIncomeAndBenefits;
 using AcaPreparer.Y2018;
 using AcaSupport;
-using AcaSupport.AcaHelpers;
 using AcaSupport.F1095C.Y2018;
-using AcaSupport.Validation;
-using AcaSupport.ValueConverters;
 using Microsoft.Win32;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
 using static AcaPreparer.PreparerWindow.ViewModel;
+using AcaPreparer.F1095C.Y2023;
 using CheckBox = System.Windows.Controls.CheckBox;
 using ComboBox = System.Windows.Controls.ComboBox;
 using ContextMenu = System.Windows.Controls.ContextMenu;
@@ -533,7 +529,7 @@ namespace AcaPreparer.F1095C.Y2018 {
                     foreach (var emp in WindowVm.Employees) {
                         foreach (var month in months) {
                             var offer = emp.Employee.Get(month + "Offer");
-                            if (offerCodes.Contains<object>(offer)) {
+                            if (offerCodes.Contains<object>((object)offer)) {
                                 var hasEmpShare = false;
 
                                 if (month == "AllYear") {
@@ -2068,6 +2064,55 @@ namespace AcaPreparer.F1095C.Y2018 {
             _prepareCheckBoxCell(e, e.EditingElement as CheckBox, parent, isErrCell);
             _prepareTextBoxCell(e, e.EditingElement as TextBox, parent, isErrCell);
             _prepareComboBoxCell(e, e.EditingElement as ComboBox, parent, isErrCell);
+        }
+
+        private void _prepareCheckBoxCell(GridViewPreparingCellForEditEventArgs e, CheckBox checkBox, GridViewCell parent, bool isErrCell) {
+            if (checkBox == null)
+                return;
+
+            checkBox.DataContext = parent.DataContext;
+            checkBox.Margin = new Thickness(1.2, 0, 0, 0);
+            checkBox.Width = 14.4;
+            checkBox.HorizontalAlignment = HorizontalAlignment.Center;
+            checkBox.VerticalAlignment = VerticalAlignment.Stretch;
+
+            // Only a click on the box itself opens the editor and changes the value.
+            var isMouseOver = checkBox.GetIsMouseOverElement(new Thickness(0, 0, -0.4, 0));
+
+            if (isErrCell) {
+                var oldValue = checkBox.IsChecked.Value;
+
+                Dispatcher.BeginInvoke(DispatcherPriority.Render, new Action(() => {
+                    if (isMouseOver && checkBox.IsChecked == oldValue) {
+                        checkBox.IsChecked = !checkBox.IsChecked;
+                        checkBox.GetBindingExpression(CheckBox.IsCheckedProperty)?.UpdateSource();
+                    }
+
+                    // A forced property change clears the error background of the cell.
+                    ((EntityViewModel)e.Row.DataContext).Entity.FireForcePropertyChanged(RadGridViewUtility.GetColumnPath((GridViewBoundColumnBase)parent.Column), checkBox.IsChecked);
+                }));
+            }
+
+            if (!isMouseOver)
+                e.Cancel = true;
+
+            checkBox.KeyUp += (s, e2) => {
+                if (e2.Key == Key.D1 || e2.Key == Key.X)
+                    checkBox.IsChecked = !checkBox.IsChecked;
+            };
+
+            // Each toggle updates the entity at once, not only when the cell edit is committed.
+            checkBox.SetBinding(CheckBox.IsCheckedProperty, new Binding(((GridViewBoundColumnBase)e.Column).DataMemberBinding.Path.Path) { UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged });
+
+            checkBox.Checked += (s2, e2) => {
+                var currentGrid = (DataGrid)e.Column.DataControl;
+                if (currentGrid == leftGrid || currentGrid == rightGrid) {
+                    validateSelectedEmployee();
+                }
+                else {
+                    validateSelectedCoveredIndividual();
+                }
+            };
         }
 
         private void _prepareTextBoxCell(GridViewPreparingCellForEditEventArgs e, TextBox textBox, GridViewCell parent, bool isErrCell) {

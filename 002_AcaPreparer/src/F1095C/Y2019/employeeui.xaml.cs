@@ -15,6 +15,7 @@ using System.Windows.Media;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
 using WpfCollectionSelectors.Support.CustomControls;
+using AcaPreparer.F1095C.Y2023;
 using GridViewColumn = Telerik.Windows.Controls.GridViewColumn;
 using Label = System.Windows.Controls.Label;
 using ValueCoercion = AcaSupport.ValueCoercion;
@@ -586,7 +587,7 @@ namespace AcaPreparer.F1095C.Y2019
 							// For the listed offer codes, any employee share entered is collected
 							// for clearing. An AllYear offer marks the employee if a share is
 							// present in any month.
-							if (offerCodes.Contains<object>(employeeVm.Employee.Get(month + "Offer")))
+							if (offerCodes.Contains<object>((object)employeeVm.Employee.Get(month + "Offer")))
 							{
 								if (month == "AllYear")
 								{
@@ -1047,9 +1048,9 @@ namespace AcaPreparer.F1095C.Y2019
 							path = myCol.DataMemberBinding.Path.Path;
 						}
 
-						else if (col is AcaPreparer.F1095C.Y2019.SsnDataColumn)
+						else if (col is AcaPreparer.SsnDataColumn)
 						{
-							var myCol = (AcaPreparer.F1095C.Y2019.SsnDataColumn)col;
+							var myCol = (AcaPreparer.SsnDataColumn)col;
 							category = myCol.ColumnCategory;
 							path = myCol.DataMemberBinding.Path.Path;
 						}
@@ -2326,6 +2327,59 @@ namespace AcaPreparer.F1095C.Y2019
 			_prepareCheckBoxCell(e, e.EditingElement as CheckBox, parent, isErrCell);
 			_prepareTextBoxCell(e, e.EditingElement as TextBox, parent, isErrCell);
 			_prepareComboBoxCell(e, e.EditingElement as ComboBox, parent, isErrCell);
+		}
+
+		private void _prepareCheckBoxCell(GridViewPreparingCellForEditEventArgs e, CheckBox checkBox, GridViewCell parent, bool isErrCell)
+		{
+			if (checkBox == null)
+				return;
+
+			checkBox.DataContext = parent.DataContext;
+			checkBox.Margin = new Thickness(1.2, 0, 0, 0);
+			checkBox.Width = 14.4;
+			checkBox.HorizontalAlignment = HorizontalAlignment.Center;
+			checkBox.VerticalAlignment = VerticalAlignment.Stretch;
+
+			// Only a click on the box itself opens the editor and changes the value.
+			bool isMouseOver = checkBox.GetIsMouseOverElement(new Thickness(0, 0, -0.4, 0));
+
+			if (isErrCell)
+			{
+				var oldValue = checkBox.IsChecked.Value;
+
+				Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Render, new Action(() =>
+				{
+					if (isMouseOver && checkBox.IsChecked == oldValue)
+					{
+						checkBox.IsChecked = !checkBox.IsChecked;
+						checkBox.GetBindingExpression(CheckBox.IsCheckedProperty)?.UpdateSource();
+					}
+
+					// A forced property change clears the error background of the cell.
+					((PreparerWindow.ViewModel.EntityViewModel)e.Row.DataContext).Entity.FireForcePropertyChanged(RadGridViewUtility.GetColumnPath((GridViewBoundColumnBase)parent.Column), checkBox.IsChecked);
+				}));
+			}
+
+			if (!isMouseOver)
+				e.Cancel = true;
+
+			checkBox.KeyUp += (s, e2) =>
+			{
+				if (e2.Key == Key.D1 || e2.Key == Key.X)
+					checkBox.IsChecked = !checkBox.IsChecked;
+			};
+
+			// Each toggle updates the entity at once, not only when the cell edit is committed.
+			checkBox.SetBinding(CheckBox.IsCheckedProperty, new Binding(((GridViewBoundColumnBase)e.Column).DataMemberBinding.Path.Path) { UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged });
+
+			checkBox.Checked += (s2, e2) =>
+			{
+				var currentGrid = (RadGridView)e.Column.DataControl;
+				if (currentGrid == leftGrid || currentGrid == rightGrid)
+					validateSelectedEmployee();
+				else
+					validateSelectedCoveredIndividual();
+			};
 		}
 
 		private void _prepareTextBoxCell(GridViewPreparingCellForEditEventArgs e, TextBox textBox, GridViewCell parent, bool isErrCell)

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using AcaPreparer.Elements;
 using AcaSupport;
 using AcaSupport.Prototypes;
 using Telerik.Windows.Controls;

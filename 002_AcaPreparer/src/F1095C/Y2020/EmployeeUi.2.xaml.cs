@@ -7,7 +7,7 @@ using System.Windows.Controls;
 using AcaSupport;
 using AcaPreparer.Y2020;
 using AcaSupport.F1095C.Y2020;
-using AcaPreparer.Versioned.F1095C.Y2020.Ui.Dialogs;
+using AcaPreparer.Versioned.F1095C.Y2023.Ui.Dialogs;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
 
@@ -72,7 +72,7 @@ namespace AcaPreparer.F1095C.Y2020
             foreach (var month in monthsWithContribution)
             {
               var offerValue = employeeVm.Employee.Get(month + "Offer");
-              if (offersThatRequireContributionToBeBlank.Contains<object>(offerValue))
+              if (offersThatRequireContributionToBeBlank.Contains<object>((object)offerValue))
               {                
                 // An AllYear offer in the blanking list affects every month. The AllYear pair is
                 // queued only if at least one of the thirteen EmpShare fields has a value, and it
@@ -152,54 +152,54 @@ namespace AcaPreparer.F1095C.Y2020
           var employeesWhoseAgeWillBeBlanked = WindowVm.Employees.Where(emp => (
                                                  emp.Employee.Get<string>("JanOneAge", true) != "" &&
                                                  (
-                                                   offerCodesThatRequireAgeToBeBlank.Contains<object>(emp.Employee.Get("AllYearOffer")) ||
+                                                   offerCodesThatRequireAgeToBeBlank.Contains<object>((object)emp.Employee.Get("AllYearOffer")) ||
                                                    (
                                                      (
-                                                       offerCodesThatRequireAgeToBeBlank.Contains<object>(emp.Employee.Get("JanOffer")) &&
+                                                       offerCodesThatRequireAgeToBeBlank.Contains<object>((object)emp.Employee.Get("JanOffer")) &&
                                                        emp.Employee.Get<string>("JanOffer", true) != ""
                                                      ) &&
                                                      (
-                                                       offerCodesThatRequireAgeToBeBlank.Contains<object>(emp.Employee.Get("FebOffer")) &&
+                                                       offerCodesThatRequireAgeToBeBlank.Contains<object>((object)emp.Employee.Get("FebOffer")) &&
                                                        emp.Employee.Get<string>("FebOffer", true) != ""
                                                      ) &&
                                                      (
-                                                       offerCodesThatRequireAgeToBeBlank.Contains<object>(emp.Employee.Get("MarOffer")) &&
+                                                       offerCodesThatRequireAgeToBeBlank.Contains<object>((object)emp.Employee.Get("MarOffer")) &&
                                                        emp.Employee.Get<string>("MarOffer", true) != ""
                                                      ) &&
                                                      (
-                                                       offerCodesThatRequireAgeToBeBlank.Contains<object>(emp.Employee.Get("AprOffer")) &&
+                                                       offerCodesThatRequireAgeToBeBlank.Contains<object>((object)emp.Employee.Get("AprOffer")) &&
                                                        emp.Employee.Get<string>("AprOffer", true) != ""
                                                      ) &&
                                                      (
-                                                       offerCodesThatRequireAgeToBeBlank.Contains<object>(emp.Employee.Get("MayOffer")) &&
+                                                       offerCodesThatRequireAgeToBeBlank.Contains<object>((object)emp.Employee.Get("MayOffer")) &&
                                                        emp.Employee.Get<string>("MayOffer", true) != ""
                                                      ) &&
                                                      (
-                                                       offerCodesThatRequireAgeToBeBlank.Contains<object>(emp.Employee.Get("JunOffer")) &&
+                                                       offerCodesThatRequireAgeToBeBlank.Contains<object>((object)emp.Employee.Get("JunOffer")) &&
                                                        emp.Employee.Get<string>("JunOffer", true) != ""
                                                      ) &&
                                                      (
-                                                       offerCodesThatRequireAgeToBeBlank.Contains<object>(emp.Employee.Get("JulOffer")) &&
+                                                       offerCodesThatRequireAgeToBeBlank.Contains<object>((object)emp.Employee.Get("JulOffer")) &&
                                                        emp.Employee.Get<string>("JulOffer", true) != ""
                                                      ) &&
                                                      (
-                                                       offerCodesThatRequireAgeToBeBlank.Contains<object>(emp.Employee.Get("AugOffer")) &&
+                                                       offerCodesThatRequireAgeToBeBlank.Contains<object>((object)emp.Employee.Get("AugOffer")) &&
                                                        emp.Employee.Get<string>("AugOffer", true) != ""
                                                      ) &&
                                                      (
-                                                       offerCodesThatRequireAgeToBeBlank.Contains<object>(emp.Employee.Get("SepOffer")) &&
+                                                       offerCodesThatRequireAgeToBeBlank.Contains<object>((object)emp.Employee.Get("SepOffer")) &&
                                                        emp.Employee.Get<string>("SepOffer", true) != ""
                                                      ) &&
                                                      (
-                                                       offerCodesThatRequireAgeToBeBlank.Contains<object>(emp.Employee.Get("OctOffer")) &&
+                                                       offerCodesThatRequireAgeToBeBlank.Contains<object>((object)emp.Employee.Get("OctOffer")) &&
                                                        emp.Employee.Get<string>("OctOffer", true) != ""
                                                      ) &&
                                                      (
-                                                       offerCodesThatRequireAgeToBeBlank.Contains<object>(emp.Employee.Get("NovOffer")) &&
+                                                       offerCodesThatRequireAgeToBeBlank.Contains<object>((object)emp.Employee.Get("NovOffer")) &&
                                                        emp.Employee.Get<string>("NovOffer", true) != ""
                                                      ) &&
                                                      (
-                                                       offerCodesThatRequireAgeToBeBlank.Contains<object>(emp.Employee.Get("DecOffer")) &&
+                                                       offerCodesThatRequireAgeToBeBlank.Contains<object>((object)emp.Employee.Get("DecOffer")) &&
                                                        emp.Employee.Get<string>("DecOffer", true) != ""
                                                      )
                                                    )
@@ -624,8 +624,6 @@ namespace AcaPreparer.F1095C.Y2020
       EmployeeUiShared.PerformActionWhilePreservingScrollViewerOffsets(this.coveredIndividualsGrid,
         () => EmployeeUiShared.ResetCoveredIndividuals(nextSelectedCoveredIndividual != null)); // Force datacontext to reselect its objects
     }
-
-    public enum StepModes { ContactInfo, CoveredIndividuals, ElectronicDelivery, Coverage }
 
     public StepModes StepMode
     {

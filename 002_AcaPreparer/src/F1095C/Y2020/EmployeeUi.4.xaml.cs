@@ -7,11 +7,11 @@ using System.Windows.Controls;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
 using AcaSupport;
-using AcaSupport.OptimizedParsing;
 using AcaSupport.F1095C.Y2020;
 using AcaSupport.Prototypes;
 using AcaPreparer.Y2020;
 using WpfCollectionSelectors.Support.CustomControls;
+using AcaPreparer.F1095C.Y2023;
 
 
 
@@ -208,7 +208,7 @@ namespace AcaPreparer.F1095C.Y2020
 		{
 			EmployeeGridColumnManager.Selector.SelectedColumns.Clear(); //hack. required because Selector not getting reset properly in gridView_SelectionChanged due to suspected race condition
 			var ciVm = (PreparerWindow.ViewModel.CoveredIndividualViewModel)((FrameworkElement)e.Cell).DataContext;
-			if (ciVm.CoveredIndividual.IsEmployee)
+			if (coveredIndividual(ciVm.CoveredIndividual).IsEmployee)
 			{
 				var coluumn = e.Cell.DataColumn;
 				string data_index = RadGridViewUtility.GetColumnPath(coluumn);
@@ -324,7 +324,7 @@ namespace AcaPreparer.F1095C.Y2020
 			if (!new AddMultipleEmployeesWindow
 			{
 				Owner = PreparerWindow.Instance
-			}.ShowDialog(out count))
+			}.ShowDialog(ref count))
 			{
 				return;
 			}
@@ -353,7 +353,7 @@ namespace AcaPreparer.F1095C.Y2020
 			if (!new AddMultipleCoveredIndividualsWindow
 			{
 				Owner = PreparerWindow.Instance
-			}.ShowDialog(out count))
+			}.ShowDialog(ref count))
 			{
 				return;
 			}
@@ -413,7 +413,7 @@ namespace AcaPreparer.F1095C.Y2020
 			// The prompt only fires when a covered individual other than the employee would be
 			// lost; the SSNs are compared with dashes removed, and rows already deleted or newly
 			// inserted in this session do not count.
-			if (WindowVm.SelectedEmployee.Employee.CoveredIndividuals.Any(ci => ci.Ssn.Replace("-", "") != WindowVm.SelectedEmployee.Employee.Ssn.Replace("-", "") && ci.AcdStatus != AcdStatus.Deleted && ci.AcdStatus != AcdStatus.Inserted))
+			if (WindowVm.SelectedEmployee.Employee.CoveredIndividuals.Any(ci => coveredIndividual(ci).Ssn.Replace("-", "") != employee(WindowVm.SelectedEmployee.Employee).Ssn.Replace("-", "") && ci.AcdStatus != AcdStatus.Deleted && ci.AcdStatus != AcdStatus.Inserted))
 			{
 				var dialogResult = new CoveredIndividualRejectionAlertWindow3
 				{
@@ -438,7 +438,7 @@ namespace AcaPreparer.F1095C.Y2020
 				{
 					// Declining the prompt sets the flag back to true, so the box is re-checked
 					// and the covered individuals stay as they were.
-					WindowVm.SelectedEmployee.Employee.IsEmployerSponsoredSelfInsured = true;
+					employee(WindowVm.SelectedEmployee.Employee).IsEmployerSponsoredSelfInsured = true;
 				}
 			}
 			else

@@ -348,8 +348,8 @@ namespace AcaPreparer.F1095C.Y2020 {
                 coveredIndividualsGrid.SelectedItem = ciVm;
             }
 
-            CoveredIndividual ci = ciVm.CoveredIndividual;
-            Employee employee = WindowVm.SelectedEmployee.Employee;
+            CoveredIndividual ci = (CoveredIndividual)ciVm.CoveredIndividual;
+            Employee employee = (Employee)WindowVm.SelectedEmployee.Employee;
 
             ((MenuItem)LogicalTreeHelper.FindLogicalNode(menu, "coveredIndividualCutMenuItem")).IsEnabled = !ci.IsEmployee;
             ((MenuItem)LogicalTreeHelper.FindLogicalNode(menu, "coveredIndividualCopyMenuItem")).IsEnabled = !ci.IsEmployee;
@@ -367,7 +367,7 @@ namespace AcaPreparer.F1095C.Y2020 {
             foreach(CoveredIndividualViewModel ci in grid.Items) {
                 // The employee's own row and disabled rows are left unchanged by a column cut.
                 // Column paste checks only disabled status and disabled fields, not IsEmployee.
-                if(ci.CoveredIndividual.IsEmployee || ci.Entity.AcdStatus == AcdStatus.DISABLED) {
+                if(coveredIndividual(ci.CoveredIndividual).IsEmployee || ci.Entity.AcdStatus == AcdStatus.DISABLED) {
                     continue;
                 }
                 ci.Entity.Set(fieldPath, "");
@@ -556,6 +556,55 @@ namespace AcaPreparer.F1095C.Y2020 {
             _prepareCheckBoxCell(e, e.EditingElement as CheckBox, cell, isErrCell);
             _prepareTextBoxCell(e, e.EditingElement as TextBox, cell, isErrCell);
             _prepareComboBoxCell(e, e.EditingElement as ComboBox, cell, isErrCell);
+        }
+
+        private void _prepareCheckBoxCell(GridViewPreparingCellForEditEventArgs e, CheckBox checkBox, GridViewCell parent, bool isErrCell) {
+            if (checkBox == null)
+                return;
+
+            checkBox.DataContext = parent.DataContext;
+            checkBox.Margin = new Thickness(1.2, 0, 0, 0);
+            checkBox.Width = 14.4;
+            checkBox.HorizontalAlignment = HorizontalAlignment.Center;
+            checkBox.VerticalAlignment = VerticalAlignment.Stretch;
+
+            // Only a click on the box itself opens the editor and changes the value.
+            var isMouseOver = checkBox.GetIsMouseOverElement(new Thickness(0, 0, -0.4, 0));
+
+            if (isErrCell) {
+                var oldValue = checkBox.IsChecked.Value;
+
+                Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Render, new Action(() => {
+                    if (isMouseOver && checkBox.IsChecked == oldValue) {
+                        checkBox.IsChecked = !checkBox.IsChecked;
+                        checkBox.GetBindingExpression(CheckBox.IsCheckedProperty)?.UpdateSource();
+                    }
+
+                    // A forced property change clears the error background of the cell.
+                    ((EntityViewModel)e.Row.DataContext).Entity.FireForcePropertyChanged(RadGridViewUtility.GetColumnPath((GridViewBoundColumnBase)parent.Column), checkBox.IsChecked);
+                }));
+            }
+
+            if (!isMouseOver)
+                e.Cancel = true;
+
+            checkBox.KeyUp += (s, e2) => {
+                if (e2.Key == System.Windows.Input.Key.D1 || e2.Key == System.Windows.Input.Key.X)
+                    checkBox.IsChecked = !checkBox.IsChecked;
+            };
+
+            // Each toggle updates the entity at once, not only when the cell edit is committed.
+            checkBox.SetBinding(CheckBox.IsCheckedProperty, new System.Windows.Data.Binding(((GridViewBoundColumnBase)e.Column).DataMemberBinding.Path.Path) { UpdateSourceTrigger = System.Windows.Data.UpdateSourceTrigger.PropertyChanged });
+
+            checkBox.Checked += (s2, e2) => {
+                var currentGrid = (RadGridView)e.Column.DataControl;
+                if (currentGrid == leftGrid || currentGrid == rightGrid) {
+                    validateSelectedEmployee();
+                }
+                else {
+                    validateSelectedCoveredIndividual();
+                }
+            };
         }
 
         private void _prepareTextBoxCell(GridViewPreparingCellForEditEventArgs e, TextBox textBox, GridViewCell parent, bool isErrCell) {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
-using AcaSupport.Validator2;
 using AcaPreparer.Y2020;
 using AcaSupport;
 using ICSharpCode.SharpZipLib.BZip2;
