@@ -30,15 +30,14 @@ namespace AcaPreparer
         }
 
         /// <summary>
-        /// Starts over with no pages, showing them in frame.
+        /// Shows the pages in frame, starting with the first. Pages added before (the saved states,
+        /// which the company UI ticks as soon as it gets the window's model) are kept.
         /// </summary>
         public void Init(Frame frame)
         {
-            m_pages.Clear();
-            m_indents.Clear();
             m_frame = frame;
             m_frame.NavigationUIVisibility = System.Windows.Navigation.NavigationUIVisibility.Hidden;
-            m_frame.Content = null;
+            m_frame.Content = m_pages.FirstOrDefault();
         }
 
         /// <summary>
