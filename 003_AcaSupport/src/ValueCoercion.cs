@@ -10,7 +10,7 @@ namespace AcaSupport {
 		/// Converts value to type t. Null, DBNull and blank text become the type's default (null for
 		/// reference and nullable types). Text for bool accepts true/false, y/n, yes/no, on/off, 1/0.
 		/// </summary>
-		public static object Coerce( object value, Type t ) {
+		public static object Coerce( this object value, Type t ) {
 			if ( t == null || t == typeof( object ) )
 				return value;
 			if ( value == null || value is DBNull )
