@@ -154,10 +154,10 @@ namespace WpfCollectionSelectors.Support.CustomControls
         }
 
         /// <summary>
-        /// Checks the entries the save string names and clears the others. allStateDict, keyed by saved value, sets
+        /// Checks the entries the save string names and clears the others. appSettingDataSet, keyed by saved value, sets
         /// whether each entry can be checked. False when the string names a value no entry has.
         /// </summary>
-        public bool TryLoadFromSaveString(string saveString, ListComboBoxItemData.SaveDataStyles style = ListComboBoxItemData.SaveDataStyles.ValueOnly, Dictionary<string, bool> allStateDict = null)
+        public bool TryLoadFromSaveString(string saveString, ListComboBoxItemData.SaveDataStyles style = ListComboBoxItemData.SaveDataStyles.ValueOnly, Dictionary<string, bool> appSettingDataSet = null)
         {
             var values = SplitSaveString(saveString ?? "", style);
             var comparer = style == ListComboBoxItemData.SaveDataStyles.State ? StringComparer.OrdinalIgnoreCase : StringComparer.Ordinal;
@@ -168,7 +168,7 @@ namespace WpfCollectionSelectors.Support.CustomControls
                 {
                     string value = GetSaveValue(entry, style);
                     known.Add(value);
-                    if (allStateDict != null && allStateDict.TryGetValue(value, out bool enabled))
+                    if (appSettingDataSet != null && appSettingDataSet.TryGetValue(value, out bool enabled))
                         entry.SetCurrentValue(ListComboBoxItemData.IsEnabledProperty, enabled);
                     entry.IsChecked = values.Contains(value, comparer);
                 }
@@ -176,9 +176,9 @@ namespace WpfCollectionSelectors.Support.CustomControls
             return values.All(v => known.Contains(v, comparer));
         }
 
-        public void LoadFromSaveString(string saveString, ListComboBoxItemData.SaveDataStyles style = ListComboBoxItemData.SaveDataStyles.ValueOnly, Dictionary<string, bool> allStateDict = null)
+        public void LoadFromSaveString(string saveString, ListComboBoxItemData.SaveDataStyles style = ListComboBoxItemData.SaveDataStyles.ValueOnly, Dictionary<string, bool> appSettingDataSet = null)
         {
-            TryLoadFromSaveString(saveString, style, allStateDict);
+            TryLoadFromSaveString(saveString, style, appSettingDataSet);
         }
 
         private static bool IsSaved(ListComboBoxItemData entry, ListComboBoxItemData.SaveDataStyles style) => style == ListComboBoxItemData.SaveDataStyles.AllValues || !entry.IsCheckScope;
