@@ -19,7 +19,6 @@ using System.Windows.Shapes;
 using System.Windows.Documents;
 using System.Windows.Media.Animation;
 using System.Text.RegularExpressions;
-using Bratalin.Efile.Cloud.SkyClientApi;
 using Microsoft.Win32;
 using System.Text;
 using GridViewColumn = Telerik.Windows.Controls.GridViewColumn;
@@ -547,6 +546,25 @@ namespace AcaPreparer.F1095B.Y2021
         public void AddCoveredIndividual()
         {
             this.addCoveredIndividual();
+        }
+
+        private PreparerWindow.ViewModel.CoveredIndividualViewModel addCoveredIndividual()
+        {
+            var coveredIndividual = new AcaSupport.F1095B.Y2021.CoveredIndividual();
+            if (Entity.IsChangeTrackingEnabled) coveredIndividual.AcdStatus = AcdStatus.Inserted;
+            this.WindowVm.SelectedEmployee.Employee.CoveredIndividuals.Add(coveredIndividual);
+
+            var coveredIndividualVm = EmployeeUiShared.CreateCoveredIndividualVm(coveredIndividual);
+            this.WindowVm.CoveredIndividuals.Add(coveredIndividualVm);
+            this.WindowVm.SelectedCoveredIndividual = coveredIndividualVm;
+            this.WindowVm.SelectedEmployee.CoveredIndividualCount++;
+            this.WindowVm.HasCoveredIndividuals = true;
+
+            // The new covered individual is validated first, then its employee, whose checks can
+            // depend on its covered individuals.
+            ValidationManager.Instance.ValidateCoveredIndividualData(this.WindowVm.CompanyVm.Company, this.WindowVm.SelectedEmployee.Employee, coveredIndividual);
+            ValidationManager.Instance.ValidateEmployeeData(this.m_acaDoc.Company, this.WindowVm.SelectedEmployee.Employee);
+            return coveredIndividualVm;
         }
 
         // ----------------------------------------------------------------------
@@ -1758,6 +1776,12 @@ namespace AcaPreparer.F1095B.Y2021
         /// <summary>
         /// For the header control to reflect the column selection state of the grid...
         /// </summary>
+        private void EmployeeHeader_Click(object sender, MouseButtonEventArgs e)
+        {
+            // Send event to employees column selector...
+            EmployeeGridColumnManager.OnColumnHeaderClick((GridViewHeaderCell)((Label)sender).Parent);
+        }
+
         private void CoveredIndividualHeader_Click(object sender, MouseButtonEventArgs e)
         {
             // Send event to covered individuals column selector...

@@ -626,6 +626,28 @@ namespace AcaPreparer.F1095B.Y2022
 			addCoveredIndividual();
 		}
 
+		private CoveredIndividualViewModel addCoveredIndividual()
+		{
+			var coveredIndividual = new AcaSupport.F1095B.Y2022.CoveredIndividual();
+			if (Entity.IsChangeTrackingEnabled)
+			{
+				coveredIndividual.AcdStatus = AcdStatus.New;
+			}
+			WindowVm.SelectedEmployee.Employee.CoveredIndividuals.Add(coveredIndividual);
+
+			var coveredIndividualVm = EmployeeUiShared.CreateCoveredIndividualVm(coveredIndividual);
+			WindowVm.CoveredIndividuals.Add(coveredIndividualVm);
+			WindowVm.SelectedCoveredIndividual = coveredIndividualVm;
+			WindowVm.SelectedEmployee.CoveredIndividualCount++;
+			WindowVm.HasCoveredIndividuals = true;
+
+			// The new covered individual is validated first, then its employee, whose checks can
+			// depend on its covered individuals.
+			ValidationManager.Instance.ValidateCoveredIndividualData(WindowVm.CompanyVm.Company, WindowVm.SelectedEmployee.Employee, coveredIndividual);
+			ValidationManager.Instance.ValidateEmployeeData(m_acaDoc.Company, WindowVm.SelectedEmployee.Employee);
+			return coveredIndividualVm;
+		}
+
 		public void AddMultipleCoveredIndividuals()
 		{
 			int numberToAdd = 0;
@@ -2007,6 +2029,11 @@ namespace AcaPreparer.F1095B.Y2022
 		}
 		
 		#endregion Edit menus
+
+		private void EmployeeHeader_Click(object sender, MouseButtonEventArgs e)
+		{
+			EmployeeGridColumnManager.OnColumnHeaderClick((GridViewHeaderCell)((Label)sender).Parent);
+		}
 
 		private void CoveredIndividualHeader_Click(object sender, MouseButtonEventArgs e)
 		{

@@ -9,6 +9,7 @@ using AcaSupport;
 using AcaSupport.Prototypes;
 using AcaSupport.F1095C.Y2021;
 using AcaPreparer.Y2021;
+using AcaPreparer.F1095C.Y2023;
 using static AcaPreparer.PreparerWindow;
 using static AcaPreparer.PreparerWindow.ViewModel;
 using Telerik.Windows.Controls;
@@ -16,7 +17,7 @@ using Telerik.Windows.Controls.GridView;
 
 namespace AcaPreparer.F1095C.Y2021
 {
-    public partial class EmployeeUi : UserControl, IProcessStepUiNew, IEmployeeEditor, IComponentConnector, IStyleConnector
+    public partial class EmployeeUi : UserControl, IProcessStepUiNew, IEmployeeEditor
     {
         #region Methods
 
@@ -79,7 +80,7 @@ namespace AcaPreparer.F1095C.Y2021
                                                                             where !string.IsNullOrEmpty(emp.Employee.Get<string>(yr + "EmpShare", true))
                                                                             select yr).Count() > 0
                                                                          : !string.IsNullOrEmpty(emp.Employee.Get<string>(m + "EmpShare", true)))
-                                                               select new Tuple<AcaSupport.F1095C.Y2021.Employee, string>(_(emp.Employee), m)).ToList();
+                                                               select new Tuple<AcaSupport.F1095C.Y2021.Employee, string>(Employee(emp.Employee), m)).ToList();
 
                     if (queryForEmployeesWithEmployeeShares.Any())
                     {
@@ -157,7 +158,7 @@ namespace AcaPreparer.F1095C.Y2021
                     {
                         // As with shares, JanOneAge is cleared only on confirmation, and each
                         // changed employee is revalidated right after its own edit.
-                        if (new Versioned.F1095C.Y2021.Ui.Dialogs.EmployeeJanOneAgeRejectionAlertWindow { Owner = PreparerWindow.Instance }.ShowDialog().Value)
+                        if (new EmployeeJanOneAgeRejectionAlertWindow { Owner = PreparerWindow.Instance }.ShowDialog().Value)
                         {
                             foreach (var emp in queryForEmployeesWithOneAgeInJanForAllMonths)
                             {
@@ -439,7 +440,7 @@ namespace AcaPreparer.F1095C.Y2021
             {
                 int vmIndex = this.WindowVm.Employees.IndexOf(vm);
                 this.WindowVm.Employees.Remove(vm);
-                ObservableCollection<AcaSupport.Prototypes.Employee> employees = this._().Employees;
+                ObservableCollection<AcaSupport.Prototypes.Employee> employees = this.Company().Employees;
                 employees.Remove(vm.Employee);
                 // After a removal, the next row takes over the removed row's index. If the last
                 // row was removed, the previous row is chosen instead. Example: removing index 4

@@ -737,5 +737,64 @@ namespace AcaPreparer.F1095C.Y2021
 				comboBox.ItemTemplate = dt;
 			}
 		}        
+
+		private void _prepareCheckBoxCell(GridViewPreparingCellForEditEventArgs e, CheckBox checkBox, GridViewCell parent, bool isErrCell)
+		{
+			if (null == checkBox) return;
+
+			checkBox.DataContext = ((FrameworkElement)parent).DataContext;
+			checkBox.Margin = new Thickness(1.2, 0, 0, 0);
+			checkBox.Width = 14.4;
+			checkBox.HorizontalAlignment = HorizontalAlignment.Center;
+			checkBox.VerticalAlignment = VerticalAlignment.Stretch;
+
+			// Only the checkbox under the mouse enters edit mode; a grid-wide switch into edit mode
+			// (a tab change) is cancelled for the others.
+			bool isMouseOver = checkBox.GetIsMouseOverElement(new Thickness(0, 0, -0.4, 0));
+
+			if (isErrCell)
+			{
+				// On an error cell the click that started the edit is otherwise lost: once rendering
+				// is done an unchanged value is toggled and pushed to the source, and a forced
+				// property change makes the error highlight be worked out again.
+				var oldValue = checkBox.IsChecked.Value;
+				this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Render, new Action(() =>
+				{
+					if (isMouseOver && checkBox.IsChecked == oldValue)
+					{
+						checkBox.IsChecked = !checkBox.IsChecked;
+						checkBox.GetBindingExpression(CheckBox.IsCheckedProperty)?.UpdateSource();
+					}
+					((EntityViewModel)e.Row.DataContext).Entity.FireForcePropertyChanged(
+						RadGridViewUtility.GetColumnPath((GridViewBoundColumnBase)parent.Column),
+						checkBox.IsChecked);
+				}));
+			}
+
+			if (!isMouseOver) e.Cancel = true;
+
+			checkBox.KeyUp += (object s2, KeyEventArgs e2) =>
+			{
+				if (e2.Key == Key.D1 || e2.Key == Key.X)
+				{
+					checkBox.IsChecked = !(checkBox.IsChecked.Value);
+				}
+			};
+
+			checkBox.SetBinding(CheckBox.IsCheckedProperty, new Binding(((GridViewBoundColumnBase)e.Column).DataMemberBinding.Path.Path) { UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged });
+
+			checkBox.Checked += (object s2, RoutedEventArgs e2) =>
+			{
+				RadGridView grid = (RadGridView)e.Column.DataControl;
+				if (grid == this.leftGrid || grid == this.rightGrid)
+				{
+					validateSelectedEmployee();
+				}
+				else
+				{
+					validateSelectedCoveredIndividual();
+				}
+			};
+		}
   }   // public partial class EmployeeUi
 }  // namespace AcaPreparer.F1095C.Y2021

@@ -8,11 +8,10 @@ using AcaSupport.Prototypes;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
 using AcaSupport.F1095C.Y2021;
-using AcaSupport.Validation.Shared;
 using PreparerWindow = AcaPreparer.PreparerWindow;
 using CoveredIndividual = AcaSupport.Prototypes.CoveredIndividual;
 using AcaPreparer.Y2021;
-using IRS = AcaSupport.IRS;
+using AcaPreparer.F1095C.Y2023;
 
 namespace AcaPreparer.F1095C.Y2021
 {
@@ -229,7 +228,7 @@ namespace AcaPreparer.F1095C.Y2021
 
             // On the row that represents the employee, identity columns are read-only here because
             // they come from the employee's own record.
-            if (_(coveredIndividualViewModel.CoveredIndividual).IsEmployee)
+            if (CoveredIndividual(coveredIndividualViewModel.CoveredIndividual).IsEmployee)
             {
                 string columnName = RadGridViewUtility.GetColumnPath(e.Cell.DataColumn);
                 if (columnName == "Ssn" ||
@@ -405,7 +404,7 @@ namespace AcaPreparer.F1095C.Y2021
             // dashes, differs from the employee's own. The employee's own row and entries already
             // marked for permanent delete do not count.
             if (WindowVm.SelectedEmployee.Employee.CoveredIndividuals.Any(ci =>
-                _(ci).Ssn.Replace("-", "") != _(WindowVm.SelectedEmployee.Employee).Ssn.Replace("-", "") &&
+                CoveredIndividual(ci).Ssn.Replace("-", "") != Employee(WindowVm.SelectedEmployee.Employee).Ssn.Replace("-", "") &&
                 ci.AcdStatus != AcdStatus.PermanentDelete &&
                 ci.AcdStatus != AcdStatus.TestPermanentDelete))
             {
@@ -437,7 +436,7 @@ namespace AcaPreparer.F1095C.Y2021
                 {
                     // Declining the dialog sets the flag back to true, which undoes the uncheck
                     // and keeps the dependents.
-                    _(WindowVm.SelectedEmployee.Employee).IsEmployerSponsoredSelfInsured = true;
+                    Employee(WindowVm.SelectedEmployee.Employee).IsEmployerSponsoredSelfInsured = true;
                 }
             }
             else if (!Entity.IsChangeTrackingEnabled)

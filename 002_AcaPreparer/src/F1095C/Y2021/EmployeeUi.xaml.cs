@@ -7,6 +7,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
 using AcaPreparer;
 using AcaPreparer.Y2021;
+using AcaPreparer.F1095C.Y2023;
 using AcaSupport;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
@@ -151,7 +152,7 @@ namespace AcaPreparer.F1095C.Y2021 {
 							this.coveredIndividualsGrid as Telerik.Windows.Controls.RadGridView])
 
 			    GridViewSplitterManager
-					.CollapseRowColumnSplitterShadows(coveredIndividualsGrid, null, isColumn:true);
+					.CollapseRowColumnSplitterShadows(coveredIndividualsGrid, null, fromHeader:true);
 
             hasLoaded = true;
         }

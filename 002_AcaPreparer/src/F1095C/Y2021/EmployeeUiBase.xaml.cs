@@ -4,16 +4,10 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using AcaPreparer;
-using AcaPreparer.Views;
 using AcaSupport;
-using AcaSupport.F1094C.Y2021;
-using AcaSupport.F1094C.Y2021.Xml;
 using AcaSupport.F1095C.Y2021;
 using AcaSupport.Prototypes;
-using AcaSupport.Shared;
 using Telerik.Windows.Controls;
-using AcaSupport.Forms;
-using AcaSupport.Attributes;
 using Telerik.Windows.Controls.GridView;
 
 namespace AcaPreparer.F1095C.Y2021

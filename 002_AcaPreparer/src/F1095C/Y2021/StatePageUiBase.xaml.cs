@@ -7,7 +7,8 @@ using AcaPreparer.F1095C.Y2021;
 using AcaSupport;
 using AcaSupport.F1095C.Y2021;
 using AcaSupport.Prototypes;
-using AcaSupport.Shared;
+using Company = AcaSupport.F1095C.Y2021.Company;
+using StateAleMemberInfo = AcaSupport.Prototypes.StateAleMemberInfo;
 
 namespace AcaPreparer.F1095C.Y2021
 {

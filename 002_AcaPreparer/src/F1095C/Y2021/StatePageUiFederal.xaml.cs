@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using AcaPreparer;
 using AcaPreparer.F1095C.Y2021;
 using AcaSupport;
-using AcaSupport.F1094C.Y2021;
 using AcaSupport.F1095C.Y2021;
 using AcaSupport.Prototypes;
 using System.Windows;
@@ -13,7 +12,7 @@ using AcaPreparer;
 using AcaPreparer.F1095C.Y2021;
 using AcaSupport;
 using AcaSupport.Prototypes;
-using AcaSupport.PropertyChangedEventArgs;
+using Company = AcaSupport.F1095C.Y2021.Company;
 
 namespace AcaPreparer.F1095C.Y2021
 {

@@ -363,8 +363,8 @@ namespace AcaPreparer.F1095C.Y2022
             if (!coveredIndividualsGrid.SelectedItems.Contains(civm))
                 coveredIndividualsGrid.SelectedItem = civm;
 
-            CoveredIndividual ci = civm.CoveredIndividual;
-            Employee emp = WindowVm.SelectedEmployee.Employee;
+            CoveredIndividual ci = _(civm.CoveredIndividual);
+            Employee emp = _(WindowVm.SelectedEmployee.Employee);
 
             ((MenuItem)LogicalTreeHelper.FindLogicalNode(cm, "coveredIndividualCutMenuItem")).IsEnabled = !ci.IsEmployee;
             ((MenuItem)LogicalTreeHelper.FindLogicalNode(cm, "coveredIndividualCopyMenuItem")).IsEnabled = !ci.IsEmployee;
@@ -604,6 +604,13 @@ namespace AcaPreparer.F1095C.Y2022
             _prepareCheckBoxCell(e, e.EditingElement as CheckBox, parent, isErrCell);
             _prepareTextBoxCell(e, e.EditingElement as TextBox, parent, isErrCell);
             _prepareComboBoxCell(e, e.EditingElement as ComboBox, parent, isErrCell);
+        }
+
+        // The check box editor is prepared by CheckBoxGrid_PreparingCellForEdit.
+        void _prepareCheckBoxCell(GridViewPreparingCellForEditEventArgs e, CheckBox checkBox, GridViewCell parent, bool isErrCell)
+        {
+            if (checkBox == null) return;
+            CheckBoxGrid_PreparingCellForEdit(parent, e);
         }
 
         void _prepareTextBoxCell(GridViewPreparingCellForEditEventArgs e, TextBox textBox, GridViewCell parent, bool isErrCell)

@@ -2,24 +2,16 @@ using AcaPreparer;
 using AcaSupport;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
-using AcaSupport.Converters;
 using AcaSupport.F1095C.Y2022;
 using System;
 using System.Collections.Generic;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using AcaPreparer.Dropdown;
-using AcaPreparer.F1095C.Y2022.UI;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using Telerik.Windows.Controls.Data.PropertyGrid;
 using System.Windows.Input;
-using AcaSupport.Controls;
-using AcaPreparer.Prerequisites;
-using static AcaPreparer.AddressBlockValidator;
-using AcaSupport.Validation;
-using Bratalin.Utilities;
 
 namespace AcaPreparer.F1095C.Y2022
 {
@@ -99,11 +91,6 @@ namespace AcaPreparer.F1095C.Y2022
 
                 DestinationStates = new ObservableCollection<DestinationStateData>(filedStates);
             }
-        }
-
-        protected void CoveredIndividualsGrid_ToolTipOpening(object sender, ToolTipEventArgs e)
-        {
-            DataGridHeaderTooltipHelper.HandleToolbarToolTipOpening(sender, e);
         }
 
         /// <summary>

@@ -12,35 +12,12 @@ using AcaSupport.Prototypes;
 using Telerik.Windows.Controls;
 using AcaPreparer.F1095C.Y2022;
 using AcaPreparer.Y2022;
+using AcaPreparer.F1095C.Y2023;
 using Telerik.Windows.Controls.GridView;
 
 namespace AcaPreparer.F1095C.Y2022 {
   public partial class EmployeeUi : System.Windows.Controls.UserControl, IProcessStepUiNew, IEmployeeEditor
       {
-        internal EmployeeUi mainControl;
-        internal AcaPreparer.Y2022.MyGrid leftGrid;
-        internal SsnDataColumn ssnColumn;
-        internal MyGridViewCheckBoxColumn selfInsuredColumn;
-        internal MyGridViewHasChangedColumn coveredIndividualsColumn;
-        internal MyGridViewDataColumn emailAddressColumn;
-        internal MyGridViewDataColumn sortByColumn;
-        internal MyGridViewDataColumn employeeIdColumn;
-        internal AcaPreparer.Y2022.MyGrid rightGrid;
-        internal System.Windows.Controls.TabControl tabControl;
-        internal System.Windows.Controls.TabItem employeeEntryTab;
-        internal System.Windows.Controls.TextBox ssnTextbox;
-        internal System.Windows.Controls.TextBlock employeeIdLabel;
-        internal System.Windows.Controls.TextBox employeeIdTextbox;
-        internal System.Windows.Controls.TextBlock groupIdLabel;
-        internal System.Windows.Controls.TextBox groupIdTextbox;
-        internal System.Windows.Controls.CheckBox selfInsuredCheckBox;
-        internal System.Windows.Controls.Border outerIndicator;
-        internal System.Windows.Controls.TextBlock txbCoveredIndCount;
-        internal System.Windows.Controls.ComboBox cboEmployeeEntry_PlanStartMonth;
-        internal WpfCollectionSelectors.Support.CustomControls.CheckableListComboBox clcbEmployeeEntry_DestinationStates;
-        internal System.Windows.Controls.TabItem coveredIndividualsTab;
-        internal AcaPreparer.Y2022.MyGrid coveredIndividualsGrid;
-
         private AcaSupport.AcaDoc m_acaDoc;
         private EmployeeUi.StepModes m_stepMode;
         private bool m_isResettingSelectedCoveredIndividual;

@@ -6,9 +6,9 @@ using System.Windows.Controls;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
 using AcaPreparer.Y2022;
-using AcaPreparer.Y2022.Ui;
 using AcaSupport;
 using AcaPreparer.F1095C.Y2022;
+using AcaPreparer.F1095C.Y2023;
 
 
 namespace AcaPreparer.F1095C.Y2022
@@ -147,7 +147,7 @@ namespace AcaPreparer.F1095C.Y2022
                                          && offerCodesThatRequireAgeToBeBlank.Contains(emp.Employee.Get("DecOffer")) && emp.Employee.Get<string>("DecOffer") != "")));
 
                     if (janOneRejections.Any()) {
-                        var dialog = new AcaPreparer.Versioned.F1095C.Y2022.Ui.Dialogs.EmployeeJanOneAgeRejectionAlertWindow();
+                        var dialog = new EmployeeJanOneAgeRejectionAlertWindow();
 
                         dialog.Owner = PreparerWindow.Instance;
 
@@ -300,8 +300,6 @@ namespace AcaPreparer.F1095C.Y2022
 
 
         #region Adding/Removing Employees and CoveredIndividuals
-
-        public enum StepModes { ContactInfo, CoveredIndividuals, ElectronicDelivery, Coverage }
 
         public StepModes StepMode {
             get { return m_stepMode; }

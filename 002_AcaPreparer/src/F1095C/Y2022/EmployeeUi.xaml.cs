@@ -8,9 +8,7 @@ using System.Windows.Input;
 using AcaSupport;
 using AcaSupport.F1095C.Y2022;
 using AcaSupport.Prototypes;
-using AcaPreparer.PreparerSections.EmployeeEntries;
 using AcaPreparer.Y2022;
-using AcaSupport.Extensions;
 using Microsoft.Win32;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;
@@ -572,7 +570,7 @@ namespace AcaPreparer.F1095C.Y2022 {
 						// match.
 						string ssn = lineParts[0].Replace("-", "");
 						PreparerWindow.ViewModel.EmployeeViewModel employeeVm = this.WindowVm.Employees.Where(
-							vm => vm.Employee.Ssn.Replace("-", "") == ssn
+							vm => _(vm.Employee).Ssn.Replace("-", "") == ssn
 						).SingleOrDefault();
 
 						if (employeeVm == null) {

@@ -8,11 +8,6 @@ using System.Windows.Controls;
 using AcaPreparer.Controls;
 using Telerik.Windows.Controls.Data.PropertyGrid;
 using System.Windows.Controls.Primitives;
-using AcaPreparer.F1095C.Y2022.Validation;
-using AcaSupport.Converters;
-using AcaSupport.F1095C.Y2022.Validation;
-using AcaSupport.ViewModels;
-using AcaSupport.Constants;
 
 namespace AcaPreparer.F1095C.Y2022
 {

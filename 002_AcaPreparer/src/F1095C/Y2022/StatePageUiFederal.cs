@@ -5,8 +5,6 @@ using AcaPreparer.Controls;
 using System.Windows.Controls;
 using Telerik.Windows.Controls.Data.PropertyGrid;
 using System.Windows.Controls.Primitives;
-using AcaPreparer.F1095C.Y2022.Validation;
-using AcaSupport.Converters;
 
 namespace AcaPreparer.F1095C.Y2022 {
     public partial class StatePageUiFederal : Page, IStatePageUiNew
