@@ -155,7 +155,10 @@ namespace AcaPreparer
         {
             m_currentUi.Validate();
             if (showStepErrors())
+            {
+                new CorrectErrorsWindow { Owner = this }.ShowDialog();
                 return;
+            }
 
             int index = m_flow.Sequence.IndexOf(Vm.CurrentStep);
             if (index < m_flow.Sequence.Count - 1)
@@ -202,12 +205,69 @@ namespace AcaPreparer
 
         /// <summary>
         /// Next at the last step, once its page has no errors: the edited document goes back into
-        /// AcaFile, and the print and e-file run starts.
+        /// AcaFile, and the print and e-file run starts with the options chosen (a correction files
+        /// again what was filed, marked corrected). A correction that changes nothing has nothing to
+        /// file: Return stays in the wizard, End Process closes it (and the program). A finished run
+        /// hands over to the dashboard (in a test drive it ends); a failed e-file kept for later
+        /// closes the program.
         /// </summary>
         private void finish()
         {
+            if (Vm.IsCorrectionMode && AcaDoc.Company.AcdStatus == AcdStatus.Unchanged && AcaDoc.Company.Employees.All(e => e.AcdStatus == AcdStatus.Unchanged))
+            {
+                if (new NoCorrectionsDetectedWindow().ShowDialog(this))
+                    Close();
+                return;
+            }
             AcaFile.Document = AcaDoc.Serialize(AcaDoc);
-            // Step 14 (issue 15) joins the print and e-file run (SubmissionProcessor.Run) here.
+
+            var tree = AcaDecisionTree.Instance;
+            bool didFileFederal = tree.DidEfileFederal || tree.DidPrintFederal, didFileEmployee = tree.DidEfileEmployee || tree.DidPrintEmployee;
+            List<FilingForm> filingForms;
+            bool isCdArchiveIncluded = false;
+            if (Vm.IsCorrectionMode)
+            {
+                filingForms = PrintAndEfileOptionsDialog.GetFormsToGenerate(BratalinSettings.FormSeries, didFileFederal, didFileEmployee, tree.DidPrintEmployer);
+            }
+            else
+            {
+                var employees = AcaDoc.Company.Employees;
+                var result = new PrintAndEfileOptionsDialog() { Owner = this }.ShowDialog(
+                    employees.Count(emp => !emp.Get<bool>("IsElectronicOnly", true)),
+                    employees.Count(emp => emp.Get<bool>("IsElectronicOnly", true)),
+                    employees.Count(emp => emp.Has("DestinationState") && !string.IsNullOrEmpty(emp.Get<string>("DestinationState", true))),
+                    tree.GetAreStateAdditionsPossible(employees));
+                if (result == null)
+                    return;
+
+                tree.IsCompleteSelected = result.IsCompleteSelected;
+                tree.IsEfileFederalSelected = result.IsEfileFedSelected || result.IsCompleteSelected;
+                tree.IsPrintFederalSelected = result.IsPrintFedSelected;
+                tree.IsEfileEmployeeSelected = result.IsCompleteSelected;
+                tree.IsPrintEmployeeSelected = result.IsPrintEmployeeCopiesSelected;
+                tree.IsPrintEmployerSelected = result.IsPrintEmployerCopySelected;
+                // A complete filing e-files the states of the company's state pages not e-filed yet.
+                foreach (var state in tree.EfileStateCodes)
+                    tree.IsEfileStateSelected[state] = result.IsCompleteSelected && !(tree.DidEfileState.ContainsKey(state) && tree.DidEfileState[state])
+                        && AcaDoc.Company.StateAleMemberInfos.Any(s => s.Get<string>("StateCode") == state);
+                filingForms = result.FormsToGenerate;
+                isCdArchiveIncluded = result.IsCdArchiveSelected;
+            }
+
+            if (!SubmissionProcessor.Run(AcaFile, filingForms, AcaDoc, isCdArchiveIncluded, Vm.IsCorrectionMode && didFileFederal, Vm.IsCorrectionMode && didFileEmployee, tree.DidEfileState))
+            {
+                if (SuspendedSessionManager.SaveSuspendedSession)
+                    Close();
+                return;
+            }
+
+            IsComplete = true;
+            if (!BratalinSettings.IsTestDrive)
+            {
+                AcaDecisionTree.Instance = new AcaDecisionTree(AuditFile.Instance, App.ShowServiceUnavailableWindow, ListManager.Instance.Lists["DestinationStates"]);
+                App.ShowDashboardWindow(AcaFile, AcaDoc);
+            }
+            Close();
         }
 
         private void ValidationErrorsList_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -250,7 +310,7 @@ namespace AcaPreparer
 
         /// <summary>
         /// Ctrl+C/V/X go to the employee editor; Ctrl+Shift+L and Ctrl+Shift+E show the log and
-        /// the employee properties (Tooling).
+        /// the employee properties (Tooling), Ctrl+Shift+P the application state.
         /// </summary>
         private void Window_PreviewKeyDown(object sender, KeyEventArgs e)
         {
@@ -261,6 +321,11 @@ namespace AcaPreparer
             else if (Keyboard.Modifiers == (ModifierKeys.Control | ModifierKeys.Shift) && e.Key == Key.L)
             {
                 Tooling.LogWindow.Show();
+                e.Handled = true;
+            }
+            else if (Keyboard.Modifiers == (ModifierKeys.Control | ModifierKeys.Shift) && e.Key == Key.P)
+            {
+                App.ShowApplicationStateWindow();
                 e.Handled = true;
             }
             else if (Keyboard.Modifiers == (ModifierKeys.Control | ModifierKeys.Shift) && e.Key == Key.E)
