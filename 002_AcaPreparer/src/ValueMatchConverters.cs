@@ -16,9 +16,16 @@ namespace AcaPreparer
             return IsMatch(value, parameter);
         }
 
+        /// <summary>
+        /// A check box that is checked writes the parameter (as the bound type: "False" gives
+        /// false), so a Yes/No pair of check boxes answers one field; unchecking writes nothing.
+        /// </summary>
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            throw new NotImplementedException();
+            if (!Equals(value, true))
+                return Binding.DoNothing;
+            Type type = Nullable.GetUnderlyingType(targetType) ?? targetType;
+            return type.IsInstanceOfType(parameter) ? parameter : System.Convert.ChangeType(parameter, type, CultureInfo.InvariantCulture);
         }
 
         public static bool IsMatch(object value, object parameter)
