@@ -98,20 +98,6 @@ namespace AcaPreparer
             return @this[key];
         }
 
-        /// <summary>
-        /// Sorts the collection in place by comparison (stable), moving its items, so that a bound
-        /// list keeps its selected item.
-        /// </summary>
-        public static void Sort<T>(this ObservableCollection<T> items, System.Comparison<T> comparison)
-        {
-            List<T> sorted = items.OrderBy(i => i, Comparer<T>.Create(comparison)).ToList();
-            for (int i = 0; i < sorted.Count; i++)
-            {
-                int oldIndex = items.IndexOf(sorted[i]);
-                if (oldIndex != i)
-                    items.Move(oldIndex, i);
-            }
-        }
 
     }
 }
