@@ -7,9 +7,9 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using AcaSupport;
 using AcaSupport.F1095C.Y2021;
-using AuditFile;
-using AuditFile.F1095C.Y2021;
 using WpfCollectionSelectors.Support.CustomControls;
+using AcaPreparer.F1095C.Y2015;
+using AcaPreparer.F1095C.Y2023;
 
 namespace AcaPreparer.F1095C.Y2021
 {
@@ -453,10 +453,10 @@ namespace AcaPreparer.F1095C.Y2021
       {
         Path = new PropertyPath("CompanySafeHarborCodes", Array.Empty<object>()),
         Source = newPage.Vm,
-        Mode = BindingMode.TwoWay
+        Mode = BindingMode.OneWayToSource
       };
       
-      // Each new page rebinds the company's safe-harbor code list two-way to that page's view
+      // Each new page binds the company's safe-harbor code list into (one way to) that page's view
       // model, replacing the previous binding, so the most recently added page owns it.
       BindingOperations.SetBinding(Vm, ViewModel.CompanySafeHarborCodesProperty, binding);
       

@@ -158,7 +158,7 @@ namespace AcaPreparer.F1095C.Y2021
                     {
                         // As with shares, JanOneAge is cleared only on confirmation, and each
                         // changed employee is revalidated right after its own edit.
-                        if (new EmployeeJanOneAgeRejectionAlertWindow { Owner = PreparerWindow.Instance }.ShowDialog().Value)
+                        if (new Versioned.F1095C.Y2023.Ui.Dialogs.EmployeeJanOneAgeRejectionAlertWindow { Owner = PreparerWindow.Instance }.ShowDialog().Value)
                         {
                             foreach (var emp in queryForEmployeesWithOneAgeInJanForAllMonths)
                             {

@@ -10,6 +10,8 @@ using AcaSupport;
 using AcaSupport.F1095C.Y2022;
 using System.Collections.ObjectModel;
 using WpfCollectionSelectors.Support.CustomControls;
+using AcaPreparer.F1095C.Y2015;
+using AcaPreparer.F1095C.Y2023;
 
 namespace AcaPreparer.F1095C.Y2022
 {		
@@ -521,7 +523,7 @@ namespace AcaPreparer.F1095C.Y2022
 			{
 				Path = new PropertyPath("CompanySafeHarborCodes"),
 				Source = page.Vm,
-				Mode = BindingMode.TwoWay
+				Mode = BindingMode.OneWayToSource
 			};
 			// Each added page rebinds this property two-way to its own view model, replacing the
 			// previous binding. The last page added wins.

@@ -147,7 +147,7 @@ namespace AcaPreparer.F1095C.Y2022
                                          && offerCodesThatRequireAgeToBeBlank.Contains(emp.Employee.Get("DecOffer")) && emp.Employee.Get<string>("DecOffer") != "")));
 
                     if (janOneRejections.Any()) {
-                        var dialog = new EmployeeJanOneAgeRejectionAlertWindow();
+                        var dialog = new AcaPreparer.Versioned.F1095C.Y2023.Ui.Dialogs.EmployeeJanOneAgeRejectionAlertWindow();
 
                         dialog.Owner = PreparerWindow.Instance;
 
