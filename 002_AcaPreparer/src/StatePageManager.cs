@@ -30,15 +30,16 @@ namespace AcaPreparer
         }
 
         /// <summary>
-        /// Starts over with no pages, showing them in frame.
+        /// Shows the pages in frame, the first one first. Pages added before (the company UI adds
+        /// its saved states' pages while it takes the window's view model, before it hands over
+        /// its frame) stay.
         /// </summary>
         public void Init(Frame frame)
         {
-            m_pages.Clear();
-            m_indents.Clear();
             m_frame = frame;
             m_frame.NavigationUIVisibility = System.Windows.Navigation.NavigationUIVisibility.Hidden;
             m_frame.Content = null;
+            FirstPage();
         }
 
         /// <summary>
