@@ -506,7 +506,7 @@ namespace AcaPreparer.F1095C.Y2021
             // not carry over.
             clcbEmployeeEntry_DestinationStates.ResetEntries();
             clcbEmployeeEntry_DestinationStates.TryLoadFromSaveString(destinationStateString,
-                appSettingDataSet: ListManager.Instance.Lists["DestinationStates"]
+                allStateDict: ListManager.Instance.Lists["DestinationStates"]
                 .ToDictionary(d => d, d => DecisionTreeToStateControlEnabledStatusHelpers.GetCanEnableStateControl(d)));
         }
 
@@ -516,7 +516,7 @@ namespace AcaPreparer.F1095C.Y2021
                 return;
 
             clcbEmployeeEntry_DestinationStates.LoadFromSaveString((string)WindowVm.SelectedEmployee.Entity.Get("DestinationState"),
-                appSettingDataSet: ListManager.Instance.Lists["DestinationStates"]
+                allStateDict: ListManager.Instance.Lists["DestinationStates"]
                 .ToDictionary(d => d, d => DecisionTreeToStateControlEnabledStatusHelpers.GetCanEnableStateControl(d)));
         }
 
