@@ -30,14 +30,16 @@ namespace AcaPreparer
         }
 
         /// <summary>
-        /// Shows the pages in frame, starting with the first. Pages added before (the saved states,
-        /// which the company UI ticks as soon as it gets the window's model) are kept.
+        /// Shows the pages in frame, the first one first. Pages added before (the company UI adds
+        /// its saved states' pages while it takes the window's view model, before it hands over
+        /// its frame) stay.
         /// </summary>
         public void Init(Frame frame)
         {
             m_frame = frame;
             m_frame.NavigationUIVisibility = System.Windows.Navigation.NavigationUIVisibility.Hidden;
-            m_frame.Content = m_pages.FirstOrDefault();
+            m_frame.Content = null;
+            FirstPage();
         }
 
         /// <summary>
