@@ -39,6 +39,11 @@ namespace Telerik.Windows.Controls
 
         public Style CellStyle { get; set; }
 
+        /// <summary>
+        /// Picks each cell's style from its item and the cell (a null pick leaves CellStyle); see GridViewCell.ApplyStyle.
+        /// </summary>
+        public StyleSelector CellStyleSelector { get; set; }
+
         public bool IsReadOnly { get; set; }
 
         public GridViewDataControl DataControl { get; internal set; }

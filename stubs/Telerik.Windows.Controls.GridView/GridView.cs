@@ -1,7 +1,7 @@
 // Stand-in for the grid of Telerik UI for WPF (Progress Telerik; commercial, not served here). It holds only the
-// members the ACA preparer calls: RadGridView with its columns, cells, rows, selection, editing events and the
-// visual-tree extensions, built on plain WPF controls. A grid shows a header row and one row per item of its
-// ItemsSource; it has no sorting, filtering, grouping, virtualization or frozen columns.
+// members the ACA preparer calls: RadGridView with its columns, cells, rows, selection, editing events, cell style
+// selectors and the visual-tree extensions, built on plain WPF controls. A grid shows a header row and one row per
+// item of its ItemsSource; it has no sorting, filtering, grouping, virtualization or frozen columns.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -227,6 +227,13 @@ namespace Telerik.Windows.Controls.GridView
         /// </summary>
         public Style CellStyle { get; set; }
 
+        /// <summary>
+        /// The style selector of the cells of bound columns that have no CellStyleSelector of their own.
+        /// </summary>
+        public StyleSelector CellStyleSelector { get; set; }
+
+        internal StyleSelector GetCellStyleSelector(GridViewColumn column) => column.CellStyleSelector ?? (column is GridViewBoundColumnBase ? CellStyleSelector : null);
+
         // This stand-in never generates columns, groups items or shows a row indicator; the callers switch these off.
         public bool AutoGenerateColumns { get; set; }
         public bool ShowGroupPanel { get; set; }
@@ -444,6 +451,8 @@ namespace Telerik.Windows.Controls.GridView
             _rebuildPending = false;
             EndEdit(false);
             _headerRow?.Release();
+            foreach (var row in Rows)
+                row.Unwatch();
             _rowsPanel.Children.Clear();
             Rows.Clear();
             var columns = Columns.Where(c => c.IsVisible).ToList();

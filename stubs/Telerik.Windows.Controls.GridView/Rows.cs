@@ -1,11 +1,13 @@
 // Telerik grid stand-in (see GridView.cs): rows and cells.
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
+using System.Windows.Threading;
 
 namespace Telerik.Windows.Controls
 {
@@ -23,6 +25,8 @@ namespace Telerik.Windows.Controls.GridView
     public class GridViewRowItem : RadRowItem
     {
         internal readonly DataCellsPresenter Presenter;
+        private readonly List<INotifyPropertyChanged> _watched = new List<INotifyPropertyChanged>();
+        private bool _restylePending;
 
         public GridViewRowItem()
         {
@@ -55,20 +59,59 @@ namespace Telerik.Windows.Controls.GridView
                 Presenter.Children.Add(cell);
                 (cell as GridViewCell)?.ShowValue();
             }
+            if (item == null)
+                return;
+            Grid.SetColumnSpan(Presenter.Overlay, Math.Max(1, columns.Count));
+            Presenter.Children.Add(Presenter.Overlay);
+            if (columns.Any(c => owner.GetCellStyleSelector(c) != null))
+                Watch();
         }
 
-        internal virtual GridViewCellBase CreateCell(GridViewColumn column, GridViewDataControl owner)
+        internal virtual GridViewCellBase CreateCell(GridViewColumn column, GridViewDataControl owner) => new GridViewCell();
+
+        /// <summary>
+        /// A row whose cells a selector styles follows its data: when its item, or a notifying value that one of the
+        /// item's properties holds (an entity, a list of errors), raises PropertyChanged, the cells' styles are picked
+        /// again, once per burst of changes.
+        /// </summary>
+        private void Watch()
         {
-            var cell = new GridViewCell();
-            var style = column.CellStyle ?? owner.CellStyle;
-            if (style != null)
-                cell.Style = style;
-            return cell;
+            var values = Item.GetType().GetProperties().Where(p => p.CanRead && p.GetIndexParameters().Length == 0).Select(p => p.GetValue(Item));
+            foreach (var source in new[] { Item }.Concat(values).OfType<INotifyPropertyChanged>().Distinct())
+            {
+                PropertyChangedEventManager.AddHandler(source, Source_PropertyChanged, string.Empty);
+                _watched.Add(source);
+            }
+        }
+
+        internal void Unwatch()
+        {
+            foreach (var source in _watched)
+                PropertyChangedEventManager.RemoveHandler(source, Source_PropertyChanged, string.Empty);
+            _watched.Clear();
+        }
+
+        private void Source_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (_restylePending)
+                return;
+            _restylePending = true;
+            Dispatcher.BeginInvoke(new Action(() =>
+            {
+                _restylePending = false;
+                if (_watched.Count == 0)
+                    return;
+                // The item may hold other values now (a new list of errors).
+                Unwatch();
+                Watch();
+                foreach (var cell in Presenter.Children.OfType<GridViewCell>())
+                    cell.ApplyStyle();
+            }), DispatcherPriority.DataBind);
         }
 
         internal void ShowSelection()
         {
-            Presenter.InvalidateVisual();
+            Presenter.Overlay.InvalidateVisual();
             foreach (var cell in Presenter.Children.OfType<GridViewCell>())
                 if (cell.Column is GridViewSelectColumn && cell.Content is CheckBox box)
                     box.IsChecked = Owner.SelectedItems.Contains(Item);
@@ -111,26 +154,49 @@ namespace Telerik.Windows.Controls.GridView
     }
 
     /// <summary>
-    /// The panel of a row's cells; it paints the selection under them.
+    /// The panel of a row's cells; a data row's Overlay, spanning them, paints over them.
     /// </summary>
     public class DataCellsPresenter : Grid
     {
-        private static readonly Brush SelectionBrush = new SolidColorBrush(SystemColors.HighlightColor) { Opacity = 0.35 };
-        private readonly GridViewRowItem _row;
+        internal readonly FrameworkElement Overlay;
 
-        internal DataCellsPresenter(GridViewRowItem row) => _row = row;
+        internal DataCellsPresenter(GridViewRowItem row) => Overlay = new CellsOverlay(row);
 
-        protected override void OnRender(DrawingContext dc)
+        /// <summary>
+        /// Paints the selection and the cells' borders over the cells, whatever their backgrounds and templates.
+        /// </summary>
+        private class CellsOverlay : FrameworkElement
         {
-            base.OnRender(dc);
-            var grid = _row.Owner;
-            if (grid == null || _row is GridViewHeaderRow)
-                return;
-            if (grid.SelectionUnit != GridViewSelectionUnit.Cell && grid.SelectedItems.Contains(_row.Item))
-                dc.DrawRectangle(SelectionBrush, null, new Rect(RenderSize));
-            foreach (var cell in Children.OfType<GridViewCell>())
-                if (grid.SelectedCells.Contains(new GridViewCellInfo(_row.Item, cell.Column)))
-                    dc.DrawRectangle(SelectionBrush, null, new Rect((Point)VisualTreeHelper.GetOffset(cell), cell.RenderSize));
+            private static readonly Brush SelectionBrush = new SolidColorBrush(SystemColors.HighlightColor) { Opacity = 0.35 };
+            private readonly GridViewRowItem _row;
+
+            internal CellsOverlay(GridViewRowItem row)
+            {
+                _row = row;
+                IsHitTestVisible = false;
+                Panel.SetZIndex(this, 1);
+            }
+
+            protected override void OnRender(DrawingContext dc)
+            {
+                var grid = _row.Owner;
+                if (grid == null)
+                    return;
+                if (grid.SelectionUnit != GridViewSelectionUnit.Cell && grid.SelectedItems.Contains(_row.Item))
+                    dc.DrawRectangle(SelectionBrush, null, new Rect(RenderSize));
+                foreach (var cell in _row.Presenter.Children.OfType<GridViewCell>())
+                {
+                    var bounds = new Rect((Point)VisualTreeHelper.GetOffset(cell), cell.RenderSize);
+                    if (grid.SelectedCells.Contains(new GridViewCellInfo(_row.Item, cell.Column)))
+                        dc.DrawRectangle(SelectionBrush, null, bounds);
+                    double width = cell.BorderThickness.Left;
+                    if (cell.BorderBrush != null && width > 0)
+                    {
+                        bounds.Inflate(-width / 2, -width / 2);
+                        dc.DrawRectangle(null, new Pen(cell.BorderBrush, width), bounds);
+                    }
+                }
+            }
         }
     }
 
@@ -146,11 +212,17 @@ namespace Telerik.Windows.Controls.GridView
     public class GridViewHeaderCell : GridViewCellBase { }
 
     /// <summary>
-    /// A data cell: it shows the column's cell element, or its edit element while in edit mode.
+    /// A data cell: it shows the column's cell element, or its edit element while in edit mode, on its Background
+    /// (whatever its template).
     /// </summary>
     public class GridViewCell : GridViewCellBase
     {
         private bool _isInEditMode;
+
+        static GridViewCell()
+        {
+            BackgroundProperty.OverrideMetadata(typeof(GridViewCell), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.AffectsRender));
+        }
 
         /// <summary>
         /// Setting it starts an edit of this cell, or commits it.
@@ -178,7 +250,26 @@ namespace Telerik.Windows.Controls.GridView
         {
             _isInEditMode = false;
             Content = Column.CreateCellElement(this, ParentRow.Item);
+            ApplyStyle();
         }
+
+        /// <summary>
+        /// The style the column's (or, for a bound column, the grid's) CellStyleSelector picks for the item and this
+        /// cell, else the column's or the grid's CellStyle. It is picked when the cell is made, when it leaves edit mode
+        /// and when its row's data change.
+        /// </summary>
+        internal void ApplyStyle()
+        {
+            var grid = ParentRow.Owner;
+            var style = grid.GetCellStyleSelector(Column)?.SelectStyle(ParentRow.Item, this) ?? Column.CellStyle ?? grid.CellStyle;
+            if (style != null)
+                Style = style;
+            else
+                ClearValue(StyleProperty);
+            ParentRow.Presenter.Overlay.InvalidateVisual();
+        }
+
+        protected override void OnRender(DrawingContext dc) => dc.DrawRectangle(Background, null, new Rect(RenderSize));
 
         protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
         {
