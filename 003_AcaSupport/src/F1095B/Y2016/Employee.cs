@@ -25,7 +25,6 @@ namespace AcaSupport.F1095B.Y2016 {
 		public bool IsElectronicOnly { get { return (bool)GetValue( IsElectronicOnlyProperty ); } set { SetValue( IsElectronicOnlyProperty, value ); } }
 		public string Province { get { return (string)GetValue( ProvinceProperty ); } set { SetValue( ProvinceProperty, value ); } }
 		public string ForeignPostalCode { get { return (string)GetValue( ForeignPostalCodeProperty ); } set { SetValue( ForeignPostalCodeProperty, value ); } }
-		public bool ElectronicDelivery { get { return (bool)GetValue( ElectronicDeliveryProperty ); } set { SetValue( ElectronicDeliveryProperty, value ); } }
 		public string PolicyOriginCode { get { return (string)GetValue( PolicyOriginCodeProperty ); } set { SetValue( PolicyOriginCodeProperty, value ); } }
 		public string OcpId { get { return (string)GetValue( OcpIdProperty ); } set { SetValue( OcpIdProperty, value ); } }
 		public string OcpEin { get { return (string)GetValue( OcpEinProperty ); } set { SetValue( OcpEinProperty, value ); } }
@@ -70,7 +69,6 @@ namespace AcaSupport.F1095B.Y2016 {
 		public static readonly DependencyProperty IsElectronicOnlyProperty = Entity.RegisterProperty( "IsElectronicOnly", typeof( bool ), typeof( Employee ) );
 		public static readonly DependencyProperty ProvinceProperty = Entity.RegisterProperty( "Province", typeof( string ), typeof( Employee ) );
 		public static readonly DependencyProperty ForeignPostalCodeProperty = Entity.RegisterProperty( "ForeignPostalCode", typeof( string ), typeof( Employee ) );
-		public static readonly DependencyProperty ElectronicDeliveryProperty = Entity.RegisterProperty( "ElectronicDelivery", typeof( bool ), typeof( Employee ) );
 		public static readonly DependencyProperty PolicyOriginCodeProperty = Entity.RegisterProperty( "PolicyOriginCode", typeof( string ), typeof( Employee ) );
 		public static readonly DependencyProperty OcpIdProperty = Entity.RegisterProperty( "OcpId", typeof( string ), typeof( Employee ) );
 		public static readonly DependencyProperty OcpEinProperty = Entity.RegisterProperty( "OcpEin", typeof( string ), typeof( Employee ) );
@@ -115,7 +113,6 @@ namespace AcaSupport.F1095B.Y2016 {
 			IsElectronicOnly = o.IsElectronicOnly;
 			Province = o.Province;
 			ForeignPostalCode = o.ForeignPostalCode;
-			ElectronicDelivery = o.ElectronicDelivery;
 			PolicyOriginCode = o.PolicyOriginCode;
 			OcpId = o.OcpId;
 			OcpEin = o.OcpEin;
@@ -156,7 +153,6 @@ namespace AcaSupport.F1095B.Y2016 {
 			IsElectronicOnly = false;
 			Province = "";
 			ForeignPostalCode = "";
-			ElectronicDelivery = false;
 			PolicyOriginCode = "";
 			OcpId = "";
 			OcpEin = "";
