@@ -24,7 +24,6 @@ namespace AcaSupport.F1095C.Y2016 {
 		public string Province { get { return (string)GetValue( ProvinceProperty ); } set { SetValue( ProvinceProperty, value ); } }
 		public string ForeignPostalCode { get { return (string)GetValue( ForeignPostalCodeProperty ); } set { SetValue( ForeignPostalCodeProperty, value ); } }
 		public string PhoneNumber { get { return (string)GetValue( PhoneNumberProperty ); } set { SetValue( PhoneNumberProperty, value ); } }
-		public bool IsElectronicDelivery { get { return (bool)GetValue( IsElectronicDeliveryProperty ); } set { SetValue( IsElectronicDeliveryProperty, value ); } }
 		public bool IsEmployerSponsoredSelfInsured { get { return (bool)GetValue( IsEmployerSponsoredSelfInsuredProperty ); } set { SetValue( IsEmployerSponsoredSelfInsuredProperty, value ); } }
 		public string PlanStartMonth { get { return (string)GetValue( PlanStartMonthProperty ); } set { SetValue( PlanStartMonthProperty, value ); } }
 		public string AllYearOffer { get { return (string)GetValue( AllYearOfferProperty ); } set { SetValue( AllYearOfferProperty, value ); } }
@@ -94,7 +93,6 @@ namespace AcaSupport.F1095C.Y2016 {
 		public static readonly DependencyProperty ProvinceProperty = Entity.RegisterProperty( "Province", typeof( string ), typeof( Employee ) );
 		public static readonly DependencyProperty ForeignPostalCodeProperty = Entity.RegisterProperty( "ForeignPostalCode", typeof( string ), typeof( Employee ) );
 		public static readonly DependencyProperty PhoneNumberProperty = Entity.RegisterProperty( "PhoneNumber", typeof( string ), typeof( Employee ) );
-		public static readonly DependencyProperty IsElectronicDeliveryProperty = Entity.RegisterProperty( "IsElectronicDelivery", typeof( bool ), typeof( Employee ) );
 		public static readonly DependencyProperty IsEmployerSponsoredSelfInsuredProperty = Entity.RegisterProperty( "IsEmployerSponsoredSelfInsured", typeof( bool ), typeof( Employee ) );
 		public static readonly DependencyProperty PlanStartMonthProperty = Entity.RegisterProperty( "PlanStartMonth", typeof( string ), typeof( Employee ) );
 		public static readonly DependencyProperty AllYearOfferProperty = Entity.RegisterProperty( "AllYearOffer", typeof( string ), typeof( Employee ) );
@@ -164,7 +162,6 @@ namespace AcaSupport.F1095C.Y2016 {
 			Province = o.Province;
 			ForeignPostalCode = o.ForeignPostalCode;
 			PhoneNumber = o.PhoneNumber;
-			IsElectronicDelivery = o.IsElectronicDelivery;
 			IsEmployerSponsoredSelfInsured = o.IsEmployerSponsoredSelfInsured;
 			PlanStartMonth = o.PlanStartMonth;
 			AllYearOffer = o.AllYearOffer;
@@ -230,7 +227,6 @@ namespace AcaSupport.F1095C.Y2016 {
 			Province = "";
 			ForeignPostalCode = "";
 			PhoneNumber = "";
-			IsElectronicDelivery = false;
 			IsEmployerSponsoredSelfInsured = false;
 			PlanStartMonth = "";
 			AllYearOffer = "";
