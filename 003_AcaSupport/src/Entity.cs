@@ -24,7 +24,7 @@ namespace AcaSupport {
 		internal static readonly Regex StateTaggedName = new Regex( "^(.+)State([A-Z]{2})$" );
 		/// <summary>Fields that are not printed on a form, so changing them needs no correction.</summary>
 		static readonly HashSet<string> s_notCorrectable = new HashSet<string>( StringComparer.OrdinalIgnoreCase ) {
-			"SortBy", "EmployeeId", "EmailAddress", "IsElectronicOnly", "IsElectronicDelivery", "ElectronicDelivery", "Password", "PhoneNumber"
+			"SortBy", "EmployeeId", "EmailAddress", "IsElectronicOnly", "Password", "PhoneNumber"
 		};
 
 		/// <summary>
