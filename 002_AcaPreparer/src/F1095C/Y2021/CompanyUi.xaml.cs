@@ -357,13 +357,12 @@ namespace AcaPreparer.F1095C.Y2021
       // Set DoCoveredIndividualsExists
       Vm.DoCoveredIndividualsExist = company.Employees.Any(e => { return _(e).IsEmployerSponsoredSelfInsured || e.CoveredIndividuals.Count > 0; });
 
-      Vm.CompanySafeHarborCodes = createDropdownListWithEmptySelection(GlobalListManager.Instance.Lists["CompanySafeHarborCodes"]);
-
       updateTotalNumberOfFormsField(company.AreAllEmployeesIncluded.GetValueOrDefault());
       WindowVm.StatePageManager.Init(fraStatePages);
       // The Federal page is added first. addStateAleMemberInfoPage ignores the call when a Federal
       // page already exists.
       addStateAleMemberInfoPage("Federal");
+      Vm.CompanySafeHarborCodes = createDropdownListWithEmptySelection(GlobalListManager.Instance.Lists["CompanySafeHarborCodes"]);
 
       IsEnabled = true;
 
@@ -453,10 +452,10 @@ namespace AcaPreparer.F1095C.Y2021
       {
         Path = new PropertyPath("CompanySafeHarborCodes", Array.Empty<object>()),
         Source = newPage.Vm,
-        Mode = BindingMode.OneWayToSource
+        Mode = BindingMode.TwoWay
       };
       
-      // Each new page binds the company's safe-harbor code list into (one way to) that page's view
+      // Each new page rebinds the company's safe-harbor code list two-way to that page's view
       // model, replacing the previous binding, so the most recently added page owns it.
       BindingOperations.SetBinding(Vm, ViewModel.CompanySafeHarborCodesProperty, binding);
       

@@ -443,12 +443,12 @@ namespace AcaPreparer.F1095C.Y2022
 			company.HasForeignAddresses = company.Employees.Any(e => { var c = _(e).CountryCode; return ((c != null) && (c != "") && (c != "US") && (c != "USA")); });
 			Vm.DoForeignAddressesExist = company.Employees.Any(e => { var c = _(e).CountryCode; return ((c != "USA") && (c != "US") && (c != "") && (c != null)); });
 			Vm.DoCoveredIndividualsExist = company.Employees.Any(e => _(e).IsEmployerSponsoredSelfInsured || e.CoveredIndividuals.Count > 0);
-			Vm.CompanySafeHarborCodes = createDropdownListWithEmptySelection(GlobalListManager.Instance.Lists["CompanySafeHarborCodes"]);
 
 			updateTotalNumberOfFormsField(company.AreAllEmployeesIncluded.GetValueOrDefault());
 
 			WindowVm.StatePageManager.Init(fraStatePages);
 			addStateAleMemberInfoPage("Federal");
+			Vm.CompanySafeHarborCodes = createDropdownListWithEmptySelection(GlobalListManager.Instance.Lists["CompanySafeHarborCodes"]);
 
 			this.IsEnabled = true;
 
@@ -523,7 +523,7 @@ namespace AcaPreparer.F1095C.Y2022
 			{
 				Path = new PropertyPath("CompanySafeHarborCodes"),
 				Source = page.Vm,
-				Mode = BindingMode.OneWayToSource
+				Mode = BindingMode.TwoWay
 			};
 			// Each added page rebinds this property two-way to its own view model, replacing the
 			// previous binding. The last page added wins.

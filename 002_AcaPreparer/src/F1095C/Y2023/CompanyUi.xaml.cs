@@ -583,14 +583,13 @@ namespace AcaPreparer.F1095C.Y2023
             Vm.DoCoveredIndividualsExist = company.Employees.Any(e => this.employee(e).IsEmployerSponsoredSelfInsured ||
                     e.CoveredIndividuals.Count > 0);
             
-            // A leading empty entry lets the user leave the safe harbor code blank.
-            Vm.CompanySafeHarborCodes = createDropdownListWithEmptySelection(GlobalListManager.Instance.Lists["CompanySafeHarborCodes"]); // CompanySafeHarborCodes list gets swapped out in code.
-
             updateTotalNumberOfFormsField(company.AreAllEmployeesIncluded.GetValueOrDefault());
 
             WindowVm.StatePageManager.Init(fraStatePages);
             // The Federal page is always added, and added only once.
             addStateAleMemberInfoPage("Federal");
+            // A leading empty entry lets the user leave the safe harbor code blank.
+            Vm.CompanySafeHarborCodes = createDropdownListWithEmptySelection(GlobalListManager.Instance.Lists["CompanySafeHarborCodes"]); // CompanySafeHarborCodes list gets swapped out in code.
 
             IsEnabled = true;
 
@@ -683,7 +682,7 @@ namespace AcaPreparer.F1095C.Y2023
             {
                 Path = new PropertyPath(nameof(ViewModel.CompanySafeHarborCodes)),
                 Source = statePage.Vm,
-                Mode = BindingMode.OneWayToSource
+                Mode = BindingMode.TwoWay
             };
 
             // Each call rebinds the screen's safe harbor list to the newest page's list; only the

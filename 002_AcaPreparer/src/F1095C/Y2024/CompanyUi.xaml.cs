@@ -421,7 +421,6 @@ namespace AcaPreparer.F1095C.Y2024
             company.HasForeignAddresses = company.Employees.Any(e => typed(e).CountryCode is string countryCode && countryCode.HasValue() && countryCode != "US" && countryCode != "USA");
             Vm.DoForeignAddressesExist = company.Employees.Any(e => typed(e).CountryCode is string countryCode && countryCode.HasValue() && countryCode != "US" && countryCode != "USA");
             Vm.DoCoveredIndividualsExist = company.Employees.Any(e => typed(e).IsEmployerSponsoredSelfInsured || e.CoveredIndividuals.Count > 0);
-            Vm.CompanySafeHarborCodes = createDropdownListWithEmptySelection(GlobalListManager.Instance.Lists["CompanySafeHarborCodes"]);
 
             // The total number of forms is filled in only when all employees are included.
             // Otherwise it is left as stored.
@@ -431,6 +430,7 @@ namespace AcaPreparer.F1095C.Y2024
             // The federal page is inserted at index 0 and only once, so it always leads the state
             // pages.
             addStateAleMemberInfoPage(stateCode: "Federal");
+            Vm.CompanySafeHarborCodes = createDropdownListWithEmptySelection(GlobalListManager.Instance.Lists["CompanySafeHarborCodes"]);
 
             this.IsEnabled = true;
 

@@ -471,13 +471,12 @@ namespace AcaPreparer.F1095C.Y2025
 
             Vm.DoCoveredIndividualsExist = company.Employees.Any(e => _(e).IsEmployerSponsoredSelfInsured || e.CoveredIndividuals.Count > 0);
 
-            Vm.CompanySafeHarborCodes = createDropdownListWithEmptySelection(GlobalListManager.Instance.Lists["CompanySafeHarborCodes"]);
-
             updateTotalNumberOfFormsField(company.AreAllEmployeesIncluded == true);
 
             WindowVm.StatePageManager.Init(fraStatePages);
             // The Federal page is always present and is inserted at index 0.
             addStateAleMemberInfoPage("Federal");
+            Vm.CompanySafeHarborCodes = createDropdownListWithEmptySelection(GlobalListManager.Instance.Lists["CompanySafeHarborCodes"]);
 
             IsEnabled = true;
 
