@@ -1,7 +1,7 @@
 namespace AcaPreparer.Y2020
 {
-    // The 2020 employee steps (1095-B and 1095-C) share the grid helpers of 2018: their callers use
-    // the same members in the same way.
+    // The 2020 employee steps (1095-B and 1095-C) share the grid helpers and MyGrid of 2018: their
+    // callers use the same members in the same way.
 
     /// <summary>See AcaPreparer.Y2018.EmployeeUiShared.</summary>
     public class EmployeeUiShared : Y2018.EmployeeUiShared
@@ -15,6 +15,11 @@ namespace AcaPreparer.Y2020
 
     /// <summary>See AcaPreparer.Y2018.CoveredIndividualGridColumnManager.</summary>
     public class CoveredIndividualGridColumnManager : Y2018.CoveredIndividualGridColumnManager
+    {
+    }
+
+    /// <summary>See AcaPreparer.Y2018.MyGrid.</summary>
+    public class MyGrid : Y2018.MyGrid
     {
     }
 }

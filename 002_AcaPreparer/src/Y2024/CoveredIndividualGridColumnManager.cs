@@ -9,7 +9,7 @@ namespace AcaPreparer.Y2024
 	/// Whole-column selection on the 2024 covered-individual grid (cut, copy, paste and
 	/// select/deselect all); selecting a column here clears the employee grids' column.
 	/// </summary>
-	public static class CoveredIndividualGridColumnManager
+	public class CoveredIndividualGridColumnManager
 	{
 		public static ColumnSelector Selector { get; } = new ColumnSelector();
 

@@ -12,7 +12,7 @@ namespace AcaPreparer.Y2024
 	/// cut, copy, paste, find, sort, import and select/deselect all. One column is selected at a
 	/// time, and selecting it clears the covered-individual grid's column.
 	/// </summary>
-	public static class EmployeeGridColumnManager
+	public class EmployeeGridColumnManager
 	{
 		public static ColumnSelector Selector { get; } = new ColumnSelector();
 

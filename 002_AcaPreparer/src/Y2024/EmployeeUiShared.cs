@@ -16,7 +16,7 @@ namespace AcaPreparer.Y2024
 	/// selected employee, writing a column value to an employee, and the employee's own
 	/// covered-individual row. It works on the preparer window's view model.
 	/// </summary>
-	public static class EmployeeUiShared
+	public class EmployeeUiShared
 	{
 		// The employee's own covered-individual row shows these employee fields.
 		private static readonly string[] s_fieldsFromEmployee = { "FirstName", "MiddleName", "LastName", "Suffix", "Ssn", "Dob" };
