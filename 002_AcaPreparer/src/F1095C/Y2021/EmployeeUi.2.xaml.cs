@@ -9,7 +9,6 @@ using AcaSupport;
 using AcaSupport.Prototypes;
 using AcaSupport.F1095C.Y2021;
 using AcaPreparer.Y2021;
-using AcaPreparer.F1095C.Y2023;
 using static AcaPreparer.PreparerWindow;
 using static AcaPreparer.PreparerWindow.ViewModel;
 using Telerik.Windows.Controls;

@@ -7,7 +7,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
 using AcaPreparer;
 using AcaPreparer.Y2021;
-using AcaPreparer.F1095C.Y2023;
 using AcaSupport;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Controls.GridView;

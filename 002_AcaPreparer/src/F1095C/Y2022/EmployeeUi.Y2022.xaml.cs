@@ -12,7 +12,6 @@ using AcaSupport.Prototypes;
 using Telerik.Windows.Controls;
 using AcaPreparer.F1095C.Y2022;
 using AcaPreparer.Y2022;
-using AcaPreparer.F1095C.Y2023;
 using Telerik.Windows.Controls.GridView;
 
 namespace AcaPreparer.F1095C.Y2022 {

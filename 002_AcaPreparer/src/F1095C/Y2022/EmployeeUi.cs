@@ -8,7 +8,6 @@ using Telerik.Windows.Controls.GridView;
 using AcaPreparer.Y2022;
 using AcaSupport;
 using AcaPreparer.F1095C.Y2022;
-using AcaPreparer.F1095C.Y2023;
 
 
 namespace AcaPreparer.F1095C.Y2022

@@ -10,6 +10,7 @@ using System.Windows.Data;
 using AcaSupport;
 using AcaSupport.F1095C.Y2023;
 using AcaSupport.Prototypes;
+using AcaPreparer.F1095C.Y2015;
 
 #endregion
 
@@ -756,7 +757,7 @@ namespace AcaPreparer.F1095C.Y2023
 
         private void showAleMembers()
         {
-            var win = new Y2015.OtherAleMembersWindow();
+            var win = new OtherAleMembersWindow();
             win.Owner = PreparerWindow.Instance;
             win.ShowDialog(m_acaDoc.Company);
 
