@@ -48,8 +48,16 @@ namespace AcaPreparer
 
         public static void DisableMinimizeButton(this Window window)
         {
+            ClearStyle(window, WS_MINIMIZEBOX);
+        }
+
+        /// <summary>
+        /// Takes the style bits off the window's style (it needs its handle).
+        /// </summary>
+        internal static void ClearStyle(Window window, int styleBits)
+        {
             IntPtr hwnd = new WindowInteropHelper(window).Handle;
-            SetWindowLong(hwnd, GWL_STYLE, GetWindowLong(hwnd, GWL_STYLE) & ~WS_MINIMIZEBOX);
+            SetWindowLong(hwnd, GWL_STYLE, GetWindowLong(hwnd, GWL_STYLE) & ~styleBits);
         }
     }
 }

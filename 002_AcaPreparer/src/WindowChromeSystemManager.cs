@@ -1,7 +1,4 @@
-using System;
-using System.Runtime.InteropServices;
 using System.Windows;
-using System.Windows.Interop;
 
 namespace AcaPreparer
 {
@@ -11,21 +8,13 @@ namespace AcaPreparer
     /// </summary>
     public static class WindowChromeSystemManager
     {
-        private const int GWL_STYLE = -16;
         private const int WS_MAXIMIZEBOX = 0x00010000;
-
-        [DllImport("user32.dll")]
-        private static extern int GetWindowLong(IntPtr hwnd, int index);
-
-        [DllImport("user32.dll")]
-        private static extern int SetWindowLong(IntPtr hwnd, int index, int newStyle);
 
         public static void RemoveAll(Window window)
         {
             window.RemoveIcon();
             window.DisableMinimizeButton();
-            IntPtr hwnd = new WindowInteropHelper(window).Handle;
-            SetWindowLong(hwnd, GWL_STYLE, GetWindowLong(hwnd, GWL_STYLE) & ~WS_MAXIMIZEBOX);
+            UIElementExtensions.ClearStyle(window, WS_MAXIMIZEBOX);
         }
     }
 }
