@@ -8,14 +8,13 @@ namespace AcaSupport.Prototypes {
 	/// declared by the year classes (AcaSupport.F1095{B|C}.Y{year}.Company).
 	/// </summary>
 	public abstract class Company:Entity {
-		ObservableCollection<AleMember> m_aleMembers;
-
 		protected Company() {
 			Employees = new ObservableCollection<Employee>();
 			Employees.CollectionChanged += onChildrenChanged;
 			StateAleMemberInfos = new ObservableCollection<StateAleMemberInfo>();
 			StateAleMemberInfos.CollectionChanged += onChildrenChanged;
 			AleMembers = new ObservableCollection<AleMember>();
+			AleMembers.CollectionChanged += onChildrenChanged;
 			RegisteredSsns = new List<string>();
 		}
 
@@ -23,17 +22,7 @@ namespace AcaSupport.Prototypes {
 		/// <summary>Per-state information (1095-C, from 2019) for the states the company files with.</summary>
 		public ObservableCollection<StateAleMemberInfo> StateAleMemberInfos { get; private set; }
 		/// <summary>Other members of the aggregated ALE group (1094-C Part IV).</summary>
-		public ObservableCollection<AleMember> AleMembers {
-			get { return m_aleMembers; }
-			set {
-				if ( m_aleMembers != null )
-					m_aleMembers.CollectionChanged -= onChildrenChanged;
-				m_aleMembers = value ?? new ObservableCollection<AleMember>();
-				m_aleMembers.CollectionChanged += onChildrenChanged;
-				foreach ( var a in m_aleMembers )
-					a.Parent = this;
-			}
-		}
+		public ObservableCollection<AleMember> AleMembers { get; private set; }
 		/// <summary>SSNs (digits only) of the employees whose forms have been filed; see EmployeeRegistry.</summary>
 		internal List<string> RegisteredSsns { get; private set; }
 
