@@ -90,9 +90,9 @@ namespace AcaSupport {
 		/// else a new first row. That row takes the employee's name, SSN and birth date.
 		/// </summary>
 		public static void SetupEmployeeSelfCoveredIndividual( Prototypes.Employee employee ) {
-			var ssn = digits( employee.Get<string>( "Ssn" ) );
+			var ssn = ValidationManager.Digits( employee.Get<string>( "Ssn" ) );
 			var self = employee.CoveredIndividuals.FirstOrDefault( ci => ci.Get<bool>( "IsEmployee" ) )
-				?? employee.CoveredIndividuals.FirstOrDefault( ci => ssn.Length > 0 && digits( ci.Get<string>( "Ssn" ) ) == ssn );
+				?? employee.CoveredIndividuals.FirstOrDefault( ci => ssn.Length > 0 && ValidationManager.Digits( ci.Get<string>( "Ssn" ) ) == ssn );
 			if ( self == null ) {
 				self = (Prototypes.CoveredIndividual)EntityDefManager.CreateEntity( employee.GetType().Namespace + ".CoveredIndividual" );
 				employee.CoveredIndividuals.Insert( 0, self );
@@ -113,7 +113,7 @@ namespace AcaSupport {
 
 		/// <summary>Nine digits (with or without separators) as 123-45-6789; anything else unchanged.</summary>
 		internal static string FormatSsn( string ssn ) {
-			var d = digits( ssn );
+			var d = ValidationManager.Digits( ssn );
 			return d.Length == 9 && Regex.IsMatch( ssn.Trim(), @"^[\d\- ]+$" ) ? d.Substring( 0, 3 ) + "-" + d.Substring( 3, 2 ) + "-" + d.Substring( 5 ) : ssn;
 		}
 
@@ -123,10 +123,6 @@ namespace AcaSupport {
 			if ( date != null && DateTime.TryParseExact( date.Trim(), s_dateFormats, CultureInfo.InvariantCulture, DateTimeStyles.None, out value ) )
 				return value.ToString( "MM/dd/yyyy", CultureInfo.InvariantCulture );
 			return date;
-		}
-
-		static string digits( string text ) {
-			return new string( (text ?? "").Where( char.IsDigit ).ToArray() );
 		}
 
 		Entity create( string entityName ) {

@@ -39,8 +39,8 @@ namespace AcaSupport {
 			var errors = new Errors( member, "AleMember" );
 			errors.CheckRequired( "CompanyName" );
 			if ( errors.CheckRequired( "Ein" ) && errors.CheckFormat( "Ein", IsEin, Text.BadEin, Text.BadEinHover ) ) {
-				var ein = digits( member.Get<string>( "Ein" ) );
-				if ( company.AleMembers.Any( a => a != member && isFiled( a ) && digits( a.Get<string>( "Ein" ) ) == ein ) )
+				var ein = Digits( member.Get<string>( "Ein" ) );
+				if ( company.AleMembers.Any( a => a != member && isFiled( a ) && Digits( a.Get<string>( "Ein" ) ) == ein ) )
 					errors.Add( "Ein", string.Format( Text.DuplicateEin, "EIN" ), Text.DuplicateEinHover );
 			}
 			errors.CheckFormat( "EmpCount", IsWholeNumber, Text.BadNumber, Text.BadNumberHover );
@@ -172,18 +172,19 @@ namespace AcaSupport {
 			return entity.AcdStatus != AcdStatus.Deleted && entity.AcdStatus != AcdStatus.ToBeRemoved;
 		}
 
-		static string digits( string text ) {
+		/// <summary>The digits of the text (an SSN or EIN without its separators); "" for null.</summary>
+		internal static string Digits( string text ) {
 			return new string( (text ?? "").Where( char.IsDigit ).ToArray() );
 		}
 
 		/// <summary>123-45-6789 or 123456789, not all zeros.</summary>
 		internal static bool IsSsn( string text ) {
-			return Regex.IsMatch( text.Trim(), @"^\d{3}-?\d{2}-?\d{4}$" ) && digits( text ).Any( c => c != '0' );
+			return Regex.IsMatch( text.Trim(), @"^\d{3}-?\d{2}-?\d{4}$" ) && Digits( text ).Any( c => c != '0' );
 		}
 
 		/// <summary>12-3456789 or 123456789, not all zeros.</summary>
 		internal static bool IsEin( string text ) {
-			return Regex.IsMatch( text.Trim(), @"^\d{2}-?\d{7}$" ) && digits( text ).Any( c => c != '0' );
+			return Regex.IsMatch( text.Trim(), @"^\d{2}-?\d{7}$" ) && Digits( text ).Any( c => c != '0' );
 		}
 
 		internal static bool IsWholeNumber( string text ) {

@@ -1,5 +1,3 @@
-using System.Linq;
-
 namespace AcaSupport.Prototypes {
 	/// <summary>
 	/// Keeps, with the company, which employees' forms have been filed (by SSN), and moves the
@@ -32,7 +30,7 @@ namespace AcaSupport.Prototypes {
 
 		/// <summary>Registers the SSN (compared as digits only) as filed for the company if it is not yet.</summary>
 		public static void EnsureEmployeeExists( Company company, string ssn ) {
-			var digits = normalize( ssn );
+			var digits = ValidationManager.Digits( ssn );
 			if ( digits.Length > 0 && !company.RegisteredSsns.Contains( digits ) )
 				company.RegisteredSsns.Add( digits );
 		}
@@ -46,10 +44,6 @@ namespace AcaSupport.Prototypes {
 			}
 			entity.AcdStatus = AcdStatus.Unchanged;
 			return true;
-		}
-
-		static string normalize( string ssn ) {
-			return new string( (ssn ?? "").Where( char.IsDigit ).ToArray() );
 		}
 	}
 }
