@@ -26,8 +26,6 @@ namespace AcaSupport {
 	/// state's info. Older files lack newer tags; their fields keep their defaults.
 	/// </remarks>
 	public class AufFile {
-		static readonly string[] s_months = { "Jan", "Feb", "Mar", "Apr", "May", "Jun", "Jul", "Aug", "Sep", "Oct", "Nov", "Dec" };
-
 		/// <summary>The version in the VER line; 0 when there is none.</summary>
 		public decimal AufVersion { get; private set; }
 		/// <summary>The field tags of each record type ("CMP", "EMP", "ECV", "ECI").</summary>
@@ -90,10 +88,10 @@ namespace AcaSupport {
 		internal static string GetMonthPrefix( string month ) {
 			int number;
 			if ( int.TryParse( month, out number ) && number >= 0 && number <= 12 )
-				return number == 0 ? "AllYear" : s_months[ number - 1 ];
+				return AcaSupportConstants.PropTags.MonthPrefixes[ number ];
 			if ( month.StartsWith( "All", StringComparison.OrdinalIgnoreCase ) )
 				return "AllYear";
-			var prefix = s_months.FirstOrDefault( m => month.StartsWith( m, StringComparison.OrdinalIgnoreCase ) );
+			var prefix = AcaSupportConstants.PropTags.MonthPrefixes.FirstOrDefault( m => month.StartsWith( m, StringComparison.OrdinalIgnoreCase ) );
 			if ( prefix == null )
 				throw new FormatException( "Not a month: \"" + month + "\"." );
 			return prefix;

@@ -9,7 +9,7 @@ namespace AcaSupport {
 	/// ("syncretize handlers").
 	/// </summary>
 	public class EntityDefManager {
-		static readonly string[] s_months = { "Jan", "Feb", "Mar", "Apr", "May", "Jun", "Jul", "Aug", "Sep", "Oct", "Nov", "Dec" };
+		static readonly string[] s_months = AcaSupportConstants.PropTags.MonthPrefixes.Skip( 1 ).ToArray();
 		static readonly string[] s_monthNames = { "January", "February", "March", "April", "May", "June", "July", "August", "September", "October", "November", "December" };
 
 		public static EntityDefManager Instance { get; } = new EntityDefManager();
