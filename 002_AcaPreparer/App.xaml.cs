@@ -73,34 +73,33 @@ namespace AcaPreparer
             BratalinSettings.UpdateCompanyIniPathInConfigIni(companyIni);
 
             AcaFile acaFile;
-            AcaDoc acaDoc;
             if (isNewFiling)
             {
                 // The import ends with the importer's FinalizeImport; the company's own details
                 // come from the company ini.
                 var importer = BratalinSettings.FormSeries.Letter == "B" ? (AufImporterBase)new AcaSupport.F1095B.AufImporter() : new AcaSupport.F1095C.AufImporter();
-                acaDoc = importer.Import(BratalinSettings.ConfigIni.ImportFilePath, BratalinSettings.CommandLine.VendorCode);
-                CompanyIni.UpdateCompanyEntity(acaDoc.Company);
-                acaFile = AcaFile.CreateAcaFile(acaDoc);
+                var importedDoc = importer.Import(BratalinSettings.ConfigIni.ImportFilePath, BratalinSettings.CommandLine.VendorCode);
+                CompanyIni.UpdateCompanyEntity(importedDoc.Company);
+                acaFile = AcaFile.CreateAcaFile(importedDoc);
             }
             else
-            {
                 acaFile = AcaFile.Load(AuditFile.Instance.CurrentStatus.AefPath);
-                acaDoc = AcaDoc.Deserialize(acaFile.Document);
-            }
 
             if (!PromoManager.GetArePromosDisabled())
                 PromoManager.Start();
 
+            // An e-file the user chose to try again later (SubmissionProcessor) is resumed first;
+            // else a company with copies goes to the dashboard, whose document is read here, under
+            // the splash (the wizard reads its own from acaFile).
+            bool isSuspendedSession = SuspendedSessionManager.DetectSuspendedSession();
+            var dashboardDoc = !isSuspendedSession && AuditFile.Instance.CurrentStatus.Copies.Any() ? AcaDoc.Deserialize(acaFile.Document) : null;
+
             DashboardLoadingWindow.HideLoading();
 
-            // An e-file the user chose to try again later (SubmissionProcessor) is resumed first.
-            if (SuspendedSessionManager.DetectSuspendedSession())
-                ShowPreparerWindow(acaFile, PreparerMode.Filing, true);
-            else if (AuditFile.Instance.CurrentStatus.Copies.Any())
-                ShowDashboardWindow(acaFile, acaDoc);
+            if (dashboardDoc != null)
+                ShowDashboardWindow(acaFile, dashboardDoc);
             else
-                ShowPreparerWindow(acaFile, PreparerMode.Filing, false);
+                ShowPreparerWindow(acaFile, PreparerMode.Filing, isSuspendedSession);
         }
 
         /// <summary>
