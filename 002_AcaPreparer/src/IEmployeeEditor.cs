@@ -11,8 +11,6 @@ namespace AcaPreparer
     {
         void AddEmployee();
 
-        void AddExistingEmployee(AcaSupport.Prototypes.Employee employee);
-
         void AddMultipleEmployees();
 
         void AddCoveredIndividual();

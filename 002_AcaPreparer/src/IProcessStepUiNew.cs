@@ -11,8 +11,6 @@ namespace AcaPreparer
     /// </summary>
     public interface IProcessStepUiNew
     {
-        PreparerWindow.ViewModel WindowVm { get; set; }
-
         UserControl Control { get; }
 
         void Init(AcaDoc acaDoc, PreparerWindow.ViewModel windowVm);

@@ -8,9 +8,7 @@ namespace AcaPreparer
     /// </summary>
     public interface IStatePageUiNew
     {
-        StatePageUiViewModel Vm { get; set; }
-
-        PreparerWindow.ViewModel WindowVm { get; set; }
+        StatePageUiViewModel Vm { get; }
 
         event Action<bool, string> MonthlyValueChanged;
 
