@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -355,7 +354,7 @@ namespace AcaPreparer
 
         private void TipHyperlink_RequestNavigate(object sender, RequestNavigateEventArgs e)
         {
-            Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri) { UseShellExecute = true });
+            HelpIntegration.OpenHyperlink(e.Uri.AbsoluteUri);
             e.Handled = true;
         }
 
