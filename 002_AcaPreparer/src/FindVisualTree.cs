@@ -1,6 +1,5 @@
 using System.Windows;
-using System.Windows.Media;
-using System.Windows.Media.Media3D;
+using Telerik.Windows.Controls;
 
 namespace AcaPreparer
 {
@@ -10,19 +9,12 @@ namespace AcaPreparer
     public static class FindVisualTree
     {
         /// <summary>
-        /// The nearest ancestor of type T, or null. An element that has no visual parent yet (such as an editor
-        /// just placed in a grid cell) is followed through its logical parent.
+        /// The nearest ancestor of type T, or null: the grid library's GetVisualParent, which follows an element
+        /// that has no visual parent yet (such as an editor just placed in a grid cell) through its logical parent.
         /// </summary>
         public static T GetVisualParent<T>(DependencyObject child) where T : DependencyObject
         {
-            DependencyObject parent = child;
-            do
-            {
-                var visualParent = parent is Visual || parent is Visual3D ? VisualTreeHelper.GetParent(parent) : null;
-                parent = visualParent ?? LogicalTreeHelper.GetParent(parent);
-            }
-            while (parent != null && !(parent is T));
-            return (T)parent;
+            return child.GetVisualParent<T>();
         }
 
         public static T FindVisualParent<T>(this DependencyObject child) where T : DependencyObject
