@@ -247,7 +247,7 @@ namespace AcaPreparer
                 tree.IsPrintEmployerSelected = result.IsPrintEmployerCopySelected;
                 // A complete filing e-files the states of the company's state pages not e-filed yet.
                 foreach (var state in tree.EfileStateCodes)
-                    tree.IsEfileStateSelected[state] = result.IsCompleteSelected && !(tree.DidEfileState.ContainsKey(state) && tree.DidEfileState[state])
+                    tree.IsEfileStateSelected[state] = result.IsCompleteSelected && !tree.DidEfileState.GetValueOrDefault(state)
                         && AcaDoc.Company.StateAleMemberInfos.Any(s => s.Get<string>("StateCode") == state);
                 filingForms = result.FormsToGenerate;
                 isCdArchiveIncluded = result.IsCdArchiveSelected;
