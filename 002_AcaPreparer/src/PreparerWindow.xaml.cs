@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -248,7 +247,7 @@ namespace AcaPreparer
                 tree.IsPrintEmployerSelected = result.IsPrintEmployerCopySelected;
                 // A complete filing e-files the states of the company's state pages not e-filed yet.
                 foreach (var state in tree.EfileStateCodes)
-                    tree.IsEfileStateSelected[state] = result.IsCompleteSelected && !(tree.DidEfileState.ContainsKey(state) && tree.DidEfileState[state])
+                    tree.IsEfileStateSelected[state] = result.IsCompleteSelected && !tree.DidEfileState.GetValueOrDefault(state)
                         && AcaDoc.Company.StateAleMemberInfos.Any(s => s.Get<string>("StateCode") == state);
                 filingForms = result.FormsToGenerate;
                 isCdArchiveIncluded = result.IsCdArchiveSelected;
@@ -355,7 +354,7 @@ namespace AcaPreparer
 
         private void TipHyperlink_RequestNavigate(object sender, RequestNavigateEventArgs e)
         {
-            Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri) { UseShellExecute = true });
+            HelpIntegration.OpenHyperlink(e.Uri.AbsoluteUri);
             e.Handled = true;
         }
 
