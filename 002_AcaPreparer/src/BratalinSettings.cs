@@ -108,9 +108,9 @@ namespace AcaPreparer
 
             m_isInitializing = false;
 
-            // Logging is switched on only now. The comment explains this is so the AATRIXTEMP
+            // Logging is switched on only now. The comment explains this is so the BRATALINTEMP
             // folder does not resolve to a legacy directory.
-            SetIsLoggingEnabled(m_isPhase2LoggingEnabled, "Phase2"); // do this after we've got all of our settings initialized so that the AATRIXTEMP variable doesn't resolve to a legacy directory (during a transition)
+            SetIsLoggingEnabled(m_isPhase2LoggingEnabled, "Phase2"); // do this after we've got all of our settings initialized so that the BRATALINTEMP variable doesn't resolve to a legacy directory (during a transition)
         }
 
         private static void dumpSettingsToLog()
