@@ -4,6 +4,7 @@ namespace Bratalin.NuForms.Payees
 {
     /// <summary>
     /// Base payee record: the name, TIN and address parts that the calculators read by name.
+    /// CompanyName and Rin are Name and Tin under the names some calculators read them by.
     /// </summary>
     public class Payee : Entity, IPayee
     {
@@ -14,7 +15,9 @@ namespace Bratalin.NuForms.Payees
         /// Organization name, printed after or instead of the personal name.
         /// </summary>
         public string Name { get; set; }
+        public string CompanyName { get { return Name; } set { Name = value; } }
         public string Tin { get; set; }
+        public string Rin { get { return Tin; } set { Tin = value; } }
         public string TinType { get; set; }
         public string City { get; set; }
         public string State { get; set; }

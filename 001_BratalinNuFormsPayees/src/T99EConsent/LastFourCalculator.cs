@@ -7,7 +7,7 @@ namespace Bratalin.NuForms.Payees.T99EConsent
         public string ResolverName { get { return "LASTFOUR"; } }
 
         /// <summary>
-        /// Reads "Rin", not "Tin"; keeps the last four characters after trimming.
+        /// Reads "Rin" (the payee's Tin); keeps the last four characters after trimming.
         /// </summary>
         public string GetValue(Entity dataSource, string expr)
         {
