@@ -176,16 +176,17 @@ namespace Payees.Tests
             var definition = Definition("NAME LAST4");
 
             var t99 = new Bratalin.NuForms.Payees.T99EConsent.T99EConsentEmployeeToFormExporter(Payer, bindings, definition)
-                .ExportPayees(new List<Bratalin.NuForms.Payees.T99EConsent.T99EConsentEmployee> { new() { Name = "Lee LLC" } });
+                .ExportPayees(new List<Bratalin.NuForms.Payees.T99EConsent.T99EConsentEmployee> { new() { Name = "Lee Savings LLC", Tin = "123-45-6789" } });
             var t95 = new Bratalin.NuForms.Payees.T95EConsent.T95EConsentEmployeeToFormExporter(Payer, bindings, definition)
-                .ExportPayees(new List<Bratalin.NuForms.Payees.T95EConsent.T95EConsentEmployee> { new() { FirstName = "Ann", LastName = "Lee", Tin = "987654321" } });
+                .ExportPayees(new List<Bratalin.NuForms.Payees.T95EConsent.T95EConsentEmployee> { new() { Name = "Lee Savings LLC", Tin = "987654321" } });
             var w2 = new Bratalin.NuForms.Payees.W2EConsent.W2EConsentEmployeeToFormExporter(Payer, bindings, definition)
-                .ExportPayees(new List<Bratalin.NuForms.Payees.W2EConsent.W2EConsentEmployee> { new() { FirstName = "Bo", LastName = "Ng", Tin = "123-45-6789" } });
+                .ExportPayees(new List<Bratalin.NuForms.Payees.W2EConsent.W2EConsentEmployee> { new() { Name = "Lee Savings LLC", Tin = "123-45-6789" } });
 
             Assert.Equal("  ", Value(t99, 1, "NAME"));
-            Assert.Equal("Ann  Lee", Value(t95, 1, "NAME"));
+            Assert.Equal("6789", Value(t99, 1, "LAST4"));
+            Assert.Equal("Lee Savings LLC", Value(t95, 1, "NAME"));
             Assert.Equal("4321", Value(t95, 1, "LAST4"));
-            Assert.Equal("Bo  Ng", Value(w2, 1, "NAME"));
+            Assert.Equal("Lee Savings LLC", Value(w2, 1, "NAME"));
             Assert.Equal("6789", Value(w2, 1, "LAST4"));
         }
 
@@ -195,9 +196,10 @@ namespace Payees.Tests
             var bindings = new List<PayeeToFormExportBinding> { Calc("SsnVerifEmployee", "FIRSTLASTFULLNAME", "NAME") };
 
             var form = new Bratalin.NuForms.Payees.SsnVerif.SsnVerifEmployeeToFormExporter(Payer, bindings, Definition("NAME"))
-                .ExportPayees(new List<Bratalin.NuForms.Payees.SsnVerif.SsnVerifEmployee> { new() { FirstName = "Ann", MiddleInitial = "B", LastName = "Lee" } });
+                .ExportPayees(new List<Bratalin.NuForms.Payees.SsnVerif.SsnVerifEmployee> { new() { FirstName = "Ann", MiddleInitial = "B", LastName = "Lee" }, new() { Name = "Lee Savings LLC" } });
 
             Assert.Equal("Ann B Lee", Value(form, 1, "NAME"));
+            Assert.Equal("Lee Savings LLC", Value(form, 2, "NAME"));
         }
 
         /// <summary>
