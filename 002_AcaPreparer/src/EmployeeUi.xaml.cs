@@ -1477,7 +1477,7 @@ namespace AcaPreparer
 
                 StringBuilder text = new StringBuilder();
 
-                // Skips the first grid column, which has no bound data path. Copy and paste both
+                // Skips the first grid column, the row numbers. Copy and paste both
                 // skip it, so the tab-separated cells line up.
                 bool firstTime = false;
 
