@@ -177,7 +177,8 @@ namespace Telerik.Windows.Controls.GridView
     /// <summary>
     /// The grid: a scroll viewer holding the header row and a row per item, cells aligned by shared column sizes.
     /// A click selects the row (and the cell when SelectionUnit is Cell or Mixed), Ctrl/Shift extend the selection
-    /// in Extended mode; a double click or F2 edits the current cell, Enter commits and Escape cancels.
+    /// in Extended mode; a double click or F2 edits the current cell (a double click on a check box also clicks it),
+    /// Enter commits and Escape cancels.
     /// </summary>
     [ContentProperty("Columns")]
     public class GridViewDataControl : BaseItemsControl
@@ -308,6 +309,8 @@ namespace Telerik.Windows.Controls.GridView
             if (editor == null)
                 return false;
             cell.Content = editor;
+            // Handlers find the editor laid out in the cell's visual tree.
+            cell.UpdateLayout();
             var preparing = new GridViewPreparingCellForEditEventArgs(cell.Column, editor, cell.ParentRow);
             PreparingCellForEdit?.Invoke(this, preparing);
             if (preparing.Cancel)
@@ -317,6 +320,9 @@ namespace Telerik.Windows.Controls.GridView
             }
             _editCell = cell;
             cell.SetEditMode(true);
+            // The click that began the edit also clicks a check box it lands on.
+            if (editor is CheckBox box && Mouse.LeftButton == MouseButtonState.Pressed && box.InputHitTest(Mouse.GetPosition(box)) != null)
+                box.IsChecked = box.IsChecked != true;
             Dispatcher.BeginInvoke(new Action(() => editor.Focus()), DispatcherPriority.Input);
             return true;
         }

@@ -93,8 +93,7 @@ namespace Telerik.Windows.Controls
         }
 
         /// <summary>
-        /// The nearest ancestor of the type. Where an element has no visual parent yet (an editor just put into a
-        /// cell), its logical parent is taken.
+        /// The nearest ancestor of the type. Where an element has no visual parent, its logical parent is taken.
         /// </summary>
         public static T GetVisualParent<T>(this DependencyObject element) where T : DependencyObject
         {
