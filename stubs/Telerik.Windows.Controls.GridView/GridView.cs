@@ -176,9 +176,9 @@ namespace Telerik.Windows.Controls.GridView
 
     /// <summary>
     /// The grid: a scroll viewer holding the header row and a row per item, cells aligned by shared column sizes.
-    /// A click selects the row (and the cell when SelectionUnit is Cell or Mixed), Ctrl/Shift extend the selection
-    /// in Extended mode; a double click or F2 edits the current cell (a double click on a check box also clicks it),
-    /// Enter commits and Escape cancels.
+    /// A click selects the row and its cells (FullRow), the cell (Cell) or the row and the cell (Mixed), Ctrl/Shift
+    /// extend the selection in Extended mode; a double click or F2 edits the current cell (a double click on a check
+    /// box also clicks it), Enter commits and Escape cancels.
     /// </summary>
     [ContentProperty("Columns")]
     public class GridViewDataControl : BaseItemsControl
@@ -194,6 +194,7 @@ namespace Telerik.Windows.Controls.GridView
         private GridViewCell _editCell;
         private object _anchorItem;
         private bool _rebuildPending;
+        private bool _selectingCells;
         private double _rowHeight = double.NaN;
         private List<GridViewCellInfo> _lastSelectedCells = new List<GridViewCellInfo>();
 
@@ -374,6 +375,8 @@ namespace Telerik.Windows.Controls.GridView
             }
             if (SelectionUnit != GridViewSelectionUnit.Cell)
                 SelectItem(item, modifiers);
+            if (SelectionUnit == GridViewSelectionUnit.FullRow)
+                SelectCells(SelectedItems.SelectMany(i => Columns.Where(c => c.IsVisible).Select(c => new GridViewCellInfo(i, c))).ToList());
             cell.Focus();
         }
 
@@ -403,8 +406,23 @@ namespace Telerik.Windows.Controls.GridView
                 e.Handled = EndEdit(e.Key == Key.Enter);
         }
 
+        /// <summary>
+        /// Makes the given cells the cell selection, raising SelectedCellsChanged once.
+        /// </summary>
+        private void SelectCells(IList<GridViewCellInfo> cells)
+        {
+            _selectingCells = true;
+            SelectedCells.Clear();
+            foreach (var cell in cells)
+                SelectedCells.Add(cell);
+            _selectingCells = false;
+            SelectedCells_CollectionChanged(null, null);
+        }
+
         private void SelectedCells_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
+            if (_selectingCells)
+                return;
             var now = SelectedCells.ToList();
             var added = now.Where(c => !_lastSelectedCells.Contains(c)).ToList();
             var removed = _lastSelectedCells.Where(c => !now.Contains(c)).ToList();
