@@ -15,6 +15,7 @@ namespace AcaPreparer
             // owned window as the one in use.
             LogWindow = new LogWindow{Owner = window};
             EmployeePropertiesWindow = new EmployeePropertiesWindow{Owner = window};
+            AcaSupport.Logger.LineWritten = line => LogWindow.AddDebugLine(line);
         }
     }
 }

@@ -20,11 +20,12 @@ namespace AcaPreparer
         }
 
         /// <summary>
-        /// Runs the action on the UI thread and waits for it; on the UI thread it runs at once.
+        /// Queues the action on the UI thread and does not wait for it, so a caller on another thread
+        /// (a log line) never blocks on the UI thread.
         /// </summary>
         public static void Run(Action action)
         {
-            Application.Current.Dispatcher.Invoke(action);
+            Application.Current.Dispatcher.BeginInvoke(action);
         }
     }
 }

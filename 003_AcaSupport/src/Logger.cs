@@ -14,6 +14,9 @@ namespace AcaSupport {
 		/// <summary>The object doing the writing; cast to LoggerImplementation to configure it.</summary>
 		public static object Implementation { get { return s_implementation; } }
 
+		/// <summary>Also gets each line written (the program's log window takes it), on the writing thread.</summary>
+		public static Action<string> LineWritten { get; set; }
+
 		/// <summary>Logs a line; args are formatted into format as string.Format does.</summary>
 		public static void Log( string format, params object[] args ) {
 			s_implementation.Write( args == null || args.Length == 0 ? format : string.Format( CultureInfo.InvariantCulture, format, args ), false );
@@ -52,6 +55,7 @@ namespace AcaSupport {
 				return;
 			var line = DateTime.Now.ToString( "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture ) + "  " + text;
 			System.Diagnostics.Trace.WriteLine( line );
+			Logger.LineWritten?.Invoke( text );
 			try {
 				lock ( m_lock )
 					File.AppendAllText( m_logFilePath, line + Environment.NewLine );
