@@ -111,7 +111,7 @@ namespace Bratalin.Efile.Cloud.SkyClientApi
 		private static void recordFilings(ClientSettings settings, XDocument header, string statusUrl, string afid)
 		{
 			var filing = header.Root.Element("Filings").Element("Filing");
-			var extended = filing.Elements("ExtendedData").ToDictionary(e => (string)e.Element("ExtendedName"), e => (string)e.Element("ExtendedValue"));
+			var extended = filing.Elements("ExtendedData").GroupBy(e => (string)e.Element("ExtendedName")).ToDictionary(g => g.Key, g => (string)g.First().Element("ExtendedValue"));
 			var copies = new List<KeyValuePair<string, string>>();
 			if (extended.GetValueOrDefault("EFILEOPTION") == "1" || extended.GetValueOrDefault("EFILEOPTION") == "15")
 			{
