@@ -57,6 +57,10 @@ namespace AcaPreparer
             printFedTextBlock.Text = string.Format("Print the federal Forms {0} and {1}", companyForm, employeeForm);
             printEmployeeTextBlock.Text = string.Format("Print {0} paper employee cop{1} of Form {2}", numPaper, numPaper == 1 ? "y" : "ies", employeeForm);
             printEmployerTextBlock.Text = string.Format("Print the employer's copy of Forms {0}", employeeForm);
+            // An additional filing (copies filed before) offers only the eFiling the decision tree allows.
+            bool isFirstFiling = AuditFile.Instance.CurrentStatus.Copies.Count == 0;
+            completeRadioButton.IsEnabled = isFirstFiling || AcaDecisionTree.Instance.CanEfileAdditionalComplete;
+            efileFedRadioButton.IsEnabled = isFirstFiling || AcaDecisionTree.Instance.CanEfileAdditionalFederal;
             cdArchiveCheckBox.IsChecked = BratalinSettings.SettingsIni.PDFArchive;
             cdArchiveCheckBox.Visibility = BratalinSettings.SettingsIni.DisplayPDFArchiveOption ? Visibility.Visible : Visibility.Collapsed;
 
@@ -122,7 +126,7 @@ namespace AcaPreparer
 
         /// <summary>
         /// Printing employee copies when every employee is electronic only, or eFiling the federal
-        /// forms alone while states are to be filed, is confirmed first.
+        /// forms alone while states are to be filed and COMPLETE is offered, is confirmed first.
         /// </summary>
         private void OkButton_Click(object sender, RoutedEventArgs e)
         {
@@ -132,7 +136,7 @@ namespace AcaPreparer
                 return;
             }
 
-            if (efileFedRadioButton.IsChecked == true && m_areStatesFiled)
+            if (efileFedRadioButton.IsChecked == true && m_areStatesFiled && completeRadioButton.IsEnabled)
             {
                 switch (new StateFilingFedOnlyAlertWindow(this).ShowDialog(completeTextBlock.Text.Split(':')[0], BratalinSettings.FormSeries.ProperShortFormName, "1094-" + BratalinSettings.FormSeries.Letter))
                 {
