@@ -73,7 +73,7 @@ namespace AcaPreparer
         /// <summary>
         /// Restores the saved selections and reruns submission. Returns true only when submission
         /// finishes; only then are the file and flag removed. A null or unreadable file shows an
-        /// error and returns false.
+        /// error and then the wizard, and returns false.
         /// </summary>
         public static bool LoadSuspendedSession(PreparerWindow preparerWindow)
         {
@@ -83,6 +83,7 @@ namespace AcaPreparer
             {
                 Logger.Log("Suspended Session is either missing or corrupted");
                 MessageBox.Show("Could not load the suspended session", "Failed to Load Suspended Session", MessageBoxButton.OK, MessageBoxImage.Error);
+                preparerWindow.Show();
                 return false;
             }
 
