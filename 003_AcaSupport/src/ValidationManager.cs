@@ -12,7 +12,9 @@ namespace AcaSupport {
 	/// <summary>
 	/// Checks the records against the form's rules. Each Validate* call replaces the record's
 	/// PropertyValidationErrors (and its entries in AggregatedSummaryValidationErrors) with what it
-	/// finds now. A record that is deleted from the filing has no errors.
+	/// finds now. A record that is deleted from the filing has no errors. Validating all of a
+	/// company's ALE members or an employee's covered individuals also drops the entries of those
+	/// that are no longer there.
 	/// </summary>
 	public class ValidationManager {
 		public static ValidationManager Instance { get; } = new ValidationManager();
@@ -32,6 +34,7 @@ namespace AcaSupport {
 		public void ValidateAllAleMembers( Prototypes.Company company ) {
 			foreach ( var member in company.AleMembers )
 				ValidateAleMemberData( company, member );
+			dropErrorsOfRemoved( "AleMember", company.AleMembers );
 		}
 
 		/// <summary>ALE member: name and EIN are required, the EIN is well formed and no other member has it, the count is a whole number.</summary>
@@ -88,6 +91,7 @@ namespace AcaSupport {
 		public void ValidateAllCoveredIndividuals( Prototypes.Company company, Prototypes.Employee employee ) {
 			foreach ( var ci in employee.CoveredIndividuals )
 				ValidateCoveredIndividualData( company, employee, ci );
+			dropErrorsOfRemoved( "CoveredIndividual", company.Employees.Append( employee ).SelectMany( e => e.CoveredIndividuals ) );
 		}
 
 		/// <summary>Covered individual: name required, SSN or birth date required and well formed, at least one month of coverage.</summary>
@@ -109,6 +113,12 @@ namespace AcaSupport {
 		/// <summary>Drops the record's entries from AggregatedSummaryValidationErrors.</summary>
 		public void RemoveEntitySummaryErrors( string entityId ) {
 			AggregatedSummaryValidationErrors.Instance.RemoveAll( e => e.EntityId == entityId );
+		}
+
+		/// <summary>Drops the summary entries of records of that kind that are not among records (removed since they were validated).</summary>
+		static void dropErrorsOfRemoved( string entityName, IEnumerable<Entity> records ) {
+			var ids = new HashSet<string>( records.Select( r => r.EntityId ) );
+			AggregatedSummaryValidationErrors.Instance.RemoveAll( e => e.EntityName == entityName && !ids.Contains( e.EntityId ) );
 		}
 
 		Errors findEmployeeErrors( Prototypes.Employee employee ) {
