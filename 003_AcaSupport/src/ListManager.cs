@@ -29,7 +29,6 @@ namespace AcaSupport {
 
 		readonly ResourceOrigin m_origin;
 		List<KeyValuePair<string, List<KeyValuePair<string, string>>>> m_definitions;
-		Prototypes.Company m_calculatedFor;
 
 		public ListManager( ResourceOrigin origin ) {
 			m_origin = origin;
@@ -64,12 +63,10 @@ namespace AcaSupport {
 
 		/// <summary>
 		/// Builds the lists for the company (items with a condition are kept only when the company
-		/// meets it). Nothing is rebuilt when the lists were already built for this company, unless
-		/// force is set.
+		/// meets it). They are built on every call, so they follow the company's current answers
+		/// (force changes nothing).
 		/// </summary>
 		public void CalculateLists( Prototypes.Company company = null, bool force = false ) {
-			if ( Lists != null && !force && company == m_calculatedFor )
-				return;
 			if ( m_definitions == null )
 				m_definitions = Parse( m_origin.ReadText() );
 			var lists = new Dictionary<string, ObservableCollection<string>>();
@@ -79,7 +76,6 @@ namespace AcaSupport {
 					.Select( item => item.Key ) );
 			}
 			Lists = lists;
-			m_calculatedFor = company;
 		}
 
 		/// <summary>Reads list data (format: see the class remarks) as lists of (item, condition field or null).</summary>
