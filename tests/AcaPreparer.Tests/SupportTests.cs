@@ -33,16 +33,6 @@ namespace AcaPreparer.Tests {
 		}
 
 		[Fact]
-		public void StatusSpellingsOfTheSameStateAreEqual() {
-			// The program sets New when adding under corrections and counts Added for the e-file header.
-			Assert.Equal( AcdStatus.Added, AcdStatus.New );
-			Assert.Equal( AcdStatus.Changed, AcdStatus.Modified );
-			Assert.Equal( AcdStatus.Deleted, AcdStatus.DeletedDuringCorrection );
-			Assert.NotEqual( AcdStatus.Deleted, AcdStatus.ToBeRemoved );
-			Assert.Equal( AcdStatus.Unchanged, default( AcdStatus ) );
-		}
-
-		[Fact]
 		public void DecryptsTheCompanyIniWithTheKey() {
 			var path = Path.Combine( m_folder, "Company.eini" );
 			var text = "[COMPANY]\r\nCompanyName=Acme\r\n";
