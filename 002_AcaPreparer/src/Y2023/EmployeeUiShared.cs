@@ -114,7 +114,7 @@ namespace AcaPreparer.Y2023
         {
             employee.AcdStatus = AcdStatus.Deleted;
             foreach (CoveredIndividual coveredIndividual in employee.CoveredIndividuals.Where(ci => ci.AcdStatus != AcdStatus.Deleted))
-                coveredIndividual.AcdStatus = AcdStatus.AncestorDelete;
+                coveredIndividual.AcdStatus = AcdStatus.Deleted;
         }
 
         /// <summary>
