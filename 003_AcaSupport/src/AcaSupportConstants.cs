@@ -48,8 +48,6 @@ namespace AcaSupport {
 			public const string DuplicateEin = "{0} is used by another ALE member.";
 			public const string DuplicateEinHover = "Duplicate EIN";
 			public const string NoSsnOrDob = "Either the SSN or the date of birth is required.";
-			public const string NoMonthsCovered = "Select the months of coverage (or all 12 months).";
-			public const string NoMonthsCoveredHover = "No coverage";
 			public const string NoCoveredIndividuals = "A self-insured employee needs covered individuals (at least the employee).";
 			public const string CoveredIndividualErrors = "A covered individual has an error.";
 			public const string NoAleMembers = "List the other members of the aggregated ALE group.";

@@ -94,7 +94,7 @@ namespace AcaSupport {
 			dropErrorsOfRemoved( "CoveredIndividual", company.Employees.Append( employee ).SelectMany( e => e.CoveredIndividuals ) );
 		}
 
-		/// <summary>Covered individual: name required, SSN or birth date required and well formed, at least one month of coverage.</summary>
+		/// <summary>Covered individual: name required, SSN or birth date required and well formed.</summary>
 		public void ValidateCoveredIndividualData( Prototypes.Company company, Prototypes.Employee employee, Prototypes.CoveredIndividual ci ) {
 			var errors = new Errors( ci, "CoveredIndividual" );
 			errors.CheckRequired( "FirstName" );
@@ -103,10 +103,6 @@ namespace AcaSupport {
 				errors.Add( "Ssn", Text.NoSsnOrDob, Text.RequiredHover );
 			errors.CheckFormat( "Ssn", IsSsn, Text.BadSsn, Text.BadSsnHover );
 			errors.CheckFormat( "Dob", IsDate, Text.BadDate, Text.BadDateHover );
-			foreach ( var group in EntityDefManager.GetMonthlyGroups( ci ).Where( g => ci.GetProperty( g.Key ).Property.PropertyType != typeof( string ) ) ) {
-				if ( !ci.Get<bool>( group.Key ) && !group.Value.Any( m => ci.Get<bool>( m ) ) )
-					errors.Add( group.Key, Text.NoMonthsCovered, Text.NoMonthsCoveredHover );
-			}
 			errors.Store();
 		}
 
