@@ -67,9 +67,11 @@ namespace AcaSupport {
 
 		public void ValidateAllEmployees( Prototypes.Company company ) {
 			foreach ( var employee in company.Employees ) {
-				ValidateAllCoveredIndividuals( company, employee );
+				foreach ( var ci in employee.CoveredIndividuals )
+					ValidateCoveredIndividualData( company, employee, ci );
 				ValidateEmployeeData( company, employee );
 			}
+			dropErrorsOfRemoved( "CoveredIndividual", company.Employees.SelectMany( e => e.CoveredIndividuals ) );
 		}
 
 		/// <summary>
