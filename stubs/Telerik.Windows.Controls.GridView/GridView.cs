@@ -177,8 +177,9 @@ namespace Telerik.Windows.Controls.GridView
     /// <summary>
     /// The grid: a scroll viewer holding the header row and a row per item, cells aligned by shared column sizes.
     /// A click selects the row and its cells (FullRow), the cell (Cell) or the row and the cell (Mixed), Ctrl/Shift
-    /// extend the selection in Extended mode; a double click or F2 edits the current cell (a double click on a check
-    /// box also clicks it), Enter commits and Escape cancels.
+    /// extend the selection in Extended mode; in FullRow mode a selection made in code selects the rows' cells too.
+    /// A click on the current cell, a double click or F2 edits it (the click that begins the edit also clicks a check
+    /// box it lands on), Enter commits and Escape cancels.
     /// </summary>
     [ContentProperty("Columns")]
     public class GridViewDataControl : BaseItemsControl
@@ -357,6 +358,7 @@ namespace Telerik.Windows.Controls.GridView
             EndEdit(true);
             var item = cell.ParentRow.Item;
             var info = new GridViewCellInfo(item, cell.Column);
+            bool wasCurrent = info.Equals(_currentCellInfo);
             _currentCellInfo = info;
             var modifiers = SelectionMode == SelectionMode.Single ? ModifierKeys.None
                 : SelectionMode == SelectionMode.Multiple ? ModifierKeys.Control : Keyboard.Modifiers;
@@ -375,9 +377,9 @@ namespace Telerik.Windows.Controls.GridView
             }
             if (SelectionUnit != GridViewSelectionUnit.Cell)
                 SelectItem(item, modifiers);
-            if (SelectionUnit == GridViewSelectionUnit.FullRow)
-                SelectCells(SelectedItems.SelectMany(i => Columns.Where(c => c.IsVisible).Select(c => new GridViewCellInfo(i, c))).ToList());
             cell.Focus();
+            if (wasCurrent)
+                BeginEdit(cell);
         }
 
         private void SelectItem(object item, ModifierKeys modifiers)
@@ -427,15 +429,21 @@ namespace Telerik.Windows.Controls.GridView
             var added = now.Where(c => !_lastSelectedCells.Contains(c)).ToList();
             var removed = _lastSelectedCells.Where(c => !now.Contains(c)).ToList();
             _lastSelectedCells = now;
-            OnSelectionChanged();
+            foreach (var row in Rows)
+                row.ShowSelection();
             if (added.Count > 0 || removed.Count > 0)
                 SelectedCellsChanged?.Invoke(this, new GridViewSelectedCellsChangedEventArgs(added, removed));
         }
 
+        /// <summary>
+        /// In FullRow mode the cells follow the rows, whether a click or code selected them.
+        /// </summary>
         internal override void OnSelectionChanged()
         {
-            foreach (var row in Rows)
-                row.ShowSelection();
+            if (SelectionUnit == GridViewSelectionUnit.FullRow)
+                SelectCells(SelectedItems.SelectMany(i => Columns.Where(c => c.IsVisible).Select(c => new GridViewCellInfo(i, c))).ToList());
+            else
+                SelectedCells_CollectionChanged(null, null);
         }
 
         private GridViewCell FindCell(GridViewCellInfo info)
