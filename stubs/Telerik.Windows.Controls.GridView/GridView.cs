@@ -177,7 +177,7 @@ namespace Telerik.Windows.Controls.GridView
     /// <summary>
     /// The grid: a scroll viewer holding the header row and a row per item, cells aligned by shared column sizes.
     /// A click selects the row and its cells (FullRow), the cell (Cell) or the row and the cell (Mixed), Ctrl/Shift
-    /// extend the selection in Extended mode; in FullRow mode a selection made in code selects the rows' cells too.
+    /// extend the selection in Extended mode; in FullRow and Mixed mode a row selected in code selects its cells too.
     /// A click on the current cell, a double click or F2 edits it (the click that begins the edit also clicks a check
     /// box it lands on), Enter commits and Escape cancels.
     /// </summary>
@@ -196,6 +196,7 @@ namespace Telerik.Windows.Controls.GridView
         private object _anchorItem;
         private bool _rebuildPending;
         private bool _selectingCells;
+        private bool _clickSelecting;
         private double _rowHeight = double.NaN;
         private List<GridViewCellInfo> _lastSelectedCells = new List<GridViewCellInfo>();
 
@@ -376,7 +377,11 @@ namespace Telerik.Windows.Controls.GridView
                 }
             }
             if (SelectionUnit != GridViewSelectionUnit.Cell)
+            {
+                _clickSelecting = true;
                 SelectItem(item, modifiers);
+                _clickSelecting = false;
+            }
             cell.Focus();
             if (wasCurrent)
                 BeginEdit(cell);
@@ -436,15 +441,21 @@ namespace Telerik.Windows.Controls.GridView
         }
 
         /// <summary>
-        /// In FullRow mode the cells follow the rows, whether a click or code selected them.
+        /// In FullRow mode the cells follow the rows, whether a click or code selected them. In Mixed mode a click keeps
+        /// the cell it selected, and a row selected in code selects its cells; cells of rows left unselected go.
         /// </summary>
         internal override void OnSelectionChanged()
         {
             if (SelectionUnit == GridViewSelectionUnit.FullRow)
-                SelectCells(SelectedItems.SelectMany(i => Columns.Where(c => c.IsVisible).Select(c => new GridViewCellInfo(i, c))).ToList());
+                SelectCells(SelectedItems.SelectMany(RowCells).ToList());
+            else if (SelectionUnit == GridViewSelectionUnit.Mixed && !_clickSelecting)
+                SelectCells(SelectedCells.Where(c => SelectedItems.Contains(c.Item))
+                    .Concat(SelectedItems.Where(i => !SelectedCells.Any(c => Equals(c.Item, i))).SelectMany(RowCells)).ToList());
             else
                 SelectedCells_CollectionChanged(null, null);
         }
+
+        private IEnumerable<GridViewCellInfo> RowCells(object item) => Columns.Where(c => c.IsVisible).Select(c => new GridViewCellInfo(item, c));
 
         private GridViewCell FindCell(GridViewCellInfo info)
         {
