@@ -81,13 +81,14 @@ namespace AcaPreparer
 				return;
 			}
 
+			SelectedColumns.Clear();
 			SelectedColumns.Add(column);
 
 			IsSelectingColumn = true;
 			grid.SelectionUnit = Telerik.Windows.Controls.GridView.GridViewSelectionUnit.Cell;
 			grid.SelectionMode = selectionMode;
 			// Clears cells from any earlier selection, so only cells of the new column remain
-			// selected, though SelectedColumns still lists the earlier columns.
+			// selected, and SelectedColumns lists only the new column.
 			grid.SelectedCells.Clear();
 			foreach (var item in grid.Items)
 			{

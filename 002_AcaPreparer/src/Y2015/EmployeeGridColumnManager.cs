@@ -24,7 +24,7 @@ namespace AcaPreparer.Y2015
 		public static ColumnSelector Selector { get; } = new ColumnSelector();
 
 		/// <summary>
-		/// Selects the header's column; with Ctrl held the columns already selected stay selected.
+		/// Selects the header's column in place of the columns selected before.
 		/// </summary>
 		public static void OnColumnHeaderClick(GridViewHeaderCell headerCell)
 		{
