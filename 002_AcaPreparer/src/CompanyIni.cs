@@ -127,9 +127,9 @@ namespace AcaPreparer
 
             CompanyName = GetValue("COMPANY", "CompanyName");
             ContactFirst = GetValue("CONTACT", "FirstName");
-            // ContactFirst has already been read on the line above, so an ini with no FirstName
-            // under [CONTACT] stops loading here.
-            if(string.IsNullOrEmpty(ContactFirst))
+            // CompanyName has already been read above, so an ini with no CompanyName
+            // under [COMPANY] stops loading here.
+            if(string.IsNullOrEmpty(CompanyName))
             {
                 throw new Exception("Company INI missing CompanyName parameter in COMPANY category. companyIniPath: \"" + companyIniPath + "\"");
             }
@@ -157,7 +157,7 @@ namespace AcaPreparer
                 ForeignState = GetValue("COMPANY", "State");
                 ForeignZip = GetValue("COMPANY", "Zip");
             }
-            // ContactFirst is not reassigned between the earlier check and this one.
+            // ContactFirst is not reassigned between its read and this check.
             if (string.IsNullOrEmpty(ContactFirst))
             {
                 throw new Exception("Company INI missing FirstName parameter in CONTACT category. companyIniPath: \"" + companyIniPath + "\"");
@@ -379,15 +379,21 @@ namespace AcaPreparer
                     company.OcpAddressLine1 = company.AddressLine1;
                     company.OcpAddressLine2 = company.AddressLine2;
                     company.OcpZip = company.Zip;
-                    company.OcpCountryCode = "US";
-                    company.OcpCity = company.City;
-                    company.OcpState = company.State;
-                    company.OcpForeignState = "";
-                    company.OcpForeignZip = "";
-                    company.OcpCity = "";
-                    company.OcpState = "";
-                    company.OcpForeignState = company.State;
-                    company.OcpForeignZip = company.Zip;
+                    company.OcpCountryCode = company.CountryCode;
+                    if (company.CountryCode == "US")
+                    {
+                        company.OcpCity = company.City;
+                        company.OcpState = company.State;
+                        company.OcpForeignState = "";
+                        company.OcpForeignZip = "";
+                    }
+                    else
+                    {
+                        company.OcpCity = "";
+                        company.OcpState = "";
+                        company.OcpForeignState = company.ForeignState;
+                        company.OcpForeignZip = company.ForeignZip;
+                    }
                     company.OcpContactPhone = company.ContactPhone;
                     company.OcpContactPhoneExt = company.ContactPhoneExt;
                 }
