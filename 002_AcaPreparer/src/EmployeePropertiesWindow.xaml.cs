@@ -72,8 +72,9 @@ namespace AcaPreparer
 			if (index < 1)
 				return;
 
-			Vm.Employee = Vm.Company.Employees[index - 1];
-			Vm.EmployeeProperties = Vm.Employee.Properties;
+			OnSelectedEmployeeChanged(Vm.Company.Employees[index - 1]);
+			DataContext = null;
+			DataContext = this;
 		}
 
 		private void nextButton_Click(object sender, RoutedEventArgs e)
@@ -83,8 +84,9 @@ namespace AcaPreparer
 			if (index < 0 || index >= Vm.Company.Employees.Count - 1)
 				return;
 
-			Vm.Employee = Vm.Company.Employees[index + 1];
-			Vm.EmployeeProperties = Vm.Employee.Properties;
+			OnSelectedEmployeeChanged(Vm.Company.Employees[index + 1]);
+			DataContext = null;
+			DataContext = this;
 		}
 
 		public void Init(AcaDoc acaDoc)
