@@ -1007,14 +1007,14 @@ namespace AcaPreparer
                     }
                     else
                     {
-                        // String comparison is used for any other column. A null left value makes
-                        // the comparison throw.
+                        // String comparison is used for any other column. A null value sorts
+                        // before any other value.
                         string l = x.Entity.Get<string>(propertyName, true);
                         string r = y.Entity.Get<string>(propertyName, true);
                         if (isAscending)
-                            return l.CompareTo(r);
+                            return string.Compare(l, r);
                         else
-                            return -l.CompareTo(r);
+                            return -string.Compare(l, r);
                     }
                 });
 
@@ -1060,8 +1060,11 @@ namespace AcaPreparer
 
                 var grid = (Telerik.Windows.Controls.RadGridView)EmployeeGridColumnManager.Selector.SelectedColumns[0].DataControl;
                 StringBuilder text = new StringBuilder();
+                // Deleted rows are skipped, as in cut and paste, so a column copied and then
+                // pasted back lines up with the same rows.
                 foreach (EmployeeViewModel employee in grid.Items)
-                    text.AppendLine(employee.Entity.Get(path).ToString());
+                    if (employee.Entity.AcdStatus != AcdStatus.Deleted)
+                        text.AppendLine((employee.Entity.Get(path) ?? "").ToString());
 
                 Clipboard.SetDataObject(text.ToString());
             }
@@ -1151,8 +1154,10 @@ namespace AcaPreparer
                     // Search all of the employees and do a replace.
                     foreach (var employeeVm in WindowVm.Employees)
                     {
-                        // Replace All goes through every employee in the list, including ones
+                        // Replace All goes through every employee in the list that is not
                         // marked Deleted. Cells with no match are written back unchanged.
+                        if (employeeVm.Entity.AcdStatus == AcdStatus.Deleted)
+                            continue;
                         string value = employeeVm.Entity.Get<string>(columnPath, true);
                         employeeVm.Entity.Set(columnPath, executeReplace(value, findText, replaceText, matchCase, matchEntireCellContents));
                     }
@@ -1196,6 +1201,8 @@ namespace AcaPreparer
                 }
                 else
                 {
+                    if (string.IsNullOrEmpty(value) || findText.Length == 0)
+                        return value;
                     if (matchCase)
                         return value.Replace(findText, replaceText);
                     else
@@ -1207,10 +1214,11 @@ namespace AcaPreparer
             {
                 if (EmployeeGridColumnManager.Selector.SelectedColumns.Count != 0)
                 {
-                    m_lastSearchColumn = EmployeeGridColumnManager.Selector.SelectedColumns[0];
-                    // Choosing a column again restarts the search, so "Find Next" state never
+                    // Choosing a different column restarts the search, so "Find Next" state never
                     // carries over from a different column.
-                    m_lastFoundEntity = null;
+                    if (m_lastSearchColumn != EmployeeGridColumnManager.Selector.SelectedColumns[0])
+                        m_lastFoundEntity = null;
+                    m_lastSearchColumn = EmployeeGridColumnManager.Selector.SelectedColumns[0];
                 }
 
                 if (m_lastSearchColumn == null)
@@ -1275,6 +1283,8 @@ namespace AcaPreparer
                 }
                 else
                 {
+                    if (value == null)
+                        return false;
                     if (matchCase)
                         return value.Contains(text);
                     else
@@ -1330,10 +1340,11 @@ namespace AcaPreparer
                         if (nv.Length >= 2)
                         {
                             string ssn = nv[0].Replace("-", "");
-                            // The SSN is compared with dashes removed on both sides.
-                            // SingleOrDefault throws if two employees share an SSN, and the catch
-                            // below then ends the import with nothing applied.
-                            EmployeeViewModel employeeVm = WindowVm.Employees.Where(vm => Employee(vm.Employee).Ssn.Replace("-", "") == ssn).SingleOrDefault();
+                            // The SSN is compared with dashes removed on both sides, and an
+                            // employee with no SSN yet matches no line. SingleOrDefault throws if
+                            // two employees share an SSN, and the catch below then reports it and
+                            // ends the import with nothing applied.
+                            EmployeeViewModel employeeVm = WindowVm.Employees.Where(vm => Employee(vm.Employee).Ssn != null && Employee(vm.Employee).Ssn.Replace("-", "") == ssn).SingleOrDefault();
                             if (employeeVm == null)
                             {
                                 // Unmatched SSNs are reported only after at least one line has
@@ -1374,8 +1385,9 @@ namespace AcaPreparer
                         ValidationManager.Instance.ValidateEmployeeData(WindowVm.CompanyVm.Company, kvp.Key.Employee);
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
+                    MessageBox.Show(ex.Message, "Import File", MessageBoxButton.OK, MessageBoxImage.Error);
                 }
             }
 
@@ -1517,7 +1529,9 @@ namespace AcaPreparer
                 if (entity.AcdStatus == AcdStatus.Deleted)
                     return;
 
-                var cells = Clipboard.GetText().Split("\t".ToCharArray()).ToList();
+                // Only the first row's cells are pasted. Line endings and later rows are dropped
+                // before splitting.
+                var cells = Clipboard.GetText().Replace("\r", "").Split("\n".ToCharArray())[0].Split("\t".ToCharArray()).ToList();
                 if (cells.Count == 0)
                     return;
 
@@ -1635,7 +1649,7 @@ namespace AcaPreparer
                 var grid = (Telerik.Windows.Controls.RadGridView)CoveredIndividualGridColumnManager.Selector.SelectedColumns[0].DataControl;
                 StringBuilder text = new StringBuilder();
                 foreach (CoveredIndividualViewModel coveredInd in grid.Items)
-                    text.AppendLine(coveredInd.Entity.Get(path).ToString());
+                    text.AppendLine((coveredInd.Entity.Get(path) ?? "").ToString());
 
                 Clipboard.SetDataObject(text.ToString());
             }
@@ -1770,10 +1784,10 @@ namespace AcaPreparer
                 // changes to the grid for the Covered Individual list.  I did see it once on the clipboard header named
                 // a "string []" type so I didn't really know what to do on it.  If an empty line is expected to getinto the
                 // clipboard then take off the if/else of this statement to force a row paste.
-                string firstTrimmed = cells[0].Trim();
+                string firstTrimmed = cells[0].TrimEnd();
                 // Only the first clipboard line is pasted, into the single selected row. An empty
-                // first line pastes nothing.
-                if (firstTrimmed == "")
+                // first line pastes nothing. TrimEnd keeps a leading tab of an empty first field.
+                if (firstTrimmed.Trim() == "")
                     return;
 
                 CoveredIndividualViewModel coveredInd = (CoveredIndividualViewModel)coveredIndividualsGrid.SelectedItem;
@@ -1798,9 +1812,11 @@ namespace AcaPreparer
 
                         string path = RadGridViewUtility.GetColumnPath((Telerik.Windows.Controls.GridViewBoundColumnBase)column);
 
-                        // Don't allow change on disabled fields.
+                        // Don't allow change on disabled fields. A disabled field still uses up
+                        // its value, as coveredIndividualRowCopy writes one for every column.
+                        string value = row[count++];
                         if (!coveredInd.Entity.GetIsDisabledField(path))
-                            coveredInd.Entity.Set(path, row[count++]);
+                            coveredInd.Entity.Set(path, value);
                     }
                 }
             }
@@ -1846,8 +1862,8 @@ namespace AcaPreparer
                 foreach (CoveredIndividualViewModel coveredInd in ((Telerik.Windows.Controls.RadGridView)CoveredIndividualGridColumnManager.Selector.SelectedColumns[0].DataControl).Items)
                 {
                     // The row flagged IsEmployee is skipped, because its identifying fields come
-                    // from the employee itself.
-                    if (!((CoveredIndividual)coveredInd.Entity).IsEmployee && coveredInd.Entity.AcdStatus!=AcdStatus.Deleted)
+                    // from the employee itself. Disabled fields are kept, as in row cut.
+                    if (!((CoveredIndividual)coveredInd.Entity).IsEmployee && !coveredInd.Entity.GetIsDisabledField(path) && coveredInd.Entity.AcdStatus!=AcdStatus.Deleted)
                     {
                         coveredInd.Entity.Set(path, "");
                         ValidationManager.Instance.ValidateCoveredIndividualData(WindowVm.CompanyVm.Company, WindowVm.SelectedEmployee.Employee, coveredInd.CoveredIndividual);
