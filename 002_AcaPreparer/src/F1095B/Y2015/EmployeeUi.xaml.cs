@@ -999,9 +999,9 @@ namespace AcaPreparer.F1095B.Y2015 {
                 var yVal = y.Entity.Get<string>( propertyName, /*throwOnUnregisteredProperty:*/ true );
 
                 if( isAscending ) {
-                    return xVal.CompareTo( yVal );
+                    return String.Compare( xVal, yVal );
                 } else {
-                    return -xVal.CompareTo( yVal );
+                    return -String.Compare( xVal, yVal );
                 }
             } );
 
@@ -1052,9 +1052,10 @@ namespace AcaPreparer.F1095B.Y2015 {
 
             StringBuilder sb = new StringBuilder();
             foreach( EmployeeViewModel evm in grid.Items ) {
-                // One line per grid item, in grid order, so a later column paste lines up row for
-                // row.
-                sb.AppendLine( evm.Entity.Get( property ).ToString() );
+                // One line per grid item not removed during correction, in grid order, so a later
+                // column paste, which skips those rows too, lines up row for row.
+                if( evm.Entity.AcdStatus == AcdStatus.DeletedDuringCorrection ) { continue; }
+                sb.AppendLine( evm.Entity.Get( property )?.ToString() );
             }
 
             Clipboard.SetDataObject( sb.ToString() );
@@ -1122,9 +1123,9 @@ namespace AcaPreparer.F1095B.Y2015 {
             findText = findText ?? "";
             replaceText = replaceText ?? "";
 
-            // Replace All rewrites the first selected column for every employee in the list. A
-            // single replace only changes the cell found last, and does nothing until a find has
-            // succeeded.
+            // Replace All rewrites the first selected column for every employee in the list not
+            // removed during correction. A single replace only changes the cell found last, and
+            // does nothing until a find has succeeded.
             if( isReplaceAllSelected ) {
                 if( EmployeeGridColumnManager.Selector.SelectedColumns.Count == 0 ) {
                     return;
@@ -1134,6 +1135,7 @@ namespace AcaPreparer.F1095B.Y2015 {
                 var property = m_lastSearchColumn.GetColumnPath();
 
                 foreach( var evm in WindowVm.Employees ) {
+                    if( evm.Entity.AcdStatus == AcdStatus.DeletedDuringCorrection ) { continue; }
                     var value = evm.Entity.Get<string>( property, true );
                     evm.Entity.Set( property, executeReplace( value, findText, replaceText, matchCase, matchEntireCellContents ) );
                 }
@@ -1167,6 +1169,9 @@ namespace AcaPreparer.F1095B.Y2015 {
                     return value;
                 }
             } else {
+                if( String.IsNullOrEmpty( value ) || findText.Length == 0 ) {
+                    return value;
+                }
                 if( matchCase ) {
                     // With case matching on, this is a plain ordinal substring replace of every
                     // occurrence.
@@ -1183,9 +1188,10 @@ namespace AcaPreparer.F1095B.Y2015 {
 
         void findText( String findText, Boolean matchCase, Boolean matchEntireCellContents ) {
 
-            // Selecting a column restarts the search from the top of that column. Without a
-            // selection, "find next" continues in the column searched last.
-            if( EmployeeGridColumnManager.Selector.SelectedColumns.Count != 0 ) {
+            // Selecting a different column restarts the search from the top of that column.
+            // Otherwise "find next" continues in the column searched last.
+            if( EmployeeGridColumnManager.Selector.SelectedColumns.Count != 0 &&
+                EmployeeGridColumnManager.Selector.SelectedColumns[0] != m_lastSearchColumn ) {
                 m_lastSearchColumn = EmployeeGridColumnManager.Selector.SelectedColumns[0];
                 m_lastFoundEntity = null;
             }
@@ -1246,6 +1252,9 @@ namespace AcaPreparer.F1095B.Y2015 {
                     return String.Equals(text, value, StringComparison.CurrentCultureIgnoreCase);
                 }
             } else {
+                if( value == null ) {
+                    return false;
+                }
                 if( matchCase ) {
                     return value.Contains( text );
                 } else {
@@ -1335,7 +1344,8 @@ namespace AcaPreparer.F1095B.Y2015 {
                     EntityDefManager.Instance.RunSyncretizeHandlers( kvp.Key.Employee as Employee );
                     ValidationManager.Instance.ValidateEmployeeData( WindowVm.CompanyVm.Company, kvp.Key.Employee as Employee );
                 }
-            } catch {
+            } catch( Exception ex ) {
+                MessageBox.Show( ex.Message, "Import File", MessageBoxButton.OK, MessageBoxImage.Error );
             }
         }
 
@@ -1600,7 +1610,7 @@ namespace AcaPreparer.F1095B.Y2015 {
 
             StringBuilder sb = new StringBuilder();
             foreach( CoveredIndividualViewModel civm in grid.Items ) {
-                sb.AppendLine( civm.CoveredIndividual.Get( path ).ToString());
+                sb.AppendLine( civm.CoveredIndividual.Get( path )?.ToString());
             }
 
             Clipboard.SetDataObject( sb.ToString() );
@@ -1721,8 +1731,8 @@ namespace AcaPreparer.F1095B.Y2015 {
 
             // Only the first clipboard line is pasted into the single selected covered individual.
             // Copying several rows and pasting here uses only the first.
-            var line = lines[0].Trim();
-            if( line == "" ) return;
+            var line = lines[0];
+            if( line.Trim() == "" ) return;
 
             CoveredIndividualViewModel selectedItem = (CoveredIndividualViewModel)coveredIndividualsGrid.SelectedItem;
             if(selectedItem.Entity.AcdStatus == AcdStatus.DeletedDuringCorrection ) { return; }
@@ -1746,10 +1756,11 @@ namespace AcaPreparer.F1095B.Y2015 {
                 }
 
                 string path = ((GridViewBoundColumnBase)column).GetColumnPath();
-                // A disabled field is skipped and does not use up a cell, so the next cell goes to
-                // the next enabled column.
+                // A disabled field still uses up its cell but is not written, so the cells stay
+                // lined up with the columns that coveredIndividualRowCopy wrote them from.
+                string cell = cells[i++];
                 if( !selectedItem.Entity.GetIsDisabledField( path ) ) {
-                    selectedItem.Entity.Set( path, cells[i++] );
+                    selectedItem.Entity.Set( path, cell );
                 }
             }
         }
