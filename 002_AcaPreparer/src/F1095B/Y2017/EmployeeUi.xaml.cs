@@ -982,9 +982,9 @@ namespace AcaPreparer.F1095B.Y2017
 					string xValue = x.Entity.Get<string>(propertyName, true);
 					string yValue = y.Entity.Get<string>(propertyName, true);
 					if (isAscending)
-						return xValue.CompareTo(yValue);
+						return String.Compare(xValue, yValue);
 					else
-						return -xValue.CompareTo(yValue);
+						return -String.Compare(xValue, yValue);
 				}
 			});
 
@@ -1028,7 +1028,8 @@ namespace AcaPreparer.F1095B.Y2017
 			RadGridView grid = (RadGridView)(object)EmployeeGridColumnManager.Selector.SelectedColumns[0].DataControl;
 			StringBuilder strb = new StringBuilder();
 			foreach(EmployeeViewModel employee in grid.Items) {
-				strb.AppendLine(employee.Entity.Get(path).ToString());
+				if (employee.Entity.AcdStatus == AcdStatus.Deleted) continue;
+				strb.AppendLine(employee.Entity.Get(path)?.ToString() ?? "");
 			}
 			Clipboard.SetDataObject(strb.ToString());
 			
@@ -1106,8 +1107,7 @@ namespace AcaPreparer.F1095B.Y2017
 			if (replaceText == null) {
 				replaceText = "";
 			}
-			// Replace all covers every employee, including rows marked deleted, in the selected
-			// column.
+			// Replace all covers every employee not marked deleted, in the selected column.
 			if (isReplaceAllSelected) {
 				if (EmployeeGridColumnManager.Selector.SelectedColumns.Count == 0) {
 					return;
@@ -1116,6 +1116,7 @@ namespace AcaPreparer.F1095B.Y2017
 				var path = RadGridViewUtility.GetColumnPath(m_lastSearchColumn);
 
 				foreach (EmployeeViewModel employee in WindowVm.Employees) {
+					if (employee.Entity.AcdStatus == AcdStatus.Deleted) continue;
 					string value = employee.Entity.Get<string>(path, true);
 					employee.Entity.Set(path, executeReplace(value, findText, replaceText, matchCase, matchEntireCellContents));
 				}
@@ -1148,6 +1149,9 @@ namespace AcaPreparer.F1095B.Y2017
 					}
 				}
 			} else {
+				if (String.IsNullOrEmpty(value) || findText.Length == 0) {
+					return value;
+				}
 				if (matchCase) {
 					// The case-sensitive path uses plain string replacement, so it replaces every
 					// occurrence inside the cell.
@@ -1164,9 +1168,10 @@ namespace AcaPreparer.F1095B.Y2017
 
 		private void findText(string findText, bool matchCase, bool matchEntireCellContents)
 		{
-			// Selecting a column starts a new search from the top. With no column selected, the
+			// Selecting a different column starts a new search from the top. Otherwise the
 			// search continues in the last searched column.
-			if (EmployeeGridColumnManager.Selector.SelectedColumns.Count != 0) {
+			if (EmployeeGridColumnManager.Selector.SelectedColumns.Count != 0 &&
+				EmployeeGridColumnManager.Selector.SelectedColumns[0] != m_lastSearchColumn) {
 				m_lastSearchColumn = EmployeeGridColumnManager.Selector.SelectedColumns[0];
 				m_lastFoundEntity = null;
 			}
@@ -1219,6 +1224,9 @@ namespace AcaPreparer.F1095B.Y2017
 					return String.Equals(text, value, StringComparison.CurrentCultureIgnoreCase);
 				}
 			} else {
+				if (value == null) {
+					return false;
+				}
 				if (matchCase) {
 					return value.Contains(text);
 				} else {
@@ -1306,7 +1314,9 @@ namespace AcaPreparer.F1095B.Y2017
 
 					ValidationManager.Instance.ValidateEmployeeData(WindowVm.CompanyVm.Company, kvp.Key.Employee);
 				}
-			} catch { }
+			} catch (Exception ex) {
+				MessageBox.Show("Unable to import the file. " + ex.Message, "Import File", MessageBoxButton.OK, MessageBoxImage.Hand);
+			}
 		}
 
 		private void EmployeeColumnContextMenu_ContextMenuOpening(object sender, ContextMenuEventArgs e)
@@ -1578,7 +1588,7 @@ namespace AcaPreparer.F1095B.Y2017
 			StringBuilder strb = new StringBuilder();
 			foreach (CoveredIndividualViewModel coveredIndividual in grid.Items)
 			{
-				strb.AppendLine(coveredIndividual.Entity.Get(path).ToString());
+				strb.AppendLine(coveredIndividual.Entity.Get(path)?.ToString() ?? "");
 			}
 			Clipboard.SetDataObject(strb.ToString());
 
@@ -1688,8 +1698,8 @@ namespace AcaPreparer.F1095B.Y2017
 				return;
 			}
 			// Only the first clipboard row is pasted, and only into the single selected item.
-			string rowString = rowStrings[0].Trim();
-			if (rowString == "") {
+			string rowString = rowStrings[0];
+			if (rowString.Trim() == "") {
 				return;
 			}
 
@@ -1713,10 +1723,11 @@ namespace AcaPreparer.F1095B.Y2017
 					return;
 				}
 				var path = RadGridViewUtility.GetColumnPath((GridViewBoundColumnBase)cell);
-				// Disabled fields are skipped without consuming a value, so the next value goes to
-				// the next enabled column.
+				// A disabled field still consumes its value but is not written, so the values stay
+				// lined up with the columns that coveredIndividualRowCopy wrote them from.
+				string value = columns[i++];
 				if (!coveredIndividual.Entity.GetIsDisabledField(path)) {
-					coveredIndividual.Entity.Set(path, columns[i++]);
+					coveredIndividual.Entity.Set(path, value);
 				}
 			}
 		}
