@@ -974,7 +974,7 @@ namespace AcaPreparer.F1095B.Y2018
          lst.Sort(delegate(EmployeeViewModel x, EmployeeViewModel y)
          {
             // Count columns are compared as numbers. Every other property is compared as a string
-            // from the entity, and a null value in the row on the left throws.
+            // from the entity, and a null value sorts before any other value.
             if (propertyName == "CoveredIndividualCount")
                if (isAscending) return x.CoveredIndividualCount.CompareTo(y.CoveredIndividualCount);
                else return -x.CoveredIndividualCount.CompareTo(y.CoveredIndividualCount);
@@ -985,8 +985,8 @@ namespace AcaPreparer.F1095B.Y2018
             string s1 = x.Entity.Get<string>(propertyName);
             string s2 = y.Entity.Get<string>(propertyName);
 
-            if (isAscending) return (s1.CompareTo(s2));
-            else return -(s1.CompareTo(s2));
+            if (isAscending) return (String.Compare(s1, s2));
+            else return -(String.Compare(s1, s2));
          });
 
          // The view models and the company's employee list are both rebuilt in the sorted order,
@@ -1035,7 +1035,8 @@ namespace AcaPreparer.F1095B.Y2018
          StringBuilder buffer = new StringBuilder();
 
          foreach (EmployeeViewModel employeeVm in grid.Items)
-            buffer.AppendLine(employeeVm.Entity.Get(path).ToString());
+            if (employeeVm.Entity.AcdStatus != AcdStatus.Delete)
+               buffer.AppendLine((employeeVm.Entity.Get(path) ?? "").ToString());
 
          Clipboard.SetDataObject(buffer.ToString());
       }
@@ -1118,10 +1119,12 @@ namespace AcaPreparer.F1095B.Y2018
             m_lastSearchColumn = EmployeeGridColumnManager.Selector.SelectedColumns[0];
             string path = RadGridViewUtility.GetColumnPath(m_lastSearchColumn);
 
-            // Replace All runs over every employee in the list, deleted ones included, and unlike
+            // Replace All runs over every employee in the list that is not deleted, and unlike
             // paste it does not revalidate.
             foreach (var employeeVm in WindowVm.Employees)
             {
+               if (employeeVm.Entity.AcdStatus == AcdStatus.Delete)
+                  continue;
                string value = employeeVm.Entity.Get<string>(path);
                employeeVm.Entity.Set(path, executeReplace(value, findText, replaceText, matchCase, matchEntireCellContents));
             }
@@ -1153,6 +1156,8 @@ namespace AcaPreparer.F1095B.Y2018
          }
          else
          {
+            if (String.IsNullOrEmpty(value) || findText.Length == 0)
+               return value;
             if (matchCase)
                return value.Replace(findText, replaceText);
             else
@@ -1162,7 +1167,8 @@ namespace AcaPreparer.F1095B.Y2018
 
       private void findText(string findText, bool matchCase, bool matchEntireCellContents)
       {
-         if (EmployeeGridColumnManager.Selector.SelectedColumns.Count != 0)
+         if (EmployeeGridColumnManager.Selector.SelectedColumns.Count != 0 &&
+             EmployeeGridColumnManager.Selector.SelectedColumns[0] != m_lastSearchColumn)
          {
             // A new search
             m_lastSearchColumn = EmployeeGridColumnManager.Selector.SelectedColumns[0];
@@ -1229,9 +1235,9 @@ namespace AcaPreparer.F1095B.Y2018
          else
          {
             if (matchCase)
-               return value.Contains(text);
+               return (value ?? "").Contains(text);
             else
-               return value.ToLower().Contains(text.ToLower());
+               return (value ?? "").ToLower().Contains(text.ToLower());
          }
       }
       #endregion
@@ -1329,7 +1335,10 @@ namespace AcaPreparer.F1095B.Y2018
                ValidationManager.Instance.ValidateEmployeeData(WindowVm.CompanyVm.Company, item.Key.Employee);
             }
          }
-         catch { }
+         catch (Exception ex)
+         {
+            MessageBox.Show(ex.Message, "Import CSV File", MessageBoxButton.OK, MessageBoxImage.Hand);
+         }
       }
       #endregion
 
@@ -1603,7 +1612,7 @@ namespace AcaPreparer.F1095B.Y2018
          StringBuilder buffer = new StringBuilder();
 
          foreach (CoveredIndividualViewModel coveredIndividualVm in grid.Items)
-            buffer.AppendLine(coveredIndividualVm.Entity.Get(path).ToString());
+            buffer.AppendLine((coveredIndividualVm.Entity.Get(path) ?? "").ToString());
 
          Clipboard.SetDataObject(buffer.ToString());
       }
@@ -1734,8 +1743,8 @@ namespace AcaPreparer.F1095B.Y2018
 
          // Only the first clipboard line is pasted into the single selected row. Blank first lines
          // are ignored.
-         string lineToPaste = lines[0].Trim();
-         if (lineToPaste == "")
+         string lineToPaste = lines[0];
+         if (lineToPaste.Trim() == "")
             return;
 
          var coveredIndividualVm = (CoveredIndividualViewModel)coveredIndividualsGrid.SelectedItem;
@@ -1765,8 +1774,9 @@ namespace AcaPreparer.F1095B.Y2018
             // A disabled field still takes the next value from the list but is not written, so the
             // values stay lined up with the columns that produced them in
             // coveredIndividualRowCopy.
+            string value = values[valueIndex++];
             if (!coveredIndividualVm.Entity.GetIsDisabledField(path))
-               coveredIndividualVm.Entity.Set(path, values[valueIndex++]);
+               coveredIndividualVm.Entity.Set(path, value);
          }
       }
       #endregion
