@@ -1030,18 +1030,18 @@ namespace AcaPreparer.F1095B.Y2019
                return isAscending ? x.CoveredIndividualVisibleCount.CompareTo(y.CoveredIndividualVisibleCount) : -x.CoveredIndividualVisibleCount.CompareTo(y.CoveredIndividualVisibleCount);
             }
 
-            // Other properties are compared as strings with CompareTo, which throws on a null
-            // value on the left.
+            // Other properties are compared as strings with string.Compare, where a null value
+            // sorts before any other value.
             var xValue = x.Entity.Get<string>(propertyName);
             var yValue = y.Entity.Get<string>(propertyName);
 
             if (isAscending)
             {
-               return xValue.CompareTo(yValue);
+               return string.Compare(xValue, yValue);
             }
             else
             {
-               return -xValue.CompareTo(yValue);
+               return -string.Compare(xValue, yValue);
             }
          });
 
@@ -1091,7 +1091,11 @@ namespace AcaPreparer.F1095B.Y2019
          var sb = new StringBuilder();
          foreach (EmployeeViewModel empVm in grid.Items)
          {
-            sb.AppendLine(empVm.Entity.Get(propertyPath).ToString());
+            if (empVm.Entity.AcdStatus == AcdStatus.Lock)
+            {
+               continue;
+            }
+            sb.AppendLine(empVm.Entity.Get(propertyPath)?.ToString());
          }
          Clipboard.SetDataObject(sb.ToString());
       }
@@ -1183,10 +1187,14 @@ namespace AcaPreparer.F1095B.Y2019
             m_lastSearchColumn = EmployeeGridColumnManager.Selector.SelectedColumns[0];
             string propertyPath = EmployeeGridColumnManager.Selector.SelectedColumns[0].GetColumnPath();
 
-            // Replace All goes through every employee, including locked ones, and does not
+            // Replace All goes through every employee except locked ones, and does not
             // validate afterwards.
             foreach (var evm in WindowVm.Employees)
             {
+               if (evm.Entity.AcdStatus == AcdStatus.Lock)
+               {
+                  continue;
+               }
                var oldValue = evm.Entity.Get<string>(propertyPath);
                evm.Entity.Set(propertyPath, executeReplace(oldValue, findText, replaceText, matchCase, matchEntireCellContents));
             }
@@ -1240,6 +1248,10 @@ namespace AcaPreparer.F1095B.Y2019
          }
          else
          {
+            if (string.IsNullOrEmpty(value) || findText.Length == 0)
+            {
+               return value;
+            }
             if (matchCase)
             {
                return value.Replace(findText, replaceText);
@@ -1256,9 +1268,10 @@ namespace AcaPreparer.F1095B.Y2019
 
       private void findText(string findText, bool matchCase, bool matchEntireCellContents)
       {
-         // Choosing a column resets the last match, so a new search in a newly selected column
-         // starts from the top.
-         if (EmployeeGridColumnManager.Selector.SelectedColumns.Count != 0)
+         // Choosing a different column resets the last match, so a new search in a newly
+         // selected column starts from the top.
+         if (EmployeeGridColumnManager.Selector.SelectedColumns.Count != 0 &&
+             EmployeeGridColumnManager.Selector.SelectedColumns[0] != m_lastSearchColumn)
          {
             m_lastSearchColumn = EmployeeGridColumnManager.Selector.SelectedColumns[0];
             m_lastFoundEntity = null;
@@ -1325,6 +1338,10 @@ namespace AcaPreparer.F1095B.Y2019
          }
          else
          {
+            if (value == null)
+            {
+               return false;
+            }
             if (matchCase)
             {
                return value.Contains(text);
@@ -1363,8 +1380,8 @@ namespace AcaPreparer.F1095B.Y2019
             return;
          }
 
-         // Any exception while reading or applying the file is swallowed. Values already applied
-         // before the exception stay in place.
+         // Any exception while reading or applying the file is reported to the user. Values already
+         // applied before the exception stay in place.
          try
          {
             string[] lines = File.ReadAllLines(dlg.FileName);
@@ -1422,8 +1439,9 @@ namespace AcaPreparer.F1095B.Y2019
                ValidationManager.Instance.ValidateEmployeeData(WindowVm.CompanyVm.Company, kvp.Key.Employee);
             }
          }
-         catch (Exception)
+         catch (Exception ex)
          {
+            MessageBox.Show(ex.Message, "Import File", MessageBoxButton.OK, MessageBoxImage.Error);
          }
       }
 
@@ -1719,7 +1737,7 @@ namespace AcaPreparer.F1095B.Y2019
          var sb = new StringBuilder();
          foreach (CoveredIndividualViewModel indVm in grid.Items)
          {
-            sb.AppendLine(indVm.Entity.Get(propertyPath).ToString());
+            sb.AppendLine(indVm.Entity.Get(propertyPath)?.ToString());
          }
          Clipboard.SetDataObject(sb.ToString());
       }
@@ -1850,8 +1868,8 @@ namespace AcaPreparer.F1095B.Y2019
             return;
          }
          // Only the first line of the clipboard is pasted, and only into the selected row.
-         string line = lines[0].Trim();
-         if (line == "")
+         string line = lines[0];
+         if (line.Trim() == "")
          {
             return;
          }
@@ -1883,11 +1901,12 @@ namespace AcaPreparer.F1095B.Y2019
                   return;
                }
                string propertyPath = ((GridViewBoundColumnBase)column).GetColumnPath();
-               // A value is consumed only by enabled fields. Disabled fields do not advance the
-               // index, so values go to the enabled columns in order.
+               // Every field consumes a value, as coveredIndividualRowCopy writes one per column,
+               // but only enabled fields are written.
+               string item = items[idx++];
                if (!indVm.Entity.GetIsDisabledField(propertyPath))
                {
-                  indVm.Entity.Set(propertyPath, items[idx++]);
+                  indVm.Entity.Set(propertyPath, item);
                }
             }
          }
