@@ -938,8 +938,8 @@ namespace AcaPreparer.F1095B.Y2020
 			var employeeViewModels = WindowVm.Employees.ToList();
 
 			// Each click on a column flips its direction; the first sort of a column is ascending.
-			// Text values are compared with String.CompareTo, so a null value on the left side
-			// throws.
+			// Text values are compared with String.Compare, so a null value sorts before any
+			// other value.
 			employeeViewModels.Sort((x, y) =>
 			{
 				if (propertyName == "CoveredIndividualCount")
@@ -949,7 +949,7 @@ namespace AcaPreparer.F1095B.Y2020
 
 				var xValue = x.Entity.Get<string>(propertyName, true);
 				var yValue = y.Entity.Get<string>(propertyName, true);
-				return isAscending ? xValue.CompareTo(yValue) : -xValue.CompareTo(yValue);
+				return isAscending ? String.Compare(xValue, yValue) : -String.Compare(xValue, yValue);
 			});
 
 			// The view-model list and the company's employee list are rebuilt in the same order so
@@ -994,7 +994,8 @@ namespace AcaPreparer.F1095B.Y2020
 			var sb = new StringBuilder();
 
 			foreach (var itemVm in grid.Items.OfType<EmployeeViewModel>())
-				sb.AppendLine(itemVm.Entity.Get(path).ToString());
+				if (itemVm.Entity.AcdStatus != AcdStatus.RemovePending)
+					sb.AppendLine((itemVm.Entity.Get(path) ?? "").ToString());
 
 			System.Windows.Clipboard.SetDataObject(sb.ToString());
 		}
@@ -1078,10 +1079,12 @@ namespace AcaPreparer.F1095B.Y2020
 				m_lastSearchColumn = EmployeeGridColumnManager.Selector.SelectedColumns[0];
 				var path = RadGridViewUtility.GetColumnPath(m_lastSearchColumn);
 
-				// Replace All covers every employee, including ones pending removal, and does not
-				// run validation afterward.
+				// Replace All covers every employee not pending removal, and does not run
+				// validation afterward.
 				foreach (var employeeVm in WindowVm.Employees)
 				{
+					if (employeeVm.Entity.AcdStatus == AcdStatus.RemovePending)
+						continue;
 					var oldText = employeeVm.Entity.Get<string>(path, true);
 					employeeVm.Entity.Set(path, executeReplace(oldText, findText, replaceText, matchCase, matchEntireCellContents));
 				}
@@ -1113,6 +1116,8 @@ namespace AcaPreparer.F1095B.Y2020
 			}
 			else
 			{
+				if (String.IsNullOrEmpty(value) || findText.Length == 0)
+					return value;
 				if (matchCase)
 					return value.Replace(findText, replaceText);
 				else
@@ -1122,9 +1127,10 @@ namespace AcaPreparer.F1095B.Y2020
 
 		private void findText(string findText, bool matchCase, bool matchEntireCellContents)
 		{
-			// Selecting a column starts a new search from the top; with no column selected, "find
-			// next" goes on from the last match in the last searched column.
-			if (EmployeeGridColumnManager.Selector.SelectedColumns.Count != 0)
+			// Selecting a different column starts a new search from the top; otherwise "find next"
+			// goes on from the last match in the last searched column.
+			if (EmployeeGridColumnManager.Selector.SelectedColumns.Count != 0 &&
+				EmployeeGridColumnManager.Selector.SelectedColumns[0] != m_lastSearchColumn)
 			{
 				m_lastSearchColumn = EmployeeGridColumnManager.Selector.SelectedColumns[0];
 				m_lastFoundEntity = null;
@@ -1186,7 +1192,9 @@ namespace AcaPreparer.F1095B.Y2020
 			}
 			else
 			{
-				if (matchCase)
+				if (value == null)
+					isMatch = false;
+				else if (matchCase)
 					isMatch = value.Contains(text);
 				else
 					isMatch = value.ToLower().Contains(text.ToLower());
@@ -1243,7 +1251,7 @@ namespace AcaPreparer.F1095B.Y2020
 					// SingleOrDefault throws when two employees share the same SSN once dashes are
 					// removed; the surrounding catch then ends the whole import without applying
 					// anything.
-					var employeeVm = WindowVm.Employees.Where(vm => Employee(vm.Employee).Ssn.Replace("-", "") == ssn).SingleOrDefault();
+					var employeeVm = WindowVm.Employees.Where(vm => Employee(vm.Employee).Ssn != null && Employee(vm.Employee).Ssn.Replace("-", "") == ssn).SingleOrDefault();
 					if (employeeVm == null)
 					{
 						if (haveValidSsn)
@@ -1282,8 +1290,9 @@ namespace AcaPreparer.F1095B.Y2020
 					ValidationManager.Instance.ValidateEmployeeData(WindowVm.CompanyVm.Company, pair.Key.Employee);
 				}
 			}
-			catch
+			catch (Exception ex)
 			{
+				MessageBox.Show(ex.Message, "Import File", MessageBoxButton.OK, MessageBoxImage.Hand);
 			}
 		}
 
@@ -1526,7 +1535,7 @@ namespace AcaPreparer.F1095B.Y2020
 			var sb = new StringBuilder();
 
 			foreach (var itemVm in grid.Items.OfType<CoveredIndividualViewModel>())
-				sb.AppendLine(itemVm.Entity.Get(path).ToString());
+				sb.AppendLine((itemVm.Entity.Get(path) ?? "").ToString());
 
 			System.Windows.Clipboard.SetDataObject(sb.ToString());
 		}
@@ -1656,8 +1665,8 @@ namespace AcaPreparer.F1095B.Y2020
 
 			// Only the first clipboard line is pasted, into the single selected row; a blank first
 			// line does nothing.
-			var line = lines[0].Trim();
-			if (line == "")
+			var line = lines[0];
+			if (line.Trim() == "")
 				return;
 
 			var itemVm = (CoveredIndividualViewModel)coveredIndividualsGrid.SelectedItem;
@@ -1684,10 +1693,11 @@ namespace AcaPreparer.F1095B.Y2020
 					break;
 
 				var path = RadGridViewUtility.GetColumnPath((GridViewBoundColumnBase)column);
-				// A value is used only by an enabled field. A disabled column keeps the same value
-				// for the next column, so values shift left past disabled fields.
+				// Every column uses up a value, as coveredIndividualRowCopy writes one per column,
+				// but only an enabled field is written.
+				var value = values[valueIndex++];
 				if (!itemVm.Entity.GetIsDisabledField(path))
-					itemVm.Entity.Set(path, values[valueIndex++]);
+					itemVm.Entity.Set(path, value);
 			}
 		}
 
