@@ -972,8 +972,8 @@ namespace AcaPreparer.F1095B.Y2021
                 }
                 var xValue = x.Entity.Get<string>(propertyName);
                 var yValue = y.Entity.Get<string>(propertyName);
-                // A null value in the first item of the compare makes this throw.
-                return isAscending ? xValue.CompareTo(yValue) : -xValue.CompareTo(yValue);
+                // A null value sorts before any other value.
+                return isAscending ? string.Compare(xValue, yValue) : -string.Compare(xValue, yValue);
             });
 
             // Push the sorted view models to the gui...//
@@ -1023,9 +1023,10 @@ namespace AcaPreparer.F1095B.Y2021
             var copiedStringBuilder = new StringBuilder();
             foreach (PreparerWindow.ViewModel.EmployeeViewModel item in grid.Items)
             {
-                // Values are written one per line in grid order, including deleted rows. A null
-                // value makes ToString throw.
-                copiedStringBuilder.AppendLine(item.Entity.Get(path).ToString());
+                // Values are written one per line in grid order, skipping deleted rows as paste
+                // does. A null value is written as an empty line.
+                if (item.Entity.AcdStatus == AcdStatus.Deleted) continue;
+                copiedStringBuilder.AppendLine(Convert.ToString(item.Entity.Get(path)));
             }
             System.Windows.Clipboard.SetDataObject(copiedStringBuilder.ToString());
         }
@@ -1104,11 +1105,12 @@ namespace AcaPreparer.F1095B.Y2021
                 this.m_lastSearchColumn = EmployeeGridColumnManager.Selector.SelectedColumns[0];
                 var path = RadGridViewUtility.GetColumnPath(this.m_lastSearchColumn);
 
-                // Replace All runs over every employee, including deleted ones, and does not check
+                // Replace All runs over every employee that is not deleted, and does not check
                 // the values again afterwards.
                 foreach (PreparerWindow.ViewModel.EmployeeViewModel found in WindowVm.Employees)
                 {
-                    var foundValue = found.Entity.Get<string>(path);
+                    if (found.Entity.AcdStatus == AcdStatus.Deleted) continue;
+                    var foundValue = found.Entity.Get<string>(path) ?? "";
                     found.Entity.Set(path, this.executeReplace(foundValue, findText, replaceText, matchCase, matchEntireCellContents));
                 }
             }
@@ -1140,6 +1142,10 @@ namespace AcaPreparer.F1095B.Y2021
             }
             else
             {
+                if (string.IsNullOrEmpty(value) || findText.Length == 0)
+                {
+                    return value;
+                }
                 if (matchCase)
                 {
                     return value.Replace(findText, replaceText);
@@ -1159,7 +1165,8 @@ namespace AcaPreparer.F1095B.Y2021
 
         private void findText(string findText, bool matchCase, bool matchEntireCellContents)
         {
-            if (EmployeeGridColumnManager.Selector.SelectedColumns.Count != 0)
+            if (EmployeeGridColumnManager.Selector.SelectedColumns.Count != 0 &&
+                EmployeeGridColumnManager.Selector.SelectedColumns[0] != this.m_lastSearchColumn)
             {
                 this.m_lastSearchColumn = EmployeeGridColumnManager.Selector.SelectedColumns[0];
                 this.m_lastFoundEntity = null;
@@ -1210,12 +1217,12 @@ namespace AcaPreparer.F1095B.Y2021
             if (matchEntireCellContents)
             {
                 // The ignore-case path uses ToLower in the current culture. A null cell value
-                // throws.
+                // does not match.
                 return matchCase ? text == value : string.Compare(text, value, true) == 0;
             }
             else
             {
-                return matchCase ? value.Contains(text) : value.ToLower().Contains(text.ToLower());
+                return value != null && (matchCase ? value.Contains(text) : value.ToLower().Contains(text.ToLower()));
             }
         }
 
@@ -1264,8 +1271,8 @@ namespace AcaPreparer.F1095B.Y2021
                     var ssn = split[0].Replace("-", "");
 
                     // SingleOrDefault throws if two employees share the same SSN once dashes are
-                    // removed. The catch below then drops the whole import without applying any
-                    // values.
+                    // removed. The catch below then reports it and drops the whole import without
+                    // applying any values.
                     var employeeSvm = this.WindowVm.Employees.Where(vm => this.getEmployee(vm.Employee).Ssn.Replace("-", "") == ssn).SingleOrDefault();
                     if (employeeSvm == null)
                     {
@@ -1301,9 +1308,9 @@ namespace AcaPreparer.F1095B.Y2021
                     ValidationManager.Instance.ValidateEmployeeData(this.WindowVm.CompanyVm.Company, kvp.Key.Employee);
                 }
             }
-            catch
+            catch (Exception ex)
             {
-                return;
+                MessageBox.Show(ex.Message, "Import File", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
@@ -1568,7 +1575,7 @@ namespace AcaPreparer.F1095B.Y2021
             var copiedStringBuilder = new StringBuilder();
             foreach (PreparerWindow.ViewModel.CoveredIndividualViewModel item in grid.Items)
             {
-                copiedStringBuilder.AppendLine(item.Entity.Get(path).ToString());
+                copiedStringBuilder.AppendLine(Convert.ToString(item.Entity.Get(path)));
             }
             System.Windows.Clipboard.SetDataObject(copiedStringBuilder.ToString());
         }
@@ -1688,8 +1695,8 @@ namespace AcaPreparer.F1095B.Y2021
 
             // Only the first copied line is pasted into the single selected row, even if several
             // rows were copied.
-            var copiedLine = copiedLines[0].Trim();
-            if (copiedLine == "") return;
+            var copiedLine = copiedLines[0];
+            if (copiedLine.Trim() == "") return;
 
             var item = (PreparerWindow.ViewModel.CoveredIndividualViewModel)this.coveredIndividualsGrid.SelectedItem;
             if (item.Entity.AcdStatus == AcdStatus.Deleted) return;
@@ -1709,12 +1716,12 @@ namespace AcaPreparer.F1095B.Y2021
                 {
                     if (copiedItemIndex >= copiedItems.Count) return;
                     var path = RadGridViewUtility.GetColumnPath((GridViewBoundColumnBase)column);
-                    // Disabled fields are skipped without using up a clipboard value, so the
-                    // values shift left onto the next editable column. This differs from the copy,
-                    // which writes one value per column.
+                    // Disabled fields use up their clipboard value but are not written, so the
+                    // values stay lined up with the copy, which writes one value per column.
+                    var copiedItem = copiedItems[copiedItemIndex++];
                     if (item.Entity.GetIsDisabledField(path) == false)
                     {
-                        item.Entity.Set(path, copiedItems[copiedItemIndex++]);
+                        item.Entity.Set(path, copiedItem);
                     }
                 }
             }
