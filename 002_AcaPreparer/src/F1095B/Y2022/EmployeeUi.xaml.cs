@@ -1133,7 +1133,7 @@ namespace AcaPreparer.F1095B.Y2022
 
 						// Non-count properties compare as strings using the current culture's
 						// ordering, not numerically.
-						return isAscending ? left.CompareTo(right) : -left.CompareTo(right);
+						return isAscending ? String.Compare(left, right) : -String.Compare(left, right);
 					}
 				});
 
@@ -1185,6 +1185,8 @@ namespace AcaPreparer.F1095B.Y2022
 			var text = new StringBuilder();
 			foreach (EmployeeViewModel employeeVm in gridItems)
 			{
+				if (employeeVm.Entity.AcdStatus == AcdStatus.DeleteAction)
+					continue;
 				text.AppendLine((employeeVm.Entity.Get(propertyPath) ?? "").ToString());
 			}
 			Clipboard.SetDataObject(text.ToString());
@@ -1279,6 +1281,8 @@ namespace AcaPreparer.F1095B.Y2022
 				var path = RadGridViewUtility.GetColumnPath(m_lastSearchColumn);
 				foreach (var employeeVm in WindowVm.Employees)
 				{
+					if (employeeVm.Entity.AcdStatus == AcdStatus.DeleteAction)
+						continue;
 					var value = employeeVm.Entity.Get<string>(path, true);
 					employeeVm.Entity.Set(path, executeReplace(value, findText, replaceText, matchCase, matchEntireCellContents));
 				}
@@ -1312,6 +1316,10 @@ namespace AcaPreparer.F1095B.Y2022
 			}
 			else
 			{
+				if (String.IsNullOrEmpty(value) || findText.Length == 0)
+				{
+					return value;
+				}
 				if (matchCase)
 				{
 					return value.Replace(findText, replaceText);
@@ -1328,9 +1336,10 @@ namespace AcaPreparer.F1095B.Y2022
 
 		private void findText(string findText, bool matchCase, bool matchEntireCellContents)
 		{
-			// A newly selected column restarts the search from the top; with no column selected,
-			// the previous column and position are reused.
-			if (EmployeeGridColumnManager.Selector.SelectedColumns.Count != 0)
+			// A newly selected column restarts the search from the top; otherwise the previous
+			// column and position are reused.
+			if (EmployeeGridColumnManager.Selector.SelectedColumns.Count != 0 &&
+				EmployeeGridColumnManager.Selector.SelectedColumns[0] != m_lastSearchColumn)
 			{
 				m_lastSearchColumn = EmployeeGridColumnManager.Selector.SelectedColumns[0];
 				m_lastFoundEntity = null;
@@ -1392,6 +1401,10 @@ namespace AcaPreparer.F1095B.Y2022
 			}
 			else
 			{
+				if (value == null)
+				{
+					return false;
+				}
 				if (matchCase)
 				{
 					return value.Contains(text);
@@ -1498,7 +1511,10 @@ namespace AcaPreparer.F1095B.Y2022
 					ValidationManager.Instance.ValidateEmployeeData(WindowVm.CompanyVm.Company, employeeShareVmValuePair.Key.Employee);
 				}
 			}
-			catch { }
+			catch (Exception ex)
+			{
+				MessageBox.Show(ex.Message, "Import File", MessageBoxButton.OK, MessageBoxImage.Error);
+			}
 		}
 
 		private void EmployeeColumnContextMenu_ContextMenuOpening(object sender, ContextMenuEventArgs e)
@@ -1942,8 +1958,8 @@ namespace AcaPreparer.F1095B.Y2022
 				return;
 
 			// Only the first clipboard line is pasted, and only into the single current row.
-			string data = lines[0].Trim();	// first line
-			if (data == "")
+			string data = lines[0];	// first line
+			if (data.Trim() == "")
 				return;
 
 			var coveredIndividualVm = (CoveredIndividualViewModel)coveredIndividualsGrid.SelectedItem;
@@ -1974,7 +1990,8 @@ namespace AcaPreparer.F1095B.Y2022
 				var columnPath = RadGridViewUtility.GetColumnPath((GridViewBoundColumnBase)column);
 				// Do not clear out if set to the main employee
 				if (!coveredIndividualVm.Entity.GetIsDisabledField(columnPath))
-					coveredIndividualVm.Entity.Set(columnPath, parts[index++]);
+					coveredIndividualVm.Entity.Set(columnPath, parts[index]);
+				index++;
 			}
 		}
 
