@@ -980,8 +980,8 @@ namespace AcaPreparer.F1095B.Y2023
                 string propertyItemX = x.Entity.Get<string>(propertyName, true);
                 string propertyItemY = y.Entity.Get<string>(propertyName, true);
                 if (isAscending)
-                    return propertyItemX.CompareTo(propertyItemY);
-                return -(propertyItemX.CompareTo(propertyItemY));
+                    return string.Compare(propertyItemX, propertyItemY);
+                return -(string.Compare(propertyItemX, propertyItemY));
             }));
 
             // Update observable collection.
@@ -1032,7 +1032,8 @@ namespace AcaPreparer.F1095B.Y2023
             RadGridView grid = (RadGridView)EmployeeGridColumnManager.Selector.SelectedColumns[0].DataControl;
             StringBuilder sb = new StringBuilder();
             foreach (EmployeeViewModel vm in grid.Items)
-                sb.AppendLine(vm.Entity.Get(propertyPath).ToString());
+                if (vm.Entity.AcdStatus != AcdStatus.Deleted)
+                    sb.AppendLine(Convert.ToString(vm.Entity.Get(propertyPath)));
             Clipboard.SetDataObject(sb.ToString());
         }
 
@@ -1107,10 +1108,12 @@ namespace AcaPreparer.F1095B.Y2023
                     return;
                 m_lastSearchColumn = EmployeeGridColumnManager.Selector.SelectedColumns[0];
                 string propertyPath = RadGridViewUtility.GetColumnPath(m_lastSearchColumn);
-                // Replace All goes through every employee, including deleted rows, and writes back
-                // a value even when nothing matched.
+                // Replace All goes through every employee except deleted rows, and writes back a
+                // value even when nothing matched.
                 foreach (EmployeeViewModel vm in WindowVm.Employees)
                 {
+                    if (vm.Entity.AcdStatus == AcdStatus.Deleted)
+                        continue;
                     string value = vm.Entity.Get<string>(propertyPath, true);
                     vm.Entity.Set(propertyPath, executeReplace(value, findText, replaceText, matchCase, matchEntireCellContents));
                 }
@@ -1154,6 +1157,8 @@ namespace AcaPreparer.F1095B.Y2023
             }
             else
             {
+                if (string.IsNullOrEmpty(value) || findText.Length == 0)
+                    return value;
                 if (matchCase)
                     return value.Replace(findText, replaceText);
                 else
@@ -1163,12 +1168,13 @@ namespace AcaPreparer.F1095B.Y2023
 
         private void findText(string findText, bool matchCase, bool matchEntireCellContents)
         {
-            if (EmployeeGridColumnManager.Selector.SelectedColumns.Count != 0)
+            if (EmployeeGridColumnManager.Selector.SelectedColumns.Count != 0 &&
+                EmployeeGridColumnManager.Selector.SelectedColumns[0] != m_lastSearchColumn)
             {
                 // If a column is newly selected, use that column.
                 m_lastSearchColumn = EmployeeGridColumnManager.Selector.SelectedColumns[0];
 
-                // We can't track whether the same column is selected as a prior search, so clear the last found value
+                // A different column than the prior search, so clear the last found value
                 m_lastFoundEntity = null;
             }
 
@@ -1226,6 +1232,8 @@ namespace AcaPreparer.F1095B.Y2023
             }
             else
             {
+                if (value == null)
+                    return false;
                 if (matchCase)
                     return value.Contains(text);
                 else
@@ -1317,7 +1325,10 @@ namespace AcaPreparer.F1095B.Y2023
                     ValidationManager.Instance.ValidateEmployeeData(WindowVm.CompanyVm.Company, kvp.Key.Employee);
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                MsgBox.Show("Unable to import the file.  " + ex.Message, "Import File", MsgBoxBtn.OK, MsgBoxImg.Hand);
+            }
         }
 
         private void EmployeeColumnContextMenu_ContextMenuOpening(object sender, ContextMenuEventArgs e)
@@ -1572,7 +1583,7 @@ namespace AcaPreparer.F1095B.Y2023
             StringBuilder sb = new StringBuilder();
             foreach (CoveredIndividualViewModel vm in grid.Items)
             {
-                sb.AppendLine(vm.Entity.Get(propertyPath).ToString());
+                sb.AppendLine(Convert.ToString(vm.Entity.Get(propertyPath)));
             }
             Clipboard.SetDataObject(sb.ToString());
         }
@@ -1695,8 +1706,8 @@ namespace AcaPreparer.F1095B.Y2023
             List<string> tempPasteValues = Clipboard.GetText().Replace("\r", "").Split("\n".ToCharArray()).ToList();
             if (tempPasteValues.Count == 0)
                 return;
-            string tempFirst = tempPasteValues[0].Trim();
-            if (tempFirst == "")
+            string tempFirst = tempPasteValues[0];
+            if (tempFirst.Trim() == "")
                 return;
 
             CoveredIndividualViewModel vm = (CoveredIndividualViewModel)coveredIndividualsGrid.SelectedItem;
@@ -1723,10 +1734,11 @@ namespace AcaPreparer.F1095B.Y2023
                     break;
 
                 string path = RadGridViewUtility.GetColumnPath((GridViewBoundColumnBase)column);
-                // A disabled field is skipped without using up a value. The next value goes to the
-                // next enabled column.
+                // A disabled field still uses up its value but is not written, so the values stay
+                // lined up with the columns that coveredIndividualRowCopy wrote them from.
+                string pasteValue = pasteValues[index++];
                 if (!vm.Entity.GetIsDisabledField(path))
-                    vm.Entity.Set(path, pasteValues[index++]);
+                    vm.Entity.Set(path, pasteValue);
             }
         }
 
