@@ -896,9 +896,9 @@ namespace AcaPreparer.F1095B.Y2024   //HAND
 				string valueX = x.Entity.Get<string>(propertyName, true);
 				string valueY = y.Entity.Get<string>(propertyName, true);
 				if(isAscending) {
-					return valueX.CompareTo(valueY);
+					return String.Compare(valueX, valueY);
 				} else {
-					return (-valueX.CompareTo(valueY));
+					return (-String.Compare(valueX, valueY));
 				}
 
 			});
@@ -938,9 +938,9 @@ namespace AcaPreparer.F1095B.Y2024   //HAND
 			RadGridView grid = (RadGridView)EmployeeGridColumnManager.Selector.SelectedColumns[0].DataControl;
 			var sb = new StringBuilder();
 			foreach(EmployeeViewModel employeeVm in grid.Items) {
-				// This throws if a row's value is null. Column copy assumes every row returns a
-				// value.
-				sb.AppendLine(employeeVm.Entity.Get(property).ToString());
+				// A row whose value is null is written as an empty line.
+				if(employeeVm.Entity.AcdStatus == AcdStatus.Negative) continue;
+				sb.AppendLine((employeeVm.Entity.Get(property) ?? "").ToString());
 			}
 
 			Clipboard.SetDataObject(sb.ToString());
@@ -1008,7 +1008,8 @@ namespace AcaPreparer.F1095B.Y2024   //HAND
 				string property = m_lastSearchColumn.GetColumnPath();
 				
 				foreach(EmployeeViewModel employeeVm in WindowVm.Employees) {
-					// Replace All covers every employee, including rows marked Negative.
+					// Replace All covers every employee except rows marked Negative.
+					if(employeeVm.Entity.AcdStatus == AcdStatus.Negative) continue;
 					string value = employeeVm.Entity.Get<string>(property, true);
 					employeeVm.Entity.Set(property, executeReplace(value, findText, replaceText, matchCase, matchEntireCellContents));
 				}
@@ -1032,6 +1033,9 @@ namespace AcaPreparer.F1095B.Y2024   //HAND
 					return (String.Equals(findText, value, StringComparison.CurrentCultureIgnoreCase)) ? replaceText : value;
 				}
 			} else {
+				if(String.IsNullOrEmpty(value) || findText.Length == 0) {
+					return value;
+				}
 				if(matchCase) {
 					return value.Replace(findText, replaceText);
 				} else {
@@ -1045,7 +1049,8 @@ namespace AcaPreparer.F1095B.Y2024   //HAND
 		}
 
 		private void findText(string findText, bool matchCase, bool matchEntireCellContents) {
-			if(EmployeeGridColumnManager.Selector.SelectedColumns.Count > 0) {
+			if(EmployeeGridColumnManager.Selector.SelectedColumns.Count > 0 &&
+				EmployeeGridColumnManager.Selector.SelectedColumns[0] != m_lastSearchColumn) {
 				m_lastSearchColumn = EmployeeGridColumnManager.Selector.SelectedColumns[0];
 				// A newly chosen column restarts the search from the top instead of continuing
 				// from a match found in another column.
@@ -1091,6 +1096,9 @@ namespace AcaPreparer.F1095B.Y2024   //HAND
 					return String.Equals(text, value, StringComparison.CurrentCultureIgnoreCase);
 				}
 			} else {
+				if(value == null) {
+					return false;
+				}
 				if(matchCase) {
 					return value.Contains(text);
 				} else {
@@ -1170,7 +1178,9 @@ namespace AcaPreparer.F1095B.Y2024   //HAND
 					ValidationManager.Instance.ValidateEmployeeData(WindowVm.CompanyVm.Company, entry.Key.Employee);
 				}
 
-			} catch {}
+			} catch(Exception ex) {
+				MessageBox.Show(ex.Message, "Import File", MessageBoxButton.OK, MessageBoxImage.Error);
+			}
 		}
 
 		private void EmployeeColumnContextMenu_ContextMenuOpening(object sender, ContextMenuEventArgs e) {
@@ -1382,7 +1392,7 @@ namespace AcaPreparer.F1095B.Y2024   //HAND
 			RadGridView grid = (RadGridView)CoveredIndividualGridColumnManager.Selector.SelectedColumns[0].DataControl;
 			var sb = new StringBuilder();
 			foreach(CoveredIndividualViewModel coveredVm in grid.Items) {
-				sb.AppendLine(coveredVm.Entity.Get(property).ToString());
+				sb.AppendLine((coveredVm.Entity.Get(property) ?? "").ToString());
 			}
 
 			Clipboard.SetDataObject(sb.ToString());
@@ -1491,8 +1501,8 @@ namespace AcaPreparer.F1095B.Y2024   //HAND
 			if(recordCountCheck.Count == 0) return;
 			// Only the first clipboard line is pasted, and only into the single current row. If
 			// that line is blank after trimming, nothing is pasted.
-			string clipboardValue = recordCountCheck[0].Trim();
-			if(clipboardValue == "") return;
+			string clipboardValue = recordCountCheck[0];
+			if(clipboardValue.Trim() == "") return;
 
             CoveredIndividualViewModel civm = (CoveredIndividualViewModel)coveredIndividualsGrid.SelectedItem;   //HAND
             if (civm.Entity.AcdStatus == AcdStatus.Negative) return;   //HAND
@@ -1511,11 +1521,11 @@ namespace AcaPreparer.F1095B.Y2024   //HAND
 				if(i >= clipboardValues.Count) return;
 
                 string property = ((GridViewBoundColumnBase)_col).GetColumnPath();
-				// A disabled field does not take a clipboard value. The value stays in place for
-				// the next enabled column, so a row copied with disabled fields shifts when pasted
-				// into one without them.
+				// A disabled field still takes its clipboard value but is not written, so the values
+				// stay lined up with the columns that coveredIndividualRowCopy wrote them from.
+				string clipboardColumnValue = clipboardValues[i++];
 				if(!civm.Entity.GetIsDisabledField(property)) {
-					civm.Entity.Set(property, clipboardValues[i++]);
+					civm.Entity.Set(property, clipboardColumnValue);
 				}
 			}
 		}
