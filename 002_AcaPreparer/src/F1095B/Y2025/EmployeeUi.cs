@@ -1116,15 +1116,15 @@ namespace AcaPreparer.F1095B.Y2025
                 else
                 {
                     // Other properties are compared as strings read from the entity, using
-                    // culture-sensitive CompareTo. If x's value is null, CompareTo throws.
+                    // culture-sensitive String.Compare. A null value sorts before any other value.
                     string xValue = x.Entity.Get<string>(propertyName);
                     string yValue = y.Entity.Get<string>(propertyName);
 
                     if (isAscending)
                     {
-                        return xValue.CompareTo(yValue);
+                        return String.Compare(xValue, yValue);
                     }
-                    return -xValue.CompareTo(yValue);
+                    return -String.Compare(xValue, yValue);
                 }
             });
 
@@ -1154,8 +1154,8 @@ namespace AcaPreparer.F1095B.Y2025
             employeeColumnCopy();
 
             string propertyName = RadGridViewUtility.GetColumnPath(EmployeeGridColumnManager.Selector.SelectedColumns[0]);
-            // Cutting a column copies every row, but deleted rows keep their value. Each cleared
-            // row is validated right away.
+            // Cutting a column copies every row that is not deleted; deleted rows keep their
+            // value. Each cleared row is validated right away.
             foreach (EmployeeViewModel eVm in ((RadGridView)EmployeeGridColumnManager.Selector.SelectedColumns[0].DataControl).Items)
             {
                 if (eVm.Entity.AcdStatus == AcdStatus.Deleted) continue;
@@ -1172,7 +1172,8 @@ namespace AcaPreparer.F1095B.Y2025
             StringBuilder sb = new StringBuilder();
             foreach (EmployeeViewModel eVm in grid.Items)
             {
-                sb.AppendLine(eVm.Entity.Get(propertyName).ToString());
+                if (eVm.Entity.AcdStatus == AcdStatus.Deleted) continue;
+                sb.AppendLine(eVm.Entity.Get(propertyName)?.ToString());
             }
             Clipboard.SetDataObject(sb.ToString());
         }
@@ -1251,7 +1252,7 @@ namespace AcaPreparer.F1095B.Y2025
             findText = findText ?? "";
             replaceText = replaceText ?? "";
 
-            // Replace All touches every employee, including deleted ones, and runs no validation
+            // Replace All touches every employee that is not deleted, and runs no validation
             // afterwards. A single Replace acts only on the last found employee.
             if (isReplaceAllSelected)
             {
@@ -1265,6 +1266,7 @@ namespace AcaPreparer.F1095B.Y2025
                 string propertyName = RadGridViewUtility.GetColumnPath(m_lastSearchColumn);
                 foreach (EmployeeViewModel eVm in WindowVm.Employees)
                 {
+                    if (eVm.Entity.AcdStatus == AcdStatus.Deleted) continue;
                     string value = eVm.Entity.Get<string>(propertyName);
                     eVm.Entity.Set(propertyName, executeReplace(value, findText, replaceText, matchCase, matchEntireCellContents));
                 }
@@ -1309,6 +1311,10 @@ namespace AcaPreparer.F1095B.Y2025
             }
             else
             {
+                if (String.IsNullOrEmpty(value) || findText.Length == 0)
+                {
+                    return value;
+                }
                 if (matchCase)
                 {
                     return value.Replace(findText, replaceText);
@@ -1324,9 +1330,10 @@ namespace AcaPreparer.F1095B.Y2025
 
         private void findText(string findText, bool matchCase, bool matchEntireCellContents)
         {
-            // Choosing a new column restarts the search from the top. With no column selected, the
-            // previous column and position are reused.
-            if (EmployeeGridColumnManager.Selector.SelectedColumns.Count != 0)
+            // Choosing a different column restarts the search from the top. Otherwise the previous
+            // column and position are reused.
+            if (EmployeeGridColumnManager.Selector.SelectedColumns.Count != 0 &&
+                EmployeeGridColumnManager.Selector.SelectedColumns[0] != m_lastSearchColumn)
             {
                 m_lastSearchColumn = EmployeeGridColumnManager.Selector.SelectedColumns[0];
                 m_lastFoundEntity = null;
@@ -1398,6 +1405,10 @@ namespace AcaPreparer.F1095B.Y2025
             }
             else
             {
+                if (value == null)
+                {
+                    return false;
+                }
                 if (matchCase)
                 {
                     return value.Contains(text);
@@ -1405,8 +1416,7 @@ namespace AcaPreparer.F1095B.Y2025
                 else
                 {
                     // Case-insensitive matching uses culture lower-casing here, but culture-aware
-                    // equality for whole-cell matches. A null cell value throws in both the
-                    // Contains branches.
+                    // equality for whole-cell matches. A null cell value never matches.
                     return (value.ToLower().Contains(text.ToLower()));
                 }
             }
@@ -1459,7 +1469,7 @@ namespace AcaPreparer.F1095B.Y2025
                             string ssn = cells[0].Replace("-", "");
                             // Dashes are stripped on both sides, so "123-45-6789" and "123456789"
                             // match. SingleOrDefault throws if two employees share an SSN, and the
-                            // empty catch below then cancels the whole import without any message.
+                            // catch below then cancels the whole import and reports the error.
                             var eVm = WindowVm.Employees.Where(vm => Employee(vm.Employee).Ssn.Replace("-", "") == ssn).SingleOrDefault();
                             if (eVm == null)
                             {
@@ -1499,8 +1509,9 @@ namespace AcaPreparer.F1095B.Y2025
                         ValidationManager.Instance.ValidateEmployeeData(WindowVm.CompanyVm.Company, changes.Key.Employee);
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
+                    MessageBox.Show(ex.Message, "Import File", MessageBoxButton.OK, MessageBoxImage.Hand);
                 }
             }
         }
@@ -1796,7 +1807,7 @@ namespace AcaPreparer.F1095B.Y2025
             StringBuilder sb = new StringBuilder();
             foreach (CoveredIndividualViewModel ciVm in grid.Items)
             {
-                sb.AppendLine(ciVm.Entity.Get(propertyName).ToString());
+                sb.AppendLine(ciVm.Entity.Get(propertyName)?.ToString());
             }
             Clipboard.SetDataObject(sb.ToString());
         }
@@ -1922,8 +1933,8 @@ namespace AcaPreparer.F1095B.Y2025
 
             // A row paste uses only the first clipboard line and applies it to the single
             // SelectedItem, even when several rows are selected.
-            string firstRow = lines[0].Trim();
-            if (firstRow == "")
+            string firstRow = lines[0];
+            if (firstRow.Trim() == "")
                 return;
 
             CoveredIndividualViewModel ciVm = coveredIndividualsGrid.SelectedItem as CoveredIndividualViewModel;
@@ -1950,11 +1961,12 @@ namespace AcaPreparer.F1095B.Y2025
                     return;
 
                 string propertyName = RadGridViewUtility.GetColumnPath((GridViewBoundColumnBase)column);
-                // Disabled fields are skipped without consuming a cell, so each cell goes to the
-                // next enabled column.
+                // Disabled fields still consume their cell but are not written, so the cells stay
+                // lined up with the columns that coveredIndividualRowCopy wrote them from.
+                string cellValue = cells[cell++];
                 if (ciVm.Entity.GetIsDisabledField(propertyName) == true)
                     continue;
-                ciVm.Entity.Set(propertyName, cells[cell++]);
+                ciVm.Entity.Set(propertyName, cellValue);
             }
         }
 
