@@ -1251,7 +1251,7 @@ namespace AcaPreparer.F1095C.Y2015
 			sortedView.Sort((x, y) =>
 				{
 					// The two count columns are compared as numbers. Every other property is read
-					// as a string and compared with String.CompareTo.
+					// as a string and compared with String.Compare, which orders a null first.
 					if (propertyName == "CoveredIndividualCount")
 						return (isAscending ? x.CoveredIndividualCount.CompareTo(y.CoveredIndividualCount) : -x.CoveredIndividualCount.CompareTo(y.CoveredIndividualCount));
 					else if (propertyName == "CoveredIndividualVisibleCount")
@@ -1261,9 +1261,9 @@ namespace AcaPreparer.F1095C.Y2015
 					String yy = y.Entity.Get<String>(propertyName, true);
 
 					if (isAscending)
-						return xx.CompareTo(yy);
+						return String.Compare(xx, yy);
 					else
-						return -xx.CompareTo(yy);
+						return -String.Compare(xx, yy);
 				});
 
 			// Both the view list and the company list are rebuilt in the new order, so indexes
@@ -1312,8 +1312,8 @@ namespace AcaPreparer.F1095C.Y2015
 		}
 
 		/// <summary>
-		/// One line is written per grid item, in display order. AppendLine also ends the text with
-		/// a newline.
+		/// One line is written per grid item that is not Inactive, in display order, as paste
+		/// skips Inactive rows. AppendLine also ends the text with a newline.
 		/// </summary>
 		private void employeeColumnCopy()
 		{
@@ -1321,7 +1321,8 @@ namespace AcaPreparer.F1095C.Y2015
 			RadGridView rgv = (RadGridView)EmployeeGridColumnManager.Selector.SelectedColumns[0].DataControl;
 			StringBuilder sb = new StringBuilder();
 			foreach (EmployeeViewModel employeeVm in rgv.Items)    // all items, show
-				sb.AppendLine(employeeVm.Entity.Get(columnPath).ToString());
+				if (employeeVm.Entity.AcdStatus != AcdStatus.Inactive)
+					sb.AppendLine((employeeVm.Entity.Get(columnPath) ?? "").ToString());
 
 			Clipboard.SetDataObject(sb.ToString());
 		}
@@ -1403,6 +1404,8 @@ namespace AcaPreparer.F1095C.Y2015
 
 				foreach (EmployeeViewModel vm in this.WindowVm.Employees)
 				{
+					if (vm.Entity.AcdStatus == AcdStatus.Inactive)
+						continue;
 					String value = vm.Entity.Get<String>(propertyPath, true);
 					EmployeeUiShared.SetEmployeeProperty(vm, propertyPath, executeReplace(value, findText, replaceText, matchCase, matchEntireCellContents));
 				}
@@ -1453,8 +1456,11 @@ namespace AcaPreparer.F1095C.Y2015
 			}
 			else
 			{
+				if (value == null)
+					return value;
+
 				if (matchCase)
-					return value.Replace(findText, replaceText);
+					return findText.Length > 0 ? value.Replace(findText, replaceText) : value;
 				else
 					return Regex.Replace(value, Regex.Escape(findText), replaceText.Replace("$", "$$"), RegexOptions.IgnoreCase);
 			}
@@ -1523,9 +1529,9 @@ namespace AcaPreparer.F1095C.Y2015
 				// Without match-case, both strings are lowered and the search text is looked for
 				// anywhere in the cell value.
 				if (matchCase)
-					return value.Contains(text);
+					return value != null && value.Contains(text);
 				else
-					return value.ToLower().Contains(text.ToLower());
+					return value != null && value.ToLower().Contains(text.ToLower());
 			}
 		}
 
@@ -1573,8 +1579,9 @@ namespace AcaPreparer.F1095C.Y2015
 						String ssn = tokens[0].Replace("-", "");
 						// SSNs are compared with dashes removed, so "123-45-6789" matches
 						// "123456789". If two employees share an SSN, SingleOrDefault throws and
-						// the outer catch drops the whole import before anything is applied.
-						EmployeeVm importEmployee = this.WindowVm.Employees.Where(vm => (((Employee)vm.Employee).Ssn.Replace("-", "") == ssn)).SingleOrDefault();
+						// the outer catch shows the error and drops the whole import before
+						// anything is applied.
+						EmployeeVm importEmployee = this.WindowVm.Employees.Where(vm => (((Employee)vm.Employee).Ssn != null && ((Employee)vm.Employee).Ssn.Replace("-", "") == ssn)).SingleOrDefault();
 						if (importEmployee == null)
 						{
 							// Lines before the first matching employee (e.g. a header line) are not reported
@@ -1607,8 +1614,10 @@ namespace AcaPreparer.F1095C.Y2015
 					ValidationManager.Instance.ValidateEmployeeData(this.WindowVm.CompanyVm.Company, importEntry.Key.Employee);
 				}
 			}
-			catch
-			{ }
+			catch (Exception ex)
+			{
+				MessageBox.Show(ex.Message, "Import File", MessageBoxButton.OK, MessageBoxImage.Error);
+			}
 		}
 
 		private void EmployeeColumnContextMenu_ContextMenuOpening(object sender, ContextMenuEventArgs e)
@@ -1894,7 +1903,7 @@ namespace AcaPreparer.F1095C.Y2015
 			RadGridView rgv = (RadGridView)CoveredIndividualGridColumnManager.Selector.SelectedColumns[0].DataControl;
 			StringBuilder sb = new StringBuilder();
 			foreach (CoveredIndividualVm coveredIndividualVm in rgv.Items)    // all items, show
-				sb.AppendLine(coveredIndividualVm.Entity.Get(columnPath).ToString());
+				sb.AppendLine((coveredIndividualVm.Entity.Get(columnPath) ?? "").ToString());
 
 			Clipboard.SetDataObject(sb.ToString());
 		}
@@ -2030,7 +2039,7 @@ namespace AcaPreparer.F1095C.Y2015
 			List<String> lines = Clipboard.GetText().Replace("\r", "").Split("\n".ToCharArray()).ToList();
 			if (lines.Count == 0)
 				return;
-			String clipboardLine = lines[0].Trim();
+			String clipboardLine = lines[0].TrimEnd();
 
 			if (clipboardLine == "")
 				return;
@@ -2060,10 +2069,11 @@ namespace AcaPreparer.F1095C.Y2015
 				if (index >= values.Count)
 					return;
 
-				// A disabled column does not take a value. That value goes to the next enabled
-				// column instead.
+				// A disabled column does not take a value. That value is skipped, so later
+				// values stay with their own columns.
 				if (!coveredIndividualVm.Entity.GetIsDisabledField(colPath))
-					coveredIndividualVm.Entity.Set(colPath, values[index++]);
+					coveredIndividualVm.Entity.Set(colPath, values[index]);
+				index++;
 			}
 		}
 
@@ -2782,6 +2792,9 @@ namespace AcaPreparer.F1095C.Y2015
 
 		private void CoveredIndividualRowDeleteMultiple_Click(object sender, RoutedEventArgs e)
 		{
+			if (this.WindowVm.IsCorrectionMode)
+				return;
+
 			new RemoveMultipleCoveredIndividualsWindow() { Owner = PreparerWindow.Instance }.ShowDialog(this.m_acaDoc.Company, this.WindowVm.SelectedEmployee.Employee);
 			EmployeeUiShared.ResetCoveredIndividuals(false);
 		}
@@ -2881,7 +2894,7 @@ namespace AcaPreparer.F1095C.Y2015
 				return;
 
 			// Covered individuals other than the employee are not permitted when the employee is not self insured
-			if (this.WindowVm.SelectedEmployee.Employee.CoveredIndividuals.Where(ci => ((((AcaSupport.F1095C.Y2015.CoveredIndividual)ci).Ssn.Replace("-", "") != ((AcaSupport.F1095C.Y2015.Employee)this.WindowVm.SelectedEmployee.Employee).Ssn.Replace("-", "")) && (ci.AcdStatus != AcdStatus.Inactive) && (ci.AcdStatus != AcdStatus.PendingDelete))).Any())
+			if (this.WindowVm.SelectedEmployee.Employee.CoveredIndividuals.Where(ci => (((((AcaSupport.F1095C.Y2015.CoveredIndividual)ci).Ssn ?? "").Replace("-", "") != (((AcaSupport.F1095C.Y2015.Employee)this.WindowVm.SelectedEmployee.Employee).Ssn ?? "").Replace("-", "")) && (ci.AcdStatus != AcdStatus.Inactive) && (ci.AcdStatus != AcdStatus.PendingDelete))).Any())
 			{
 				CoveredIndividualRejectionAlertWindow3 window = new CoveredIndividualRejectionAlertWindow3() { Owner = PreparerWindow.Instance };
 				bool? showAgain = window.ShowDialog();
