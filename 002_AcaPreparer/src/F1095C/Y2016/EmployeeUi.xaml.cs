@@ -1119,8 +1119,8 @@ namespace AcaPreparer.F1095C.Y2016
 						string xPropertyValue = x.Entity.Get<string>(propertyName, true);
 						string yPropertyValue = y.Entity.Get<string>(propertyName, true);
 
-						if (isAscending) return xPropertyValue.CompareTo(yPropertyValue);
-						else return -xPropertyValue.CompareTo(yPropertyValue);
+						if (isAscending) return String.Compare(xPropertyValue, yPropertyValue);
+						else return -String.Compare(xPropertyValue, yPropertyValue);
 					}
 				});
 
@@ -1171,7 +1171,8 @@ namespace AcaPreparer.F1095C.Y2016
 			StringBuilder txt = new StringBuilder();
 			foreach (EmployeeViewModel emp in grid.Items)
 			{
-				txt.AppendLine(emp.Entity.Get(columnPath).ToString());
+				if (emp.Entity.AcdStatus == AcdStatus.Rejected) continue;
+				txt.AppendLine((emp.Entity.Get(columnPath) ?? "").ToString());
 			}
 
 			Clipboard.SetDataObject(txt.ToString());
@@ -1186,9 +1187,10 @@ namespace AcaPreparer.F1095C.Y2016
 			string columnPath = EmployeeGridColumnManager.Selector.SelectedColumns[0].GetColumnPath();
 			RadGridView grid = (RadGridView)EmployeeGridColumnManager.Selector.SelectedColumns[0].DataControl;
 
-			// Copy writes one line per row with a trailing newline, so the split leaves an empty
-			// last element. Rows past the clipboard lines are set to "". Rejected rows are skipped
-			// and don't consume a line, so lines map only onto non-rejected rows in grid order.
+			// Copy writes one line per non-rejected row with a trailing newline, so the split
+			// leaves an empty last element. Rows past the clipboard lines are set to "". Rejected
+			// rows are skipped and don't consume a line, so lines map only onto non-rejected rows
+			// in grid order.
 			List<string> txtParts = Clipboard.GetText().Replace("\r", "").Split("\n".ToCharArray()).ToList();
 			if (txtParts.Count == 0) return;
 
@@ -1228,8 +1230,8 @@ namespace AcaPreparer.F1095C.Y2016
 		{
 			findText = findText ?? "";
 			replaceText = replaceText ?? "";
-			// Replace All works on the selected column across every employee. A single replace
-			// acts only on the row found by the last Find, so Find must run first.
+			// Replace All works on the selected column across every employee not rejected. A single
+			// replace acts only on the row found by the last Find, so Find must run first.
 			if (isReplaceAllSelected)
 			{
 				if (EmployeeGridColumnManager.Selector.SelectedColumns.Count == 0)
@@ -1240,6 +1242,7 @@ namespace AcaPreparer.F1095C.Y2016
 
 				foreach (EmployeeViewModel vm in WindowVm.Employees)
 				{
+					if (vm.Entity.AcdStatus == AcdStatus.Rejected) continue;
 					string compareValue = vm.Entity.Get<string>(columnPath, true);
 					EmployeeUiShared.SetEmployeeProperty(vm, columnPath, executeReplace(compareValue, findText, replaceText, matchCase, matchEntireCellContents));
 				}
@@ -1282,8 +1285,11 @@ namespace AcaPreparer.F1095C.Y2016
 			}
 			else
 			{
+				if (value == null)
+					return value;
+
 				if (matchCase)
-					return value.Replace(findText, replaceText);
+					return findText.Length > 0 ? value.Replace(findText, replaceText) : value;
 				else
 					return Regex.Replace(value, Regex.Escape(findText), replaceText.Replace("$", "$$"), RegexOptions.IgnoreCase);
 			}
@@ -1349,8 +1355,8 @@ namespace AcaPreparer.F1095C.Y2016
 			}
 			else
 			{
-				if (matchCase) return value.Contains(text);
-				else return value.ToLower().Contains(text.ToLower());
+				if (matchCase) return value != null && value.Contains(text);
+				else return value != null && value.ToLower().Contains(text.ToLower());
 			}
 		}
 
@@ -1394,7 +1400,7 @@ namespace AcaPreparer.F1095C.Y2016
 					
 					string ssn = parts[0].Replace("-", "");
 
-					EmployeeViewModel empVm = WindowVm.Employees.Where(vm => ((Employee)vm.Employee).Ssn.Replace("-", "") == ssn).SingleOrDefault();
+					EmployeeViewModel empVm = WindowVm.Employees.Where(vm => ((Employee)vm.Employee).Ssn != null && ((Employee)vm.Employee).Ssn.Replace("-", "") == ssn).SingleOrDefault();
 					if (empVm == null)
 					{
 						if (!first)
@@ -1422,7 +1428,10 @@ namespace AcaPreparer.F1095C.Y2016
 					ValidationManager.Instance.ValidateEmployeeData(WindowVm.CompanyVm.Company, r.Key.Employee);
 				}
 			}
-			catch { }
+			catch (Exception ex)
+			{
+				MessageBox.Show("Unable to import the file: " + ex.Message, "Import File", MessageBoxButton.OK, MessageBoxImage.Error);
+			}
 		}
 
 		private void EmployeeColumnContextMenu_ContextMenuOpening(object sender, ContextMenuEventArgs e)
@@ -1655,7 +1664,7 @@ namespace AcaPreparer.F1095C.Y2016
 
 			StringBuilder txt = new StringBuilder();
 			foreach (CoveredIndividualViewModel vm in grid.Items)
-				txt.AppendLine(vm.Entity.Get(columnPath).ToString());
+				txt.AppendLine((vm.Entity.Get(columnPath) ?? "").ToString());
 
 			Clipboard.SetDataObject(txt.ToString());
 		}
@@ -1762,7 +1771,7 @@ namespace AcaPreparer.F1095C.Y2016
 			if (txtPartsLines.Count == 0) return;
 			// Only the first clipboard line is pasted, and only into the current covered
 			// individual. An empty or blank first line does nothing.
-			string txt = txtPartsLines[0].Trim();
+			string txt = txtPartsLines[0].TrimEnd();
 			if (txt == "") return;
 
 			CoveredIndividualViewModel selectedCoveredIndividual = (CoveredIndividualViewModel)coveredIndividualsGrid.SelectedItem;
@@ -1780,10 +1789,11 @@ namespace AcaPreparer.F1095C.Y2016
 				if (idx >= txtParts.Count) return;
 
 				string columnPath = ((GridViewBoundColumnBase)column).GetColumnPath();
-				// A disabled field doesn't consume a value, so the values shift onto the next
-				// enabled columns.
+				// A disabled field still consumes its value, so later values stay with their own
+				// columns.
 				if (!selectedCoveredIndividual.Entity.GetIsDisabledField(columnPath))
-					selectedCoveredIndividual.Entity.Set(columnPath, txtParts[idx++]);
+					selectedCoveredIndividual.Entity.Set(columnPath, txtParts[idx]);
+				idx++;
 			}
 		}
 
@@ -2394,6 +2404,9 @@ namespace AcaPreparer.F1095C.Y2016
 
 		private void CoveredIndividualRowDeleteMultiple_Click(object sender, RoutedEventArgs e)
 		{
+			if (WindowVm.IsCorrectionMode)
+				return;
+
 			new RemoveMultipleCoveredIndividualsWindow() { Owner = PreparerWindow.Instance }.ShowDialog(m_acaDoc.Company, WindowVm.SelectedEmployee.Employee);
 			EmployeeUiShared.ResetCoveredIndividuals(false);
 		}
@@ -2479,7 +2492,7 @@ namespace AcaPreparer.F1095C.Y2016
 
 			// SSNs are compared with dashes removed, so the row for the employee itself doesn't
 			// trigger the prompt. Rejected and validated rows are ignored.
-			if (WindowVm.SelectedEmployee.Employee.CoveredIndividuals.Any(ci => coveredIndividual(ci).Ssn.Replace("-", "") != employee(WindowVm.SelectedEmployee.Employee).Ssn.Replace("-", "")
+			if (WindowVm.SelectedEmployee.Employee.CoveredIndividuals.Any(ci => (coveredIndividual(ci).Ssn ?? "").Replace("-", "") != (employee(WindowVm.SelectedEmployee.Employee).Ssn ?? "").Replace("-", "")
 				&& ci.AcdStatus != AcdStatus.Rejected && ci.AcdStatus != AcdStatus.Validated))
 			{
 				var win = new CoveredIndividualRejectionAlertWindow3() { Owner = PreparerWindow.Instance };
