@@ -1358,11 +1358,11 @@ namespace AcaPreparer.F1095C.Y2017
 				var valueX = x.Entity.Get<string>(propertyName, true);
 				var valueY = y.Entity.Get<string>(propertyName, true);
 
-				// The string comparison assumes both values are non-null.
+				// String.Compare orders a null value before any other.
 				if (isAscending)
-					return valueX.CompareTo(valueY);
+					return String.Compare(valueX, valueY);
 				else
-					return -valueX.CompareTo(valueY);
+					return -String.Compare(valueX, valueY);
 			});
 
 			// update the employee list
@@ -1423,9 +1423,10 @@ namespace AcaPreparer.F1095C.Y2017
 			var clipboardText = new StringBuilder();
 			foreach (PreparerWindow.ViewModel.EmployeeViewModel employee in grid.Items)
 			{
-				// Every row is copied, deleted ones included, one value per line. Get must not
-				// return null here, because ToString is called on the result.
-				clipboardText.AppendLine(employee.Entity.Get(propertyName).ToString());
+				// Every row that is not deleted is copied, one value per line, as paste skips
+				// deleted rows. A null value is copied as an empty line.
+				if (employee.Entity.AcdStatus == AcdStatus.Deleted) continue;
+				clipboardText.AppendLine((employee.Entity.Get(propertyName) ?? "").ToString());
 			}
 			Clipboard.SetDataObject(clipboardText.ToString());
 		}
@@ -1499,8 +1500,8 @@ namespace AcaPreparer.F1095C.Y2017
 			findText = findText ?? "";
 			replaceText = replaceText ?? "";
 
-			// Replace All rewrites the column for every employee in the list, including deleted
-			// ones, and sets m_lastSearchColumn to the selected column.
+			// Replace All rewrites the column for every employee in the list that is not deleted,
+			// and sets m_lastSearchColumn to the selected column.
 			if (isReplaceAllSelected)
 			{
 				if (EmployeeGridColumnManager.Selector.SelectedColumns.Count == 0)
@@ -1511,6 +1512,7 @@ namespace AcaPreparer.F1095C.Y2017
 				var propertyName = m_lastSearchColumn.GetColumnPath();
 				foreach (var employee in WindowVm.Employees)
 				{
+					if (employee.Entity.AcdStatus == AcdStatus.Deleted) continue;
 					var value = employee.Entity.Get<string>(propertyName, true);
 					EmployeeUiShared.SetEmployeeProperty(employee, propertyName, executeReplace(value, findText, replaceText, matchCase, matchEntireCellContents));
 				}
@@ -1554,11 +1556,14 @@ namespace AcaPreparer.F1095C.Y2017
 			}
 			else
 			{
+				if (value == null)
+					return value;
+
 				if (matchCase)
 				{
 					// string.Replace is ordinal and case sensitive, so "a" does not replace "A"
 					// here.
-					return value.Replace(findText, replaceText);
+					return findText.Length > 0 ? value.Replace(findText, replaceText) : value;
 				}
 				else
 				{
@@ -1635,9 +1640,9 @@ namespace AcaPreparer.F1095C.Y2017
 					return String.Equals(text, value, StringComparison.CurrentCultureIgnoreCase);
 			else
 				if (matchCase)
-				return value.Contains(text);
+				return value != null && value.Contains(text);
 			else
-				return value.ToLower().Contains(text.ToLower());
+				return value != null && value.ToLower().Contains(text.ToLower());
 		}
 
 		#endregion
@@ -1705,10 +1710,10 @@ namespace AcaPreparer.F1095C.Y2017
 					// "123456789" find the same employee.
 					string ssn = words[0].Replace("-", "");
 
-					// If two employees share the same SSN, SingleOrDefault throws. The empty catch
-					// below then ends the whole import without changing anything.
+					// If two employees share the same SSN, SingleOrDefault throws. The catch
+					// below then ends the whole import without changing anything and shows the error.
 					var employeeVm = WindowVm.Employees
-						.Where(vm => toCtor(vm.Employee).Ssn.Replace("-", "") == ssn)
+						.Where(vm => toCtor(vm.Employee).Ssn != null && toCtor(vm.Employee).Ssn.Replace("-", "") == ssn)
 						.SingleOrDefault();
 
 					if (employeeVm == null)
@@ -1748,7 +1753,14 @@ namespace AcaPreparer.F1095C.Y2017
 					ValidationManager.Instance.ValidateEmployeeData(WindowVm.CompanyVm.Company, kv.Key.Employee);
 				}
 			}
-			catch { }
+			catch (Exception ex)
+			{
+				MessageBox.Show(
+					"Unable to import the file. " + ex.Message,
+					"Import CSV File",
+					MessageBoxButton.OK,
+					MessageBoxImage.Error);
+			}
 		}
 
 		#endregion
@@ -2064,7 +2076,7 @@ namespace AcaPreparer.F1095C.Y2017
 			var clipboardText = new StringBuilder();
 			foreach (PreparerWindow.ViewModel.CoveredIndividualViewModel coveredIndividual in grid.Items)
 			{
-				clipboardText.AppendLine(coveredIndividual.Entity.Get(propertyName).ToString());
+				clipboardText.AppendLine((coveredIndividual.Entity.Get(propertyName) ?? "").ToString());
 			}
 
 			Clipboard.SetDataObject(clipboardText.ToString());
@@ -2210,7 +2222,7 @@ namespace AcaPreparer.F1095C.Y2017
 				return;
 
 			// Only the first clipboard line is pasted, and only into the single selected row.
-			var clipboardData = clipboardRows[0].Trim();
+			var clipboardData = clipboardRows[0].TrimEnd();
 			if (clipboardData == "")
 				return;
 
@@ -2242,11 +2254,11 @@ namespace AcaPreparer.F1095C.Y2017
 					return;
 
 				var propertyName = (col as GridViewBoundColumnBase).GetColumnPath();
-				// Disabled fields are skipped without using up a value. The next value therefore
-				// goes to the next enabled column, which may not line up with what a row copy
-				// produced.
+				// Disabled fields are skipped but still use up their value, so each value lines
+				// up with what a row copy produced.
 				if (!item.Entity.GetIsDisabledField(propertyName))
-					item.Entity.Set(propertyName, columnValues[columnValuesIndex++]);
+					item.Entity.Set(propertyName, columnValues[columnValuesIndex]);
+				columnValuesIndex++;
 			}
 		}
 
@@ -2934,6 +2946,9 @@ namespace AcaPreparer.F1095C.Y2017
 
 		private void CoveredIndividualRowDeleteMultiple_Click(object sender, RoutedEventArgs e)
 		{
+			if (WindowVm.IsCorrectionMode)
+				return;
+
 			var win = new RemoveMultipleCoveredIndividualsWindow { Owner = PreparerWindow.Instance };
 			var result = win.ShowDialog(m_acaDoc.Company, WindowVm.SelectedEmployee.Employee);
 
@@ -3040,7 +3055,7 @@ namespace AcaPreparer.F1095C.Y2017
 
 			// Covered individuals whose SSN matches the employee's own are ignored, along with
 			// deleted and overridden ones. Only other family members trigger the prompt.
-			if (WindowVm.SelectedEmployee.Employee.CoveredIndividuals.Any(ci => toCtor(ci).Ssn.Replace("-", "") != toCtor(WindowVm.SelectedEmployee.Employee).Ssn.Replace("-", "") && ci.AcdStatus != AcdStatus.Deleted && ci.AcdStatus != AcdStatus.Overridden))
+			if (WindowVm.SelectedEmployee.Employee.CoveredIndividuals.Any(ci => (toCtor(ci).Ssn ?? "").Replace("-", "") != (toCtor(WindowVm.SelectedEmployee.Employee).Ssn ?? "").Replace("-", "") && ci.AcdStatus != AcdStatus.Deleted && ci.AcdStatus != AcdStatus.Overridden))
 			{
 				var alertWindow = new CoveredIndividualRejectionAlertWindow3 { Owner = PreparerWindow.Instance };
 				var result = alertWindow.ShowDialog();
