@@ -1153,7 +1153,7 @@ namespace AcaPreparer.F1095C.Y2018 {
 
             // Each header sort flips the remembered direction for that property, so the first sort
             // is ascending, the second descending, and so on. String values are compared with
-            // CompareTo, so a null on the left side of a comparison throws.
+            // string.Compare, which orders a null before any other value.
             list.Sort((x, y) => {
                 if (propertyName == "CoveredIndividualCount") {
                     return isAscending
@@ -1168,7 +1168,7 @@ namespace AcaPreparer.F1095C.Y2018 {
                 var xString = x.Entity.Get<string>(propertyName);
                 var yString = y.Entity.Get<string>(propertyName);
 
-                return isAscending ? xString.CompareTo(yString) : -xString.CompareTo(yString);
+                return isAscending ? string.Compare(xString, yString) : -string.Compare(xString, yString);
             });
 
             // Both the view-model list and the company's entity list are rebuilt in the sorted
@@ -1194,8 +1194,8 @@ namespace AcaPreparer.F1095C.Y2018 {
         private void employeeColumnCut() {
             employeeColumnCopy();
 
-            // Cut copies first so the clipboard holds the whole column before every non-deleted
-            // row's value is blanked and revalidated.
+            // Cut copies first so the clipboard holds the column's non-deleted rows before each
+            // of those rows' value is blanked and revalidated.
             var propertyPath = EmployeeGridColumnManager.Selector.SelectedColumns[0].GetColumnPath();
             var grid = (DataGrid)EmployeeGridColumnManager.Selector.SelectedColumns[0].DataControl;
 
@@ -1214,6 +1214,7 @@ namespace AcaPreparer.F1095C.Y2018 {
             var sb = new StringBuilder();
             
             foreach (EmployeeViewModel item in grid.Items) {
+                if (item.Entity.AcdStatus == AcdStatus.Deleted) continue;
                 sb.AppendLine((item.Entity.Get(propertyPath) ?? "").ToString());
             }
 
@@ -1284,6 +1285,7 @@ namespace AcaPreparer.F1095C.Y2018 {
                 var propertyPath = m_lastSearchColumn.GetColumnPath();
 
                 foreach (var employee in WindowVm.Employees) {
+                    if (employee.Entity.AcdStatus == AcdStatus.Deleted) continue;
                     var value = employee.Entity.Get<string>(propertyPath);
                     EmployeeUiShared.SetEmployeeProperty(employee, propertyPath, executeReplace(value, findText, replaceText, matchCase, matchEntireCellContents));
                 }
@@ -1311,8 +1313,11 @@ namespace AcaPreparer.F1095C.Y2018 {
                 }
             }
             else {
+                if (value == null)
+                    return value;
+
                 if (matchCase) {
-                    return value.Replace(findText, replaceText);
+                    return findText.Length > 0 ? value.Replace(findText, replaceText) : value;
                 }
                 else {
                     // Regex.Escape makes the find text literal, and doubling "$" stops the
@@ -1385,6 +1390,9 @@ namespace AcaPreparer.F1095C.Y2018 {
                     return string.Equals(text, value, StringComparison.CurrentCultureIgnoreCase);
             }
             else {
+                if (value == null)
+                    return false;
+
                 if (matchCase)
                     return value.Contains(text);
                 else
@@ -1431,7 +1439,7 @@ namespace AcaPreparer.F1095C.Y2018 {
                         // Dashes are removed on both sides so "123-45-6789" and "123456789" match
                         // the same employee.
                         var ssn = values[0].Replace("-", "");
-                        var vm = WindowVm.Employees.Where(vm2 => _(vm2.Employee).Ssn.Replace("-", "") == ssn).SingleOrDefault();
+                        var vm = WindowVm.Employees.Where(vm2 => _(vm2.Employee).Ssn != null && _(vm2.Employee).Ssn.Replace("-", "") == ssn).SingleOrDefault();
 
                         if (vm == null) {
                             if (!headerAdded) {
@@ -1466,8 +1474,8 @@ namespace AcaPreparer.F1095C.Y2018 {
                     ValidationManager.Instance.ValidateEmployeeData(WindowVm.CompanyVm.Company, imp.Key.Employee);
                 }
             }
-            catch {
-                // bad data...oh well.
+            catch (Exception ex) {
+                MessageBox.Show(ex.Message, "Import File", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
@@ -1816,9 +1824,9 @@ namespace AcaPreparer.F1095C.Y2018 {
                 return;
 
             // Only the first line of the clipboard is pasted, into the single selected row.
-            // Disabled fields are skipped without taking a value, so the values shift onto the
-            // next enabled column.
-            var firstLineText = texts[0].Trim();
+            // Disabled fields are skipped but still take their value, so each value stays with
+            // its own column.
+            var firstLineText = texts[0].TrimEnd();
 
             if (firstLineText == "")
                 return;
@@ -1847,8 +1855,9 @@ namespace AcaPreparer.F1095C.Y2018 {
 
                 var propertyPath = RadGridViewUtility.GetColumnPath((GridViewBoundColumnBase)column);
                 if (!coveredIndividualVm.Entity.GetIsDisabledField(propertyPath)) {
-                    coveredIndividualVm.Entity.Set(propertyPath, fieldValues[idx++]);
+                    coveredIndividualVm.Entity.Set(propertyPath, fieldValues[idx]);
                 }
+                idx++;
             }
         }
 
@@ -2426,6 +2435,8 @@ namespace AcaPreparer.F1095C.Y2018 {
         }
 
         private void CoveredIndividualRowDeleteMultiple_Click(object sender, RoutedEventArgs e) {
+            if (WindowVm.IsCorrectionMode) return;
+
             var removeMultipleCoveredIndividualsWindow = new RemoveMultipleCoveredIndividualsWindow() {
                 Owner = PreparerWindow.Instance
             };
@@ -2520,7 +2531,7 @@ namespace AcaPreparer.F1095C.Y2018 {
             // Unchecking asks for confirmation only when there are active covered individuals
             // other than the employee, matched by SSN without dashes. Declining restores the
             // self-insured flag.
-            if (WindowVm.SelectedEmployee.Employee.CoveredIndividuals.Any(ci => _(ci).Ssn.Replace("-", "") != _(WindowVm.SelectedEmployee.Employee).Ssn.Replace("-", "")
+            if (WindowVm.SelectedEmployee.Employee.CoveredIndividuals.Any(ci => (_(ci).Ssn ?? "").Replace("-", "") != (_(WindowVm.SelectedEmployee.Employee).Ssn ?? "").Replace("-", "")
                 && ci.AcdStatus != AcdStatus.Deleted
                 && ci.AcdStatus != AcdStatus.Merged)) {
                 var alertWindow = new CoveredIndividualRejectionAlertWindow3() {
