@@ -185,6 +185,8 @@ namespace AcaPreparer.F1095C.Y2019
 			foreach (var employeeVm in WindowVm.Employees)
 				unsubscribeFromEvents(employeeVm);
 
+			WindowVm.SelectedEmployeeChanged -= WindowVm_SelectedEmployeeChanged;
+			WindowVm.StateFilingsCheckChanged -= WindowVm_StateFilingsCheckChanged;
 			DataContext = null;
 		}
 
@@ -1299,15 +1301,15 @@ namespace AcaPreparer.F1095C.Y2019
 				}
 				else
 				{
-					// String comparison calls CompareTo on the value directly, so a null value in
-					// x throws.
+					// String values are compared with string.Compare, which orders a null value
+					// before any other.
 					var prop1 = x.Entity.Get<string>(propertyName);
 					var prop2 = y.Entity.Get<string>(propertyName);
 
 					if (isAscending)
-						return prop1.CompareTo(prop2);
+						return string.Compare(prop1, prop2);
 					else
-						return -prop1.CompareTo(prop2);
+						return -string.Compare(prop1, prop2);
 				}
 			}
 			);
@@ -1358,7 +1360,9 @@ namespace AcaPreparer.F1095C.Y2019
 			var cells = new System.Text.StringBuilder();
 			foreach (PreparerWindow.ViewModel.EmployeeViewModel employeeVm in employeeGrid.Items)
 			{
-				cells.AppendLine(employeeVm.Entity.Get(path).ToString());
+				if (employeeVm.Entity.AcdStatus == AcaSupport.AcdStatus.Deleted)
+					continue;
+				cells.AppendLine(employeeVm.Entity.Get(path)?.ToString());
 			}
 
 			Clipboard.SetDataObject(cells.ToString());
@@ -1435,6 +1439,8 @@ namespace AcaPreparer.F1095C.Y2019
 
 				foreach (var employeeVm in WindowVm.Employees)
 				{
+					if (employeeVm.Entity.AcdStatus == AcaSupport.AcdStatus.Deleted)
+						continue;
 					var value = employeeVm.Entity.Get<string>(path);
 					EmployeeUiShared.SetEmployeeProperty(employeeVm, path, executeReplace(value, findText, replaceText, matchCase, matchEntireCellContents));
 				}
@@ -1469,8 +1475,11 @@ namespace AcaPreparer.F1095C.Y2019
 					return value;
 			else
 			{
+				if (value == null)
+					return value;
+
 				if (matchCase)
-					return value.Replace(findText, replaceText);
+					return findText.Length > 0 ? value.Replace(findText, replaceText) : value;
 				else
 					return System.Text.RegularExpressions.Regex.Replace(value, System.Text.RegularExpressions.Regex.Escape(findText), replaceText.Replace("$", "$$"), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 			}
@@ -1538,9 +1547,9 @@ namespace AcaPreparer.F1095C.Y2019
 			else
 			{
 				if (matchCase)
-					return value.Contains(text);
+					return value != null && value.Contains(text);
 				else
-					return value.ToLower().Contains(text.ToLower());
+					return value != null && value.ToLower().Contains(text.ToLower());
 			}
 		}
 
@@ -1592,7 +1601,7 @@ namespace AcaPreparer.F1095C.Y2019
 						continue;
 
 					var ssn = parts[0].Replace("-", "");
-					var employee = WindowVm.Employees.Where(vm => _(vm.Employee).Ssn.Replace("-", "") == ssn).SingleOrDefault();
+					var employee = WindowVm.Employees.Where(vm => _(vm.Employee).Ssn != null && _(vm.Employee).Ssn.Replace("-", "") == ssn).SingleOrDefault();
 
 					if (employee == null)
 					{
@@ -1625,7 +1634,10 @@ namespace AcaPreparer.F1095C.Y2019
 					ValidationManager.Instance.ValidateEmployeeData(WindowVm.CompanyVm.Company, pair.Key.Employee);
 				}
 			}
-			catch { }
+			catch (Exception ex)
+			{
+				MessageBox.Show(ex.Message, "Import File", MessageBoxButton.OK, MessageBoxImage.Error);
+			}
 		}
 
 		#endregion Events
@@ -1899,7 +1911,7 @@ namespace AcaPreparer.F1095C.Y2019
 			var cells = new System.Text.StringBuilder();
 			foreach (PreparerWindow.ViewModel.CoveredIndividualViewModel vm in grid.Items)
 			{
-				cells.AppendLine(vm.Entity.Get(path).ToString());
+				cells.AppendLine(vm.Entity.Get(path)?.ToString());
 			}
 
 			Clipboard.SetDataObject(cells.ToString());
@@ -2036,7 +2048,7 @@ namespace AcaPreparer.F1095C.Y2019
 				return;
 
 			// Only the first clipboard line is pasted, into the single selected row.
-			var clipboardRow = clipboardRows[0].Trim();
+			var clipboardRow = clipboardRows[0].TrimEnd();
 			if (clipboardRow == "")
 				return;
 
@@ -2059,14 +2071,15 @@ namespace AcaPreparer.F1095C.Y2019
 					continue;	// skip selection checkbox column
 				}
 
-				// Disabled fields do not consume a clipboard value, so values continue with the
-				// next editable column.
+				// Disabled fields still consume their clipboard value, so each value stays with
+				// its own column.
 				if (i >= clipboardParts.Count)
 					return;
 
 				var path = RadGridViewUtility.GetColumnPath((GridViewBoundColumnBase)col);
 				if (!vm.Entity.GetIsDisabledField(path))
-					vm.Entity.Set(path, clipboardParts[i++]);
+					vm.Entity.Set(path, clipboardParts[i]);
+				i++;
 			}
 		}
 
@@ -2737,6 +2750,9 @@ namespace AcaPreparer.F1095C.Y2019
 
 		private void CoveredIndividualRowDeleteMultiple_Click(object sender, RoutedEventArgs e)
 		{
+			if (WindowVm.IsCorrectionMode)
+				return;
+
 			new RemoveMultipleCoveredIndividualsWindow() { Owner = PreparerWindow.Instance }.ShowDialog(m_acaDoc.Company, WindowVm.SelectedEmployee.Employee);
 
 			EmployeeUiShared.ResetCoveredIndividuals(false);
@@ -2831,7 +2847,7 @@ namespace AcaPreparer.F1095C.Y2019
 
 			// A covered individual with the employee's own SSN does not count. Declining the
 			// prompt sets self-insured back to true.
-			if (WindowVm.SelectedEmployee.Employee.CoveredIndividuals.Any(ci => _(ci).Ssn.Replace("-", "") != _(WindowVm.SelectedEmployee.Employee).Ssn.Replace("-", "") && ci.AcdStatus != AcaSupport.AcdStatus.Deleted && ci.AcdStatus != AcaSupport.AcdStatus.ForDeletion))
+			if (WindowVm.SelectedEmployee.Employee.CoveredIndividuals.Any(ci => (_(ci).Ssn ?? "").Replace("-", "") != (_(WindowVm.SelectedEmployee.Employee).Ssn ?? "").Replace("-", "") && ci.AcdStatus != AcaSupport.AcdStatus.Deleted && ci.AcdStatus != AcaSupport.AcdStatus.ForDeletion))
 			{
 				var cviawResult = new CoveredIndividualRejectionAlertWindow3 { Owner = PreparerWindow.Instance }.ShowDialog();
 				
