@@ -330,11 +330,12 @@ namespace AcaPreparer.F1095C.Y2020 {
       List<EmployeeViewModel> employees = WindowVm.Employees.ToList();
       // Sorts a snapshot and then rebuilds both the view-model list and the company's employee
       // list in the same order, so grid order and saved order stay aligned. String columns compare
-      // via Entity.Get<String>; CoveredIndividualCount and CoveredIndividualVisibleCount are
-      // compared numerically so that 10 sorts after 9.
+      // via Entity.Get<String> and String.Compare, which orders a null value before any other;
+      // CoveredIndividualCount and CoveredIndividualVisibleCount are compared numerically so that
+      // 10 sorts after 9.
       employees.Sort(
           (x, y) =>
-              propertyName == "CoveredIndividualCount" ? (isAscending ? x.CoveredIndividualCount.CompareTo( y.CoveredIndividualCount ) : -x.CoveredIndividualCount.CompareTo( y.CoveredIndividualCount )) : propertyName =="CoveredIndividualVisibleCount" ? (isAscending ? x.CoveredIndividualVisibleCount.CompareTo( y.CoveredIndividualVisibleCount ) : -x.CoveredIndividualVisibleCount.CompareTo( y.CoveredIndividualVisibleCount )) : (isAscending ? x.Entity.Get<String>( propertyName, true ) .CompareTo( y.Entity.Get<String>( propertyName, true ) ) : - x.Entity.Get<String>( propertyName, true ) .CompareTo( y.Entity.Get<String>( propertyName, true ) ) ) );
+              propertyName == "CoveredIndividualCount" ? (isAscending ? x.CoveredIndividualCount.CompareTo( y.CoveredIndividualCount ) : -x.CoveredIndividualCount.CompareTo( y.CoveredIndividualCount )) : propertyName =="CoveredIndividualVisibleCount" ? (isAscending ? x.CoveredIndividualVisibleCount.CompareTo( y.CoveredIndividualVisibleCount ) : -x.CoveredIndividualVisibleCount.CompareTo( y.CoveredIndividualVisibleCount )) : (isAscending ? String.Compare( x.Entity.Get<String>( propertyName, true ), y.Entity.Get<String>( propertyName, true ) ) : - String.Compare( x.Entity.Get<String>( propertyName, true ), y.Entity.Get<String>( propertyName, true ) ) ) );
 
       // Then, set sort model entities.
       WindowVm.Employees.Clear();
@@ -380,10 +381,12 @@ namespace AcaPreparer.F1095C.Y2020 {
 
       // Create a string of all column values.
       StringBuilder builder = new StringBuilder();
-      // Copy includes rows marked for delete, but cut and paste skip them. A copy followed by a
-      // paste can therefore shift values when deleted rows lie in between.
+      // Rows marked for delete are skipped, as in cut and paste, so a column copied and then
+      // pasted back lines up with the same rows.
       foreach ( EmployeeViewModel evm in grid.Items ) {
-        builder.AppendLine( evm.Entity.Get( propertyPath ) .ToString() );
+        if (evm.Entity.AcdStatus == AcdStatus.Delete)
+          continue;
+        builder.AppendLine( Convert.ToString( evm.Entity.Get( propertyPath ) ) );
       }
 
       // And write it to the clipboard.
@@ -471,9 +474,11 @@ namespace AcaPreparer.F1095C.Y2020 {
         }
         m_lastSearchColumn = EmployeeGridColumnManager.Selector.SelectedColumns[0];
         String path = RadGridViewUtility.GetColumnPath( m_lastSearchColumn );
-        // Replace-all runs over every employee, including ones marked for delete, and it does not
-        // rerun syncretize or validation, unlike paste and import.
+        // Replace-all runs over every employee not marked for delete, and it does not rerun
+        // syncretize or validation, unlike paste and import.
         foreach ( EmployeeViewModel employee in WindowVm.Employees ) {
+          if (employee.Entity.AcdStatus == AcdStatus.Delete)
+            continue;
           String value = employee.Entity.Get<String>( path, true );
           EmployeeUiShared.SetEmployeeProperty(
               employee,
@@ -514,7 +519,10 @@ namespace AcaPreparer.F1095C.Y2020 {
         }
       }
 
-      // Else, we match part of the cell.
+      // Else, we match part of the cell. An empty cell or an empty find text is left as it is.
+      if ( value == null || findText.Length == 0 ) {
+        return value;
+      }
       if ( matchCase ) {
         // String.Replace is ordinal and case-sensitive, matching the matchCase path of
         // getIsSearchMatch.
@@ -530,8 +538,10 @@ namespace AcaPreparer.F1095C.Y2020 {
     private void findText( String findText, Boolean matchCase, Boolean matchEntireCellContents ) {
       // Whether this is the first search, grab and save the column to be used.
       if ( EmployeeGridColumnManager.Selector.SelectedColumns.Count != 0 ) {
+        if ( m_lastSearchColumn != EmployeeGridColumnManager.Selector.SelectedColumns[0] ) {
+          m_lastFoundEntity = null;
+        }
         m_lastSearchColumn = EmployeeGridColumnManager.Selector.SelectedColumns[0];
-        m_lastFoundEntity = null;
       }
       if ( m_lastSearchColumn == null ) {
         return;
@@ -584,6 +594,9 @@ namespace AcaPreparer.F1095C.Y2020 {
           return text == value;
         }
         return String.Equals( text, value, StringComparison.CurrentCultureIgnoreCase );
+      }
+      if ( value == null ) {
+        return false;
       }
       if ( matchCase ) {
         return value.Contains( text );
@@ -641,7 +654,7 @@ namespace AcaPreparer.F1095C.Y2020 {
             continue;
           }
           // Hyphens are removed from both sides, so "123-45-6789" and "123456789" match.
-          // SingleOrDefault throws if two employees share an SSN, and the empty catch then
+          // SingleOrDefault throws if two employees share an SSN, and the catch then
           // abandons the whole import.
           String ssn = split[0].Replace( "-", "" );
 
@@ -685,7 +698,8 @@ namespace AcaPreparer.F1095C.Y2020 {
               WindowVm.CompanyVm.Company,
               pair.Key.Employee );
         }
-      } catch {
+      } catch ( Exception ex ) {
+        System.Windows.MessageBox.Show( ex.Message, "Import File", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error );
       }
     }
 
