@@ -32,8 +32,8 @@ namespace AcaPreparer.F1095C.Y2020 {
             }
             // String.Split never returns an empty list, so this check only guards the form; an
             // empty clipboard still yields one empty value, which is written into the first data
-            // column.
-            List<string> values = Clipboard.GetText().Split("\t".ToCharArray()).ToList();
+            // column. Line endings and later rows are dropped before splitting.
+            List<string> values = Clipboard.GetText().Replace("\r", "").Split("\n".ToCharArray())[0].Split("\t".ToCharArray()).ToList();
             if(values.Count == 0) {
                 return;
             }
@@ -285,7 +285,7 @@ namespace AcaPreparer.F1095C.Y2020 {
             }
             // Only the first clipboard row is pasted, into the single selected covered person.
             // Later rows are ignored.
-            string firstClipboardRow = clipboardRows[0].Trim();
+            string firstClipboardRow = clipboardRows[0].TrimEnd();
             if(firstClipboardRow == "") {
                 return;
             }
@@ -313,10 +313,10 @@ namespace AcaPreparer.F1095C.Y2020 {
                     return;
                 }
                 string fieldPath = ((GridViewBoundColumnBase)column).GetColumnPath();
-                // A disabled field is skipped without using a value, so the values go in order to
-                // the enabled columns. A row copied from someone with a different set of disabled
-                // fields can therefore land shifted.
+                // A disabled field uses up its value without being set, so each value stays with
+                // the column it was copied from.
                 if(selectedCoveredIndividual.Entity.GetIsDisabledField(fieldPath)) {
+                    i++;
                     continue;
                 }
                 selectedCoveredIndividual.Entity.Set(fieldPath, values[i++]);
@@ -365,9 +365,10 @@ namespace AcaPreparer.F1095C.Y2020 {
             String fieldPath = col.GetColumnPath();
             RadGridView grid = (RadGridView)col.DataControl;
             foreach(CoveredIndividualViewModel ci in grid.Items) {
-                // The employee's own row and disabled rows are left unchanged by a column cut.
-                // Column paste checks only disabled status and disabled fields, not IsEmployee.
-                if(coveredIndividual(ci.CoveredIndividual).IsEmployee || ci.Entity.AcdStatus == AcdStatus.DISABLED) {
+                // The employee's own row, disabled rows and disabled (computed) fields are left
+                // unchanged by a column cut, as in row cut. Column paste checks only disabled
+                // status and disabled fields, not IsEmployee.
+                if(coveredIndividual(ci.CoveredIndividual).IsEmployee || ci.Entity.GetIsDisabledField(fieldPath) || ci.Entity.AcdStatus == AcdStatus.DISABLED) {
                     continue;
                 }
                 ci.Entity.Set(fieldPath, "");
