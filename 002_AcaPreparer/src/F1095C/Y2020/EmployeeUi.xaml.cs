@@ -86,6 +86,8 @@ namespace AcaPreparer.F1095C.Y2020
             {
                 unsubscribeFromEvents(employeeVm);
             }
+            this.WindowVm.SelectedEmployeeChanged -= this.WindowVm_SelectedEmployeeChanged;
+            WindowVm.StateFilingsCheckChanged -= WindowVm_StateFilingsCheckChanged;
             DataContext = null;
         }
         #endregion
