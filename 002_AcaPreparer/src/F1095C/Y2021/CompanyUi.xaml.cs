@@ -447,6 +447,7 @@ namespace AcaPreparer.F1095C.Y2021
       newPage.Vm.StateName = stateName;
       newPage.Vm.StateDisplayName = stateDisplayName;
       newPage.MonthlyValueChanged += MonthlyValueChangedHandler;
+      newPage.Vm.CompanySafeHarborCodes = Vm.CompanySafeHarborCodes;
 
       binding = new Binding
       {
