@@ -328,7 +328,7 @@ namespace AcaPreparer.F1095C.Y2021
       evms.Sort((x, y) =>
       {
         // The count columns compare as numbers. Every other column compares as a string from
-        // Entity.Get, so "10" sorts before "9".
+        // Entity.Get, so "10" sorts before "9"; string.Compare orders a null value first.
         if (propertyName == "CoveredIndividualCount")
         {
           return isAscending
@@ -344,7 +344,7 @@ namespace AcaPreparer.F1095C.Y2021
         var xValue = x.Entity.Get<string>(propertyName, true);
         var yValue = y.Entity.Get<string>(propertyName, true);
 
-        return isAscending ? xValue.CompareTo(yValue) : (-xValue.CompareTo(yValue));
+        return isAscending ? string.Compare(xValue, yValue) : (-string.Compare(xValue, yValue));
       });
 
       // Both the view-model list and the company's employee list are rebuilt in the same sorted
@@ -402,8 +402,11 @@ namespace AcaPreparer.F1095C.Y2021
       var sb = new StringBuilder();
       foreach (EmployeeViewModel evm in radGrid.Items)
       {
-        // One line is written for every row in grid order, including rows marked for deletion.
-        sb.AppendLine(evm.Entity.Get(columnPath).ToString());
+        // Rows marked for deletion are skipped, as in cut and paste, so a column copied and then
+        // pasted back lines up with the same rows.
+        if (evm.Entity.AcdStatus == AcdStatus.MarkedForDeletion)
+          continue;
+        sb.AppendLine((evm.Entity.Get(columnPath) ?? "").ToString());
       }
 
       Clipboard.SetDataObject(sb.ToString());
@@ -489,10 +492,12 @@ namespace AcaPreparer.F1095C.Y2021
 
         m_lastSearchColumn = EmployeeGridColumnManager.Selector.SelectedColumns[0];
 
-        // Run through all the rows in search of value.
+        // Run through all the rows not marked for deletion in search of value.
         var columnPath = RadGridViewUtility.GetColumnPath(m_lastSearchColumn);
         foreach (EmployeeViewModel evm in WindowVm.Employees)
         {
+          if (evm.Entity.AcdStatus == AcdStatus.MarkedForDeletion)
+            continue;
           var value = evm.Entity.Get<string>(columnPath, true);
           var replacedValue = executeReplace(value, findText, replaceText, matchCase, matchEntireCellContents);
 
@@ -528,7 +533,7 @@ namespace AcaPreparer.F1095C.Y2021
             value = replaceText;
         }
       }
-      else
+      else if (value != null && findText.Length > 0)
       {
         if (matchCase)
         {
@@ -549,12 +554,13 @@ namespace AcaPreparer.F1095C.Y2021
 
     private void findText(string findText, bool matchCase, bool matchEntireCellContents)
     {
-      // Selecting any column restarts the search from the top of that column.
+      // Selecting a different column restarts the search from the top of that column.
       if (EmployeeGridColumnManager.Selector.SelectedColumns.Count != 0)
       {
         // Might as well start over if the user selects a new column.
+        if (m_lastSearchColumn != EmployeeGridColumnManager.Selector.SelectedColumns[0])
+          m_lastFoundEntity = null;
         m_lastSearchColumn = EmployeeGridColumnManager.Selector.SelectedColumns[0];
-        m_lastFoundEntity = null;
       }
       if (m_lastSearchColumn == null) return;
 
@@ -619,6 +625,7 @@ namespace AcaPreparer.F1095C.Y2021
         return string.Equals(text, value, StringComparison.CurrentCultureIgnoreCase);
       }
 
+      if (value == null) return false;
       if (matchCase)
       {
         return value.Contains(text);
@@ -713,9 +720,9 @@ namespace AcaPreparer.F1095C.Y2021
           ValidationManager.Instance.ValidateEmployeeData(WindowVm.CompanyVm.Company, keyValuePair.Key.Employee);
         }
       }
-      catch
+      catch (Exception ex)
       {
-        // Couldn't find file
+        MessageBox.Show(ex.Message, "Import File", MessageBoxButton.OK, MessageBoxImage.Error);
       }
     }
 
