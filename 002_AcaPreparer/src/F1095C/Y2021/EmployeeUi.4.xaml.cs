@@ -37,9 +37,9 @@ namespace AcaPreparer.F1095C.Y2021
       if (selectedEmployeeVm == null) return;
       if (selectedEmployeeVm.Entity.AcdStatus == AcdStatus.Void) return;
 
-      // Only the first row's fields are used, split on tabs. A trailing newline from a spreadsheet
-      // copy stays attached to the last value.
-      List<string> values = Clipboard.GetText().Split("\t".ToCharArray()).ToList();
+      // Only the first row's fields are used, split on tabs. Line endings and later rows are
+      // dropped before splitting.
+      List<string> values = Clipboard.GetText().Replace("\r", "").Split("\n".ToCharArray())[0].Split("\t".ToCharArray()).ToList();
       // Split always returns at least one element, so this check never stops an empty clipboard;
       // an empty clipboard writes "" into the first column.
       if (values.Count == 0) return;
@@ -182,7 +182,7 @@ namespace AcaPreparer.F1095C.Y2021
       // One line per grid item, including disabled and Void rows, so the copied column keeps its
       // row positions.
       foreach (CoveredIndividualViewModel civm in grid.Items)
-        sb.AppendLine(civm.Entity.Get(columnPath).ToString());
+        sb.AppendLine(Convert.ToString(civm.Entity.Get(columnPath)));
       Clipboard.SetDataObject(sb.ToString());
       }
 
@@ -321,8 +321,8 @@ namespace AcaPreparer.F1095C.Y2021
                                    .Split("\n".ToCharArray()).ToList();
       if (rows.Count == 0) return;
       // Only the first clipboard row is pasted, into the single SelectedItem.
-      string row = rows[0].Trim();
-      if (string.IsNullOrEmpty(row)) return;
+      string row = rows[0];
+      if (string.IsNullOrWhiteSpace(row)) return;
 
       // This assumes a selected row; Paste only gets here when SelectedItems is not empty.
       CoveredIndividualViewModel civm = (CoveredIndividualViewModel)coveredIndividualsGrid.SelectedItem;
@@ -341,10 +341,11 @@ namespace AcaPreparer.F1095C.Y2021
           }
         if (index >= values.Count) break;
         string columnBindingPath = RadGridViewUtility.GetColumnPath((GridViewBoundColumnBase)column);
-        // Disabled fields do not use up a value. Each value goes to the next enabled column, so a
-        // copy that includes disabled columns can shift values when pasted.
+        // Disabled fields use up a value without being set, so each value stays with its own
+        // column.
+        string value = values[index++];
         if (!civm.Entity.GetIsDisabledField(columnBindingPath))
-          civm.Entity.Set(columnBindingPath, values[index++]);
+          civm.Entity.Set(columnBindingPath, value);
         }
       }
 
@@ -406,6 +407,7 @@ namespace AcaPreparer.F1095C.Y2021
         {
         // Only the user input properties are available for cut.
         if (!((CoveredIndividual)civm.Entity).IsEmployee &&
+            !civm.Entity.GetIsDisabledField(columnBindingPath) &&
             civm.Entity.AcdStatus != AcaSupport.AcdStatus.Void)
           {
           civm.Entity.Set(columnBindingPath, "");
