@@ -300,6 +300,9 @@ namespace AcaPreparer.F1095C.Y2021
 
         private void CoveredIndividualRowDeleteMultiple_Click(object sender, RoutedEventArgs e)
         {
+            if (WindowVm.IsCorrectionMode)
+                return;
+
             new RemoveMultipleCoveredIndividualsWindow { Owner = PreparerWindow.Instance }.ShowDialog(m_acaDoc.Company, WindowVm.SelectedEmployee.Employee);
 
             EmployeeUiShared.ResetCoveredIndividuals();
@@ -404,7 +407,7 @@ namespace AcaPreparer.F1095C.Y2021
             // dashes, differs from the employee's own. The employee's own row and entries already
             // marked for permanent delete do not count.
             if (WindowVm.SelectedEmployee.Employee.CoveredIndividuals.Any(ci =>
-                CoveredIndividual(ci).Ssn.Replace("-", "") != Employee(WindowVm.SelectedEmployee.Employee).Ssn.Replace("-", "") &&
+                (CoveredIndividual(ci).Ssn ?? "").Replace("-", "") != (Employee(WindowVm.SelectedEmployee.Employee).Ssn ?? "").Replace("-", "") &&
                 ci.AcdStatus != AcdStatus.PermanentDelete &&
                 ci.AcdStatus != AcdStatus.TestPermanentDelete))
             {
