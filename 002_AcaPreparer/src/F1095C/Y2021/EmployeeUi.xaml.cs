@@ -69,6 +69,8 @@ namespace AcaPreparer.F1095C.Y2021 {
             // replaced. Clearing DataContext releases the bindings to this control.
             foreach (PreparerWindow.ViewModel.EmployeeViewModel employeeVm in WindowVm.Employees)
                 unsubscribeFromEvents(employeeVm);
+            WindowVm.SelectedEmployeeChanged -= WindowVm_SelectedEmployeeChanged;
+            WindowVm.StateFilingsCheckChanged -= WindowVm_StateFilingsCheckChanged;
             DataContext = null;
         }
 
