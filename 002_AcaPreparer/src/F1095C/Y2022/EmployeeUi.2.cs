@@ -26,9 +26,9 @@ namespace AcaPreparer.F1095C.Y2022
                 return;
             if (emp.Entity.AcdStatus == AcdStatus.Deleted)
                 return;
-            // Only the first tab-separated line is used as a row. With multi-line text, the last
-            // field picks up the newline and the text after it.
-            List<string> values = Clipboard.GetText().Split("\t".ToCharArray()).ToList();
+            // Only the first line is used as a row, split on tabs. Line endings and later rows
+            // are dropped before splitting.
+            List<string> values = Clipboard.GetText().Replace("\r", "").Split("\n".ToCharArray())[0].Split("\t".ToCharArray()).ToList();
 
             if (values.Count == 0)
                 return;
@@ -302,7 +302,7 @@ namespace AcaPreparer.F1095C.Y2022
 
             // Only the first clipboard line is pasted, and into the single selected row. A blank
             // first line cancels the paste.
-            string clipboardText = lines[0].Trim();
+            string clipboardText = lines[0].TrimEnd();
             if (clipboardText == "")
                 return;
 
@@ -330,10 +330,13 @@ namespace AcaPreparer.F1095C.Y2022
 
                 string columnPath = RadGridViewUtility.GetColumnPath(oCol as GridViewBoundColumnBase);
 
-                // A disabled field does not take a value, so the next value goes to the next
-                // enabled column.
+                // A disabled field uses up its value without being set, so each value stays with
+                // the column it was copied from.
                 if (vm.Entity.GetIsDisabledField(columnPath))
+                {
+                    nValuesUsed++;
                     continue;
+                }
 
                 vm.Entity.Set(columnPath, values[nValuesUsed++]);
             }
@@ -385,8 +388,11 @@ namespace AcaPreparer.F1095C.Y2022
 
             foreach (CoveredIndividualViewModel vm in grid.Items)
             {
-                // The row for the employee themself is never cleared by a column cut.
+                // The row for the employee themself is never cleared by a column cut, nor is a
+                // disabled (computed) field, as in row cut.
                 if (((CoveredIndividual)(object)vm.Entity).IsEmployee)
+                    continue;
+                else if (vm.Entity.GetIsDisabledField(columnPath))
                     continue;
                 else if (vm.Entity.AcdStatus == AcdStatus.Deleted)
                     continue;
