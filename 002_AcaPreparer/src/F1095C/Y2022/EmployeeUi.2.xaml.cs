@@ -325,6 +325,11 @@ namespace AcaPreparer.F1095C.Y2022
 
         private void CoveredIndividualRowDeleteMultiple_Click(object sender, RoutedEventArgs e)
         {
+            if (WindowVm.IsCorrectionMode)
+            {
+                return;
+            }
+
             var window = new RemoveMultipleCoveredIndividualsWindow { Owner = PreparerWindow.Instance };
             window.ShowDialog(m_acaDoc.Company, WindowVm.SelectedEmployee.Employee);
 
@@ -431,7 +436,7 @@ namespace AcaPreparer.F1095C.Y2022
 
             // SSNs are compared without dashes. Only individuals other than the employee, and not
             // already marked for deletion or being edited, need confirmation before removal.
-            bool hasOtherCoveredIndividuals = WindowVm.SelectedEmployee.Employee.CoveredIndividuals.Any(ci => _(ci).Ssn.Replace("-", "") != _(WindowVm.SelectedEmployee.Employee).Ssn.Replace("-", "") && ci.AcdStatus != AcdStatus.Deletion && ci.AcdStatus != AcdStatus.Editing);
+            bool hasOtherCoveredIndividuals = WindowVm.SelectedEmployee.Employee.CoveredIndividuals.Any(ci => (_(ci).Ssn ?? "").Replace("-", "") != (_(WindowVm.SelectedEmployee.Employee).Ssn ?? "").Replace("-", "") && ci.AcdStatus != AcdStatus.Deletion && ci.AcdStatus != AcdStatus.Editing);
             if (hasOtherCoveredIndividuals)
             {
                 var window = new CoveredIndividualRejectionAlertWindow3 { Owner = PreparerWindow.Instance };
