@@ -137,17 +137,24 @@ namespace AcaPreparer.F1095C.Y2022
             // The checkbox is disabled while its cell is in edit mode.
             checkBox.IsEnabled = !parent.IsInEditMode;
             var isMouseOver = false;
+            var detached = false;
+            MouseEventHandler leaveHandler = null;
             // isMouseOver latches true on the first entry and is never reset, so later leaves
             // still take the toggle path.
-            parent.MouseEnter += (sender2, e2) =>
+            MouseEventHandler enterHandler = (sender2, e2) =>
             {
                 isMouseOver = true;
             };
+            parent.MouseEnter += enterHandler;
             // MouseLeave is attached after a 1 ms delay, so a leave raised while the editor is
             // still being set up is not counted.
             TimeoutActions.RunOnTimeout(TimeSpan.FromMilliseconds(1), () =>
             {
-                parent.MouseLeave += (sender2, e2) =>
+                if (detached)
+                {
+                    return;
+                }
+                leaveHandler = (sender2, e2) =>
                 {
                     if (isMouseOver)
                     {
@@ -173,7 +180,17 @@ namespace AcaPreparer.F1095C.Y2022
                     }
 
                 };
+                parent.MouseLeave += leaveHandler;
             });
+            checkBox.Unloaded += (s3, e3) =>
+            {
+                detached = true;
+                parent.MouseEnter -= enterHandler;
+                if (leaveHandler != null)
+                {
+                    parent.MouseLeave -= leaveHandler;
+                }
+            };
         }
     }
 }
