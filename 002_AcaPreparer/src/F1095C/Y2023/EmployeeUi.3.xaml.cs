@@ -351,8 +351,8 @@ namespace AcaPreparer.F1095C.Y2023
             employees.Sort((x, y) =>
                            {
                                // The two count properties are compared as numbers. Every other
-                               // property is read as a string and compared by String.CompareTo, so
-                               // "10" sorts before "9".
+                               // property is read as a string and compared by String.Compare, so
+                               // "10" sorts before "9" and a null value sorts first.
                                if (propertyName == "CoveredIndividualCount")
                                {
                                    if (isAscending) return x.CoveredIndividualCount.CompareTo(y.CoveredIndividualCount);
@@ -366,8 +366,8 @@ namespace AcaPreparer.F1095C.Y2023
 
                                var x1 = x.Entity.Get<string>(propertyName, true);
                                var y1 = y.Entity.Get<string>(propertyName, true);
-                               if (isAscending) return x1.CompareTo(y1);
-                               return -x1.CompareTo(y1);
+                               if (isAscending) return String.Compare(x1, y1);
+                               return -String.Compare(x1, y1);
                            });
             // Both the view-model list and the company's Employees are rebuilt in the new order,
             // so the saved data keeps the order shown.
@@ -418,10 +418,11 @@ namespace AcaPreparer.F1095C.Y2023
             var columnPath = RadGridViewUtility.GetColumnPath(EmployeeGridColumnManager.Selector.SelectedColumns[0]);
             var grid = (RadGridView)EmployeeGridColumnManager.Selector.SelectedColumns[0].DataControl;
             var sb = new StringBuilder();
-            // Writes one line per grid item, including deleted employees, and writes an empty line
-            // for a null value. This keeps line positions aligned with the rows.
+            // Writes one line per grid item, skipping deleted employees as paste does, and writes
+            // an empty line for a null value. This keeps line positions aligned with the rows.
             foreach (EmployeeViewModel evm in grid.Items)
             {
+                if (evm.Entity.AcdStatus == AcdStatus.Deleted) continue;
                 sb.AppendLine(evm.Entity.Get(columnPath)?.ToString());
             }
             Clipboard.SetDataObject(sb.ToString());
@@ -501,6 +502,7 @@ namespace AcaPreparer.F1095C.Y2023
                 var columnPath = RadGridViewUtility.GetColumnPath(m_lastSearchColumn);
                 foreach (EmployeeViewModel vm in WindowVm.Employees)
                 {
+                    if (vm.Entity.AcdStatus == AcdStatus.Deleted) continue;
                     var value = vm.Entity.Get<string>(columnPath, true);
                     SetEmployeeProperty(vm, columnPath, executeReplace(value, findText, replaceText, matchCase, matchEntireCellContents));
                 }
@@ -534,6 +536,7 @@ namespace AcaPreparer.F1095C.Y2023
                 return value;
             }
 
+            if (string.IsNullOrEmpty(value) || findText.Length == 0) return value;
             if (matchCase)
             {
                 // Case-sensitive replacement is plain ordinal String.Replace of every occurrence.
@@ -548,11 +551,12 @@ namespace AcaPreparer.F1095C.Y2023
 
         private void findText(string findText, bool matchCase, bool matchEntireCellContents)
         {
-            // A current column selection restarts the search from the top of that column.
+            // Selecting a different column restarts the search from the top of that column.
             if (EmployeeGridColumnManager.Selector.SelectedColumns.Count != 0)
             {
+                if (m_lastSearchColumn != EmployeeGridColumnManager.Selector.SelectedColumns[0])
+                    m_lastFoundEntity = null;
                 m_lastSearchColumn = EmployeeGridColumnManager.Selector.SelectedColumns[0];
-                m_lastFoundEntity = null;
             }
 
             if (m_lastSearchColumn == null) return;
@@ -603,7 +607,7 @@ namespace AcaPreparer.F1095C.Y2023
 
             // The case-insensitive partial match uses ToLower, while whole-cell matching uses
             // CurrentCultureIgnoreCase.
-            return matchCase ? value.Contains(text) : value.ToLower().Contains(text.ToLower());
+            return value != null && (matchCase ? value.Contains(text) : value.ToLower().Contains(text.ToLower()));
         }
 
         private void EmployeeColumnSort_Click(object sender, RoutedEventArgs e)
@@ -682,8 +686,9 @@ namespace AcaPreparer.F1095C.Y2023
                     ValidationManager.Instance.ValidateEmployeeData(this.WindowVm.CompanyVm.Company, pair.Key.Employee);
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                MessageBox.Show(PreparerWindow.Instance, ex.Message, "Import File", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
