@@ -31,10 +31,10 @@ namespace AcaPreparer.F1095C.Y2023
                 return;
 
             var clipboard = Clipboard.GetText();
-            // The text is split on tabs only, so a multi-line clipboard puts later rows into the
-            // fields that follow. An empty clipboard still gives one empty value, so Count is
-            // never 0 here.
-            List<string> vals = clipboard.Split("\t".ToCharArray()).ToList();
+            // Only the first row is used: line endings and later rows are dropped before the
+            // split on tabs. An empty clipboard still gives one empty value, so Count is never 0
+            // here.
+            List<string> vals = clipboard.Replace("\r", "").Split("\n".ToCharArray())[0].Split("\t".ToCharArray()).ToList();
             if (vals.Count == 0)
                 return;
 
@@ -165,8 +165,8 @@ namespace AcaPreparer.F1095C.Y2023
             foreach (CoveredIndividualViewModel ci in grid.Items)
             {
                 // Each value is written on its own line, in grid order, matching the newline split
-                // used by coveredIndividualColumnPaste. A null value throws here.
-                sb.AppendLine(ci.Entity.Get(path).ToString());
+                // used by coveredIndividualColumnPaste. A null value is written as an empty line.
+                sb.AppendLine(ci.Entity.Get(path)?.ToString());
             }
 
             Clipboard.SetDataObject(sb.ToString());
@@ -311,9 +311,9 @@ namespace AcaPreparer.F1095C.Y2023
             List<string> vals = clipboard.Split("\n".ToCharArray()).ToList();
             if (vals.Count == 0)
                 return;
-            // Only the first clipboard line is pasted, and only into the one SelectedItem. Trim
+            // Only the first clipboard line is pasted, and only into the one SelectedItem. TrimEnd
             // also removes the trailing tab added by coveredIndividualRowCopy.
-            string val = vals[0].Trim();
+            string val = vals[0].TrimEnd();
             if (val == "")
                 return;
 
@@ -340,10 +340,11 @@ namespace AcaPreparer.F1095C.Y2023
                     break;
 
                 string path = RadGridViewUtility.GetColumnPath((GridViewBoundColumnBase)col);
-                // A value is consumed only when the field is editable, so disabled columns are
-                // skipped without shifting the clipboard fields.
+                // A value is consumed for every column, matching coveredIndividualRowCopy, but
+                // only written when the field is editable.
+                string field = fields[count++];
                 if (!ci.Entity.GetIsDisabledField(path))
-                    ci.Entity.Set(path, fields[count++]);
+                    ci.Entity.Set(path, field);
             }
         }
 
