@@ -32,10 +32,11 @@ namespace AcaPreparer.F1095C.Y2023
 			m_isInitializing = true;
 			WindowVm = windowVm;
 			var company = Company;
-			DataContext = this;
 			IsEnabled = false;
 			// A fresh, empty view model replaces any earlier one on every Init.
 			Vm = new StatePageUiViewModel();
+			DataContext = null;
+			DataContext = this;
 			IsEnabled = true;
 		}
 
