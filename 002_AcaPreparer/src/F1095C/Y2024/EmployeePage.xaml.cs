@@ -34,7 +34,7 @@ namespace AcaPreparer.F1095C.Y2024
 			else if (employeeVm.Entity.AcdStatus == AcdStatus.Deleted)
 				return;
 
-			var data = System.Windows.Clipboard.GetText().Split("\t".ToCharArray()).ToList();
+			var data = System.Windows.Clipboard.GetText().Replace("\r", "").Split("\n".ToCharArray())[0].Split("\t".ToCharArray()).ToList();
 
 			if (data.Count == 0)
 				return;
@@ -307,8 +307,9 @@ namespace AcaPreparer.F1095C.Y2024
 			if (data.Count == 0)
 				return;
 
-			// Only the first clipboard line is used. Trim also removes leading and trailing tabs.
-			string rowData = data[0].Trim();
+			// Only the first clipboard line is used. TrimEnd removes the trailing tabs and keeps
+			// leading ones, so an empty first field stays in its column.
+			string rowData = data[0].TrimEnd();
 			if (rowData == "")
 				return;
 
@@ -336,10 +337,11 @@ namespace AcaPreparer.F1095C.Y2024
 
 				string columnPath = RadGridViewUtility.GetColumnPath((GridViewBoundColumnBase)column);
 
-				// A disabled field does not consume a clipboard field, so i advances only for
-				// enabled columns.
+				// A disabled field still consumes a clipboard field, so i advances for every
+				// column.
 				if (!individualVm.Entity.GetIsDisabledField(columnPath))
-					individualVm.Entity.Set(columnPath, cols[i++]);
+					individualVm.Entity.Set(columnPath, cols[i]);
+				i++;
 			}
 		}
 
