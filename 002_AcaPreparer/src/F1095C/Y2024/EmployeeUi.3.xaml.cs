@@ -410,17 +410,17 @@ namespace AcaPreparer.F1095C.Y2024
 				else
 				{
 					// Other properties are compared as strings in the current culture, so numbers
-					// stored as text order by text, e.g. "10" before "9".
+					// stored as text order by text, e.g. "10" before "9"; a null value sorts first.
 					var xValue = x.Entity.Get<string>(propertyName, true);
 					var yValue = y.Entity.Get<string>(propertyName, true);
 
 					if (isAscending)
 					{
-						return xValue.CompareTo(yValue);
+						return String.Compare(xValue, yValue);
 					}
 					else
 					{
-						return -xValue.CompareTo(yValue);
+						return -String.Compare(xValue, yValue);
 					}
 				}
 			});
@@ -482,7 +482,7 @@ namespace AcaPreparer.F1095C.Y2024
 			{
 				// One line per grid row in the grid's current order, the same order that paste
 				// uses.
-				sb.AppendLine(item.Entity.Get(path).ToString());
+				sb.AppendLine((item.Entity.Get(path) ?? "").ToString());
 			}
 
 			Clipboard.SetDataObject(sb.ToString());
@@ -513,13 +513,14 @@ namespace AcaPreparer.F1095C.Y2024
 				return;
 			}
 
-			// i moves forward only for rows that are not UNT, so pasted lines fill the editable
-			// rows in order and skip UNT rows without using up a line.
+			// i moves forward for every row, so pasted lines line up with the grid rows as copy
+			// writes them; UNT rows use up their line but keep their values.
 			int i = 0;
 			foreach (var item in grid.Items.Cast<EmployeeViewModel>())
 			{
 				if (item.Entity.AcdStatus == AcdStatus.UNT)
 				{
+					i++;
 					continue;
 				}
 
@@ -560,8 +561,8 @@ namespace AcaPreparer.F1095C.Y2024
 			findText = findText ?? "";
 			replaceText = replaceText ?? "";
 
-			// Replace All acts on every employee in the first selected column. A single replace
-			// acts only on the last match that findText found.
+			// Replace All acts on every employee but UNT rows in the first selected column. A single
+			// replace acts only on the last match that findText found.
 			if (isReplaceAllSelected)
 			{
 				if (EmployeeGridColumnManager.Selector.SelectedColumns.Count == 0)
@@ -574,6 +575,10 @@ namespace AcaPreparer.F1095C.Y2024
 
 				foreach (var evm in WindowVm.Employees)
 				{
+					if (evm.Entity.AcdStatus == AcdStatus.UNT)
+					{
+						continue;
+					}
 					var value = evm.Entity.Get<string>(path, true);
 
 					EmployeeUiShared.SetEmployeeProperty(evm, path, executeReplace(value, findText, replaceText, matchCase, matchEntireCellContents));
@@ -613,6 +618,10 @@ namespace AcaPreparer.F1095C.Y2024
 			}
 			else
 			{
+				if (string.IsNullOrEmpty(value) || findText.Length == 0)
+				{
+					return value;
+				}
 				if (matchCase)
 				{
 					return value.Replace(findText, replaceText);
@@ -625,10 +634,14 @@ namespace AcaPreparer.F1095C.Y2024
 
 		private void findText(string findText, bool matchCase, bool matchEntireCellContents)
 		{
+			// Selecting a different column restarts the search from the top of that column.
 			if (EmployeeGridColumnManager.Selector.SelectedColumns.Count != 0)
 			{
+				if (m_lastSearchColumn != EmployeeGridColumnManager.Selector.SelectedColumns[0])
+				{
+					m_lastFoundEntity = null;
+				}
 				m_lastSearchColumn = EmployeeGridColumnManager.Selector.SelectedColumns[0];
-				m_lastFoundEntity = null;
 			}
 
 			if (m_lastSearchColumn == null)
@@ -694,6 +707,10 @@ namespace AcaPreparer.F1095C.Y2024
 			}
 			else
 			{
+				if (value == null)
+				{
+					return false;
+				}
 				if (matchCase)
 				{
 					return value.Contains(text);
@@ -758,8 +775,8 @@ namespace AcaPreparer.F1095C.Y2024
 					var ssn = lineValues[0].Replace("-", "");
 
 					// SSNs are compared with dashes removed on both sides. SingleOrDefault throws
-					// when two employees share an SSN, and the empty catch below then ends the
-					// import with no change.
+					// when two employees share an SSN, and the catch below then ends the import
+					// with no change and shows the error.
 					var evm = WindowVm.Employees.Where(vm => @_(vm.Employee).Ssn.Replace("-", "") == ssn).SingleOrDefault();
 
 					if (evm == null)
@@ -802,8 +819,9 @@ namespace AcaPreparer.F1095C.Y2024
 					ValidationManager.Instance.ValidateEmployeeData(WindowVm.CompanyVm.Company, kv.Key.Employee);
 				}
 			}
-			catch
+			catch (Exception ex)
 			{
+				MessageBox.Show(ex.Message, "Import File", MessageBoxButton.OK, MessageBoxImage.Error);
 			}
 		}
 
