@@ -71,6 +71,9 @@ namespace AcaPreparer.F1095C.Y2024
 				unsubscribeFromEvents(empVm);
 			}
 
+			WindowVm.SelectedEmployeeChanged -= WindowVm_SelectedEmployeeChanged;
+			WindowVm.StateFilingsCheckChanged -= WindowVm_StateFilingsCheckChanged;
+
 			// Cleared last so bindings drop after the event handlers are detached.
 			DataContext = null;
 		}
