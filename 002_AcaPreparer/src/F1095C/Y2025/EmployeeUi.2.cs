@@ -309,6 +309,9 @@ namespace AcaPreparer.F1095C.Y2025
 
         private void CoveredIndividualRowDeleteMultiple_Click(object sender, RoutedEventArgs e)
         {
+            if (WindowVm.IsCorrectionMode)
+                return;
+
             new RemoveMultipleCoveredIndividualsWindow()
             {
                 Owner = PreparerWindow.Instance
