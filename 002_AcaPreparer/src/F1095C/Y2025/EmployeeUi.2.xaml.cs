@@ -328,12 +328,12 @@ namespace AcaPreparer.F1095C.Y2025
                     // Employee property
                     var xValue = x.Entity.Get<string>(propertyName, true);
                     // Values come back as strings, so this sort is lexical: "10" sorts before "9".
-                    // If either value is null, CompareTo throws.
+                    // A null value sorts before any other.
                     var yValue = y.Entity.Get<string>(propertyName, true);
                     if (isAscending)
-                        return xValue.CompareTo(yValue);
+                        return string.Compare(xValue, yValue);
                     else
-                        return -1 * xValue.CompareTo(yValue);
+                        return -1 * string.Compare(xValue, yValue);
                 }
             });
 
@@ -400,9 +400,9 @@ namespace AcaPreparer.F1095C.Y2025
 
             foreach (EmployeeViewModel evm in employees)
             {
-                // Every row is copied, deleted ones included, while cut and paste skip deleted
-                // rows. A column copied and then pasted back onto a grid that has deleted rows
-                // therefore shifts its values.
+                // Deleted rows are skipped, as in cut and paste, so a column copied and then
+                // pasted back lines up with the same rows.
+                if (evm.Entity.AcdStatus == AcdStatus.Delete) continue;
                 sb.AppendLine((evm.Entity.Get(columnPath) ?? "").ToString());
             }
 
@@ -500,6 +500,7 @@ namespace AcaPreparer.F1095C.Y2025
 
                 foreach (var evm in WindowVm.Employees)
                 {
+                    if (evm.Entity.AcdStatus == AcdStatus.Delete) continue;
                     var currentValue = evm.Entity.Get<string>(columnPath, true);
 
                     EmployeeUiShared.SetEmployeeProperty(evm, columnPath, executeReplace(currentValue, findText, replaceText, matchCase, matchEntireCellContents));
@@ -537,6 +538,8 @@ namespace AcaPreparer.F1095C.Y2025
             }
             else
             {
+                if (string.IsNullOrEmpty(value) || findText.Length == 0)
+                    return value;
                 if (matchCase)
                 {
                     // Match case
@@ -557,8 +560,9 @@ namespace AcaPreparer.F1095C.Y2025
             if (EmployeeGridColumnManager.Selector.SelectedColumns.Count > 0)
             {
                 // Picking a new column restarts the search from the top.
+                if (m_lastSearchColumn != EmployeeGridColumnManager.Selector.SelectedColumns[0])
+                    m_lastFoundEntity = null;
                 m_lastSearchColumn = EmployeeGridColumnManager.Selector.SelectedColumns[0];
-                m_lastFoundEntity = null;
             }
 
             if (m_lastSearchColumn == null) return; // early break when no column selected
@@ -630,6 +634,8 @@ namespace AcaPreparer.F1095C.Y2025
             }
             else
             {
+                if (value == null)
+                    return false;
                 if (matchCase)
                 {
                     // Match case
@@ -688,7 +694,7 @@ namespace AcaPreparer.F1095C.Y2025
 
                         // The SSN match ignores dashes on both sides, so "123-45-6789" in the file
                         // matches a stored "123456789". SingleOrDefault throws when two employees
-                        // share an SSN, and that exception is swallowed by the empty catch below,
+                        // share an SSN, and that exception is reported by the catch below,
                         // so nothing is imported at all.
                         var evm = WindowVm.Employees.Where((vm) => { return ToY2025(vm.Employee).Ssn.Replace("-", "") == ssn; }).SingleOrDefault();
                         if (evm == null)
@@ -725,7 +731,10 @@ namespace AcaPreparer.F1095C.Y2025
                     ValidationManager.Instance.ValidateEmployeeData(this.WindowVm.CompanyVm.Company, employee.Key.Employee);
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, "Import File", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
         }
 
         private void EmployeeColumnContextMenu_ContextMenuOpening(object sender, ContextMenuEventArgs e)
