@@ -30,7 +30,7 @@ namespace AcaPreparer.F1095C.Y2025
             // Deleted employees are never overwritten by a paste.
             if (selectedEmployeeVm.Entity.AcdStatus == AcdStatus.Deleted)
                 return;
-            List<string> clipboardItems = Clipboard.GetText().Split("\t".ToCharArray()).ToList();
+            List<string> clipboardItems = Clipboard.GetText().Replace("\r", "").Split("\n".ToCharArray())[0].Split("\t".ToCharArray()).ToList();
             if (clipboardItems.Count == 0)
                 return;
             int clipboardIdx = 0;
@@ -309,9 +309,9 @@ namespace AcaPreparer.F1095C.Y2025
             List<string> clipboardRows = Clipboard.GetText().Replace("\r", "").Split("\n".ToCharArray()).ToList();
             if (clipboardRows.Count == 0)
                 return;
-            string firstClipboardRow = clipboardRows[0].Trim();
+            string firstClipboardRow = clipboardRows[0];
             // A blank first row cancels the paste, so no fields get cleared.
-            if (firstClipboardRow == "")
+            if (firstClipboardRow.Trim() == "")
                 return;
             CoveredIndividualViewModel selectedCoveredIndividualVm = (CoveredIndividualViewModel)coveredIndividualsGrid.SelectedItem;
             if (selectedCoveredIndividualVm.Entity.AcdStatus == AcdStatus.Deleted)
@@ -331,13 +331,13 @@ namespace AcaPreparer.F1095C.Y2025
                 if (clipboardIdx >= clipboardColumns.Count)
                     return;
                 string path = RadGridViewUtility.GetColumnPath((Telerik.Windows.Controls.GridViewBoundColumnBase)column);
-                // Disabled fields consume no clipboard value. Values go to the enabled columns in
-                // order.
+                // Disabled fields consume their clipboard value without being set, so each value
+                // stays with its own column, as coveredIndividualRowCopy writes them.
                 if (!selectedCoveredIndividualVm.Entity.GetIsDisabledField(path))
                 {
                     selectedCoveredIndividualVm.Entity.Set(path, clipboardColumns[clipboardIdx]);
-                    clipboardIdx++;
                 }
+                clipboardIdx++;
             }
         }
 
