@@ -86,6 +86,8 @@ namespace AcaPreparer.F1095C.Y2025
          // Handlers attached in Init are detached before the DataContext is cleared.
          foreach (var employeeVm in WindowVm.Employees)
             unsubscribeFromEvents(employeeVm);
+         WindowVm.SelectedEmployeeChanged -= WindowVm_SelectedEmployeeChanged;
+         WindowVm.StateFilingsCheckChanged -= WindowVm_StateFilingsCheckChanged;
          DataContext = null;
       }
       #endregion
