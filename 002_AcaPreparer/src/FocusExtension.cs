@@ -76,7 +76,7 @@ namespace AcaPreparer
 
                 // Resetting to false lets the next assignment of true register as a change.
                 // Without it, binding true twice in a row would not raise this callback again.
-                SetDoFocus(d, false);
+                d.SetCurrentValue(DoFocusProperty, false);
             }
         }
         #endregion Private Static Methods
@@ -186,7 +186,7 @@ namespace AcaPreparer
                     {
                         Window wnd = uie.FindVisualParent<Window>();
                         // With no Window ancestor (for example before the element is in the visual
-                        // tree), nothing is attached and no entry is made.
+                        // tree), nothing is attached and no entry is made until the element loads.
                         if (wnd != null)
                         {
                             // Remove-then-add keeps exactly one subscription per handler, even
@@ -218,6 +218,11 @@ namespace AcaPreparer
                                         IsEnabled = true
                                     });
                             }
+                        }
+                        else if (uie is FrameworkElement fe)
+                        {
+                            fe.Loaded -= _uie_OnLoaded;
+                            fe.Loaded += _uie_OnLoaded;
                         }
                     }
                 }
@@ -256,6 +261,23 @@ namespace AcaPreparer
                 if (_mouseDownSelectTextObjects.Contains(d))
                 {
                     _mouseDownSelectTextObjects.Remove(d);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Event handler of FrameworkElement.Loaded, retrying registration once a window exists.
+        /// </summary>
+        /// <param name="sender">Object that sends the event.</param>
+        /// <param name="e">Event arguments of the event.</param>
+        private static void _uie_OnLoaded(object sender, RoutedEventArgs e)
+        {
+            if (sender is FrameworkElement fe)
+            {
+                fe.Loaded -= _uie_OnLoaded;
+                if (GetSelectText(fe) == true)
+                {
+                    OnSelectTextPropertyChanged(fe, new DependencyPropertyChangedEventArgs(SelectTextProperty, false, true));
                 }
             }
         }
