@@ -54,10 +54,10 @@ namespace AcaPreparer
             // always returns -1.
             if (count != -1 && count < 0) throw new System.ArgumentOutOfRangeException("count");
 
-            // The result counts from the start of the skipped range, not from the start of the
-            // list. With index 3, a match at list position 5 returns 2, and a match at position 3
-            // returns 0.
-            int currentIndex = 0;
+            // The result counts from the start of the list, not from the start of the skipped
+            // range. With index 3, a match at list position 5 returns 5, and a match at position 3
+            // returns 3.
+            int currentIndex = index;
             // Get the items at the given index, then limit the search to the given count.
             foreach (T item in items.Skip(index).Take(count))
             {
