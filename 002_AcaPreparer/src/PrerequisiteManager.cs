@@ -44,6 +44,7 @@ namespace AcaPreparer
                 }
                 else if (Download() &&
                     Install() &&
+                    RestoreCurrentDirectory() &&
                     Load())
                 {
                     Logger.Log("Prerequisite has been downloaded, installed and loaded successfully.");
@@ -61,6 +62,12 @@ namespace AcaPreparer
             {
                 Environment.CurrentDirectory = _originalCurrentDirectory;
             }
+        }
+
+        private static bool RestoreCurrentDirectory()
+        {
+            Environment.CurrentDirectory = _originalCurrentDirectory;
+            return true;
         }
 
         public static bool Load()
