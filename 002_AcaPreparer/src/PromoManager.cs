@@ -27,6 +27,7 @@ namespace AcaPreparer
 		private static bool m_isRunning = false;
 		private static bool m_isDownloadComplete = false;
 		private static bool m_isEnrollmentDataLoaded = false;
+		private static Task m_task = null;
 		private static PromoManagerEnrollmentData m_enrollmentData = new PromoManagerEnrollmentData();
 		#endregion
 
@@ -157,7 +158,8 @@ namespace AcaPreparer
 			m_isRunning = true;
 			// The task runs on the thread pool, and Start returns without waiting for the first
 			// request.
-			new Task(() => runThread()).Start();
+			m_task = new Task(() => runThread());
+			m_task.Start();
 		}
 
 		/// <summary>
@@ -178,7 +180,7 @@ namespace AcaPreparer
 			{
 				Logger.Log("[PromoManager::Restart] Background thread is already running...");
 				Stop();
-				while (m_isRunning)
+				while (m_task != null && !m_task.IsCompleted)
 				{
 					System.Threading.Thread.Sleep(100);
 				}
