@@ -45,6 +45,14 @@ namespace AcaPreparer.Tests.CoreTests {
 		}
 
 		[Fact]
+		public void AnIniWithoutACompanyNameIsRefused() {
+			var path = Path.Combine( m_fixture.Folder, "Company_ACAC_2023.eini" );
+			WriteCompanyIni( path, "No", companyName: null );
+			var error = Assert.Throws<System.Exception>( () => new CompanyIni( path ) );
+			Assert.Contains( "missing CompanyName", error.Message );
+		}
+
+		[Fact]
 		public void AForeignCompanyKeepsStateAndZipAsForeignOnes() {
 			var companyIni = read( "No", "CA" );
 			Assert.Equal( "", companyIni.State );

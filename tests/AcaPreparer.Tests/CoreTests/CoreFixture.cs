@@ -87,8 +87,8 @@ namespace AcaPreparer.Tests.CoreTests {
 		}
 
 		/// <summary>Writes a company .eini encrypted as the program's key reads it.</summary>
-		public static void WriteCompanyIni( string path, string testDrive, string country = "US" ) {
-			var text = "[COMPANY]\r\nCompanyName=Acme Health\r\nAddress1=1 Main St\r\nCity=Springfield\r\nCountry=" + country + "\r\nState=IL\r\nZip=62701\r\n"
+		public static void WriteCompanyIni( string path, string testDrive, string country = "US", string companyName = "Acme Health" ) {
+			var text = "[COMPANY]\r\n" + ( companyName == null ? "" : "CompanyName=" + companyName + "\r\n" ) + "Address1=1 Main St\r\nCity=Springfield\r\nCountry=" + country + "\r\nState=IL\r\nZip=62701\r\n"
 				+ "[CONTACT]\r\nFirstName=Pat\r\nLastName=Lee\r\nPhone=5551234567\r\n[PREPARER]\r\nEin=" + PreparerEin + "\r\n"
 				+ "[COMPANY_SETUP]\r\n" + ( testDrive == null ? "" : "AcaTestDrive=" + testDrive + "\r\n" ) + "VendorCustomerID=C42\r\n[ACA]\r\nSsnMask=XXX-XX-\r\n";
 			using ( var aes = Aes.Create() ) {
