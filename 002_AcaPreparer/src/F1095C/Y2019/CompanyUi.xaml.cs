@@ -566,6 +566,7 @@ namespace AcaPreparer.F1095C.Y2019
             page.Vm.StateName = stateName;
             page.Vm.StateDisplayName = stateDisplayName;
             page.MonthlyValueChanged += MonthlyValueChangedHandler;
+            page.Vm.CompanySafeHarborCodes = Vm.CompanySafeHarborCodes;
 
             // Bind this state's SafeHarborCodes
             var binding = new Binding("CompanySafeHarborCodes")
