@@ -40,12 +40,13 @@ namespace AcaPreparer.F1095C.Y2019
             m_isInitializing = true;
             WindowVm = windowVm;
             Company company = MyCompany();
-            DataContext = this;
             // Disabled while the view model is created and re-enabled once it is in place, so no
             // edits arrive half-initialized.
             this.IsEnabled = false;
 
             Vm = new StatePageUiViewModel();
+            DataContext = null;
+            DataContext = this;
 
             this.IsEnabled = true;
         }
