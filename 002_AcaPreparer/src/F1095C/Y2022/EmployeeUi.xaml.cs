@@ -264,7 +264,8 @@ namespace AcaPreparer.F1095C.Y2022 {
 
 			sortedEmployees.Sort(delegate(PreparerWindow.ViewModel.EmployeeViewModel x, PreparerWindow.ViewModel.EmployeeViewModel y) {
 				// The two count columns are compared as numbers. Every other property is compared
-				// as its string value, so "10" sorts before "9".
+				// as its string value, so "10" sorts before "9"; string.Compare orders a null value
+				// first.
 				if (propertyName == "CoveredIndividualCount") {
 					return isAscending ? x.CoveredIndividualCount.CompareTo(y.CoveredIndividualCount) : -(x.CoveredIndividualCount.CompareTo(y.CoveredIndividualCount));
 				}
@@ -274,7 +275,7 @@ namespace AcaPreparer.F1095C.Y2022 {
 
 				string valueX = x.Entity.Get<string>(propertyName, true);
 				string valueY = y.Entity.Get<string>(propertyName, true);
-				return isAscending ? valueX.CompareTo(valueY) : -(valueX.CompareTo(valueY));
+				return isAscending ? string.Compare(valueX, valueY) : -(string.Compare(valueX, valueY));
 			});
 
 			// The view-model list and the company's employee list are both rebuilt in the same
@@ -322,8 +323,11 @@ namespace AcaPreparer.F1095C.Y2022 {
 
 			foreach (PreparerWindow.ViewModel.EmployeeViewModel employeeVm in grid.Items) {
 				// One line is written per grid row in display order, matching the order
-				// employeeColumnPaste reads them back.
-				sb.AppendLine(employeeVm.Entity.Get(propertyName).ToString());
+				// employeeColumnPaste reads them back; InputOgAced rows are skipped, as there.
+				if (employeeVm.Entity.AcdStatus == AcdStatus.InputOgAced) {
+					continue;
+				}
+				sb.AppendLine((employeeVm.Entity.Get(propertyName) ?? "").ToString());
 			}
 
 			System.Windows.Clipboard.SetDataObject(sb.ToString());
@@ -396,8 +400,8 @@ namespace AcaPreparer.F1095C.Y2022 {
 				replaceText = "";
 			}
 
-			// Replace All works on the selected column across every employee. A single replace
-			// changes only the cell of the last find match.
+			// Replace All works on the selected column across every employee not InputOgAced. A
+			// single replace changes only the cell of the last find match.
 			if (isReplaceAllSelected) {
 				if (EmployeeGridColumnManager.Selector.SelectedColumns.Count == 0) {
 					return;
@@ -407,6 +411,9 @@ namespace AcaPreparer.F1095C.Y2022 {
 				string propertyName = RadGridViewUtility.GetColumnPath(m_lastSearchColumn);
 
 				foreach (PreparerWindow.ViewModel.EmployeeViewModel employeeVm in this.WindowVm.Employees) {
+					if (employeeVm.Entity.AcdStatus == AcdStatus.InputOgAced) {
+						continue;
+					}
 					string cellText = employeeVm.Entity.Get<string>(propertyName, true);
 					EmployeeUiShared.SetEmployeeProperty(employeeVm, propertyName, executeReplace(cellText, findText, replaceText, matchCase, matchEntireCellContents));
 				}
@@ -444,6 +451,9 @@ namespace AcaPreparer.F1095C.Y2022 {
 					}
 				}
 			}
+			if (value == null || findText.Length == 0) {
+				return value;
+			}
 			if (matchCase) {
 				return value.Replace(findText, replaceText);
 			} else {
@@ -455,11 +465,13 @@ namespace AcaPreparer.F1095C.Y2022 {
 		}
 
 		private void findText(string findText, bool matchCase, bool matchEntireCellContents) {
-			// Choosing a column starts a new search from the top. Without a selection, the search
+			// Choosing a different column starts a new search from the top. Otherwise the search
 			// continues in the last column searched.
 			if (EmployeeGridColumnManager.Selector.SelectedColumns.Count != 0) {
+				if (m_lastSearchColumn != EmployeeGridColumnManager.Selector.SelectedColumns[0]) {
+					m_lastFoundEntity = null;
+				}
 				m_lastSearchColumn = EmployeeGridColumnManager.Selector.SelectedColumns[0];
-				m_lastFoundEntity = null;
 			}
 
 			if (m_lastSearchColumn == null) {
@@ -515,6 +527,9 @@ namespace AcaPreparer.F1095C.Y2022 {
 				} else {
 					return string.Equals(text, value, StringComparison.CurrentCultureIgnoreCase);
 				}
+			}
+			if (value == null) {
+				return false;
 			}
 			if (matchCase) {
 				return value.Contains(text);
@@ -605,7 +620,9 @@ namespace AcaPreparer.F1095C.Y2022 {
 					EntityDefManager.Instance.RunSyncretizeHandlers(pair.Key.Employee);
 					ValidationManager.Instance.ValidateEmployeeData(this.WindowVm.CompanyVm.Company, pair.Key.Employee);
 				}
-			} catch {}
+			} catch (Exception ex) {
+				System.Windows.MessageBox.Show(ex.Message, "Import File", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+			}
 		}
 
 		private void EmployeeColumnContextMenu_ContextMenuOpening(object sender, ContextMenuEventArgs e) {
