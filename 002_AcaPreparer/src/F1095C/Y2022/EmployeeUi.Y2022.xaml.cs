@@ -59,6 +59,8 @@ private AcaSupport.F1095C.Y2022.CoveredIndividual _(AcaSupport.Prototypes.Covere
         public void Cleanup() {
           foreach(PreparerWindow.ViewModel.EmployeeViewModel employeeVm in WindowVm.Employees)
             unsubscribeFromEvents(employeeVm); 
+          WindowVm.SelectedEmployeeChanged -= WindowVm_SelectedEmployeeChanged;
+          WindowVm.StateFilingsCheckChanged -= WindowVm_StateFilingsCheckChanged;
           
           this.DataContext = null;
         }
