@@ -285,8 +285,7 @@ namespace AcaPreparer.F1095C.Y2020
 		//-----------------------------------------------------------------
 		public void RemoveMultipleCoveredIndividuals()
 		{
-			// The same guard is in RemoveMultipleEmployees; the row-delete click handler below has
-			// no such check.
+			// The same guard is in RemoveMultipleEmployees and in the row-delete click handler below.
 			if (WindowVm.IsCorrectionMode) //if is correction, is business logic error, but do nothing in release build since ui does not allow during correction mode
 				return;
 			new RemoveMultipleCoveredIndividualsWindow
@@ -301,6 +300,8 @@ namespace AcaPreparer.F1095C.Y2020
 		//-----------------------------------------------------------------
 		void CoveredIndividualRowDeleteMultiple_Click(object sender, RoutedEventArgs e)
 		{
+			if (WindowVm.IsCorrectionMode)
+				return;
 			new RemoveMultipleCoveredIndividualsWindow
 			{
 				Owner = PreparerWindow.Instance
@@ -413,7 +414,7 @@ namespace AcaPreparer.F1095C.Y2020
 			// The prompt only fires when a covered individual other than the employee would be
 			// lost; the SSNs are compared with dashes removed, and rows already deleted or newly
 			// inserted in this session do not count.
-			if (WindowVm.SelectedEmployee.Employee.CoveredIndividuals.Any(ci => coveredIndividual(ci).Ssn.Replace("-", "") != employee(WindowVm.SelectedEmployee.Employee).Ssn.Replace("-", "") && ci.AcdStatus != AcdStatus.Deleted && ci.AcdStatus != AcdStatus.Inserted))
+			if (WindowVm.SelectedEmployee.Employee.CoveredIndividuals.Any(ci => (coveredIndividual(ci).Ssn ?? "").Replace("-", "") != (employee(WindowVm.SelectedEmployee.Employee).Ssn ?? "").Replace("-", "") && ci.AcdStatus != AcdStatus.Deleted && ci.AcdStatus != AcdStatus.Inserted))
 			{
 				var dialogResult = new CoveredIndividualRejectionAlertWindow3
 				{
