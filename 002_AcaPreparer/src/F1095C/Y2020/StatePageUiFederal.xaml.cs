@@ -27,11 +27,12 @@ namespace AcaPreparer.F1095C.Y2020
             m_isInitializing = true;
             WindowVm = windowVm;
             var company = CompanyVm;
-            this.DataContext = this;
             this.IsEnabled = false;
             // The federal page always builds its own empty view model rather than receiving one
             // from outside.
             Vm = new StatePageUiViewModel();
+            this.DataContext = null;
+            this.DataContext = this;
             this.IsEnabled = true;
         }
         private void MonthlyValueChangedHandler(object sender, RoutedEventArgs e)
