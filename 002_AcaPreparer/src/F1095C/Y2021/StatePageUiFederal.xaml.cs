@@ -46,9 +46,10 @@ namespace AcaPreparer.F1095C.Y2021
 
             var company = Company;
 
-            this.DataContext = this;
             IsEnabled = false;
             Vm = new StatePageUiViewModel();
+            this.DataContext = null;
+            this.DataContext = this;
             this.IsEnabled = true;
 
         }
