@@ -38,11 +38,12 @@ namespace AcaPreparer.F1095C.Y2022 {
             // Result unused; the call only checks that the company casts to the 2022 type.
             GetCompany();
 
-            this.DataContext = this;
             this.IsEnabled = false;
             // The federal page always gets a fresh, empty view model, so its Vm holds no state
             // code or entity.
             Vm = new StatePageUiViewModel();
+            this.DataContext = null;
+            this.DataContext = this;
             this.IsEnabled = true;
         }
 
