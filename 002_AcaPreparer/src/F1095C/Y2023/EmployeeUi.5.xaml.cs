@@ -267,12 +267,12 @@ namespace AcaPreparer.F1095C.Y2023
             EmployeeUiShared.ResetCoveredIndividuals(false);
         }
 
-        /// <summary>
-        /// Unlike RemoveMultipleCoveredIndividuals, this handler does not check correction mode
-        /// itself.
-        /// </summary>
         private void CoveredIndividualRowDeleteMultiple_Click(object sender, RoutedEventArgs e)
         {
+            if( WindowVm.IsCorrectionMode )
+            {
+                return;
+            }
             new RemoveMultipleCoveredIndividualsWindow() { Owner = PreparerWindow.Instance }.ShowDialog( m_acaDoc.Company, WindowVm.SelectedEmployee.Employee );
             EmployeeUiShared.ResetCoveredIndividuals(false);
         }
