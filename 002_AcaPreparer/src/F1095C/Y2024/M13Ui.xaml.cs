@@ -282,6 +282,8 @@ namespace AcaPreparer.F1095C.Y2024
 
         private void CoveredIndividualRowDeleteMultiple_Click(object sender, RoutedEventArgs e)
         {
+            if (this.WindowVm.IsCorrectionMode)
+                return;
             var window = new RemoveMultipleCoveredIndividualsWindow
             {
                 Owner = PreparerWindow.Instance
