@@ -72,6 +72,8 @@ namespace AcaPreparer.F1095C.Y2023
             {
                 this.unsubscribeFromEvents(employeeVm);
             }
+            this.WindowVm.SelectedEmployeeChanged -= WindowVm_SelectedEmployeeChanged;
+            this.WindowVm.StateFilingsCheckChanged -= WindowVm_StateFilingsCheckChanged;
             this.DataContext = null;
         }
 
