@@ -32,11 +32,12 @@ namespace AcaPreparer.F1095C.Y2024 {
             this.WindowVm = windowVm;
             var company = (AcaSupport.F1095C.Y2024.Company)Company;
 
-            this.DataContext = this;
             // The page is disabled while a fresh view model replaces any earlier one, so each Init
             // starts from an empty StatePageUiViewModel.
             this.IsEnabled = false;
             this.Vm = new StatePageUiViewModel();
+            this.DataContext = null;
+            this.DataContext = this;
             this.IsEnabled = true;
         }
 
