@@ -31,11 +31,11 @@ namespace AcaPreparer.F1095C.Y2025
             m_isInitializing = true;
             WindowVm = windowVm;
             GetCompany();
-            // The data context is set before Vm is assigned, so bindings to Vm are evaluated again
-            // only if Vm raises change notification.
-            DataContext = this;
             IsEnabled = false;
             Vm = new StatePageUiViewModel();
+            // The data context is set after Vm is assigned, as Vm raises no change notification.
+            DataContext = null;
+            DataContext = this;
             IsEnabled = true;
         }
 
