@@ -2529,7 +2529,7 @@ namespace AcaPreparer
                 // Each addition selects the new employee, so the last one added stays selected.
                 for (int i = 0; i < count; i++)
                 {
-                    EmployeeViewModel employeeVm = addEmployee();
+                    addEmployee();
                 }
 
                 tabControl.SelectedItem = employeeEntryTab;
