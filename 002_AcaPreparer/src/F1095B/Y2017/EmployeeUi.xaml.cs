@@ -63,7 +63,7 @@ namespace AcaPreparer.F1095B.Y2017
 		}
 
 		private Company COMPANY() { return (Company)WindowVm.CompanyVm.Company; }
-		private static Employee EMPLOYEE(AcaSupport.Prototypes.Employee employee) { return (Employee)employee; }
+		private static Employee AsEmployee(AcaSupport.Prototypes.Employee employee) { return (Employee)employee; }
 		private static CoveredIndividual COVERED_INDIVIDUAL(AcaSupport.Prototypes.CoveredIndividual coveredIndividual) { return (CoveredIndividual)coveredIndividual; }
 
 		public enum StepModes
@@ -468,7 +468,7 @@ namespace AcaPreparer.F1095B.Y2017
 
     public void AddExistingEmployee(AcaSupport.Prototypes.Employee employee)
     {
-      finishAddEmployee(addExistingEmployee(EMPLOYEE(employee)));
+      finishAddEmployee(addExistingEmployee(AsEmployee(employee)));
     }
 
     private void finishAddEmployee(EmployeeViewModel employeeVm)
@@ -660,7 +660,7 @@ namespace AcaPreparer.F1095B.Y2017
 				WindowVm.CoveredIndividuals.Remove(civmToRemove);
 
 				// erase selected covered individual from the MODEL
-				EMPLOYEE(WindowVm.SelectedEmployee.Employee).CoveredIndividuals.Remove(civmToRemove.CoveredIndividual);
+				AsEmployee(WindowVm.SelectedEmployee.Employee).CoveredIndividuals.Remove(civmToRemove.CoveredIndividual);
 				WindowVm.SelectedEmployee.CoveredIndividualCount--;
 				if (WindowVm.SelectedEmployee.CoveredIndividualCount == 0)
 				{
@@ -1279,7 +1279,7 @@ namespace AcaPreparer.F1095B.Y2017
 						// Dashes are removed on both sides, so "123-45-6789" matches "123456789".
 						// SingleOrDefault throws if two employees share an SSN, and the outer
 						// catch then ends the import before any value is applied.
-						var employeeVm = WindowVm.Employees.Where(vm => EMPLOYEE(vm.Employee).Ssn.Replace("-", "") == ssn).SingleOrDefault();
+						var employeeVm = WindowVm.Employees.Where(vm => AsEmployee(vm.Employee).Ssn.Replace("-", "") == ssn).SingleOrDefault();
 						if (employeeVm == null) {
 							// Lines whose SSN matches no employee are collected only after at
 							// least one line has matched. Unmatched lines before the first match,
@@ -1382,7 +1382,7 @@ namespace AcaPreparer.F1095B.Y2017
 
 		private void employeeRowCut()
 		{
-			var employee = EMPLOYEE(((EmployeeViewModel)employeesGrid.SelectedItem).Employee);
+			var employee = AsEmployee(((EmployeeViewModel)employeesGrid.SelectedItem).Employee);
 			if (employee == null) {
 				return;
 			}
@@ -1751,7 +1751,7 @@ namespace AcaPreparer.F1095B.Y2017
 				coveredIndividualsGrid.SelectedItem = coveredIndividual;
 			}
 			COVERED_INDIVIDUAL(coveredIndividual.CoveredIndividual);
-			EMPLOYEE(WindowVm.SelectedEmployee.Employee);
+			AsEmployee(WindowVm.SelectedEmployee.Employee);
 		}
 
 		private void CoveredIndividualColumnCut_Click(object sender, RoutedEventArgs e)

@@ -606,7 +606,7 @@ namespace AcaPreparer.F1095B.Y2018
             WindowVm.Employees.Remove(selectedEmployeeVm);
 
             //remove from the Company
-            ObservableCollection<AcaSupport.Prototypes.Employee> employees = _().Employees;
+            ObservableCollection<AcaSupport.Prototypes.Employee> employees = GetCompany().Employees;
             employees.Remove(selectedEmployeeVm.Employee);
 
             //restablish the desired selected index of the grid
@@ -664,7 +664,7 @@ namespace AcaPreparer.F1095B.Y2018
             WindowVm.CoveredIndividuals.Remove(selectedCoveredIndividualVm);
 
             //remove from the Company
-            _(WindowVm.SelectedEmployee.Employee).CoveredIndividuals.Remove(selectedCoveredIndividualVm.CoveredIndividual);
+            AsEmployee(WindowVm.SelectedEmployee.Employee).CoveredIndividuals.Remove(selectedCoveredIndividualVm.CoveredIndividual);
             // The employee's count is decremented here instead of being recounted. When it reaches
             // zero, the window-level flag is cleared as well.
             WindowVm.SelectedEmployee.CoveredIndividualCount--;
@@ -1298,7 +1298,7 @@ namespace AcaPreparer.F1095B.Y2018
                // employee stored as "123456789" and the reverse. SingleOrDefault throws if two
                // employees share an SSN, and the catch below then abandons the whole import.
                string ssn = terms[0].Replace("-", "");
-               EmployeeViewModel match = WindowVm.Employees.Where(vm => _(vm.Employee).Ssn.Replace("-", "") == ssn).SingleOrDefault();
+               EmployeeViewModel match = WindowVm.Employees.Where(vm => AsEmployee(vm.Employee).Ssn.Replace("-", "") == ssn).SingleOrDefault();
                if (match == null)
                {
                   // An unmatched line is treated as a header, and not recorded as an error, only
@@ -1408,7 +1408,7 @@ namespace AcaPreparer.F1095B.Y2018
       {
          // The cast to the 2018 employee type comes first, so the null check only guards an
          // employee view model whose Employee is null. A null SelectedItem throws before it.
-         Employee employee = _(((EmployeeViewModel)employeesGrid.SelectedItem).Employee);
+         Employee employee = AsEmployee(((EmployeeViewModel)employeesGrid.SelectedItem).Employee);
          if ((Employee)employee == null)
             return;
 
@@ -1802,8 +1802,8 @@ namespace AcaPreparer.F1095B.Y2018
          if (!coveredIndividualsGrid.SelectedItems.Contains(selectedCoveredIndividual))
             coveredIndividualsGrid.SelectedItem = selectedCoveredIndividual;
 
-         _(selectedCoveredIndividual.CoveredIndividual);
-         _(WindowVm.SelectedEmployee.Employee);
+         AsCoveredIndividual(selectedCoveredIndividual.CoveredIndividual);
+         AsEmployee(WindowVm.SelectedEmployee.Employee);
       }
 
       private void CoveredIndividualColumnCut_Click(object sender, RoutedEventArgs e)
@@ -2351,7 +2351,7 @@ namespace AcaPreparer.F1095B.Y2018
          // Cut/Copy/Paste routing in Cut, Copy and Paste does not act on the other grid.
          EmployeeGridColumnManager.Selector.SelectedColumns.Clear();
          var cie = (CoveredIndividualViewModel)e.Cell.DataContext;
-         if (_(cie.CoveredIndividual).IsEmployee)
+         if (AsCoveredIndividual(cie.CoveredIndividual).IsEmployee)
          {
             string path = RadGridViewUtility.GetColumnPath(e.Cell.DataColumn);
             // On the row that represents the employee, the identity columns are read-only here.
@@ -2504,17 +2504,17 @@ namespace AcaPreparer.F1095B.Y2018
       /// Casts the window's company to the 2018 form type that this screen edits. A company of any
       /// other type throws.
       /// </summary>
-      AcaSupport.F1095B.Y2018.Company _()
+      AcaSupport.F1095B.Y2018.Company GetCompany()
       {
          return (AcaSupport.F1095B.Y2018.Company)this.WindowVm.CompanyVm.Company;
       }
 
-      AcaSupport.F1095B.Y2018.Employee _(AcaSupport.Prototypes.Employee employee)
+      AcaSupport.F1095B.Y2018.Employee AsEmployee(AcaSupport.Prototypes.Employee employee)
       {
          return (AcaSupport.F1095B.Y2018.Employee)employee;
       }
 
-      AcaSupport.F1095B.Y2018.CoveredIndividual _(AcaSupport.Prototypes.CoveredIndividual coveredIndividual)
+      AcaSupport.F1095B.Y2018.CoveredIndividual AsCoveredIndividual(AcaSupport.Prototypes.CoveredIndividual coveredIndividual)
       {
          return (AcaSupport.F1095B.Y2018.CoveredIndividual)coveredIndividual;
       }
