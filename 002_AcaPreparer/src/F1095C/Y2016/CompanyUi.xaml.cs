@@ -56,9 +56,9 @@ public partial class CompanyUi {
 	/// Casts the shared company, employee and covered-individual prototypes to the 2016 types; an
 	/// object of another year's type throws InvalidCastException.
 	/// </summary>
-	private AcaSupport.F1095C.Y2016.Company Get_() { return (AcaSupport.F1095C.Y2016.Company) WindowVm.CompanyVm.Company; }
-	private AcaSupport.F1095C.Y2016.Employee Get_(AcaSupport.Prototypes.Employee employee) { return (AcaSupport.F1095C.Y2016.Employee) employee; }
-	private AcaSupport.F1095C.Y2016.CoveredIndividual Get_(AcaSupport.Prototypes.CoveredIndividual coveredIndividual) { return (AcaSupport.F1095C.Y2016.CoveredIndividual) coveredIndividual; }
+	private AcaSupport.F1095C.Y2016.Company GetCompany() { return (AcaSupport.F1095C.Y2016.Company) WindowVm.CompanyVm.Company; }
+	private AcaSupport.F1095C.Y2016.Employee AsEmployee(AcaSupport.Prototypes.Employee employee) { return (AcaSupport.F1095C.Y2016.Employee) employee; }
+	private AcaSupport.F1095C.Y2016.CoveredIndividual AsCoveredIndividual(AcaSupport.Prototypes.CoveredIndividual coveredIndividual) { return (AcaSupport.F1095C.Y2016.CoveredIndividual) coveredIndividual; }
 
 	/// <summary>
 	/// "AllYear" comes first so every monthly operation also covers the all-year column; each
@@ -93,7 +93,7 @@ public partial class CompanyUi {
 		m_acaDoc = acaDoc;
 		this.WindowVm = windowVm;
 
-		var company = Get_();
+		var company = GetCompany();
 
 		WindowVm.CompanyVm = new PreparerWindow.ViewModel.CompanyViewModel {
 			Company = company,
@@ -112,16 +112,16 @@ public partial class CompanyUi {
 		this.IsEnabled = false;
 
 		company.HasForeignAddresses = company.Employees.Any(e => {
-			var countryCode = Get_(e).CountryCode;
+			var countryCode = AsEmployee(e).CountryCode;
 			// Blank, "US" and "USA" all count as domestic; any other code marks the company as
 			// having foreign addresses.
 			return countryCode != null && countryCode != "" && countryCode != "US" && countryCode != "USA";
 		});
 
-		Vm.DoForeignAddressesExist = company.Employees.Any(e => Get_(e).CountryCode != "USA" && Get_(e).CountryCode != "US" &&
-			Get_(e).CountryCode != "" && Get_(e).CountryCode != null);
+		Vm.DoForeignAddressesExist = company.Employees.Any(e => AsEmployee(e).CountryCode != "USA" && AsEmployee(e).CountryCode != "US" &&
+			AsEmployee(e).CountryCode != "" && AsEmployee(e).CountryCode != null);
 
-		Vm.DoCoveredIndividualsExist = company.Employees.Any(e => Get_(e).IsEmployerSponsoredSelfInsured || e.CoveredIndividuals.Count > 0);
+		Vm.DoCoveredIndividualsExist = company.Employees.Any(e => AsEmployee(e).IsEmployerSponsoredSelfInsured || e.CoveredIndividuals.Count > 0);
 		Vm.CompanySafeHarborCodes = createDropdownListWithEmptySelection(GlobalListManager.Instance.Lists["CompanySafeHarborCodes"]);
 
 		// Only fills the form total when the answer is yes; a null answer is treated as no and
@@ -247,7 +247,7 @@ public partial class CompanyUi {
 		if (allEmpsIncluded) {
 			// The total excludes both deleted and processed-delete employees, e.g. 10 employees
 			// with 1 deleted and 1 processed-delete gives "8".
-			Get_().TotalNumberOfFormsFiled = (WindowVm.CompanyVm.Company.Employees.Count -
+			GetCompany().TotalNumberOfFormsFiled = (WindowVm.CompanyVm.Company.Employees.Count -
 					WindowVm.CompanyVm.Company.Employees.Count(e => e.AcdStatus == AcdStatus.DELETED || e.AcdStatus == AcdStatus.PROCESSED_DELETE))
 				.ToString();
 		}
@@ -284,7 +284,7 @@ public partial class CompanyUi {
 			return;
 		}
 
-		var company = Get_();
+		var company = GetCompany();
 
 		// Any answer that belongs only to an authoritative transmittal triggers the warning before
 		// it is cleared.
@@ -363,7 +363,7 @@ public partial class CompanyUi {
 		if (!IsEnabled) {
 			return;
 		}
-		var company = Get_();
+		var company = GetCompany();
 
 		// Monthly safe harbor codes are kept only with 4980H transition relief; unchecking relief
 		// while codes exist asks before clearing them.
@@ -403,12 +403,12 @@ public partial class CompanyUi {
 			return;
 		}
 
-		var company = Get_();
+		var company = GetCompany();
 
 		// Covered individuals or self-insured employees only make sense for a self-insured
 		// employer, so a no answer must clear them first.
 		bool areThereCoveredIndividuals = company.Employees.Any(emp => {
-			var employee = Get_(emp);
+			var employee = AsEmployee(emp);
 			return employee.CoveredIndividuals.Any() || employee.IsEmployerSponsoredSelfInsured;
 		});
 
@@ -417,7 +417,7 @@ public partial class CompanyUi {
 
 			if (warningSelfInsuredAtCompanyLevel.ShowDialog().Value) {
 				foreach (var e2 in company.Employees) {
-					Get_(e2).IsEmployerSponsoredSelfInsured = false;
+					AsEmployee(e2).IsEmployerSponsoredSelfInsured = false;
 					// With change tracking on, covered individuals are marked deleted rather than
 					// removed so the deletion can be recorded.
 					if (Entity.IsChangeTrackingEnabled) {
@@ -448,7 +448,7 @@ public partial class CompanyUi {
 	private void updateAreAllEMployeesIncluded() {
 		// if set to NO we want to clear out any value that was set for TotalNumberOfForms as that field is no longer relevant once the NO value is selected
 		if (!chkAreAllEmployeesIncludedYES.IsChecked.GetValueOrDefault()) {
-			Get_().TotalNumberOfFormsFiled = "";
+			GetCompany().TotalNumberOfFormsFiled = "";
 		}
 		else {
 			updateTotalNumberOfFormsField(chkAreAllEmployeesIncludedYES.IsChecked.GetValueOrDefault());
