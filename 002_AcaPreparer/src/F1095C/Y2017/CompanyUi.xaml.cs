@@ -30,15 +30,15 @@ namespace AcaPreparer.F1095C.Y2017
         private AcaDoc m_acaDoc;
         private bool m_isInitializing = false, m_isScrubbingAuthoritativeTransmittalInfo = false;
 
-        private Company _()
+        private Company GetCompany()
         {
             return (Company)WindowVm.CompanyVm.Company;
         }
-        private Employee _(AcaSupport.Prototypes.Employee employee)
+        private Employee AsEmployee(AcaSupport.Prototypes.Employee employee)
         {
             return (Employee)employee;
         }
-        private CoveredIndividual _(AcaSupport.Prototypes.CoveredIndividual coveredIndividual)
+        private CoveredIndividual AsCoveredIndividual(AcaSupport.Prototypes.CoveredIndividual coveredIndividual)
         {
             return (CoveredIndividual)coveredIndividual;
         }
@@ -76,7 +76,7 @@ namespace AcaPreparer.F1095C.Y2017
             m_acaDoc = acaDoc;
             WindowVm = windowVm;
 
-            AcaSupport.F1095C.Y2017.Company company = _();
+            AcaSupport.F1095C.Y2017.Company company = GetCompany();
             
             WindowVm.CompanyVm = new PreparerWindow.ViewModel.CompanyViewModel()
             {
@@ -101,11 +101,11 @@ namespace AcaPreparer.F1095C.Y2017
             // Null, empty, "US" and "USA" all count as domestic; any other code marks the company
             // as having foreign addresses.
             company.HasForeignAddresses = company.Employees
-                .Any(e => { var c = _(e).CountryCode;  return c != null && c != "" && c != "US" && c != "USA"; });
+                .Any(e => { var c = AsEmployee(e).CountryCode;  return c != null && c != "" && c != "US" && c != "USA"; });
 
-            Vm.DoForeignAddressesExist = company.Employees.Any(e => _(e).CountryCode != "USA" && _(e).CountryCode != "US" && _(e).CountryCode != "" && _(e).CountryCode != null);
+            Vm.DoForeignAddressesExist = company.Employees.Any(e => AsEmployee(e).CountryCode != "USA" && AsEmployee(e).CountryCode != "US" && AsEmployee(e).CountryCode != "" && AsEmployee(e).CountryCode != null);
 
-            Vm.DoCoveredIndividualsExist = company.Employees.Any( e => _(e).IsEmployerSponsoredSelfInsured || e.CoveredIndividuals.Count > 0 );
+            Vm.DoCoveredIndividualsExist = company.Employees.Any( e => AsEmployee(e).IsEmployerSponsoredSelfInsured || e.CoveredIndividuals.Count > 0 );
 
             // =====
 
@@ -233,7 +233,7 @@ namespace AcaPreparer.F1095C.Y2017
             if (!((CheckBox)sender).IsChecked.Value)
                 return;
 
-            var c = _();
+            var c = GetCompany();
 
             // The prompt only appears when there is something to lose: listed ALE members or at
             // least one ticked AggregatedGroup month. It is skipped while a transmittal scrub is
@@ -279,7 +279,7 @@ namespace AcaPreparer.F1095C.Y2017
                 // deprecated office status. For example, 50 employees with 3 recycled and 2
                 // deprecated gives "45". It is kept as a string and only rewritten when all
                 // employees are included.
-                _().TotalNumberOfFormsFiled = (WindowVm.CompanyVm.Company.Employees.Count 
+                GetCompany().TotalNumberOfFormsFiled = (WindowVm.CompanyVm.Company.Employees.Count 
                     - WindowVm.CompanyVm.Company.Employees.Count(e => e.AcdStatus == AcdStatus.RecycleBin || e.AcdStatus == AcdStatus.Office_DEPRECATED))
                     .ToString();
             }
@@ -326,7 +326,7 @@ namespace AcaPreparer.F1095C.Y2017
                 return;
             }
 
-            var c = _();
+            var c = GetCompany();
 
             // Any one of these fields or monthly values counts as dependent data; the user is
             // asked before it is all wiped, and if there is none the box is switched to No without
@@ -408,7 +408,7 @@ namespace AcaPreparer.F1095C.Y2017
             if (!IsEnabled)
                 return;
 
-            var c = _();
+            var c = GetCompany();
             
             // A blank SafeHarbor in every month means there is nothing to discard, so unticking
             // the relief box then needs no prompt. The IsEnabled check keeps this quiet during
@@ -458,12 +458,12 @@ namespace AcaPreparer.F1095C.Y2017
                 return;
             }
 
-            var c = _();
+            var c = GetCompany();
 
             // Either kind of dependent data triggers the prompt: covered individuals on an
             // employee, or an employee flagged as employer-sponsored self-insured.
             if (c.Employees
-                    .Any( (emp) => _(emp).CoveredIndividuals.Any() || _(emp).IsEmployerSponsoredSelfInsured ) )
+                    .Any( (emp) => AsEmployee(emp).CoveredIndividuals.Any() || AsEmployee(emp).IsEmployerSponsoredSelfInsured ) )
             {
                 var w = new CoveredIndividualRejectionAlertWindow1()
                 {
@@ -515,7 +515,7 @@ namespace AcaPreparer.F1095C.Y2017
             // Clear the total number of forms filed unless "All Applicable Employees Are Included" is set to Yes
             if (!chkAreAllEmployeesIncludedYES.IsChecked.GetValueOrDefault() )
             {
-                _().TotalNumberOfFormsFiled = "";
+                GetCompany().TotalNumberOfFormsFiled = "";
             }
             else
             {
