@@ -64,12 +64,12 @@ namespace AcaPreparer.F1095C.Y2017
 			return (Company) WindowVm.CompanyVm.Company;
 		}
 
-		private Employee toCtor(Prototypes.Employee employee)
+		private Employee AsEmployee(Prototypes.Employee employee)
 		{
 			return (Employee) employee;
 		}
 
-		private CoveredIndividual toCtor(Prototypes.CoveredIndividual coveredIndividual)
+		private CoveredIndividual AsCoveredIndividual(Prototypes.CoveredIndividual coveredIndividual)
 		{
 			return (CoveredIndividual) coveredIndividual;
 		}
@@ -443,7 +443,7 @@ namespace AcaPreparer.F1095C.Y2017
 
 				// This finds employees that are not self-insured but still have covered
 				// individuals that are not deleted.
-				var hasCIsForNonESIs = WindowVm.Employees.Any(emp => !toCtor(emp.Employee).IsEmployerSponsoredSelfInsured && emp.Employee.CoveredIndividuals.Any(ci => ci.AcdStatus != AcdStatus.Deleted));
+				var hasCIsForNonESIs = WindowVm.Employees.Any(emp => !AsEmployee(emp.Employee).IsEmployerSponsoredSelfInsured && emp.Employee.CoveredIndividuals.Any(ci => ci.AcdStatus != AcdStatus.Deleted));
 				if (hasCIsForNonESIs)
 				{
 					bool? result = new CoveredIndividualRejectionAlertWindow2 { Owner = PreparerWindow.Instance }.ShowDialog();
@@ -455,7 +455,7 @@ namespace AcaPreparer.F1095C.Y2017
 							// self-insured. Everyone else is left alone.
 							if (employeeVm.Employee.CoveredIndividuals.Any(ci => ci.AcdStatus != AcdStatus.Deleted))
 							{
-								toCtor(employeeVm.Employee).IsEmployerSponsoredSelfInsured = true;
+								AsEmployee(employeeVm.Employee).IsEmployerSponsoredSelfInsured = true;
 								EmployeeUiShared.ApplySpecialCoveredIndividualBehavior(employeeVm, true);
 								ValidationManager.Instance.ValidateEmployeeData(WindowVm.CompanyVm.Company, employeeVm.Employee);
 							}
@@ -591,7 +591,7 @@ namespace AcaPreparer.F1095C.Y2017
 										continue;
 								}
 
-								adjustedEmployees.Add(new Tuple<Employee, string>(toCtor(empVm.Employee), month));
+								adjustedEmployees.Add(new Tuple<Employee, string>(AsEmployee(empVm.Employee), month));
 							}
 						}
 					}
@@ -748,7 +748,7 @@ namespace AcaPreparer.F1095C.Y2017
 
 		public void AddExistingEmployee(Prototypes.Employee employee)
 		{
-			finishAddEmployee(addExistingEmployee(toCtor(employee)));
+			finishAddEmployee(addExistingEmployee(AsEmployee(employee)));
 		}
 
 		private void finishAddEmployee(PreparerWindow.ViewModel.EmployeeViewModel employeeVm)
@@ -953,7 +953,7 @@ namespace AcaPreparer.F1095C.Y2017
 				WindowVm.SelectedCoveredIndividual = null;
 
 				WindowVm.CoveredIndividuals.Remove(selectedCoveredIndividual);
-				toCtor(WindowVm.SelectedEmployee.Employee).CoveredIndividuals.Remove(selectedCoveredIndividual.CoveredIndividual);
+				AsEmployee(WindowVm.SelectedEmployee.Employee).CoveredIndividuals.Remove(selectedCoveredIndividual.CoveredIndividual);
 
 				WindowVm.SelectedEmployee.CoveredIndividualCount--;
 
@@ -1713,7 +1713,7 @@ namespace AcaPreparer.F1095C.Y2017
 					// If two employees share the same SSN, SingleOrDefault throws. The catch
 					// below then ends the whole import without changing anything and shows the error.
 					var employeeVm = WindowVm.Employees
-						.Where(vm => toCtor(vm.Employee).Ssn != null && toCtor(vm.Employee).Ssn.Replace("-", "") == ssn)
+						.Where(vm => AsEmployee(vm.Employee).Ssn != null && AsEmployee(vm.Employee).Ssn.Replace("-", "") == ssn)
 						.SingleOrDefault();
 
 					if (employeeVm == null)
@@ -1836,7 +1836,7 @@ namespace AcaPreparer.F1095C.Y2017
 
 		private void employeeRowCut()
 		{
-			var employee = toCtor(((PreparerWindow.ViewModel.EmployeeViewModel)leftGrid.SelectedItem).Employee);
+			var employee = AsEmployee(((PreparerWindow.ViewModel.EmployeeViewModel)leftGrid.SelectedItem).Employee);
 			if (employee == null) 
 				return;
 
@@ -2282,8 +2282,8 @@ namespace AcaPreparer.F1095C.Y2017
 			if (!coveredIndividualsGrid.SelectedItems.Contains(itemVm))
 				coveredIndividualsGrid.SelectedItem = itemVm;
 
-			var ci = toCtor(itemVm.CoveredIndividual);
-			var employee = toCtor(WindowVm.SelectedEmployee.Employee);
+			var ci = AsCoveredIndividual(itemVm.CoveredIndividual);
+			var employee = AsEmployee(WindowVm.SelectedEmployee.Employee);
 
 			// Check in selected CoveredIndividual is the employee
 			var cutMenuItem = LogicalTreeHelper.FindLogicalNode(menu, "coveredIndividualCutMenuItem") as MenuItem;
@@ -2880,7 +2880,7 @@ namespace AcaPreparer.F1095C.Y2017
 			EmployeeGridColumnManager.Selector.SelectedColumns.Clear();
 
 			var evm = (PreparerWindow.ViewModel.CoveredIndividualViewModel)((FrameworkElement)e.Cell).DataContext;
-			if (toCtor(evm.CoveredIndividual).IsEmployee)
+			if (AsCoveredIndividual(evm.CoveredIndividual).IsEmployee)
 			{
 				var path = e.Cell.DataColumn.GetColumnPath();
 				// On the row that stands for the employee, identity fields cannot be edited.
@@ -3055,7 +3055,7 @@ namespace AcaPreparer.F1095C.Y2017
 
 			// Covered individuals whose SSN matches the employee's own are ignored, along with
 			// deleted and overridden ones. Only other family members trigger the prompt.
-			if (WindowVm.SelectedEmployee.Employee.CoveredIndividuals.Any(ci => (toCtor(ci).Ssn ?? "").Replace("-", "") != (toCtor(WindowVm.SelectedEmployee.Employee).Ssn ?? "").Replace("-", "") && ci.AcdStatus != AcdStatus.Deleted && ci.AcdStatus != AcdStatus.Overridden))
+			if (WindowVm.SelectedEmployee.Employee.CoveredIndividuals.Any(ci => (AsCoveredIndividual(ci).Ssn ?? "").Replace("-", "") != (AsEmployee(WindowVm.SelectedEmployee.Employee).Ssn ?? "").Replace("-", "") && ci.AcdStatus != AcdStatus.Deleted && ci.AcdStatus != AcdStatus.Overridden))
 			{
 				var alertWindow = new CoveredIndividualRejectionAlertWindow3 { Owner = PreparerWindow.Instance };
 				var result = alertWindow.ShowDialog();
@@ -3082,7 +3082,7 @@ namespace AcaPreparer.F1095C.Y2017
 				{
 					// If the user declines, the employee is set back to self-insured, so the
 					// covered individuals stay valid.
-					toCtor(WindowVm.SelectedEmployee.Employee).IsEmployerSponsoredSelfInsured = true;
+					AsEmployee(WindowVm.SelectedEmployee.Employee).IsEmployerSponsoredSelfInsured = true;
 				}
 			}
 			else
