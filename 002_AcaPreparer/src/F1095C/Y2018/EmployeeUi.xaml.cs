@@ -39,9 +39,9 @@ namespace AcaPreparer.F1095C.Y2018 {
         
         AcaDoc m_acaDoc;
        
-        private Company _() { return (Company)WindowVm.CompanyVm.Company; }
-        private Employee _(Prototypes.Employee employee) { return (Employee)employee; }
-        private CoveredIndividual _(Prototypes.CoveredIndividual coveredIndividual) { return (CoveredIndividual)coveredIndividual; }
+        private Company GetCompany() { return (Company)WindowVm.CompanyVm.Company; }
+        private Employee AsEmployee(Prototypes.Employee employee) { return (Employee)employee; }
+        private CoveredIndividual AsCoveredIndividual(Prototypes.CoveredIndividual coveredIndividual) { return (CoveredIndividual)coveredIndividual; }
         public PreparerWindow.ViewModel WindowVm { get; set; }
 
         public class ViewModel : DependencyObject {
@@ -420,7 +420,7 @@ namespace AcaPreparer.F1095C.Y2018 {
                 // Covered individuals that are not deleted, on an employee who is not marked
                 // self-insured, raise the alert. Accepting it marks every such employee
                 // self-insured and revalidates them.
-                if (WindowVm.Employees.Any(emp => !_(emp.Employee).IsEmployerSponsoredSelfInsured &&
+                if (WindowVm.Employees.Any(emp => !AsEmployee(emp.Employee).IsEmployerSponsoredSelfInsured &&
                         emp.Employee.CoveredIndividuals.Any(ci => ci.AcdStatus != AcdStatus.Deleted))) {
                     var alertWindow = new CoveredIndividualRejectionAlertWindow2() {
                         Owner = PreparerWindow.Instance
@@ -430,7 +430,7 @@ namespace AcaPreparer.F1095C.Y2018 {
                     if (result.HasValue && result.Value) {
                         foreach (var empvm in WindowVm.Employees) {
                             if (empvm.Employee.CoveredIndividuals.Any(ci => ci.AcdStatus != AcdStatus.Deleted)) {
-                                _(empvm.Employee).IsEmployerSponsoredSelfInsured = true;
+                                AsEmployee(empvm.Employee).IsEmployerSponsoredSelfInsured = true;
 
                                 EmployeeUiShared.ApplySpecialCoveredIndividualBehavior(empvm, true);
                                 ValidationManager.Instance.ValidateEmployeeData(WindowVm.CompanyVm.Company, empvm.Employee);
@@ -545,7 +545,7 @@ namespace AcaPreparer.F1095C.Y2018 {
                                 }
 
                                 if (hasEmpShare)
-                                    employeesToCheck.Add(new Tuple<Employee, string>(_(emp.Employee), month));
+                                    employeesToCheck.Add(new Tuple<Employee, string>(AsEmployee(emp.Employee), month));
                             }
                         }
                     }
@@ -802,7 +802,7 @@ namespace AcaPreparer.F1095C.Y2018 {
                 var index = WindowVm.Employees.IndexOf(selectedEmployee);
 
                 WindowVm.Employees.Remove(selectedEmployee);
-                var employees = ((Prototypes.Company)_()).Employees;
+                var employees = ((Prototypes.Company)GetCompany()).Employees;
                 employees.Remove(selectedEmployee.Employee);
 
                 // The same row position is kept after a removal. When the last row was removed the
@@ -860,7 +860,7 @@ namespace AcaPreparer.F1095C.Y2018 {
             else {
                 WindowVm.SelectedCoveredIndividual = null;
                 WindowVm.CoveredIndividuals.Remove(selectedIndividual);
-                _(WindowVm.SelectedEmployee.Employee).CoveredIndividuals.Remove(selectedIndividual.CoveredIndividual);
+                AsEmployee(WindowVm.SelectedEmployee.Employee).CoveredIndividuals.Remove(selectedIndividual.CoveredIndividual);
 
                 WindowVm.SelectedEmployee.CoveredIndividualCount -= 1;
                 if (WindowVm.SelectedEmployee.CoveredIndividualCount == 0) {
@@ -1439,7 +1439,7 @@ namespace AcaPreparer.F1095C.Y2018 {
                         // Dashes are removed on both sides so "123-45-6789" and "123456789" match
                         // the same employee.
                         var ssn = values[0].Replace("-", "");
-                        var vm = WindowVm.Employees.Where(vm2 => _(vm2.Employee).Ssn != null && _(vm2.Employee).Ssn.Replace("-", "") == ssn).SingleOrDefault();
+                        var vm = WindowVm.Employees.Where(vm2 => AsEmployee(vm2.Employee).Ssn != null && AsEmployee(vm2.Employee).Ssn.Replace("-", "") == ssn).SingleOrDefault();
 
                         if (vm == null) {
                             if (!headerAdded) {
@@ -1532,7 +1532,7 @@ namespace AcaPreparer.F1095C.Y2018 {
         private void EmployeeRowCut_Click(object sender, RoutedEventArgs e) { employeeRowCut(); }
 
         private void employeeRowCut() {
-            var employee = _(((EmployeeViewModel)((DataGrid)leftGrid).SelectedItem).Employee);
+            var employee = AsEmployee(((EmployeeViewModel)((DataGrid)leftGrid).SelectedItem).Employee);
             if (employee == null)
                 return;
 
@@ -2376,7 +2376,7 @@ namespace AcaPreparer.F1095C.Y2018 {
             EmployeeGridColumnManager.Selector.SelectedColumns.Clear();
 
             var coveredIndividualVm = (CoveredIndividualViewModel)e.Cell.DataContext;
-            if (_(coveredIndividualVm.CoveredIndividual).IsEmployee) {
+            if (AsCoveredIndividual(coveredIndividualVm.CoveredIndividual).IsEmployee) {
                 var path = e.Cell.DataColumn.GetColumnPath();
                 // The row representing the employee keeps its identity fields locked in the
                 // covered individuals grid.
@@ -2531,7 +2531,7 @@ namespace AcaPreparer.F1095C.Y2018 {
             // Unchecking asks for confirmation only when there are active covered individuals
             // other than the employee, matched by SSN without dashes. Declining restores the
             // self-insured flag.
-            if (WindowVm.SelectedEmployee.Employee.CoveredIndividuals.Any(ci => (_(ci).Ssn ?? "").Replace("-", "") != (_(WindowVm.SelectedEmployee.Employee).Ssn ?? "").Replace("-", "")
+            if (WindowVm.SelectedEmployee.Employee.CoveredIndividuals.Any(ci => (AsCoveredIndividual(ci).Ssn ?? "").Replace("-", "") != (AsEmployee(WindowVm.SelectedEmployee.Employee).Ssn ?? "").Replace("-", "")
                 && ci.AcdStatus != AcdStatus.Deleted
                 && ci.AcdStatus != AcdStatus.Merged)) {
                 var alertWindow = new CoveredIndividualRejectionAlertWindow3() {
@@ -2557,7 +2557,7 @@ namespace AcaPreparer.F1095C.Y2018 {
                     EmployeeUiShared.ResetCoveredIndividuals();
                 }
                 else {
-                    _(WindowVm.SelectedEmployee.Employee).IsEmployerSponsoredSelfInsured = true;
+                    AsEmployee(WindowVm.SelectedEmployee.Employee).IsEmployerSponsoredSelfInsured = true;
                 }
             }
             else if (!Entity.IsChangeTrackingEnabled) {
