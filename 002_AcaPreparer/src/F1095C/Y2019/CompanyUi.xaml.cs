@@ -25,17 +25,17 @@ namespace AcaPreparer.F1095C.Y2019
         private bool m_isInitializing;
         private bool m_isScrubbingAuthoritativeTransmittalInfo;
 
-        private Data.Company _()
+        private Data.Company GetCompany()
         {
             return (Data.Company) WindowVm.CompanyVm.Company;
         }
 
-        private Data.Employee _(Prototypes.Employee employee)
+        private Data.Employee AsEmployee(Prototypes.Employee employee)
         {
             return (Data.Employee) employee;
         }
 
-        private Data.CoveredIndividual _(Prototypes.CoveredIndividual coveredIndividual)
+        private Data.CoveredIndividual AsCoveredIndividual(Prototypes.CoveredIndividual coveredIndividual)
         {
             return (Data.CoveredIndividual) coveredIndividual;
         }
@@ -457,7 +457,7 @@ namespace AcaPreparer.F1095C.Y2019
             // CompanyVm, so it runs before CompanyVm is replaced below.
             WindowVm = windowVm;
 
-            Data.Company company = _();
+            Data.Company company = GetCompany();
             WindowVm.CompanyVm = new PreparerWindow.ViewModel.CompanyViewModel
             {
                 Company = company,
@@ -477,18 +477,18 @@ namespace AcaPreparer.F1095C.Y2019
             company.HasForeignAddresses =
                 company.Employees.Any(e =>
                 {
-                    string cnty = (_(e)).CountryCode;
+                    string cnty = (AsEmployee(e)).CountryCode;
                     return cnty != null && cnty != "" && cnty != "US" && cnty != "USA";
                 });
 
             Vm.DoForeignAddressesExist = company.Employees.Any(e =>
             {
-                string cnty = (_(e)).CountryCode;
+                string cnty = (AsEmployee(e)).CountryCode;
                 return cnty != "USA" && cnty != "US" && cnty != "" && cnty != null;
             });
 
             Vm.DoCoveredIndividualsExist = company.Employees.Any(e =>
-                _(e).IsEmployerSponsoredSelfInsured || e.CoveredIndividuals.Count > 0);
+                AsEmployee(e).IsEmployerSponsoredSelfInsured || e.CoveredIndividuals.Count > 0);
 
             updateTotalNumberOfFormsField(company.AreAllEmployeesIncluded ?? false);
 
@@ -783,7 +783,7 @@ namespace AcaPreparer.F1095C.Y2019
             {
                 // The count excludes both Deleted and DeletedNew employees. Example: 10 employees,
                 // 2 deleted, gives "8".
-                _().TotalNumberOfFormsFiled
+                GetCompany().TotalNumberOfFormsFiled
                     = (WindowVm.CompanyVm.Company.Employees.Count - WindowVm.CompanyVm.Company.Employees.Count(e => e.AcdStatus == AcdStatus.Deleted || e.AcdStatus == AcdStatus.DeletedNew))
                         .ToString();
             }
@@ -831,7 +831,7 @@ namespace AcaPreparer.F1095C.Y2019
                 return;
             }
 
-            Data.Company company = _();
+            Data.Company company = GetCompany();
 
             bool doesAnyStatePageHaveChanges = WindowVm.StatePageManager.Pages.OfType<IStatePageUiNew>().Any(p => p.Vm.HasChanged); // Using the peek view of the controls for best performance
             bool doesAnyEmployeeHaveDestinationState = company.Employees.Any(emp => emp.Has("DestinationState") && !string.IsNullOrEmpty(emp.Get("DestinationState").ToString()));
@@ -955,7 +955,7 @@ namespace AcaPreparer.F1095C.Y2019
             if (!IsEnabled)
                 return;
 
-            Data.Company company = _();
+            Data.Company company = GetCompany();
 
             if (!company.HasCoeSection4980HTransitionRelief && isAnyMonthlyNotBlank("SafeHarbor") && !m_isScrubbingAuthoritativeTransmittalInfo)
             {
@@ -1016,10 +1016,10 @@ namespace AcaPreparer.F1095C.Y2019
             }
             else
             {
-                Data.Company company = _();
+                Data.Company company = GetCompany();
                 // The prompt appears only when some employee has covered individuals or
                 // self-insured coverage.
-                if (company.Employees.Any(emp => _(emp).CoveredIndividuals.Any() || _(emp).IsEmployerSponsoredSelfInsured))
+                if (company.Employees.Any(emp => AsEmployee(emp).CoveredIndividuals.Any() || AsEmployee(emp).IsEmployerSponsoredSelfInsured))
                 {
                     var window = new CoveredIndividualRejectionAlertWindow1
                     {
@@ -1029,7 +1029,7 @@ namespace AcaPreparer.F1095C.Y2019
                     {
                         foreach (Data.Employee emp in company.Employees)
                         {
-                            _(emp).IsEmployerSponsoredSelfInsured = false;
+                            AsEmployee(emp).IsEmployerSponsoredSelfInsured = false;
                             // With change tracking on, covered individuals are marked Deleted so
                             // the removal is tracked; otherwise they are removed from the list.
                             if (Entity.IsChangeTrackingEnabled)
@@ -1069,7 +1069,7 @@ namespace AcaPreparer.F1095C.Y2019
         {
             // Anything other than Yes, including unanswered, clears the form count.
             if (chkAreAllEmployeesIncludedYES.IsChecked != true)
-                _().TotalNumberOfFormsFiled = "";
+                GetCompany().TotalNumberOfFormsFiled = "";
             else
             {
                 updateTotalNumberOfFormsField(chkAreAllEmployeesIncludedYES.IsChecked ?? false);
