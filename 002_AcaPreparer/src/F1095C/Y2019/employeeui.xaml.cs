@@ -132,7 +132,7 @@ namespace AcaPreparer.F1095C.Y2019
 
 		#region Company
 
-		private Company _()
+		private Company GetCompany()
 		{
 			return (Company)WindowVm.CompanyVm.Company;
 		}
@@ -140,7 +140,7 @@ namespace AcaPreparer.F1095C.Y2019
 		#endregion Company
 
 		#region Employee
-		private Employee _(AcaSupport.Prototypes.Employee employee)
+		private Employee AsEmployee(AcaSupport.Prototypes.Employee employee)
 		{
 			return (Employee)employee;
 		}
@@ -148,7 +148,7 @@ namespace AcaPreparer.F1095C.Y2019
 		#endregion Employee
 
 		#region CoveredIndividual
-		private CoveredIndividual _(AcaSupport.Prototypes.CoveredIndividual coveredIndividual)
+		private CoveredIndividual AsCoveredIndividual(AcaSupport.Prototypes.CoveredIndividual coveredIndividual)
 		{
 			return (CoveredIndividual)coveredIndividual;
 		}
@@ -454,7 +454,7 @@ namespace AcaPreparer.F1095C.Y2019
 				// Covered individuals are allowed only for self-insured employees. If the user
 				// agrees, every employee with non-deleted covered individuals is made self-insured
 				// rather than having them removed.
-				if (WindowVm.Employees.Any(emp => !_(emp.Employee).IsEmployerSponsoredSelfInsured && emp.Employee.CoveredIndividuals.Any(ci => ci.AcdStatus != AcaSupport.AcdStatus.Deleted)))
+				if (WindowVm.Employees.Any(emp => !AsEmployee(emp.Employee).IsEmployerSponsoredSelfInsured && emp.Employee.CoveredIndividuals.Any(ci => ci.AcdStatus != AcaSupport.AcdStatus.Deleted)))
 				{
 					var cviawResult = new CoveredIndividualRejectionAlertWindow2() { Owner = PreparerWindow.Instance }.ShowDialog();
 					if (cviawResult.HasValue && cviawResult.Value)
@@ -463,7 +463,7 @@ namespace AcaPreparer.F1095C.Y2019
 						{
 							if (empVm.Employee.CoveredIndividuals.Any(ci => ci.AcdStatus != AcaSupport.AcdStatus.Deleted))
 							{
-								_(empVm.Employee).IsEmployerSponsoredSelfInsured = true;
+								AsEmployee(empVm.Employee).IsEmployerSponsoredSelfInsured = true;
 								EmployeeUiShared.ApplySpecialCoveredIndividualBehavior(empVm, true);
 								ValidationManager.Instance.ValidateEmployeeData(WindowVm.CompanyVm.Company, empVm.Employee);
 							}
@@ -607,7 +607,7 @@ namespace AcaPreparer.F1095C.Y2019
 								else if (string.IsNullOrEmpty(employeeVm.Employee.Get<string>(month + "EmpShare")))
 									continue;
 
-								badShares.Add(new Tuple<Employee, string>(_(employeeVm.Employee), month));
+								badShares.Add(new Tuple<Employee, string>(AsEmployee(employeeVm.Employee), month));
 							}
 						}
 
@@ -887,7 +887,7 @@ namespace AcaPreparer.F1095C.Y2019
 				var index = WindowVm.Employees.IndexOf(employeeToRemove);
 				WindowVm.Employees.Remove(employeeToRemove);
 
-				var employees = _().Employees;
+				var employees = GetCompany().Employees;
 				employees.Remove(employeeToRemove.Employee);
 
 				if (index >= employees.Count)
@@ -939,7 +939,7 @@ namespace AcaPreparer.F1095C.Y2019
 				WindowVm.SelectedCoveredIndividual = null;
 
 				WindowVm.CoveredIndividuals.Remove(coveredIndividualToRemove);
-				_(WindowVm.SelectedEmployee.Employee).CoveredIndividuals.Remove(coveredIndividualToRemove.CoveredIndividual);
+				AsEmployee(WindowVm.SelectedEmployee.Employee).CoveredIndividuals.Remove(coveredIndividualToRemove.CoveredIndividual);
 
 				WindowVm.SelectedEmployee.CoveredIndividualCount--;
 				if (WindowVm.SelectedEmployee.CoveredIndividualCount == 0)
@@ -1601,7 +1601,7 @@ namespace AcaPreparer.F1095C.Y2019
 						continue;
 
 					var ssn = parts[0].Replace("-", "");
-					var employee = WindowVm.Employees.Where(vm => _(vm.Employee).Ssn != null && _(vm.Employee).Ssn.Replace("-", "") == ssn).SingleOrDefault();
+					var employee = WindowVm.Employees.Where(vm => AsEmployee(vm.Employee).Ssn != null && AsEmployee(vm.Employee).Ssn.Replace("-", "") == ssn).SingleOrDefault();
 
 					if (employee == null)
 					{
@@ -1709,7 +1709,7 @@ namespace AcaPreparer.F1095C.Y2019
 
 		private void employeeRowCut()
 		{
-			var employee = _(((PreparerWindow.ViewModel.EmployeeViewModel)leftGrid.SelectedItem).Employee);
+			var employee = AsEmployee(((PreparerWindow.ViewModel.EmployeeViewModel)leftGrid.SelectedItem).Employee);
 			if (employee == null)
 				return;
 			if (employee.AcdStatus == AcdStatus.Deleted)
@@ -2104,8 +2104,8 @@ namespace AcaPreparer.F1095C.Y2019
 			if (!coveredIndividualsGrid.SelectedItems.Contains(vm))
 				coveredIndividualsGrid.SelectedItem = vm;
 
-			var employee = _(vm.CoveredIndividual);
-			var selectedEmployee = _(WindowVm.SelectedEmployee.Employee);
+			var employee = AsCoveredIndividual(vm.CoveredIndividual);
+			var selectedEmployee = AsEmployee(WindowVm.SelectedEmployee.Employee);
 
 			((MenuItem)LogicalTreeHelper.FindLogicalNode(menu, "coveredIndividualCutMenuItem")).IsEnabled = !employee.IsEmployee;
 			((MenuItem)LogicalTreeHelper.FindLogicalNode(menu, "coveredIndividualCopyMenuItem")).IsEnabled = !employee.IsEmployee;
@@ -2684,7 +2684,7 @@ namespace AcaPreparer.F1095C.Y2019
 			var vm = (PreparerWindow.ViewModel.CoveredIndividualViewModel)e.Cell.DataContext;
 			// An employee's own row in the covered-individual grid cannot have its identity fields
 			// edited.
-			if (_(vm.CoveredIndividual).IsEmployee)
+			if (AsCoveredIndividual(vm.CoveredIndividual).IsEmployee)
 			{
 				var path = e.Cell.DataColumn.GetColumnPath();
 				if (path == "Ssn" || path == "Dob" || path == "FirstName" || path == "MiddleName" || path == "LastName" || path == "Suffix")
@@ -2847,7 +2847,7 @@ namespace AcaPreparer.F1095C.Y2019
 
 			// A covered individual with the employee's own SSN does not count. Declining the
 			// prompt sets self-insured back to true.
-			if (WindowVm.SelectedEmployee.Employee.CoveredIndividuals.Any(ci => (_(ci).Ssn ?? "").Replace("-", "") != (_(WindowVm.SelectedEmployee.Employee).Ssn ?? "").Replace("-", "") && ci.AcdStatus != AcaSupport.AcdStatus.Deleted && ci.AcdStatus != AcaSupport.AcdStatus.ForDeletion))
+			if (WindowVm.SelectedEmployee.Employee.CoveredIndividuals.Any(ci => (AsCoveredIndividual(ci).Ssn ?? "").Replace("-", "") != (AsEmployee(WindowVm.SelectedEmployee.Employee).Ssn ?? "").Replace("-", "") && ci.AcdStatus != AcaSupport.AcdStatus.Deleted && ci.AcdStatus != AcaSupport.AcdStatus.ForDeletion))
 			{
 				var cviawResult = new CoveredIndividualRejectionAlertWindow3 { Owner = PreparerWindow.Instance }.ShowDialog();
 				
@@ -2866,7 +2866,7 @@ namespace AcaPreparer.F1095C.Y2019
 					EmployeeUiShared.ResetCoveredIndividuals(false);
 				}
 				else
-					_(WindowVm.SelectedEmployee.Employee).IsEmployerSponsoredSelfInsured = true;
+					AsEmployee(WindowVm.SelectedEmployee.Employee).IsEmployerSponsoredSelfInsured = true;
 			}
 			else if (!AcaSupport.Entity.IsChangeTrackingEnabled)
 				EmployeeUiShared.ApplySpecialCoveredIndividualBehavior(WindowVm.SelectedEmployee, false);
