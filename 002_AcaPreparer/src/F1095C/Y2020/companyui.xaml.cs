@@ -90,7 +90,7 @@ namespace AcaPreparer.F1095C.Y2020
 		/// </summary>
 		/// <param name="employee">Specifies the current employee.</param>
 		/// <returns>The employee value.</returns>
-		private Employee _(AcaSupport.Prototypes.Employee employee)
+		private Employee AsEmployee(AcaSupport.Prototypes.Employee employee)
 		{
 			return (Employee)employee;
 		}
@@ -99,7 +99,7 @@ namespace AcaPreparer.F1095C.Y2020
 		/// </summary>
 		/// <param name="coveredIndividual">Specifies the current covered individual.</param>
 		/// <returns>The covered individual return value.</returns>
-		private CoveredIndividual _(AcaSupport.Prototypes.CoveredIndividual coveredIndividual)
+		private CoveredIndividual AsCoveredIndividual(AcaSupport.Prototypes.CoveredIndividual coveredIndividual)
 		{
 			return (CoveredIndividual)coveredIndividual;
 		}
@@ -413,9 +413,9 @@ namespace AcaPreparer.F1095C.Y2020
 			IsEnabled = false;
 			// An empty country code counts as domestic, as do "US" and "USA". Any other code marks
 			// a foreign address.
-			company.HasForeignAddresses = Company.Employees.Any(e => { var countryCode = _(e).CountryCode; return !string.IsNullOrEmpty(countryCode) && countryCode != "US" && countryCode != "USA"; });
-			Vm.DoForeignAddressesExist = company.Employees.Any(e => { var countryCode = _(e).CountryCode; return countryCode != "USA" && countryCode != "US" && !string.IsNullOrEmpty(countryCode); });
-			Vm.DoCoveredIndividualsExist = company.Employees.Any(e => _(e).IsEmployerSponsoredSelfInsured || e.CoveredIndividuals.Count > 0);
+			company.HasForeignAddresses = Company.Employees.Any(e => { var countryCode = AsEmployee(e).CountryCode; return !string.IsNullOrEmpty(countryCode) && countryCode != "US" && countryCode != "USA"; });
+			Vm.DoForeignAddressesExist = company.Employees.Any(e => { var countryCode = AsEmployee(e).CountryCode; return countryCode != "USA" && countryCode != "US" && !string.IsNullOrEmpty(countryCode); });
+			Vm.DoCoveredIndividualsExist = company.Employees.Any(e => AsEmployee(e).IsEmployerSponsoredSelfInsured || e.CoveredIndividuals.Count > 0);
 
 			// Only a "Yes" answer recalculates the form total. Null or false leaves the stored
 			// total untouched on load.
@@ -1072,7 +1072,7 @@ namespace AcaPreparer.F1095C.Y2020
 			var company = Company;
 			// A prompt is needed only when some employee has covered individuals or is marked
 			// self-insured.
-			if (company.Employees.Any(emp => _(emp).CoveredIndividuals.Any() || _(emp).IsEmployerSponsoredSelfInsured))
+			if (company.Employees.Any(emp => AsEmployee(emp).CoveredIndividuals.Any() || AsEmployee(emp).IsEmployerSponsoredSelfInsured))
 			{
 				// Show confirmation message for clearing IsEmployerSponsoredSelfInsured  and  the covered individuals.
 				var alertResult = new CoveredIndividualRejectionAlertWindow1()

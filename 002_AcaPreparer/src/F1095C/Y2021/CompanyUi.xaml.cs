@@ -32,17 +32,17 @@ namespace AcaPreparer.F1095C.Y2021
       Vm = new ViewModel();
     }
 
-    private AcaSupport.F1095C.Y2021.Company _()
+    private AcaSupport.F1095C.Y2021.Company GetCompany()
     {
       return (AcaSupport.F1095C.Y2021.Company)WindowVm.CompanyVm.Company;
     }
     
-    private AcaSupport.F1095C.Y2021.Employee _(AcaSupport.Prototypes.Employee employee)
+    private AcaSupport.F1095C.Y2021.Employee AsEmployee(AcaSupport.Prototypes.Employee employee)
     {
       return (AcaSupport.F1095C.Y2021.Employee)employee;
     }
     
-    private AcaSupport.F1095C.Y2021.CoveredIndividual _(AcaSupport.Prototypes.CoveredIndividual coveredIndividual)
+    private AcaSupport.F1095C.Y2021.CoveredIndividual AsCoveredIndividual(AcaSupport.Prototypes.CoveredIndividual coveredIndividual)
     {
       return (AcaSupport.F1095C.Y2021.CoveredIndividual)coveredIndividual;
     }
@@ -333,7 +333,7 @@ namespace AcaPreparer.F1095C.Y2021
       m_acaDoc = acaDoc;
       WindowVm = windowVm;
       
-      AcaSupport.F1095C.Y2021.Company company = _();
+      AcaSupport.F1095C.Y2021.Company company = GetCompany();
       
       WindowVm.CompanyVm = new PreparerWindow.ViewModel.CompanyViewModel
       {
@@ -351,11 +351,11 @@ namespace AcaPreparer.F1095C.Y2021
       IsEnabled = false;
 
       // Null, empty, "US" and "USA" all count as domestic. Both lines apply the same test.
-      company.HasForeignAddresses = company.Employees.Any(e => { string cc = _(e).CountryCode; return cc != null && cc != "" && cc != "US" && cc != "USA"; });
-      Vm.DoForeignAddressesExist = company.Employees.Any(e => { string cc = _(e).CountryCode; return cc != "USA" && cc != "US" && cc != "" && cc != null; });
+      company.HasForeignAddresses = company.Employees.Any(e => { string cc = AsEmployee(e).CountryCode; return cc != null && cc != "" && cc != "US" && cc != "USA"; });
+      Vm.DoForeignAddressesExist = company.Employees.Any(e => { string cc = AsEmployee(e).CountryCode; return cc != "USA" && cc != "US" && cc != "" && cc != null; });
 
       // Set DoCoveredIndividualsExists
-      Vm.DoCoveredIndividualsExist = company.Employees.Any(e => { return _(e).IsEmployerSponsoredSelfInsured || e.CoveredIndividuals.Count > 0; });
+      Vm.DoCoveredIndividualsExist = company.Employees.Any(e => { return AsEmployee(e).IsEmployerSponsoredSelfInsured || e.CoveredIndividuals.Count > 0; });
 
       updateTotalNumberOfFormsField(company.AreAllEmployeesIncluded.GetValueOrDefault());
       WindowVm.StatePageManager.Init(fraStatePages);
@@ -684,7 +684,7 @@ namespace AcaPreparer.F1095C.Y2021
       {
         // Deleted and Archived employees are not counted. For example, 50 employees with 3 deleted
         // and 2 archived give "45".
-        _().TotalNumberOfFormsFiled = (WindowVm.CompanyVm.Company.Employees.Count - WindowVm.CompanyVm.Company.Employees.Count(e => e.AcdStatus == AcdStatus.Deleted || e.AcdStatus == AcdStatus.Archived)).ToString();
+        GetCompany().TotalNumberOfFormsFiled = (WindowVm.CompanyVm.Company.Employees.Count - WindowVm.CompanyVm.Company.Employees.Count(e => e.AcdStatus == AcdStatus.Deleted || e.AcdStatus == AcdStatus.Archived)).ToString();
       }
     }
 
@@ -733,7 +733,7 @@ namespace AcaPreparer.F1095C.Y2021
         return;
       }
 
-      AcaSupport.F1095C.Y2021.Company company = _();
+      AcaSupport.F1095C.Y2021.Company company = GetCompany();
       bool statesExistedWithChecks = WindowVm.StatePageManager.Pages.OfType<IStatePageUiNew>().Any((IStatePageUiNew p) => { return p.Vm.HasChanged; });
       bool anyEmpsHaveRelevantPropertiesSet = company.Employees.Any(emp => { return emp.Has("DestinationState") && !string.IsNullOrEmpty(((object)emp.Get("DestinationState")).ToString()); });
       bool anyStateForFilingSelected = WindowVm.StateFilings.Any(sf => { return !sf.IsCheckScope && sf.IsChecked.GetValueOrDefault(); });
@@ -844,7 +844,7 @@ namespace AcaPreparer.F1095C.Y2021
       // IsEnabled is false during Init, so no dialog is shown then.
       if (!this.IsEnabled) return;
 
-      AcaSupport.F1095C.Y2021.Company newCompany = _();
+      AcaSupport.F1095C.Y2021.Company newCompany = GetCompany();
 
       // SafeHarbor values left after transition relief is unchecked are either cleared or the
       // relief box is re-checked, depending on the user's answer.
@@ -907,12 +907,12 @@ namespace AcaPreparer.F1095C.Y2021
         return;
       }
 
-      AcaSupport.F1095C.Y2021.Company ac = _();
+      AcaSupport.F1095C.Y2021.Company ac = GetCompany();
       
       if (ac.Employees
           .Any(emp => 
           { 
-            AcaSupport.F1095C.Y2021.Employee f = _(emp); return f.CoveredIndividuals.Any() || f.IsEmployerSponsoredSelfInsured; 
+            AcaSupport.F1095C.Y2021.Employee f = AsEmployee(emp); return f.CoveredIndividuals.Any() || f.IsEmployerSponsoredSelfInsured; 
           }))
       {
         CoveredIndividualRejectionAlertWindow1 aChangeWindow = new CoveredIndividualRejectionAlertWindow1 { Owner = PreparerWindow.Instance };
@@ -960,7 +960,7 @@ namespace AcaPreparer.F1095C.Y2021
       // employees that are neither Deleted nor Archived.
       if (!chkAreAllEmployeesIncludedYES.IsChecked.GetValueOrDefault())
       {
-        this._().TotalNumberOfFormsFiled = "";
+        this.GetCompany().TotalNumberOfFormsFiled = "";
       }
       else
       {

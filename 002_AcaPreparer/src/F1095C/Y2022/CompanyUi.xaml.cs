@@ -144,11 +144,11 @@ namespace AcaPreparer.F1095C.Y2022
 		/// <summary>
 		/// These overloads named _ cast the base prototypes to the 2022 types.
 		/// </summary>
-		private Company _() => (Company)WindowVm.CompanyVm.Company;
+		private Company GetCompany() => (Company)WindowVm.CompanyVm.Company;
 
-		private Employee _(AcaSupport.Prototypes.Employee employee) => (Employee)employee;
+		private Employee AsEmployee(AcaSupport.Prototypes.Employee employee) => (Employee)employee;
 
-		private CoveredIndividual _(AcaSupport.Prototypes.CoveredIndividual coveredIndividual) => (CoveredIndividual)coveredIndividual;
+		private CoveredIndividual AsCoveredIndividual(AcaSupport.Prototypes.CoveredIndividual coveredIndividual) => (CoveredIndividual)coveredIndividual;
 
 		public PreparerWindow.ViewModel WindowVm
 		{
@@ -421,7 +421,7 @@ namespace AcaPreparer.F1095C.Y2022
 			m_acaDoc = acaDoc;
 
 			WindowVm = windowVm;
-			var company = _();
+			var company = GetCompany();
 			WindowVm.CompanyVm = new PreparerWindow.ViewModel.CompanyViewModel()
 			{
 				Company = company,
@@ -440,9 +440,9 @@ namespace AcaPreparer.F1095C.Y2022
 
 			// An employee counts as foreign only when its country code is set and is neither "US"
 			// nor "USA". Null and empty codes count as domestic.
-			company.HasForeignAddresses = company.Employees.Any(e => { var c = _(e).CountryCode; return ((c != null) && (c != "") && (c != "US") && (c != "USA")); });
-			Vm.DoForeignAddressesExist = company.Employees.Any(e => { var c = _(e).CountryCode; return ((c != "USA") && (c != "US") && (c != "") && (c != null)); });
-			Vm.DoCoveredIndividualsExist = company.Employees.Any(e => _(e).IsEmployerSponsoredSelfInsured || e.CoveredIndividuals.Count > 0);
+			company.HasForeignAddresses = company.Employees.Any(e => { var c = AsEmployee(e).CountryCode; return ((c != null) && (c != "") && (c != "US") && (c != "USA")); });
+			Vm.DoForeignAddressesExist = company.Employees.Any(e => { var c = AsEmployee(e).CountryCode; return ((c != "USA") && (c != "US") && (c != "") && (c != null)); });
+			Vm.DoCoveredIndividualsExist = company.Employees.Any(e => AsEmployee(e).IsEmployerSponsoredSelfInsured || e.CoveredIndividuals.Count > 0);
 
 			updateTotalNumberOfFormsField(company.AreAllEmployeesIncluded.GetValueOrDefault());
 
@@ -736,7 +736,7 @@ namespace AcaPreparer.F1095C.Y2022
 			{
 				// Deleted and failed-to-import employees are excluded, so 10 employees with 2
 				// deleted and 1 failed give "7".
-				_().TotalNumberOfFormsFiled =
+				GetCompany().TotalNumberOfFormsFiled =
 					(WindowVm.CompanyVm.Company.Employees.Count -
 						WindowVm.CompanyVm.Company.Employees.Count(e => e.AcdStatus == AcdStatus.Deleted || e.AcdStatus == AcdStatus.FailedToImport)).ToString();
 			}
@@ -782,7 +782,7 @@ namespace AcaPreparer.F1095C.Y2022
 				return;
 			}
 
-			var company = _();
+			var company = GetCompany();
 			var doesPageHaveData = WindowVm.StatePageManager.Pages.OfType<IStatePageUiNew>()
 				.Any(p => p.Vm.HasChanged);
 			var empHasRelevantProperty = company.Employees
@@ -888,7 +888,7 @@ namespace AcaPreparer.F1095C.Y2022
 			if (m_isInitializing) return;
 			if (!this.IsEnabled) return;
 
-			var company = _();
+			var company = GetCompany();
 
 			// Safe harbor codes need the 4980H transition relief answer. Declining the dialog
 			// turns the answer back on instead of clearing the codes.
@@ -958,10 +958,10 @@ namespace AcaPreparer.F1095C.Y2022
 			// we need to see if there are any employee records marked as self-insured.
 			// - but this assumes that the selectively shown question about Covered Individuals
 			//   is only answered "NO" for a company that has no covered individuals.
-			var company = _();
+			var company = GetCompany();
 			if (company.Employees.Any(emp =>
 			{
-				var emp2 = _(emp);
+				var emp2 = AsEmployee(emp);
 				return emp2.CoveredIndividuals.Any() || emp2.IsEmployerSponsoredSelfInsured;
 			}))
 			{
@@ -1008,7 +1008,7 @@ namespace AcaPreparer.F1095C.Y2022
 			// recomputes it.
 			if (!chkAreAllEmployeesIncludedYES.IsChecked.GetValueOrDefault())
 			{
-				_().TotalNumberOfFormsFiled = "";
+				GetCompany().TotalNumberOfFormsFiled = "";
 			}
 			else
 			{

@@ -366,8 +366,8 @@ namespace AcaPreparer.F1095C.Y2022
             if (!coveredIndividualsGrid.SelectedItems.Contains(civm))
                 coveredIndividualsGrid.SelectedItem = civm;
 
-            CoveredIndividual ci = _(civm.CoveredIndividual);
-            Employee emp = _(WindowVm.SelectedEmployee.Employee);
+            CoveredIndividual ci = AsCoveredIndividual(civm.CoveredIndividual);
+            Employee emp = AsEmployee(WindowVm.SelectedEmployee.Employee);
 
             ((MenuItem)LogicalTreeHelper.FindLogicalNode(cm, "coveredIndividualCutMenuItem")).IsEnabled = !ci.IsEmployee;
             ((MenuItem)LogicalTreeHelper.FindLogicalNode(cm, "coveredIndividualCopyMenuItem")).IsEnabled = !ci.IsEmployee;

@@ -243,7 +243,7 @@ namespace AcaPreparer.F1095C.Y2022
             var viewModel = (PreparerWindow.ViewModel.CoveredIndividualViewModel)((FrameworkElement)e.Cell).DataContext;
             // The covered individual who is the employee takes identity fields from the employee
             // record, so those cells are read-only here.
-            if (_(viewModel.CoveredIndividual).IsEmployee)
+            if (AsCoveredIndividual(viewModel.CoveredIndividual).IsEmployee)
             {
                 string columnPath = RadGridViewUtility.GetColumnPath(e.Cell.DataColumn);
                 switch (columnPath)
@@ -436,7 +436,7 @@ namespace AcaPreparer.F1095C.Y2022
 
             // SSNs are compared without dashes. Only individuals other than the employee, and not
             // already marked for deletion or being edited, need confirmation before removal.
-            bool hasOtherCoveredIndividuals = WindowVm.SelectedEmployee.Employee.CoveredIndividuals.Any(ci => (_(ci).Ssn ?? "").Replace("-", "") != (_(WindowVm.SelectedEmployee.Employee).Ssn ?? "").Replace("-", "") && ci.AcdStatus != AcdStatus.Deletion && ci.AcdStatus != AcdStatus.Editing);
+            bool hasOtherCoveredIndividuals = WindowVm.SelectedEmployee.Employee.CoveredIndividuals.Any(ci => (AsCoveredIndividual(ci).Ssn ?? "").Replace("-", "") != (AsEmployee(WindowVm.SelectedEmployee.Employee).Ssn ?? "").Replace("-", "") && ci.AcdStatus != AcdStatus.Deletion && ci.AcdStatus != AcdStatus.Editing);
             if (hasOtherCoveredIndividuals)
             {
                 var window = new CoveredIndividualRejectionAlertWindow3 { Owner = PreparerWindow.Instance };
@@ -464,7 +464,7 @@ namespace AcaPreparer.F1095C.Y2022
                 {
                     // Declining puts the checkbox back to checked, which raises Checked; the
                     // handler there reapplies self-insured behavior.
-                    _(WindowVm.SelectedEmployee.Employee).IsEmployerSponsoredSelfInsured = true;
+                    AsEmployee(WindowVm.SelectedEmployee.Employee).IsEmployerSponsoredSelfInsured = true;
                 }
             }
             else 

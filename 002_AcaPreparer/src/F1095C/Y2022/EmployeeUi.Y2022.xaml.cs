@@ -23,15 +23,15 @@ namespace AcaPreparer.F1095C.Y2022 {
         private PreparerWindow.ViewModel.CoveredIndividualViewModel m_previouslySelectedCoveredIndividual;
         private bool m_isLeftGridInEditMode;
 
-        private AcaSupport.F1095C.Y2022.Company _() {
+        private AcaSupport.F1095C.Y2022.Company GetCompany() {
   return (AcaSupport.F1095C.Y2022.Company)WindowVm.CompanyVm.Company;
 }
 
-private AcaSupport.F1095C.Y2022.Employee _(AcaSupport.Prototypes.Employee employee) {
+private AcaSupport.F1095C.Y2022.Employee AsEmployee(AcaSupport.Prototypes.Employee employee) {
   return (AcaSupport.F1095C.Y2022.Employee)employee;
 }
 
-private AcaSupport.F1095C.Y2022.CoveredIndividual _(AcaSupport.Prototypes.CoveredIndividual coveredIndividual) {  
+private AcaSupport.F1095C.Y2022.CoveredIndividual AsCoveredIndividual(AcaSupport.Prototypes.CoveredIndividual coveredIndividual) {  
   return (AcaSupport.F1095C.Y2022.CoveredIndividual)coveredIndividual;
 }
 
@@ -350,7 +350,7 @@ private AcaSupport.F1095C.Y2022.CoveredIndividual _(AcaSupport.Prototypes.Covere
             timer.Stop();
 
             // If there's at least one covered Individual that wasn't rejected.
-            bool shouldPrompt = WindowVm.Employees.Any(emp => !_(emp.Employee).IsEmployerSponsoredSelfInsured && emp.Employee.CoveredIndividuals.Any(ci => ci.AcdStatus != AcdStatus.Rejected));
+            bool shouldPrompt = WindowVm.Employees.Any(emp => !AsEmployee(emp.Employee).IsEmployerSponsoredSelfInsured && emp.Employee.CoveredIndividuals.Any(ci => ci.AcdStatus != AcdStatus.Rejected));
             if(shouldPrompt) {
               // If at least one employee is not checkbox'ed Self Insured and there is at least one CI that IS NOT pending canceling, inform the user
               // they should do so.
@@ -367,7 +367,7 @@ private AcaSupport.F1095C.Y2022.CoveredIndividual _(AcaSupport.Prototypes.Covere
                   // condition does not check the self-insured flag, so employees already flagged
                   // are processed again.
                   if(employee.Employee.CoveredIndividuals.Any(ci => ci.AcdStatus != AcdStatus.Rejected)) {
-                    _(employee.Employee).IsEmployerSponsoredSelfInsured = true;
+                    AsEmployee(employee.Employee).IsEmployerSponsoredSelfInsured = true;
                     EmployeeUiShared.ApplySpecialCoveredIndividualBehavior(employee, true);
                     // Revalidate after changing the flag and the covered individuals so the
                     // employee's validation errors match the new values.
