@@ -365,8 +365,8 @@ namespace AcaPreparer.F1095C.Y2024
 			if (!coveredIndividualsGrid.SelectedItems.Contains(rowVm))
 				coveredIndividualsGrid.SelectedItem = rowVm;
 
-			var ci = _(rowVm.CoveredIndividual);
-			_(WindowVm.SelectedEmployee.Employee);
+			var ci = AsCoveredIndividual(rowVm.CoveredIndividual);
+			AsEmployee(WindowVm.SelectedEmployee.Employee);
 			MenuItem ciCutMenu = (MenuItem)LogicalTreeHelper.FindLogicalNode(menu, "coveredIndividualCutMenuItem");
 			MenuItem ciCopyMenu = (MenuItem)LogicalTreeHelper.FindLogicalNode(menu, "coveredIndividualCopyMenuItem");
 			MenuItem ciPasteMenu = (MenuItem)LogicalTreeHelper.FindLogicalNode(menu, "coveredIndividualPasteMenuItem");

@@ -77,11 +77,11 @@ namespace AcaPreparer.F1095C.Y2024 {
                                 // is left out. This keeps the prompt from appearing when there is
                                 // nothing to clear.
                                 if (atLeastOneMonthHasAnEntry)
-                                    employeeMonthOrAllYearTuples.Add(Tuple.Create(_(employee.Employee), shareMonthOrAllYear));
+                                    employeeMonthOrAllYearTuples.Add(Tuple.Create(AsEmployee(employee.Employee), shareMonthOrAllYear));
                             }
                             else {
                                 if (!string.IsNullOrEmpty(employee.Employee.Get<string>(shareMonthOrAllYear + "EmpShare", true)))
-                                    employeeMonthOrAllYearTuples.Add(Tuple.Create(_(employee.Employee), shareMonthOrAllYear));
+                                    employeeMonthOrAllYearTuples.Add(Tuple.Create(AsEmployee(employee.Employee), shareMonthOrAllYear));
                             }
                         }
                     }
@@ -342,22 +342,22 @@ namespace AcaPreparer.F1095C.Y2024 {
                 var messageWindow = new RemoveEmployeeDeniedCorrections();
                 bool? ok = messageWindow.ShowDialog(PreparerWindow.Instance);
                 if (ok != null && ok.Value == true) {
-                    _(selectedEmployee.Employee).AllYearEmpShare = "";
-                    _(selectedEmployee.Employee).JanEmpShare = "";
-                    _(selectedEmployee.Employee).FebEmpShare = "";
-                    _(selectedEmployee.Employee).MarEmpShare = "";
-                    _(selectedEmployee.Employee).AprEmpShare = "";
-                    _(selectedEmployee.Employee).MayEmpShare = "";
-                    _(selectedEmployee.Employee).JunEmpShare = "";
-                    _(selectedEmployee.Employee).JulEmpShare = "";
-                    _(selectedEmployee.Employee).AugEmpShare = "";
-                    _(selectedEmployee.Employee).SepEmpShare = "";
-                    _(selectedEmployee.Employee).OctEmpShare = "";
-                    _(selectedEmployee.Employee).NovEmpShare = "";
-                    _(selectedEmployee.Employee).DecEmpShare = "";
+                    AsEmployee(selectedEmployee.Employee).AllYearEmpShare = "";
+                    AsEmployee(selectedEmployee.Employee).JanEmpShare = "";
+                    AsEmployee(selectedEmployee.Employee).FebEmpShare = "";
+                    AsEmployee(selectedEmployee.Employee).MarEmpShare = "";
+                    AsEmployee(selectedEmployee.Employee).AprEmpShare = "";
+                    AsEmployee(selectedEmployee.Employee).MayEmpShare = "";
+                    AsEmployee(selectedEmployee.Employee).JunEmpShare = "";
+                    AsEmployee(selectedEmployee.Employee).JulEmpShare = "";
+                    AsEmployee(selectedEmployee.Employee).AugEmpShare = "";
+                    AsEmployee(selectedEmployee.Employee).SepEmpShare = "";
+                    AsEmployee(selectedEmployee.Employee).OctEmpShare = "";
+                    AsEmployee(selectedEmployee.Employee).NovEmpShare = "";
+                    AsEmployee(selectedEmployee.Employee).DecEmpShare = "";
                     // The shares are cleared before "1H" is set, so none is left beside an offer
                     // that the coverage step would reject.
-                    _(selectedEmployee.Employee).AllYearOffer = "1H";
+                    AsEmployee(selectedEmployee.Employee).AllYearOffer = "1H";
                 }
                 return;
             }

@@ -41,9 +41,9 @@ namespace AcaPreparer.F1095C.Y2024
 		/// <summary>
 		/// Shorthand casts to this year's types; they throw if the objects are of another type.
 		/// </summary>
-		private AcaSupport.F1095C.Y2024.Company _() { return (AcaSupport.F1095C.Y2024.Company)WindowVm.CompanyVm.Company; }
-		private AcaSupport.F1095C.Y2024.Employee _(AcaSupport.Prototypes.Employee employee) { return (AcaSupport.F1095C.Y2024.Employee)employee; }
-		private AcaSupport.F1095C.Y2024.CoveredIndividual _(AcaSupport.Prototypes.CoveredIndividual coveredIndividual) { return (AcaSupport.F1095C.Y2024.CoveredIndividual)coveredIndividual; }
+		private AcaSupport.F1095C.Y2024.Company GetCompany() { return (AcaSupport.F1095C.Y2024.Company)WindowVm.CompanyVm.Company; }
+		private AcaSupport.F1095C.Y2024.Employee AsEmployee(AcaSupport.Prototypes.Employee employee) { return (AcaSupport.F1095C.Y2024.Employee)employee; }
+		private AcaSupport.F1095C.Y2024.CoveredIndividual AsCoveredIndividual(AcaSupport.Prototypes.CoveredIndividual coveredIndividual) { return (AcaSupport.F1095C.Y2024.CoveredIndividual)coveredIndividual; }
 
 		private List<EmployeeViewModel> m_selectedEmployees = new List<EmployeeViewModel>();
 
@@ -377,7 +377,7 @@ namespace AcaPreparer.F1095C.Y2024
 				// modal prompt appears. The prompt shows only if at least one employee who is not
 				// yet self-insured has a covered member whose AcdStatus is anything but EXCLUDE;
 				// with no employees nothing is asked.
-				if (WindowVm.Employees.Any(emp => !_(emp.Employee).IsEmployerSponsoredSelfInsured && emp.Employee.CoveredIndividuals.Any(ci => ci.AcdStatus != AcdStatus.EXCLUDE)))
+				if (WindowVm.Employees.Any(emp => !AsEmployee(emp.Employee).IsEmployerSponsoredSelfInsured && emp.Employee.CoveredIndividuals.Any(ci => ci.AcdStatus != AcdStatus.EXCLUDE)))
 				{
 					var result = new CoveredIndividualRejectionAlertWindow2() { Owner = PreparerWindow.Instance }.ShowDialog();
 
@@ -389,7 +389,7 @@ namespace AcaPreparer.F1095C.Y2024
 							// including ones already self-insured; others keep their current flag.
 							if (emp.Employee.CoveredIndividuals.Any(ci => ci.AcdStatus != AcdStatus.EXCLUDE))
 							{
-								_(emp.Employee).IsEmployerSponsoredSelfInsured = true;
+								AsEmployee(emp.Employee).IsEmployerSponsoredSelfInsured = true;
 								EmployeeUiShared.ApplySpecialCoveredIndividualBehavior(emp, true);
 								// Revalidate after changing the flag and covered-member behavior
 								// so the employee's validation errors reflect the new state.

@@ -201,7 +201,7 @@ namespace AcaPreparer.F1095C.Y2024
 
             // When the covered individual is the employee, the identity columns come from the
             // employee record and cannot be edited in this grid.
-            if (_(vm.CoveredIndividual).IsEmployee)
+            if (AsCoveredIndividual(vm.CoveredIndividual).IsEmployee)
             {
                 string prop = RadGridViewUtility.GetColumnPath(e.Cell.DataColumn);
                 if (prop == "Ssn" || prop == "Dob" || prop == "FirstName" || prop == "MiddleName" || prop == "LastName" || prop == "Suffix")
@@ -392,7 +392,7 @@ namespace AcaPreparer.F1095C.Y2024
             // (matched by SSN with dashes ignored) exists; removed and to-be-rejected rows do not
             // count.
             if (WindowVm.SelectedEmployee.Employee.CoveredIndividuals
-                .Any(ci => _(ci).Ssn.Replace("-", "") != _(WindowVm.SelectedEmployee.Employee).Ssn.Replace("-", "") &&
+                .Any(ci => AsCoveredIndividual(ci).Ssn.Replace("-", "") != AsEmployee(WindowVm.SelectedEmployee.Employee).Ssn.Replace("-", "") &&
                            ci.AcdStatus != AcdStatus.Removed && ci.AcdStatus != AcdStatus.ExistingToBeRejected))
             {
                 var window = new CoveredIndividualRejectionAlertWindow3
@@ -424,7 +424,7 @@ namespace AcaPreparer.F1095C.Y2024
                 {
                     // On cancel the flag is put back on the entity, undoing the uncheck the user
                     // just made.
-                    _(WindowVm.SelectedEmployee.Employee).IsEmployerSponsoredSelfInsured = true;
+                    AsEmployee(WindowVm.SelectedEmployee.Employee).IsEmployerSponsoredSelfInsured = true;
                 }
             }
             else if (!Entity.IsChangeTrackingEnabled)
