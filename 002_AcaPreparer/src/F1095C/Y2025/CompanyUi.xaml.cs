@@ -29,9 +29,9 @@ namespace AcaPreparer.F1095C.Y2025
         List<string> monthValuePrefixes = new List<string> { "AllYear", "Jan", "Feb", "Mar", "Apr", "May", "Jun", "Jul", "Aug", "Sep", "Oct", "Nov", "Dec" };
 
 
-        private Company _() => (Company)WindowVm.CompanyVm.Company;
-        private Employee _(Prototypes.Employee employee) => (Employee)employee;
-        private CoveredIndividual _(Prototypes.CoveredIndividual coveredIndividual) => (CoveredIndividual)coveredIndividual;
+        private Company GetCompany() => (Company)WindowVm.CompanyVm.Company;
+        private Employee AsEmployee(Prototypes.Employee employee) => (Employee)employee;
+        private CoveredIndividual AsCoveredIndividual(Prototypes.CoveredIndividual coveredIndividual) => (CoveredIndividual)coveredIndividual;
 
         #region Ui Variables
         public CompanyUi.ViewModel Vm
@@ -441,7 +441,7 @@ namespace AcaPreparer.F1095C.Y2025
             //* WindowVM links the various UI elements and is the ViewModel for the PreparerWindow window
             WindowVm = windowVm;
 
-            var company = _();
+            var company = GetCompany();
             WindowVm.CompanyVm = new PreparerWindow.ViewModel.CompanyViewModel
             {
                 Company = company,
@@ -463,13 +463,13 @@ namespace AcaPreparer.F1095C.Y2025
             // foreign address.
             company.HasForeignAddresses = company.Employees.Any(e =>
             {
-                var countryCode = _(e).CountryCode;
+                var countryCode = AsEmployee(e).CountryCode;
                 return countryCode != null && countryCode != "" && countryCode != "US" && countryCode != "USA";
             });
 
-            Vm.DoForeignAddressesExist = company.Employees.Any(e => _(e).CountryCode != "USA" && _(e).CountryCode != "US" && _(e).CountryCode != "" && _(e).CountryCode != null);
+            Vm.DoForeignAddressesExist = company.Employees.Any(e => AsEmployee(e).CountryCode != "USA" && AsEmployee(e).CountryCode != "US" && AsEmployee(e).CountryCode != "" && AsEmployee(e).CountryCode != null);
 
-            Vm.DoCoveredIndividualsExist = company.Employees.Any(e => _(e).IsEmployerSponsoredSelfInsured || e.CoveredIndividuals.Count > 0);
+            Vm.DoCoveredIndividualsExist = company.Employees.Any(e => AsEmployee(e).IsEmployerSponsoredSelfInsured || e.CoveredIndividuals.Count > 0);
 
             updateTotalNumberOfFormsField(company.AreAllEmployeesIncluded == true);
 
@@ -784,7 +784,7 @@ namespace AcaPreparer.F1095C.Y2025
             {
                 // The count excludes employees whose status is Deleted or NotLoaded. With 10
                 // employees, 2 Deleted and 1 NotLoaded, the total is "7".
-                _().TotalNumberOfFormsFiled = (WindowVm.CompanyVm.Company.Employees.Count - WindowVm.CompanyVm.Company.Employees.Count(e => e.AcdStatus == AcdStatus.Deleted || e.AcdStatus == AcdStatus.NotLoaded)).ToString();
+                GetCompany().TotalNumberOfFormsFiled = (WindowVm.CompanyVm.Company.Employees.Count - WindowVm.CompanyVm.Company.Employees.Count(e => e.AcdStatus == AcdStatus.Deleted || e.AcdStatus == AcdStatus.NotLoaded)).ToString();
             }
         }
 
@@ -838,7 +838,7 @@ namespace AcaPreparer.F1095C.Y2025
                 return;
             }
 
-            var company = _();
+            var company = GetCompany();
             var pageValsExist = WindowVm.StatePageManager.Pages.OfType<IStatePageUiNew>().Any(p => p.Vm.HasChanged);
             var destStatesExist = ((AcaSupport.Prototypes.Company)company).Employees.Any(emp => emp.Has("DestinationState") && !string.IsNullOrEmpty(emp.Get("DestinationState").ToString()));
             var monthlyStateCheckboxExist = WindowVm.StateFilings.Any(sf => !sf.IsCheckScope && sf.IsChecked == true);
@@ -953,7 +953,7 @@ namespace AcaPreparer.F1095C.Y2025
                 return;
             }
 
-            var company = _();
+            var company = GetCompany();
             // Unchecking 4980H relief while monthly safe-harbor codes exist asks to clear them.
             // Cancel re-checks the relief box.
             if (!company.HasCoeSection4980HTransitionRelief && isAnyMonthlyNotBlank("SafeHarbor") && !m_isScrubbingAuthoritativeTransmittalInfo)
@@ -1017,10 +1017,10 @@ namespace AcaPreparer.F1095C.Y2025
                 return;
             }
 
-            var company = _();
+            var company = GetCompany();
             // Answering No to self-insurance conflicts with existing covered individuals or
             // self-insured employees. OK removes them, and Cancel restores Yes.
-            var hasCoveredIndividuals = company.Employees.Any(emp => _(emp).CoveredIndividuals.Any() || _(emp).IsEmployerSponsoredSelfInsured);
+            var hasCoveredIndividuals = company.Employees.Any(emp => AsEmployee(emp).CoveredIndividuals.Any() || AsEmployee(emp).IsEmployerSponsoredSelfInsured);
             if (hasCoveredIndividuals)
             {
                 var result = new CoveredIndividualRejectionAlertWindow1()
@@ -1073,7 +1073,7 @@ namespace AcaPreparer.F1095C.Y2025
             var areAllEmployeesIncluded = chkAreAllEmployeesIncludedYES.IsChecked.GetValueOrDefault();
             if (areAllEmployeesIncluded == false)
             {
-                _().TotalNumberOfFormsFiled = "";
+                GetCompany().TotalNumberOfFormsFiled = "";
             }
             else
             {
