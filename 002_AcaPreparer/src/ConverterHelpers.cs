@@ -401,14 +401,13 @@ namespace AcaPreparer
 
         if (values.Count() <= 1)
           System.Console.WriteLine("Could not get the step number in GetOuterIndicatorCoveredIndividualCountVisibility; border may not respond to changes in step index.");
-        // The variable is named stepIndex but holds a covered-individual count; without values[2]
-        // the view model's current count is used.
-        int stepIndex = (values.Count() > 2) && (values[2] != null) && (values[2] != DependencyProperty.UnsetValue)
+        // Without values[2] the view model's current count is used.
+        int coveredIndividualCount = (values.Count() > 2) && (values[2] != null) && (values[2] != DependencyProperty.UnsetValue)
                           ? Convert.ToInt32(values[2])
                           : evm.CoveredIndividualCount;
 
         return (employee.CoveredIndividuals != null && employee.CoveredIndividuals.Any(ci => ci.AcdStatus != AcdAction.Retain)) ||
-               evm.CoveredIndividualOriginalCount != stepIndex ? CorrectionVisibility : defaultVisibility;
+               evm.CoveredIndividualOriginalCount != coveredIndividualCount ? CorrectionVisibility : defaultVisibility;
       }
       catch
       {
