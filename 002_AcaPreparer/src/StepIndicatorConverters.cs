@@ -37,7 +37,7 @@ namespace AcaPreparer
     public class AleMemberToBackgroundBrushConverter : IValueConverter, IMultiValueConverter
     {
         private static readonly SolidColorBrush _errorBackgroundBrush = (SolidColorBrush)new BrushConverter().ConvertFromString("#80FF849B");
-        private static readonly SolidColorBrush _errorBackgroundBrush2 = (SolidColorBrush)new BrushConverter().ConvertFromString("#50FF849B");
+        private static readonly SolidColorBrush _lightErrorBackgroundBrush = (SolidColorBrush)new BrushConverter().ConvertFromString("#50FF849B");
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
@@ -49,7 +49,7 @@ namespace AcaPreparer
                     aleMember.PropertyValidationErrors.Where(e => e.PropertyName == parameter.ToString())
                 ).Any()
             )
-                return _errorBackgroundBrush2;
+                return _lightErrorBackgroundBrush;
             return Brushes.Transparent;
         }
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) { throw new NotImplementedException(); }
