@@ -20,11 +20,10 @@ namespace AcaPreparer
         {
             Func<string, string> makeSsn = e =>
             {
-                var x = e.Trim();
+                var ssn = e.Trim();
                 // Any key that is nine characters long after trimming is split 3-2-4, so
                 // "123456789" becomes "123-45-6789". Keys of other lengths stay as trimmed.
-                x = x.Length == 9 ? x.Substring(0, 3) + "-" + x.Substring(3, 2) + "-" + x.Substring(5) : x;
-                return x;
+                return ssn.Length == 9 ? ssn.Substring(0, 3) + "-" + ssn.Substring(3, 2) + "-" + ssn.Substring(5) : ssn;
             };
 
             this.Vm = new ViewModel
