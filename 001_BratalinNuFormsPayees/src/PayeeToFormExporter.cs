@@ -94,7 +94,7 @@ namespace Bratalin.NuForms.Payees
             {
                 int numItems = _getNumItems(payee, rib.BindingName);
 
-                int numPages = (int)Math.Ceiling((double)numItems / (double)rib.Repeats.Count);
+                int numPages = (int)Math.Ceiling((double)numItems / rib.Repeats.Count);
 
                 if (numPages > totalPages)
                 {
@@ -109,7 +109,7 @@ namespace Bratalin.NuForms.Payees
 
             // Tracks the next item index per repeater; it persists across this payee's pages so
             // each page continues where the last one stopped.
-            Dictionary<RepeaterBindingInfo, int> repeaterRowProgressions = m_repeaterInfos.Values.Select(k => k).ToDictionary(k => k, v => 0);
+            Dictionary<RepeaterBindingInfo, int> repeaterRowProgressions = m_repeaterInfos.Values.ToDictionary(k => k, v => 0);
 
             for (int t = 0; t < totalPages; t++)
             {
@@ -253,8 +253,7 @@ namespace Bratalin.NuForms.Payees
             var collection = collectionProperty.GetValue(dataSource, null);
             var countProperty = collection.GetType().GetProperty("Count");
 
-            var countVal = countProperty.GetValue(collection, null);
-            return (int)countVal;
+            return (int)countProperty.GetValue(collection, null);
         }
         /// <summary>
         /// Groups repeater bindings by the first path segment (collection name), then by ItemNumber
