@@ -10,7 +10,7 @@ namespace AcaSupport {
 	/// </summary>
 	/// <remarks>
 	/// List data format (embedded text resources: "yearlylistfunctions.{year}" for each year,
-	/// "globallists" for GlobalListManager; files in 003_AcaSupport/Resources, UTF-8):
+	/// "globallists" for GlobalListManager; files in AcaSupport/Resources, UTF-8):
 	/// <code>
 	/// # a comment line
 	/// [ListName]              starts a list
