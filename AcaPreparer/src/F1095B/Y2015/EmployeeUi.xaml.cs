@@ -1308,7 +1308,7 @@ namespace AcaPreparer.F1095B.Y2015 {
                     // SSNs are compared without dashes on both sides, so "123-45-6789" in the file
                     // matches a stored "123456789".
                     var ssn = split[0].Replace( "-", "" );
-                    var evm = WindowVm.Employees.Where(vm => (vm.Employee as Employee).Ssn.Replace( "-", "" ) == ssn ).SingleOrDefault();
+                    var evm = WindowVm.Employees.Where(vm => (vm.Employee as Employee).Ssn != null && (vm.Employee as Employee).Ssn.Replace( "-", "" ) == ssn ).SingleOrDefault();
                         
                     if( evm == null ) {
                         // Unmatched lines are reported only after the first SSN has matched. Lines

@@ -1279,7 +1279,7 @@ namespace AcaPreparer.F1095B.Y2017
 						// Dashes are removed on both sides, so "123-45-6789" matches "123456789".
 						// SingleOrDefault throws if two employees share an SSN, and the outer
 						// catch then ends the import before any value is applied.
-						var employeeVm = WindowVm.Employees.Where(vm => AsEmployee(vm.Employee).Ssn.Replace("-", "") == ssn).SingleOrDefault();
+						var employeeVm = WindowVm.Employees.Where(vm => AsEmployee(vm.Employee).Ssn != null && AsEmployee(vm.Employee).Ssn.Replace("-", "") == ssn).SingleOrDefault();
 						if (employeeVm == null) {
 							// Lines whose SSN matches no employee are collected only after at
 							// least one line has matched. Unmatched lines before the first match,

@@ -1298,7 +1298,7 @@ namespace AcaPreparer.F1095B.Y2018
                // employee stored as "123456789" and the reverse. SingleOrDefault throws if two
                // employees share an SSN, and the catch below then abandons the whole import.
                string ssn = terms[0].Replace("-", "");
-               EmployeeViewModel match = WindowVm.Employees.Where(vm => AsEmployee(vm.Employee).Ssn.Replace("-", "") == ssn).SingleOrDefault();
+               EmployeeViewModel match = WindowVm.Employees.Where(vm => AsEmployee(vm.Employee).Ssn != null && AsEmployee(vm.Employee).Ssn.Replace("-", "") == ssn).SingleOrDefault();
                if (match == null)
                {
                   // An unmatched line is treated as a header, and not recorded as an error, only

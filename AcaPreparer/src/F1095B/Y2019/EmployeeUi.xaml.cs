@@ -1398,7 +1398,7 @@ namespace AcaPreparer.F1095B.Y2019
                   var ssn = cells[0].Replace("-", "");
                   // SingleOrDefault throws when two employees share the same dash-free SSN. The
                   // catch below then ends the whole import.
-                  var empVm = WindowVm.Employees.Where(vm => ((AcaSupport.F1095B.Y2019.Employee)vm.Employee).Ssn.Replace("-", "") == ssn).SingleOrDefault();
+                  var empVm = WindowVm.Employees.Where(vm => ((AcaSupport.F1095B.Y2019.Employee)vm.Employee).Ssn != null && ((AcaSupport.F1095B.Y2019.Employee)vm.Employee).Ssn.Replace("-", "") == ssn).SingleOrDefault();
                   if (empVm == null)
                   {
                      // Unmatched SSNs are reported only after at least one SSN in the file has

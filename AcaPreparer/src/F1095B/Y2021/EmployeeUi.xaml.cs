@@ -1273,7 +1273,7 @@ namespace AcaPreparer.F1095B.Y2021
                     // SingleOrDefault throws if two employees share the same SSN once dashes are
                     // removed. The catch below then reports it and drops the whole import without
                     // applying any values.
-                    var employeeSvm = this.WindowVm.Employees.Where(vm => this.getEmployee(vm.Employee).Ssn.Replace("-", "") == ssn).SingleOrDefault();
+                    var employeeSvm = this.WindowVm.Employees.Where(vm => this.getEmployee(vm.Employee).Ssn != null && this.getEmployee(vm.Employee).Ssn.Replace("-", "") == ssn).SingleOrDefault();
                     if (employeeSvm == null)
                     {
                         // Unmatched SSN lines are only reported once a matching line has been

@@ -1472,7 +1472,7 @@ namespace AcaPreparer.F1095B.Y2022
 					// We have to strip out the dashes for the match.
 					string ssn = parts[0].Replace("-", "");
 					var employeeVm = WindowVm.Employees.
-						Where(vm => typedEmployee(vm.Employee).Ssn.Replace("-", "") == ssn)
+						Where(vm => typedEmployee(vm.Employee).Ssn != null && typedEmployee(vm.Employee).Ssn.Replace("-", "") == ssn)
 						.SingleOrDefault();
 					if (employeeVm == null)
 					{

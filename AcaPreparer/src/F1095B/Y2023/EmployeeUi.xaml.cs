@@ -1291,7 +1291,7 @@ namespace AcaPreparer.F1095B.Y2023
                         // Dashes are removed from both sides, so 123-45-6789 in the file matches
                         // 123456789 in the grid.
                         string ssn = lineParts[0].Replace("-", "");
-                        EmployeeViewModel employeeVm = WindowVm.Employees.Where(vm => convert(vm.Employee).Ssn.Replace("-", "") == ssn).SingleOrDefault();
+                        EmployeeViewModel employeeVm = WindowVm.Employees.Where(vm => convert(vm.Employee).Ssn != null && convert(vm.Employee).Ssn.Replace("-", "") == ssn).SingleOrDefault();
                         if (employeeVm == null)
                         {
                             // Storing by SSN keeps a single entry per unmatched SSN for the error

@@ -1146,7 +1146,7 @@ namespace AcaPreparer.F1095B.Y2024   //HAND
 					if(columns.Length < 2) continue;
 					string ssn = columns[0].Replace("-", "");
 
-					var matchingEmployeeVm = WindowVm.Employees.Where(vm => ThisEmployeeHand(vm.Employee)
+					var matchingEmployeeVm = WindowVm.Employees.Where(vm => ThisEmployeeHand(vm.Employee).Ssn != null && ThisEmployeeHand(vm.Employee)
 						.Ssn.Replace("-", "") == ssn)   //HAND
 						.SingleOrDefault();
 

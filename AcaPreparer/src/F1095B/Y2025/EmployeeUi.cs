@@ -1470,7 +1470,7 @@ namespace AcaPreparer.F1095B.Y2025
                             // Dashes are stripped on both sides, so "123-45-6789" and "123456789"
                             // match. SingleOrDefault throws if two employees share an SSN, and the
                             // catch below then cancels the whole import and reports the error.
-                            var eVm = WindowVm.Employees.Where(vm => Employee(vm.Employee).Ssn.Replace("-", "") == ssn).SingleOrDefault();
+                            var eVm = WindowVm.Employees.Where(vm => Employee(vm.Employee).Ssn != null && Employee(vm.Employee).Ssn.Replace("-", "") == ssn).SingleOrDefault();
                             if (eVm == null)
                             {
                                 if (!lineOfCallIsIgnored)

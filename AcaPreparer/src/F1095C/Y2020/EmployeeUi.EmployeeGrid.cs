@@ -660,7 +660,7 @@ namespace AcaPreparer.F1095C.Y2020 {
 
           // Get the employee with the Ssn.
           EmployeeViewModel evm = WindowVm.Employees.Where(
-              vm => employee(vm.Employee).Ssn.Replace( "-",
+              vm => employee(vm.Employee).Ssn != null && employee(vm.Employee).Ssn.Replace( "-",
                                             "" ) == ssn )
               .SingleOrDefault();
           if ( evm == null ) {

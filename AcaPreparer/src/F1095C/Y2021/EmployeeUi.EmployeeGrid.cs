@@ -681,7 +681,7 @@ namespace AcaPreparer.F1095C.Y2021
           // Dashes are stripped from both sides, so "123-45-6789" matches "123456789". If two
           // employees share an SSN, SingleOrDefault throws and the catch below abandons the whole
           // import.
-          var evm = WindowVm.Employees.Where(vm => ((Employee)vm.Employee).Ssn.Replace("-", "") == ssn).SingleOrDefault();
+          var evm = WindowVm.Employees.Where(vm => ((Employee)vm.Employee).Ssn != null && ((Employee)vm.Employee).Ssn.Replace("-", "") == ssn).SingleOrDefault();
           if (evm == null)
           {
             // Ignoring the header line.

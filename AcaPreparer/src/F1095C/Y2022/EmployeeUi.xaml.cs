@@ -585,7 +585,7 @@ namespace AcaPreparer.F1095C.Y2022 {
 						// match.
 						string ssn = lineParts[0].Replace("-", "");
 						PreparerWindow.ViewModel.EmployeeViewModel employeeVm = this.WindowVm.Employees.Where(
-							vm => AsEmployee(vm.Employee).Ssn.Replace("-", "") == ssn
+							vm => AsEmployee(vm.Employee).Ssn != null && AsEmployee(vm.Employee).Ssn.Replace("-", "") == ssn
 						).SingleOrDefault();
 
 						if (employeeVm == null) {

@@ -651,7 +651,7 @@ namespace AcaPreparer.F1095C.Y2023
 
                     // Dashes are stripped on both sides, so "123-45-6789" and "123456789" match.
                     var projSsn = values[0].Replace("-", "");
-                    var evm = this.WindowVm.Employees.Where(vm => this.Employee(vm.Employee).Ssn.Replace("-", "") == projSsn).SingleOrDefault();
+                    var evm = this.WindowVm.Employees.Where(vm => this.Employee(vm.Employee).Ssn != null && this.Employee(vm.Employee).Ssn.Replace("-", "") == projSsn).SingleOrDefault();
                     if (evm == null)
                     {
                         // Unmatched lines before the first matching SSN are skipped silently so a

@@ -777,7 +777,7 @@ namespace AcaPreparer.F1095C.Y2024
 					// SSNs are compared with dashes removed on both sides. SingleOrDefault throws
 					// when two employees share an SSN, and the catch below then ends the import
 					// with no change and shows the error.
-					var evm = WindowVm.Employees.Where(vm => AsEmployee(vm.Employee).Ssn.Replace("-", "") == ssn).SingleOrDefault();
+					var evm = WindowVm.Employees.Where(vm => AsEmployee(vm.Employee).Ssn != null && AsEmployee(vm.Employee).Ssn.Replace("-", "") == ssn).SingleOrDefault();
 
 					if (evm == null)
 					{

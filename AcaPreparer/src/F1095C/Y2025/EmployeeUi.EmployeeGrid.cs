@@ -696,7 +696,7 @@ namespace AcaPreparer.F1095C.Y2025
                         // matches a stored "123456789". SingleOrDefault throws when two employees
                         // share an SSN, and that exception is reported by the catch below,
                         // so nothing is imported at all.
-                        var evm = WindowVm.Employees.Where((vm) => { return ToY2025(vm.Employee).Ssn.Replace("-", "") == ssn; }).SingleOrDefault();
+                        var evm = WindowVm.Employees.Where((vm) => { return ToY2025(vm.Employee).Ssn != null && ToY2025(vm.Employee).Ssn.Replace("-", "") == ssn; }).SingleOrDefault();
                         if (evm == null)
                         {
                             // Didn't find the ssn, so add it to errors list
