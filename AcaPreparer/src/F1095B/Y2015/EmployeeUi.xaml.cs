@@ -1610,6 +1610,7 @@ namespace AcaPreparer.F1095B.Y2015 {
 
             StringBuilder sb = new StringBuilder();
             foreach( CoveredIndividualViewModel civm in grid.Items ) {
+                if( civm.Entity.GetIsDisabledField( path ) || civm.Entity.AcdStatus == AcdStatus.DeletedDuringCorrection ) { continue; }
                 sb.AppendLine( civm.CoveredIndividual.Get( path )?.ToString());
             }
 
