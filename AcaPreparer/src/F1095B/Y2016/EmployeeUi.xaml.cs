@@ -1649,7 +1649,11 @@ namespace AcaPreparer
                 var grid = (Telerik.Windows.Controls.RadGridView)CoveredIndividualGridColumnManager.Selector.SelectedColumns[0].DataControl;
                 StringBuilder text = new StringBuilder();
                 foreach (CoveredIndividualViewModel coveredInd in grid.Items)
+                {
+                    if (coveredInd.Entity.GetIsDisabledField(path) || coveredInd.Entity.AcdStatus == AcdStatus.Deleted)
+                        continue;
                     text.AppendLine((coveredInd.Entity.Get(path) ?? "").ToString());
+                }
 
                 Clipboard.SetDataObject(text.ToString());
             }
