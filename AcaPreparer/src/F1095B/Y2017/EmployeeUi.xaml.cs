@@ -1588,6 +1588,7 @@ namespace AcaPreparer.F1095B.Y2017
 			StringBuilder strb = new StringBuilder();
 			foreach (CoveredIndividualViewModel coveredIndividual in grid.Items)
 			{
+				if (coveredIndividual.Entity.GetIsDisabledField(path) || coveredIndividual.Entity.AcdStatus == AcdStatus.Deleted) continue;
 				strb.AppendLine(coveredIndividual.Entity.Get(path)?.ToString() ?? "");
 			}
 			Clipboard.SetDataObject(strb.ToString());
