@@ -1612,7 +1612,11 @@ namespace AcaPreparer.F1095B.Y2018
          StringBuilder buffer = new StringBuilder();
 
          foreach (CoveredIndividualViewModel coveredIndividualVm in grid.Items)
+         {
+            if (coveredIndividualVm.Entity.GetIsDisabledField(path) || coveredIndividualVm.Entity.AcdStatus == AcdStatus.Delete)
+               continue;
             buffer.AppendLine((coveredIndividualVm.Entity.Get(path) ?? "").ToString());
+         }
 
          Clipboard.SetDataObject(buffer.ToString());
       }
