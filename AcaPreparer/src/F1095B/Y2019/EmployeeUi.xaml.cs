@@ -1737,6 +1737,10 @@ namespace AcaPreparer.F1095B.Y2019
          var sb = new StringBuilder();
          foreach (CoveredIndividualViewModel indVm in grid.Items)
          {
+            if (indVm.Entity.GetIsDisabledField(propertyPath) || indVm.Entity.AcdStatus == AcdStatus.Lock)
+            {
+               continue;
+            }
             sb.AppendLine(indVm.Entity.Get(propertyPath)?.ToString());
          }
          Clipboard.SetDataObject(sb.ToString());
