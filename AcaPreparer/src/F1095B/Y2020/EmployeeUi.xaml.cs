@@ -1535,7 +1535,11 @@ namespace AcaPreparer.F1095B.Y2020
 			var sb = new StringBuilder();
 
 			foreach (var itemVm in grid.Items.OfType<CoveredIndividualViewModel>())
+			{
+				if (itemVm.Entity.GetIsDisabledField(path) || itemVm.Entity.AcdStatus == AcdStatus.RemovePending)
+					continue;
 				sb.AppendLine((itemVm.Entity.Get(path) ?? "").ToString());
+			}
 
 			System.Windows.Clipboard.SetDataObject(sb.ToString());
 		}
