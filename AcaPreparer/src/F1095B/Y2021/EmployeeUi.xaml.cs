@@ -1575,6 +1575,7 @@ namespace AcaPreparer.F1095B.Y2021
             var copiedStringBuilder = new StringBuilder();
             foreach (PreparerWindow.ViewModel.CoveredIndividualViewModel item in grid.Items)
             {
+                if (item.Entity.GetIsDisabledField(path) || item.Entity.AcdStatus == AcdStatus.Deleted) continue;
                 copiedStringBuilder.AppendLine(Convert.ToString(item.Entity.Get(path)));
             }
             System.Windows.Clipboard.SetDataObject(copiedStringBuilder.ToString());
