@@ -1829,6 +1829,8 @@ namespace AcaPreparer.F1095B.Y2022
 			var text = new StringBuilder();
 			foreach (CoveredIndividualViewModel coveredIndividualVm in gridItems)
 			{
+				if (coveredIndividualVm.Entity.GetIsDisabledField(propertyPath) || coveredIndividualVm.Entity.AcdStatus == AcdStatus.DeleteAction)
+					continue;
 				text.AppendLine((coveredIndividualVm.Entity.Get(propertyPath) ?? "").ToString());
 			}
 			Clipboard.SetDataObject(text.ToString());
