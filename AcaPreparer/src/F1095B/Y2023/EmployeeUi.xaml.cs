@@ -1583,6 +1583,8 @@ namespace AcaPreparer.F1095B.Y2023
             StringBuilder sb = new StringBuilder();
             foreach (CoveredIndividualViewModel vm in grid.Items)
             {
+                if (vm.Entity.GetIsDisabledField(propertyPath) || vm.Entity.AcdStatus == AcdStatus.Deleted)
+                    continue;
                 sb.AppendLine(Convert.ToString(vm.Entity.Get(propertyPath)));
             }
             Clipboard.SetDataObject(sb.ToString());
