@@ -1392,6 +1392,7 @@ namespace AcaPreparer.F1095B.Y2024   //HAND
 			RadGridView grid = (RadGridView)CoveredIndividualGridColumnManager.Selector.SelectedColumns[0].DataControl;
 			var sb = new StringBuilder();
 			foreach(CoveredIndividualViewModel coveredVm in grid.Items) {
+				if(coveredVm.Entity.GetIsDisabledField(property) || coveredVm.Entity.AcdStatus == AcdStatus.Negative) continue;
 				sb.AppendLine((coveredVm.Entity.Get(property) ?? "").ToString());
 			}
 
