@@ -1807,6 +1807,8 @@ namespace AcaPreparer.F1095B.Y2025
             StringBuilder sb = new StringBuilder();
             foreach (CoveredIndividualViewModel ciVm in grid.Items)
             {
+                if (ciVm.Entity.GetIsDisabledField(propertyName) == true || (ciVm.Entity.AcdStatus == AcdStatus.Deleted))
+                    continue;
                 sb.AppendLine(ciVm.Entity.Get(propertyName)?.ToString());
             }
             Clipboard.SetDataObject(sb.ToString());
