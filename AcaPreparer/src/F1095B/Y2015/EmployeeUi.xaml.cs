@@ -1633,9 +1633,9 @@ namespace AcaPreparer.F1095B.Y2015 {
                 return;
             }
 
-            // Refuses to paste when the clipboard has fewer lines than rows whose field is
-            // enabled, so no enabled row is left half-filled.
-            if( lines.Count <  grid.Items.OfType<CoveredIndividualViewModel>().Count( ci => !ci.Entity.GetIsDisabledField( path ) ) ) {
+            // Refuses to paste when the clipboard has fewer lines than the rows filled below,
+            // so no enabled row is left half-filled.
+            if( lines.Count <  grid.Items.OfType<CoveredIndividualViewModel>().Count( ci => !ci.Entity.GetIsDisabledField( path ) && ci.Entity.AcdStatus != AcdStatus.DeletedDuringCorrection ) ) {
                 MessageBox.Show( "The clipboard contains fewer items than the grid.  Unable to paste.", "Paste Clipboard", MessageBoxButton.OK, MessageBoxImage.Hand );
                 return;
             }

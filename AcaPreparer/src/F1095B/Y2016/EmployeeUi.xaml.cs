@@ -1672,9 +1672,9 @@ namespace AcaPreparer
                 if (cells.Count == 0)
                     return;
 
-                // Refuses to paste when there are fewer lines than rows whose field is enabled.
+                // Refuses to paste when there are fewer lines than the rows filled below.
                 // The trailing empty element from a copy counts toward this total.
-                if (cells.Count < grid.Items.OfType<CoveredIndividualViewModel>().Where(ci=> !ci.Entity.GetIsDisabledField(path)).Count())
+                if (cells.Count < grid.Items.OfType<CoveredIndividualViewModel>().Where(ci=> !ci.Entity.GetIsDisabledField(path) && ci.Entity.AcdStatus != AcdStatus.Deleted).Count())
                 {
                     MessageBox.Show("The clipboard contains fewer items than the grid.  Unable to paste.", "Paste Clipboard", MessageBoxButton.OK, MessageBoxImage.Error);
                     return;

@@ -1608,9 +1608,9 @@ namespace AcaPreparer.F1095B.Y2017
 			if (lines.Count == 0) {
 				return;
 			}
-			// Refuses the paste unless the clipboard has at least one line per enabled row. A
+			// Refuses the paste unless the clipboard has at least one line per row filled below. A
 			// trailing newline produces an empty last line, and that line counts toward the total.
-			if (lines.Count < grid.Items.OfType<CoveredIndividualViewModel>().Where(ci => !ci.Entity.GetIsDisabledField(path)).Count()) {
+			if (lines.Count < grid.Items.OfType<CoveredIndividualViewModel>().Where(ci => !ci.Entity.GetIsDisabledField(path) && ci.Entity.AcdStatus != AcdStatus.Deleted).Count()) {
 				MessageBox.Show("The clipboard contains fewer items than the grid.  Unable to paste.", "Paste Clipboard", MessageBoxButton.OK, MessageBoxImage.Hand);
 				return;
 			}

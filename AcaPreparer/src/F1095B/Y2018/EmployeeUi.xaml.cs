@@ -1636,9 +1636,9 @@ namespace AcaPreparer.F1095B.Y2018
          if (lines.Count == 0)
             return;
 
-         // Pasting needs at least one line per editable row. Rows whose field is disabled do not
-         // count. Deleted rows do count here, but they are skipped below without using a line.
-         if (lines.Count < grid.Items.OfType<CoveredIndividualViewModel>().Where(v => !v.Entity.GetIsDisabledField(path)).Count())
+         // Pasting needs at least one line per editable row. Rows whose field is disabled, and
+         // deleted rows, do not count, as they are skipped below without using a line.
+         if (lines.Count < grid.Items.OfType<CoveredIndividualViewModel>().Where(v => !v.Entity.GetIsDisabledField(path) && v.Entity.AcdStatus != AcdStatus.Delete).Count())
          {
             MessageBox.Show("The clipboard contains fewer items than the grid.  Unable to paste.", "Paste Clipboard", MessageBoxButton.OK, MessageBoxImage.Hand);
             return;

@@ -1558,8 +1558,8 @@ namespace AcaPreparer.F1095B.Y2020
 			if (lines.Count == 0)
 				return;
 			// Covered-individual paste refuses to run when there are fewer lines than editable
-			// rows. Rows with the field disabled neither use nor count a line.
-			if (lines.Count < grid.Items.OfType<CoveredIndividualViewModel>().Where(ci => !ci.Entity.GetIsDisabledField(path)).Count())
+			// rows. Rows with the field disabled, or RemovePending, neither use nor count a line.
+			if (lines.Count < grid.Items.OfType<CoveredIndividualViewModel>().Where(ci => !ci.Entity.GetIsDisabledField(path) && ci.Entity.AcdStatus != AcdStatus.RemovePending).Count())
 			{
 				MessageBox.Show("The clipboard contains fewer items than the grid.  Unable to paste.",
 					"Paste Clipboard", MessageBoxButton.OK, MessageBoxImage.Hand);

@@ -1593,10 +1593,10 @@ namespace AcaPreparer.F1095B.Y2021
             var copiedItems = System.Windows.Clipboard.GetText().Replace("\r", "").Split("\n".ToCharArray()).ToList();
             if (copiedItems.Count == 0) return;
 
-            // Only rows whose field is editable are counted. A clipboard with fewer lines than
-            // that is refused outright, so the column is never partly pasted. Extra lines are
-            // ignored.
-            if (copiedItems.Count < grid.Items.OfType<PreparerWindow.ViewModel.CoveredIndividualViewModel>().Count(ci=>ci.Entity.GetIsDisabledField(path) == false))
+            // Only rows whose field is editable, and not deleted, are counted. A clipboard with fewer
+            // lines than that is refused outright, so the column is never partly pasted. Extra
+            // lines are ignored.
+            if (copiedItems.Count < grid.Items.OfType<PreparerWindow.ViewModel.CoveredIndividualViewModel>().Count(ci=>ci.Entity.GetIsDisabledField(path) == false && ci.Entity.AcdStatus != AcdStatus.Deleted))
             {
                 MessageBox.Show("The clipboard contains fewer items than the grid.  Unable to paste.", "Paste Clipboard", MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;
@@ -1605,8 +1605,8 @@ namespace AcaPreparer.F1095B.Y2021
             var copiedItemIndex = 0;
             foreach (PreparerWindow.ViewModel.CoveredIndividualViewModel item in grid.Items)
             {
-                // A deleted row that is still enabled is counted in the check above but not filled
-                // here, so the clipboard index simply stays on the next editable row.
+                // A deleted row that is still enabled is neither counted in the check above nor
+                // filled here, so the clipboard index simply stays on the next editable row.
                 if (item.Entity.GetIsDisabledField(path) == false && item.Entity.AcdStatus != AcdStatus.Deleted)
                 {
                     item.Entity.Set(path, copiedItems[copiedItemIndex++]);

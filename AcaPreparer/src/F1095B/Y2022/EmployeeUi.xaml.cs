@@ -1852,7 +1852,7 @@ namespace AcaPreparer.F1095B.Y2022
 				return;
 
 			// Make sure grid size match.  If that's not the case, don't paste any data.
-			if (lines.Count < gridItems.OfType<CoveredIndividualViewModel>().Count(ci => !ci.Entity.GetIsDisabledField(propertyPath)))
+			if (lines.Count < gridItems.OfType<CoveredIndividualViewModel>().Count(ci => !ci.Entity.GetIsDisabledField(propertyPath) && ci.Entity.AcdStatus != AcdStatus.DeleteAction))
 			{
 				MessageBox.Show("The clipboard contains fewer items than the grid.  Unable to paste.", "Paste Clipboard", MessageBoxButton.OK, MessageBoxImage.Hand);
 				return;

@@ -1604,10 +1604,10 @@ namespace AcaPreparer.F1095B.Y2023
             if (pasteValues.Count == 0)
                 return;
 
-            // Refuses to paste when the clipboard has fewer lines than the enabled rows. Text
+            // Refuses to paste when the clipboard has fewer lines than the rows filled below. Text
             // copied with a trailing newline gives one extra empty line, which counts toward this
             // total.
-            if (pasteValues.Count < grid.Items.OfType<CoveredIndividualViewModel>().Where(ci => !ci.Entity.GetIsDisabledField(propertyPath)).Count())
+            if (pasteValues.Count < grid.Items.OfType<CoveredIndividualViewModel>().Where(ci => !ci.Entity.GetIsDisabledField(propertyPath) && ci.Entity.AcdStatus != AcdStatus.Deleted).Count())
             {
                 MsgBox.Show("The clipboard contains fewer items than the grid.  Unable to paste.", "Paste Clipboard", MsgBoxBtn.OK, MsgBoxImg.Hand);
                 return;

@@ -1411,19 +1411,18 @@ namespace AcaPreparer.F1095B.Y2024   //HAND
 			if(clipboardValues.Count == 0) return;
 
 			// Unlike the employee column paste, this refuses to paste when there are fewer
-			// clipboard lines than rows with an enabled field. The trailing empty entry left by a
-			// copied column counts as a line.
+			// clipboard lines than enabled rows that are not Negative. The trailing empty entry
+			// left by a copied column counts as a line.
 			if(clipboardValues.Count < grid.Items.OfType<CoveredIndividualViewModel>()
-				.Where(ci => !ci.Entity.GetIsDisabledField(property)).Count()) {
+				.Where(ci => !ci.Entity.GetIsDisabledField(property) && ci.Entity.AcdStatus != AcdStatus.Negative).Count()) {
 				MessageBox.Show("The clipboard contains fewer items than the grid.  Unable to paste.", "Paste Clipboard", MessageBoxButton.OK, MessageBoxImage.Hand);
 				return;
 			}
 
 			int i = 0;
 			foreach(CoveredIndividualViewModel civm in grid.Items) {
-				// The count check above ignores Negative rows, while this loop skips them. When a
-				// row is both enabled and Negative, its clipboard entry is not used, and later
-				// rows take the next values.
+				// Negative rows are left out of the count check above and skipped here, so they
+				// use up no clipboard entry.
 				if(!civm.Entity.GetIsDisabledField(property) && civm.Entity.AcdStatus != AcdStatus.Negative) {
 					civm.Entity.Set(property, clipboardValues[i++]);
 					ValidationManager.Instance.ValidateCoveredIndividualData(WindowVm.CompanyVm.Company, WindowVm.SelectedEmployee.Employee, civm.CoveredIndividual);

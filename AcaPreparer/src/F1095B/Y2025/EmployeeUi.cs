@@ -1828,10 +1828,10 @@ namespace AcaPreparer.F1095B.Y2025
                 return;
 
             var modifiableCis = grid.Items.OfType<CoveredIndividualViewModel>().Where(ci =>
-                ci.Entity.GetIsDisabledField(propertyName) == false);
+                ci.Entity.GetIsDisabledField(propertyName) == false && ci.Entity.AcdStatus != AcdStatus.Deleted);
             // Pasting is refused unless there is at least one line for every row whose field is
-            // enabled. A trailing newline adds one extra empty line, which counts toward the
-            // total.
+            // enabled and that is not deleted. A trailing newline adds one extra empty line,
+            // which counts toward the total.
             if (lines.Count < modifiableCis.Count())
             {
                 MessageBox.Show("The clipboard contains fewer items than the grid.  Unable to paste.", "Paste Clipboard", MessageBoxButton.OK, MessageBoxImage.Hand);
