@@ -1902,8 +1902,12 @@ namespace AcaPreparer.F1095C.Y2015
 			String columnPath = RadGridViewUtility.GetColumnPath(CoveredIndividualGridColumnManager.Selector.SelectedColumns[0]);
 			RadGridView rgv = (RadGridView)CoveredIndividualGridColumnManager.Selector.SelectedColumns[0].DataControl;
 			StringBuilder sb = new StringBuilder();
-			foreach (CoveredIndividualVm coveredIndividualVm in rgv.Items)    // all items, show
+			foreach (CoveredIndividualVm coveredIndividualVm in rgv.Items)    // only the items paste fills
+			{
+				if ((coveredIndividualVm.Entity.GetIsDisabledField(columnPath)) || (coveredIndividualVm.Entity.AcdStatus == AcdStatus.Inactive))
+					continue;
 				sb.AppendLine((coveredIndividualVm.Entity.Get(columnPath) ?? "").ToString());
+			}
 
 			Clipboard.SetDataObject(sb.ToString());
 		}
