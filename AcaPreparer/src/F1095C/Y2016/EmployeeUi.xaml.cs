@@ -1664,7 +1664,11 @@ namespace AcaPreparer.F1095C.Y2016
 
 			StringBuilder txt = new StringBuilder();
 			foreach (CoveredIndividualViewModel vm in grid.Items)
+			{
+				if (vm.Entity.GetIsDisabledField(columnPath) || vm.Entity.AcdStatus == AcdStatus.Rejected)
+					continue;
 				txt.AppendLine((vm.Entity.Get(columnPath) ?? "").ToString());
+			}
 
 			Clipboard.SetDataObject(txt.ToString());
 		}
