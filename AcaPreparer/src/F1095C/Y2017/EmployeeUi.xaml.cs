@@ -2076,6 +2076,8 @@ namespace AcaPreparer.F1095C.Y2017
 			var clipboardText = new StringBuilder();
 			foreach (PreparerWindow.ViewModel.CoveredIndividualViewModel coveredIndividual in grid.Items)
 			{
+				if (coveredIndividual.Entity.GetIsDisabledField(propertyName) || coveredIndividual.Entity.AcdStatus == AcdStatus.Deleted) continue;
+
 				clipboardText.AppendLine((coveredIndividual.Entity.Get(propertyName) ?? "").ToString());
 			}
 
