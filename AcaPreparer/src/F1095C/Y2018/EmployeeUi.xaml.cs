@@ -1719,6 +1719,7 @@ namespace AcaPreparer.F1095C.Y2018 {
             var sb = new StringBuilder();
 
             foreach (CoveredIndividualViewModel item in grid.Items) {
+                if (item.Entity.GetIsDisabledField(propertyPath) || item.Entity.AcdStatus == AcdStatus.Deleted) continue;
                 sb.AppendLine((item.Entity.Get(propertyPath) ?? "").ToString());
             }
 
