@@ -1911,6 +1911,8 @@ namespace AcaPreparer.F1095C.Y2019
 			var cells = new System.Text.StringBuilder();
 			foreach (PreparerWindow.ViewModel.CoveredIndividualViewModel vm in grid.Items)
 			{
+				if (vm.Entity.GetIsDisabledField(path) || vm.Entity.AcdStatus == AcaSupport.AcdStatus.Deleted)
+					continue;
 				cells.AppendLine(vm.Entity.Get(path)?.ToString());
 			}
 
