@@ -157,12 +157,15 @@ namespace AcaPreparer.F1095C.Y2020 {
             coveredIndividualColumnCopy();
         }
         private void coveredIndividualColumnCopy() {
-            // Only the first selected column is copied, one line per row in grid order, with an
-            // empty line for a null value.
+            // Only the first selected column is copied, one line per row that paste writes, in
+            // grid order, with an empty line for a null value.
             String fieldPath = CoveredIndividualGridColumnManager.Selector.SelectedColumns[0].GetColumnPath();
             RadGridView grid = (RadGridView)CoveredIndividualGridColumnManager.Selector.SelectedColumns[0].DataControl;
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
             foreach(CoveredIndividualViewModel ci in grid.Items) {
+                if(ci.Entity.GetIsDisabledField(fieldPath) || ci.Entity.AcdStatus == AcdStatus.DISABLED) {
+                    continue;
+                }
                 sb.AppendLine(ci.Entity.Get(fieldPath)?.ToString());
             }
             Clipboard.SetDataObject(sb.ToString());
