@@ -179,10 +179,13 @@ namespace AcaPreparer.F1095C.Y2021
       var data = ((GridViewColumn)CoveredIndividualGridColumnManager.Selector.SelectedColumns[0]).DataControl;
       RadGridView grid = (RadGridView)data;
       StringBuilder sb = new StringBuilder();
-      // One line per grid item, including disabled and Void rows, so the copied column keeps its
-      // row positions.
+      // One line per grid item that paste writes, skipping disabled and Void rows as paste does,
+      // so each line pastes back onto the row it came from.
       foreach (CoveredIndividualViewModel civm in grid.Items)
+        {
+        if (civm.Entity.GetIsDisabledField(columnPath) || civm.Entity.AcdStatus == AcaSupport.AcdStatus.Void) continue;
         sb.AppendLine(Convert.ToString(civm.Entity.Get(columnPath)));
+        }
       Clipboard.SetDataObject(sb.ToString());
       }
 
