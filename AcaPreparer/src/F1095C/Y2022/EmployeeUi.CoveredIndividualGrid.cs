@@ -157,7 +157,11 @@ namespace AcaPreparer.F1095C.Y2022
             StringBuilder sb = new StringBuilder();
 
             foreach (CoveredIndividualViewModel vm in grid.Items)
+            {
+                if (vm.Entity.GetIsDisabledField(columnPath) || vm.Entity.AcdStatus == AcdStatus.Deleted)
+                    continue;
                 sb.AppendLine(Convert.ToString(vm.Entity.Get(columnPath)));
+            }
 
             Clipboard.SetDataObject(sb.ToString());
         }
