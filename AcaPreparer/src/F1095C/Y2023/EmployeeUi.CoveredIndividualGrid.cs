@@ -164,6 +164,9 @@ namespace AcaPreparer.F1095C.Y2023
             var sb = new StringBuilder();
             foreach (CoveredIndividualViewModel ci in grid.Items)
             {
+                if (ci.Entity.GetIsDisabledField(path) || ci.Entity.AcdStatus == AcdStatus.Corrected)
+                    continue;
+
                 // Each value is written on its own line, in grid order, matching the newline split
                 // used by coveredIndividualColumnPaste. A null value is written as an empty line.
                 sb.AppendLine(ci.Entity.Get(path)?.ToString());
