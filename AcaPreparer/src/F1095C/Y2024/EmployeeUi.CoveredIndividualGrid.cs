@@ -161,11 +161,14 @@ namespace AcaPreparer.F1095C.Y2024
 			string columnPath = RadGridViewUtility.GetColumnPath(CoveredIndividualGridColumnManager.Selector.SelectedColumns[0]);
 			RadGridView grid = (RadGridView)CoveredIndividualGridColumnManager.Selector.SelectedColumns[0].DataControl;
 			StringBuilder sb = new StringBuilder();
-			// Writes one line per grid item in grid order, including deleted rows and rows whose
-			// field is disabled. This keeps the line count equal to the row count, and a null
-			// value becomes an empty line.
+			// Writes one line per grid item in grid order, skipping deleted rows and rows whose
+			// field is disabled, as paste does. This keeps the line count equal to the count of
+			// rows paste writes, and a null value becomes an empty line.
 			foreach (CoveredIndividualViewModel individualVm in grid.Items)
 			{
+				if (individualVm.Entity.GetIsDisabledField(columnPath) || individualVm.Entity.AcdStatus == AcdStatus.Deleted)
+					continue;
+
 				object colValue = individualVm.Entity.Get(columnPath);
 
 				if (colValue == null)
