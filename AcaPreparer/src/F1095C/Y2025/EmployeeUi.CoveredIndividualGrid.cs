@@ -170,9 +170,11 @@ namespace AcaPreparer.F1095C.Y2025
             System.Text.StringBuilder clipboard = new System.Text.StringBuilder();
             foreach (var item in currentGrid.Items)
             {
-                // Writes one line per grid item, including deleted rows and rows whose field is
-                // disabled. Convert.ToString turns a null value into an empty line, so the line
-                // count always equals the item count.
+                // Writes one line per grid item, skipping deleted rows and rows whose field is
+                // disabled, as paste does. Convert.ToString turns a null value into an empty line,
+                // so the line count always equals the count of rows paste writes.
+                if (((CoveredIndividualViewModel)item).Entity.GetIsDisabledField(path) || ((CoveredIndividualViewModel)item).Entity.AcdStatus == AcdStatus.Deleted)
+                    continue;
                 clipboard.AppendLine(System.Convert.ToString(((CoveredIndividualViewModel)item).Entity.Get(path)));
             }
             Clipboard.SetDataObject(clipboard.ToString());
