@@ -1929,7 +1929,7 @@ namespace AcaPreparer.F1095C.Y2015
 				return;
 
 			// Clipboard must hold at least as many lines as there are editable cells in the column
-			if (clipboardLines.Count < rgv.Items.OfType<CoveredIndividualVm>().Where(ci => (!ci.Entity.GetIsDisabledField(columnPath))).Count())
+			if (clipboardLines.Count < rgv.Items.OfType<CoveredIndividualVm>().Where(ci => (!ci.Entity.GetIsDisabledField(columnPath)) && (ci.Entity.AcdStatus != AcdStatus.Inactive)).Count())
 			{
 				MessageBox.Show("The clipboard contains fewer items than the grid.  Unable to paste.", "Paste Clipboard", MessageBoxButton.OK, MessageBoxImage.Hand);
 				return;
