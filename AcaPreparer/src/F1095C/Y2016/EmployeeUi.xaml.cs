@@ -1685,9 +1685,10 @@ namespace AcaPreparer.F1095C.Y2016
 			List<string> txtParts = Clipboard.GetText().Replace("\r", "").Split("\n".ToCharArray()).ToList();
 			if (txtParts.Count == 0) return;
 
-			// Paste is refused unless there is at least one line per row whose field is enabled.
-			// The trailing empty element left by a copied block counts toward this total.
-			if (txtParts.Count < grid.Items.OfType<CoveredIndividualViewModel>().Where(ci => !ci.Entity.GetIsDisabledField(columnPath)).Count())
+			// Paste is refused unless there is at least one line per row whose field is enabled
+			// and that is not rejected. The trailing empty element left by a copied block counts
+			// toward this total.
+			if (txtParts.Count < grid.Items.OfType<CoveredIndividualViewModel>().Where(ci => !ci.Entity.GetIsDisabledField(columnPath) && ci.Entity.AcdStatus != AcdStatus.Rejected).Count())
 			{
 				MessageBox.Show("The clipboard contains fewer items than the grid.  Unable to paste.", "Paste Clipboard", MessageBoxButton.OK, MessageBoxImage.Hand);
 				return;
