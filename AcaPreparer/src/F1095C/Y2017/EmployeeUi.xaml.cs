@@ -2101,8 +2101,8 @@ namespace AcaPreparer.F1095C.Y2017
 				return;
 
 			// The paste is refused unless there is at least one line for each row where this field
-			// is enabled. Deleted rows are counted here even though they are skipped below.
-			if (clipboardData.Count < grid.Items.OfType<PreparerWindow.ViewModel.CoveredIndividualViewModel>().Count(ci => !ci.Entity.GetIsDisabledField(propertyName)))
+			// is enabled. Deleted rows are not counted here, as they are skipped below.
+			if (clipboardData.Count < grid.Items.OfType<PreparerWindow.ViewModel.CoveredIndividualViewModel>().Count(ci => !ci.Entity.GetIsDisabledField(propertyName) && ci.Entity.AcdStatus != AcdStatus.Deleted))
 			{
 				MessageBox.Show(
 					"The clipboard contains fewer items than the grid.  Unable to paste.",
