@@ -1738,9 +1738,9 @@ namespace AcaPreparer.F1095C.Y2018 {
                 return;
 
             // Unlike the employee column paste, this refuses when there are fewer lines than
-            // enabled cells. The count includes deleted rows even though the loop below skips
+            // enabled cells. The count leaves out deleted rows, as the loop below skips
             // them.
-            if (texts.Count < grid.Items.OfType<CoveredIndividualViewModel>().Count(ci => !ci.Entity.GetIsDisabledField(propertyPath))) {
+            if (texts.Count < grid.Items.OfType<CoveredIndividualViewModel>().Count(ci => !ci.Entity.GetIsDisabledField(propertyPath) && ci.Entity.AcdStatus != AcdStatus.Deleted)) {
                 MessageBox.Show("The clipboard contains fewer items than the grid.  Unable to paste.", "Paste Clipboard", MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
             }
