@@ -1935,7 +1935,7 @@ namespace AcaPreparer.F1095C.Y2019
 
 			// The paste is refused when there are fewer lines than editable rows. Extra lines are
 			// ignored.
-			var availablePasteSlots = grid.Items.OfType<PreparerWindow.ViewModel.CoveredIndividualViewModel>().Count(ci => !ci.Entity.GetIsDisabledField(path));
+			var availablePasteSlots = grid.Items.OfType<PreparerWindow.ViewModel.CoveredIndividualViewModel>().Count(ci => !ci.Entity.GetIsDisabledField(path) && ci.Entity.AcdStatus != AcaSupport.AcdStatus.Deleted);
 			if (clipboardLines.Count < availablePasteSlots)
 			{
 				MessageBox.Show("The clipboard contains fewer items than the grid.  Unable to paste.", "Paste Clipboard", MessageBoxButton.OK, MessageBoxImage.Hand);
@@ -1945,7 +1945,7 @@ namespace AcaPreparer.F1095C.Y2019
 			var i = 0;
 			foreach (PreparerWindow.ViewModel.CoveredIndividualViewModel vm in grid.Items)
 			{
-				// Deleted rows still count toward availablePasteSlots above but do not consume a
+				// Deleted rows do not count toward availablePasteSlots above and do not consume a
 				// line here.
 				if (!vm.Entity.GetIsDisabledField(path) && vm.Entity.AcdStatus != AcaSupport.AcdStatus.Deleted)
 				{
