@@ -184,11 +184,10 @@ namespace AcaPreparer.F1095C.Y2020 {
             if(values.Count == 0) {
                 return;
             }
-            // The count compares against rows whose field is enabled, but the loop below also
-            // skips disabled rows. When some rows are disabled the clipboard must hold at least
-            // the larger first count, and values are then taken in order only for rows the loop
-            // writes.
-            if(values.Count < grid.Items.OfType<CoveredIndividualViewModel>().Count(ci => !ci.Entity.GetIsDisabledField(fieldPath))) {
+            // The count compares against rows whose field is enabled and whose status is not DISABLED,
+            // the same rows the loop below writes. The clipboard must hold at least that count,
+            // and values are then taken in order only for rows the loop writes.
+            if(values.Count < grid.Items.OfType<CoveredIndividualViewModel>().Count(ci => !ci.Entity.GetIsDisabledField(fieldPath) && ci.Entity.AcdStatus != AcdStatus.DISABLED)) {
                 MessageBox.Show("The clipboard contains fewer items than the grid.  Unable to paste.", "Paste Clipboard", MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;
             }
