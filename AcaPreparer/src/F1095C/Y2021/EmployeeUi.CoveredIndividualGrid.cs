@@ -209,9 +209,9 @@ namespace AcaPreparer.F1095C.Y2021
       if (values.Count == 0) return;
 
       var civmList = grid.Items.OfType<CoveredIndividualViewModel>();
-      // The count includes Void rows, but the loop below skips them. The clipboard may therefore
-      // hold more values than are used; any extra values are ignored.
-      if (values.Count < civmList.Where( ci => ci.Entity.GetIsDisabledField(columnBindingPath) == false).Count() )
+      // The count leaves out Void rows, as the loop below skips them. The clipboard may hold more
+      // values than are used; any extra values are ignored.
+      if (values.Count < civmList.Where( ci => ci.Entity.GetIsDisabledField(columnBindingPath) == false && ci.Entity.AcdStatus != AcaSupport.AcdStatus.Void).Count() )
         {
         MessageBox.Show("The clipboard contains fewer items than the grid.  Unable to paste.", "Paste Clipboard",
                         MessageBoxButton.OK, MessageBoxImage.Hand);
