@@ -186,9 +186,9 @@ namespace AcaPreparer.F1095C.Y2022
                 return;
 
             // Rows with a disabled field are not counted, since the paste skips them. Deleted rows
-            // are counted even though they are skipped too, so the clipboard must hold at least
-            // one line per enabled row. Extra lines are ignored.
-            if (values.Count < grid.Items.OfType<CoveredIndividualViewModel>().Where(ci => !ci.Entity.GetIsDisabledField(columnPath)).Count())
+            // are not counted either, as they are skipped too, so the clipboard must hold at least
+            // one line per enabled, non-deleted row. Extra lines are ignored.
+            if (values.Count < grid.Items.OfType<CoveredIndividualViewModel>().Where(ci => !ci.Entity.GetIsDisabledField(columnPath) && ci.Entity.AcdStatus != AcdStatus.Deleted).Count())
             {
                 MessageBox.Show("The clipboard contains fewer items than the grid.  Unable to paste.", "Paste Clipboard", MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;
