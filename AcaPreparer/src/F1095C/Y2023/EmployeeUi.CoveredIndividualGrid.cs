@@ -195,7 +195,7 @@ namespace AcaPreparer.F1095C.Y2023
                 return;
 
             // If there are too few cells in the clipboard, abort.
-            if (vals.Count < grid.Items.OfType<CoveredIndividualViewModel>().Where(ci => !ci.Entity.GetIsDisabledField(path)).Count())
+            if (vals.Count < grid.Items.OfType<CoveredIndividualViewModel>().Where(ci => !ci.Entity.GetIsDisabledField(path) && ci.Entity.AcdStatus != AcdStatus.Corrected).Count())
             {
                 MessageBox.Show("The clipboard contains fewer items than the grid.  Unable to paste.", "Paste Clipboard", MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;
