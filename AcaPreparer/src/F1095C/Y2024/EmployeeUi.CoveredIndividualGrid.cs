@@ -197,10 +197,10 @@ namespace AcaPreparer.F1095C.Y2024
 				return;
 
 			// The clipboard must have at least as many lines as rows with this field enabled.
-			// Deleted rows still count toward that number but are skipped below. Extra lines, such
+			// Deleted rows are skipped below and do not count toward that number. Extra lines, such
 			// as the empty entry after a trailing newline, are ignored. For example, three enabled
 			// rows and "a\nb\nc\n" give four entries, and the paste proceeds.
-			if (data.Count < grid.Items.OfType<CoveredIndividualViewModel>().Count(ci => !ci.Entity.GetIsDisabledField(columnPath)))
+			if (data.Count < grid.Items.OfType<CoveredIndividualViewModel>().Count(ci => !ci.Entity.GetIsDisabledField(columnPath) && ci.Entity.AcdStatus != AcdStatus.Deleted))
 			{
 				MessageBox.Show("The clipboard contains fewer items than the grid.  Unable to paste.", "Paste Clipboard", MessageBoxButton.OK, MessageBoxImage.Hand);
 				return;
