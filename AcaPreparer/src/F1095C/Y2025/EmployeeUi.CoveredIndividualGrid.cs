@@ -200,7 +200,7 @@ namespace AcaPreparer.F1095C.Y2025
                 return;
             // Only rows whose field is enabled consume clipboard values, in grid order. The
             // clipboard must hold at least that many lines, and any extra lines are ignored.
-            if (clipboardItems.Count < currentGrid.Items.OfType<CoveredIndividualViewModel>().Where(ci => !ci.Entity.GetIsDisabledField(path)).Count())
+            if (clipboardItems.Count < currentGrid.Items.OfType<CoveredIndividualViewModel>().Where(ci => !ci.Entity.GetIsDisabledField(path) && ci.Entity.AcdStatus != AcdStatus.Deleted).Count())
             {
                 MessageBox.Show("The clipboard contains fewer items than the grid.  Unable to paste.", "Paste Clipboard", MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
@@ -209,7 +209,7 @@ namespace AcaPreparer.F1095C.Y2025
             foreach (var item in currentGrid.Items)
             {
                 CoveredIndividualViewModel currentVm = (CoveredIndividualViewModel)item;
-                // Deleted rows are skipped but are still part of the count checked above.
+                // Deleted rows are skipped and are not part of the count checked above.
                 if (!currentVm.Entity.GetIsDisabledField(path) && currentVm.Entity.AcdStatus != AcdStatus.Deleted)
                 {
                     currentVm.Entity.Set(path, clipboardItems[clipboardIdx]);
